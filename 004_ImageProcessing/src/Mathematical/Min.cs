@@ -1,0 +1,315 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+
+using Interfaces;
+
+namespace ImageProcessing.Mathematical
+{
+    /// <summary>
+    /// Filter that writes, per pixel and channel, the smaller of the source value and either
+    /// OtherImage or CompareValue. The formats, mask offsets and branch rules match Max.
+    /// </summary>
+    public class Min : IFilter
+    {
+        private Bitmap otherImage;
+
+        private int[] maskIndexRGB;
+
+        private int[] maskIndex;
+
+        private byte compareValue;
+
+
+        public Bitmap OtherImage
+        {
+            get { return otherImage; }
+            set { otherImage = value; }
+        }
+        /// <summary>
+        /// Setting a fixed value clears OtherImage, so the fixed comparison wins until an image is
+        /// assigned again.
+        /// </summary>
+        public byte CompareValue
+        {
+            get { return compareValue; }
+            set
+            {
+                compareValue = value;
+                otherImage = null;
+            }
+        }
+
+        public int[] MaskIndexRGB
+        {
+            get { return maskIndexRGB; }
+            set { maskIndexRGB = value; }
+        }
+
+        public int[] MaskIndex
+        {
+            get { return maskIndex; }
+            set { maskIndex = value; }
+        }
+
+
+        public Min()
+        {
+            
+        }
+
+        public Min(Bitmap overlayImage)
+        {
+            otherImage = overlayImage;
+        }
+
+        public Min(byte compareValue)
+        {
+            this.compareValue = compareValue;
+        }
+
+
+        /// <summary>
+        /// Returns a new bitmap; the inputs are only read. With a mask, pixels not listed keep the
+        /// new bitmap's initial bytes.
+        /// </summary>
+        public unsafe Bitmap Apply(Bitmap srcImg)
+        {
+            int width = srcImg.Width;
+            int height = srcImg.Height;
+
+            PixelFormat srcPixelFormat = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
+            PixelFormat dstPixelFormat = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
+
+            BitmapData srcData = srcImg.LockBits(
+                new Rectangle(0, 0, width, height), 
+                ImageLockMode.ReadOnly, srcPixelFormat);
+
+            Bitmap dstImg = (dstPixelFormat == PixelFormat.Format8bppIndexed) ?
+                new Bitmap(width, height, PixelFormat.Format8bppIndexed) :
+                new Bitmap(width, height, dstPixelFormat);
+
+            BitmapData dstData = dstImg.LockBits(
+                new Rectangle(0, 0, width, height),
+                ImageLockMode.ReadWrite, dstPixelFormat);
+
+            if (otherImage == null)
+            {
+                int srcStride = srcData.Stride;
+                // This is the padding skipped after each row. Example: width 10 at 24 bits gives
+                // stride 32, so 2 bytes are skipped. Source and destination share it because their
+                // format and width match.
+                int dstStride = srcStride - ((srcPixelFormat == PixelFormat.Format8bppIndexed) ? width : width * 3);
+
+                byte* src = (byte*)srcData.Scan0.ToPointer();
+                byte* dst = (byte*)dstData.Scan0.ToPointer();
+
+                if (srcPixelFormat == PixelFormat.Format8bppIndexed)
+                {
+                    if (maskIndex != null)
+                    {
+                        fixed (int* pointerRead = maskIndex)
+                        {
+                            int* indexes = pointerRead;
+
+                            for (int j = 0; j < maskIndex.Length; j++)
+                            {
+                                // Offsets index source and destination alike, which needs both to
+                                // share one stride.
+                                dst[*indexes] = (src[*indexes] < compareValue) ? src[*indexes] : compareValue;
+
+                                // Advances one int, to the next listed offset.
+                                indexes += 4 / 4;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        for (int y = 0; y < height; y++)
+                        {
+                            for (int x = 0; x < width; x++, src += 1, dst += 1)
+                            {
+                                *dst = (*src < compareValue) ? *src : compareValue;
+                            }
+                            src += dstStride;
+                            dst += dstStride;
+                        }
+                    }
+                }
+                else if (srcPixelFormat == PixelFormat.Format24bppRgb)
+                {
+                    if (maskIndexRGB != null)
+                    {
+                        fixed (int* pointerRGBRead = maskIndexRGB)
+                        {
+                            int* indexesRGB = pointerRGBRead;
+
+                            for (int j = 0; j < maskIndexRGB.Length; j++)
+                            {
+                                // The order in memory is blue, green, red; each channel is
+                                // compared with the same fixed value.
+                                dst[*indexesRGB + 2] = (src[*indexesRGB + 2] < compareValue) ? src[*indexesRGB + 2] : compareValue;
+                                dst[*indexesRGB + 1] = (src[*indexesRGB + 1] < compareValue) ? src[*indexesRGB + 1] : compareValue;
+                                dst[*indexesRGB] = (src[*indexesRGB] < compareValue) ? src[*indexesRGB] : compareValue;
+
+                                indexesRGB += 4 / 4;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        for (int y = 0; y < height; y++)
+                        {
+                            for (int x = 0; x < width; x++, src += 3, dst += 3)
+                            {
+                                *(dst + 2) = (*(src + 2) < compareValue) ? *(src + 2) : compareValue;
+                                *(dst + 1) = (*(src + 1) < compareValue) ? *(src + 1) : compareValue;
+                                *dst = (*src < compareValue) ? *src : compareValue;
+                            }
+                            src += dstStride;
+                            dst += dstStride;
+                        }
+                    }
+                }
+            }
+            else
+            {
+                // The other image is locked with the source's size, so it must be at least that
+                // large.
+                PixelFormat otherSrcPixelFormat = (otherImage.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
+
+                BitmapData otherSrcData = otherImage.LockBits(
+                    new Rectangle(0, 0, width, height), 
+                    ImageLockMode.ReadOnly, otherSrcPixelFormat);
+
+                int srcStride = srcData.Stride;
+                int dstStride = srcStride - ((srcPixelFormat == PixelFormat.Format8bppIndexed) ? width : width * 3);
+                int otherSrcStride = otherSrcData.Stride;
+                // Row padding for the other image, which can differ from the source's when its
+                // format differs.
+                int otherDstStride = otherSrcStride - ((otherSrcPixelFormat == PixelFormat.Format8bppIndexed) ? width : width * 3);
+
+                byte* src = (byte*)srcData.Scan0.ToPointer();
+                byte* dst = (byte*)dstData.Scan0.ToPointer();
+                byte* otherSrc = (byte*)otherSrcData.Scan0.ToPointer();
+
+                // A grayscale source with a colour other image matches no branch, and the
+                // destination is left as allocated.
+                if (srcPixelFormat == PixelFormat.Format8bppIndexed && otherSrcPixelFormat == PixelFormat.Format8bppIndexed)
+                {
+                    if (maskIndex != null)
+                    {
+                        fixed (int* pointerRead = maskIndex)
+                        {
+                            int* indexes = pointerRead;
+
+                            for (int j = 0; j < maskIndex.Length; j++)
+                            {
+                                // The offset also indexes the other image, which must therefore
+                                // share the source's stride.
+                                dst[*indexes] = (src[*indexes] < otherSrc[*indexes]) ? src[*indexes] : otherSrc[*indexes];
+
+                                indexes += 4 / 4;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        for (int y = 0; y < height; y++)
+                        {
+                            for (int x = 0; x < width; x++, src += 1, dst += 1, otherSrc += 1)
+                            {
+                                *dst = (*src < *otherSrc) ? *src : *otherSrc;
+                            }
+                            src += dstStride;
+                            dst += dstStride;
+                            otherSrc += otherDstStride;
+                        }
+                    }
+                }
+                else if (srcPixelFormat == PixelFormat.Format24bppRgb && otherSrcPixelFormat == PixelFormat.Format24bppRgb)
+                {
+                    if (maskIndexRGB != null)
+                    {
+                        fixed (int* pointerRGBRead = maskIndexRGB)
+                        {
+                            int* indexesRGB = pointerRGBRead;
+
+                            for (int j = 0; j < maskIndexRGB.Length; j++)
+                            {
+                                dst[*indexesRGB + 2] = (src[*indexesRGB + 2] < otherSrc[*indexesRGB + 2]) ? src[*indexesRGB + 2] : otherSrc[*indexesRGB + 2];
+                                dst[*indexesRGB + 1] = (src[*indexesRGB + 1] < otherSrc[*indexesRGB + 1]) ? src[*indexesRGB + 1] : otherSrc[*indexesRGB + 1];
+                                dst[*indexesRGB] = (src[*indexesRGB] < otherSrc[*indexesRGB]) ? src[*indexesRGB] : otherSrc[*indexesRGB];
+
+                                indexesRGB += 4 / 4;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        for (int y = 0; y < height; y++)
+                        {
+                            for (int x = 0; x < width; x++, src += 3, dst += 3, otherSrc += 3)
+                            {
+                                *(dst + 2) = (*(src + 2) < *(otherSrc + 2)) ? *(src + 2) : *(otherSrc + 2);
+                                *(dst + 1) = (*(src + 1) < *(otherSrc + 1)) ? *(src + 1) : *(otherSrc + 1);
+                                *dst = (*src < *otherSrc) ? *src : *otherSrc;
+                            }
+                            src += dstStride;
+                            dst += dstStride;
+                            otherSrc += otherDstStride;
+                        }
+                    }
+                }
+                else if (srcPixelFormat == PixelFormat.Format24bppRgb && otherSrcPixelFormat == PixelFormat.Format8bppIndexed)
+                {
+                    if (maskIndexRGB != null)
+                    {
+                        fixed (int* pointerRGBRead = maskIndexRGB, pointerRead = maskIndex)
+                        {
+                            // Paired offsets: the colour offset for source and destination, and
+                            // the gray offset at the same position for the other image. MaskIndex
+                            // must be at least as long as MaskIndexRGB.
+                            int* indexesRGB = pointerRGBRead, indexes = pointerRead;
+
+                            for (int j = 0; j < maskIndexRGB.Length; j++)
+                            {
+                                // One gray byte bounds all three colour channels.
+                                dst[*indexesRGB + 2] = (src[*indexesRGB + 2] < otherSrc[*indexes]) ? src[*indexesRGB + 2] : otherSrc[*indexes];
+                                dst[*indexesRGB + 1] = (src[*indexesRGB + 1] < otherSrc[*indexes]) ? src[*indexesRGB + 1] : otherSrc[*indexes];
+                                dst[*indexesRGB] = (src[*indexesRGB] < otherSrc[*indexes]) ? src[*indexesRGB] : otherSrc[*indexes];
+
+                                indexesRGB += 4 / 4;
+                                indexes += 4 / 4;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        for (int y = 0; y < height; y++)
+                        {
+                            // The other image moves one byte per pixel; source and destination
+                            // move three.
+                            for (int x = 0; x < width; x++, src += 3, dst += 3, otherSrc += 1)
+                            {
+                                *(dst + 2) = (*(src + 2) < *otherSrc) ? *(src + 2) : *otherSrc;
+                                *(dst + 1) = (*(src + 1) < *otherSrc) ? *(src + 1) : *otherSrc;
+                                *dst = (*src < *otherSrc) ? *src : *otherSrc;
+                            }
+                            src += dstStride;
+                            dst += dstStride;
+                            otherSrc += otherDstStride;
+                        }
+                    }
+                }
+
+                // Unlocked only here, because it is locked only when an other image is set.
+                otherImage.UnlockBits(otherSrcData);
+            }
+
+            dstImg.UnlockBits(dstData);
+            srcImg.UnlockBits(srcData);
+
+            return dstImg;
+        }
+    }
+}

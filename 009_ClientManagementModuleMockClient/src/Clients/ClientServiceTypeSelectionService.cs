@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using ClientManagementModule.Interfaces.Clients;
+using ClientManagementModule.Shared.Models.Clients;
+
+namespace ClientManagementModule.MockClientService.Clients
+{
+    /// <summary>
+    /// Client Service type selections
+    /// </summary>
+    public class ClientServiceTypeSelectionService : ClientItemSelectionService
+    {
+        /// <summary>
+        /// Creates a new instance of the ClientServiceTypeSelectionService
+        /// </summary>
+        public ClientServiceTypeSelectionService()
+        {
+            // Replaces the shared list; whichever selection service was constructed last decides
+            // what ReturnsClientSelectionItems returns for every instance, including this one.
+            dataStore = new List<ItemSelectionItem>
+                                                        {
+                                                              new ItemSelectionItem
+                                                            {
+                                                                // Items 1 and 3 start active and item 2 starts
+                                                                // inactive.
+                                                                Text = "Lamb Plan",
+                                                                Id = 1,
+                                                                Active = true,
+                                                            },
+                                                            new ItemSelectionItem
+                                                            {
+                                                                Text = "Beef Plan",
+                                                                Id = 2,
+                                                                Active = false,
+                                                            },
+                                                            new ItemSelectionItem
+                                                            {
+                                                                Text = "Chicken Plan",
+                                                                Id = 3,
+                                                                Active = true,
+                                                            },
+                                                        };
+        }
+    }
+}

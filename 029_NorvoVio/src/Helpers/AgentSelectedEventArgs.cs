@@ -1,0 +1,26 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using ClientManagementModule.Controls;
+using RalreTra.Controls;
+using ClientManagementModule.Helper;
+using ObvoTia;
+using ClientManagementModule.Converter;
+
+namespace NorvoVio.Helpers
+{
+    /// <summary>
+    /// Event data carrying the ID of the picked agent. The ID is fixed at construction and
+    /// read-only.
+    /// </summary>
+    public class AgentSelectedEventArgs : EventArgs
+    {
+        private int _AgentID;
+        public int AgentID { get { return _AgentID; } }
+        public AgentSelectedEventArgs(int AgentID)
+        {
+            _AgentID = AgentID;
+        }
+    }
+}

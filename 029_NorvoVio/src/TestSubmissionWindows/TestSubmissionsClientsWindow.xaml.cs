@@ -1,0 +1,40 @@
+using System;
+using System.Windows;
+using NorvoVio.ViewModels;
+
+namespace NorvoVio.TestSubmissionWindows
+{
+    /// <summary>
+    /// Interaction logic for TestSubmissionsClientWindow.xaml
+    /// </summary>
+    public partial class TestSubmissionsClientsWindow
+    {
+        private TestSubmissionsClientViewModel vm;
+
+        public TestSubmissionsClientsWindow()
+        {
+            InitializeComponent();
+
+            Loaded += TestSubmissionsClientsWindow_Loaded;
+
+            Closed += TestSubmissionsClientsWindow_Closed;
+        }
+
+        private void TestSubmissionsClientsWindow_Closed(object sender, EventArgs e)
+        {
+            Loaded -= TestSubmissionsClientsWindow_Loaded;
+
+            Closed -= TestSubmissionsClientsWindow_Closed;
+        }
+
+        private void TestSubmissionsClientsWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            // A new view model is built on each Loaded. The tree is filled before binding, so the
+            // bindings first see the loaded tree rather than an empty one.
+            vm = new TestSubmissionsClientViewModel();
+            vm.LoadAgentsTreeWithSubmissionCount();
+
+            DataContext = vm;
+        }
+    }
+}
