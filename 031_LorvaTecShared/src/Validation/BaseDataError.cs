@@ -183,7 +183,7 @@ namespace LorvaTec.Shared.Validation
             // Return true if strIn is in valid e-mail format.
             if (string.IsNullOrWhiteSpace(strIn)) return false;
 
-            return System.Text.RegularExpressions.Regex.IsMatch(strIn, @"^(?!_@)[^\s.@]+(.[^\s.@]+)*@[^\s.@]+(.[^\s.@]+)+$");
+            return System.Text.RegularExpressions.Regex.IsMatch(strIn, @"^(?!_@)[^\s.@]+(\.[^\s.@]+)*@[^\s.@]+(\.[^\s.@]+)+$");
         }
     }
 }
