@@ -10,7 +10,7 @@ namespace LanviZa.Microi {
         /// <summary>
         /// Private, so Instance is the only way to create one.
         /// </summary>
-        LanviZaMicroi() : base(MicroController.Instance, Camera.Instance, FocusRingStack.Instance) { }
+        LanviZaMicroi() : base(global::LanviZa.MicroController.Kamahi.MicroController.Instance, global::LanviZa.UICamera.Camera.Instance, FocusRingStack.Instance) { }
 
         private static object instanceSyncLock = new object();
         public static ILanviZa Instance {

@@ -31,6 +31,13 @@ namespace ImageProcessing
 		}
 
 		/// <summary>
+		/// Blobs of a mask without a source image (GetRGBimageWithBlobs needs one).
+		/// </summary>
+		public BlobImage( Bitmap blobsImage ) : this( blobsImage, null )
+		{
+		}
+
+		/// <summary>
 		/// The mask bitmap is cloned because removals write into it in place. The Blob objects and
 		/// srcImage are shared with the other instance.
 		/// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using ElbeRen.ColorSpace;
+using ColorConverter = ElbeRen.ColorSpace.ColorConverter;
 
 namespace ImageProcessing
 {

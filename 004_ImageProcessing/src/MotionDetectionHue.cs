@@ -1,6 +1,5 @@
 using System .Drawing .Imaging ;
 using System.Drawing;
-using ElbeRen.Imaging;
 
 namespace ImageProcessing{
     /// <summary>

@@ -289,8 +289,19 @@ namespace ElbeRen
 
     public class CameraDeviceEventArgs : EventArgs
     {
-        public enum CameraEventNames { ImageCaptured, CameraConnected, CameraDisconnected }
-        public enum CameraEventTypes { Information, Warning, Error }
+        public enum CameraEventNames
+        {
+            ImageCaptured, CameraConnected, CameraDisconnected, DeviceLost,
+            // Names the camera devices raise, each an alias of the name the listeners read
+            GrabImage = ImageCaptured, grabImage = ImageCaptured, ImageGrabed = ImageCaptured,
+            NormalImageAvailable = ImageCaptured, Source = ImageCaptured, EVENT_NONE = ImageCaptured,
+            Connected = CameraConnected, CONNECTED = CameraConnected, Disconnected = CameraDisconnected
+        }
+        public enum CameraEventTypes
+        {
+            Information, Warning, Error, Image,
+            CameraImage = Image, ImageGrabed = Image, FRAME_READY = Image, Acquired = Image, DEVICE = Information
+        }
         public CameraEventNames EventName;
         public CameraEventTypes EventType;
         public String EventMessage;

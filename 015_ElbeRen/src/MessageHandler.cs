@@ -98,11 +98,11 @@ namespace ElbeRen
          #endregion
     
         /// <summary>
-        /// Values are single bits, but RaiseMessage counts only exact single values, plus the one
+        /// The local values are single bits, but RaiseMessage counts only exact single values, plus the one
         /// combined Unknown|Debug case.
         /// </summary>
         [Flags]
-        public enum MessageEventTypes : short
+        public enum MessageEventTypes : int
         {
             // Local types
             Unknown = 1 << 0,
@@ -116,7 +116,65 @@ namespace ElbeRen
             Warning = 1 << 7,
             Error = 1 << 8,
             Exception = 1 << 9,
-            RedirectedFromConsol = 1 << 10
+            RedirectedFromConsol = 1 << 10,
+
+            // Names the other parts use. Each is counted as the local type in its low bits and
+            // keeps its own name in the log.
+            ERROR = Error | 1 << 11,
+            _ERROR = Error | 2 << 11,
+            error = Error | 3 << 11,
+            ErrorDetailed = Error | 4 << 11,
+            ErrorMessage = Error | 5 << 11,
+            MessageError = Error | 6 << 11,
+            ConsoleError = Error | 7 << 11,
+            xConsoleError = Error | 8 << 11,
+            _CRITICAL = Error | 9 << 11,
+            Fatal = Error | 10 << 11,
+            WARNING = Warning | 11 << 11,
+            WARNING_MESSAGE = Warning | 12 << 11,
+            WarningMessage = Warning | 13 << 11,
+            MessageWarning = Warning | 14 << 11,
+            LogWarning = Warning | 15 << 11,
+            SevereWarning = Warning | 16 << 11,
+            SeriousWarning = Warning | 17 << 11,
+            EXCEPTION = Exception | 18 << 11,
+            DEBUG = Debug | 19 << 11,
+            _DEBUG = Debug | 20 << 11,
+            MessageDebug = Debug | 21 << 11,
+            AllDebugMessages = Debug | 22 << 11,
+            LowLevel = Debug | 23 << 11,
+            Trace1 = Debug | 24 << 11,
+            Verbose = Debug | 25 << 11,
+            EVERYTHING = Debug | 26 << 11,
+            All = Debug | 27 << 11,
+            EVENT = Event | 28 << 11,
+            MessageEvent = Event | 29 << 11,
+            DEVICE = Event | 30 << 11,
+            INFO = Info | 31 << 11,
+            Information = Info | 32 << 11,
+            _NOTICE = Info | 33 << 11,
+            NOTICE = Info | 34 << 11,
+            Note = Info | 35 << 11,
+            NotCritical = Info | 36 << 11,
+            Normal = Info | 37 << 11,
+            Interesting = Info | 38 << 11,
+            ImportantMessage = Info | 39 << 11,
+            Status = Info | 40 << 11,
+            STATUS = Info | 41 << 11,
+            StatusMessage = Info | 42 << 11,
+            MainWindowUpdate = Info | 43 << 11,
+            TimeInfo = Info | 44 << 11,
+            LOG = Info | 45 << 11,
+            LogMessage = Info | 46 << 11,
+            LogNetMessage = Info | 47 << 11,
+            MESSAGE = Info | 48 << 11,
+            message = Info | 49 << 11,
+            Message1 = Info | 50 << 11,
+            MessageData = Info | 51 << 11,
+            ConsoleInfo = Info | 52 << 11,
+            CONFIG = Info | 53 << 11,
+            SETTING = Info | 54 << 11,
+            SETTINGS_LOADED = Info | 55 << 11
         }
         #endregion
 
@@ -504,7 +562,8 @@ namespace ElbeRen
             // The message is logged and broadcast before counting, so subscribers see counters
             // that do not yet include it.
             SendMessage(aMessageEventType, message);
-            switch (aMessageEventType)
+            // The other parts' names carry the local type in the low 11 bits.
+            switch (aMessageEventType & (MessageEventTypes)((1 << 11) - 1))
             {
 
                 case MessageEventTypes.Unknown:

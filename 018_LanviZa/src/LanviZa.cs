@@ -32,6 +32,7 @@ using Interfaces;
 using FFTWSharp;
 using LanviZa.Resources.Log;
 using MessageType = LanviZa.Resources.Log.MessageType;
+using Image = System.Drawing.Image;
 
 namespace LanviZa
 {
@@ -1469,7 +1470,7 @@ namespace LanviZa
 
                                 if (blob != null)
                                 {
-                                    Vector2D blobCenterPt = new Vector2D((float)blob.GetBlobProperty(Blob.BlobProperties.CENTROIDX), (float)blob.GetBlobProperty(Blob.BlobProperties.CENTROIDY));
+                                    Vector2D blobCenterPt = new Vector2D((float)blob.GetBlobProperty(Blob.BlobProperties.CentroidX), (float)blob.GetBlobProperty(Blob.BlobProperties.CentroidY));
                                     if (this.cancelToken != null && this.cancelToken.IsCancellationRequested)
                                     {
                                         MessageLog.Instance.LogMessage(this.GetType(), MessageType.Warning, $"LanviZa.GotoWellCentre cancelled", nameof(GotoWellCentre));

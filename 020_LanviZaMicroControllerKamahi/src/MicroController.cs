@@ -1505,10 +1505,19 @@ namespace LanviZa.MicroController.Kamahi
                 ManagementObjectCollection objCollection;
 
                 // Lists the USB hubs through WMI. The search runs on a pool thread because the
-                // query can be slow.
-                using (var searcher = new ManagementObjectSearcher("Select * From Win32_USBHub"))
+                // query can be slow. A host without WMI counts as not found, so the port search
+                // still runs.
+                try
                 {
-                    objCollection = searcher.Get();
+                    using (var searcher = new ManagementObjectSearcher("Select * From Win32_USBHub"))
+                    {
+                        objCollection = searcher.Get();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageLog.Instance.LogMessage(typeof(MicroController), MessageType.Diagnostic, string.Format("Micro-I USB devices could not be listed: {0}", ex.Message), "FindMicroIUSBDevice");
+                    return false;
                 }
 
                 bool foundUSB = false;

@@ -26,7 +26,7 @@ namespace LanviZa.Simulate
     /// <summary>
     /// Default Constructor for Singleton Access
     /// </summary>
-    protected LanviZaSimulate() : base(LanviZa.MicroController.Kamahi.MicroController.Instance, CameraViewModel.Instance, FocusRingStack.Instance) {
+    protected LanviZaSimulate() : base(global::LanviZa.MicroController.Kamahi.MicroController.Instance, CameraViewModel.Instance, FocusRingStack.Instance) {
       // Set in the constructor, so simulation is on before Startup or any other call on the
       // instance.
       SerialPortWrapper.Instance.Simulate = true;
@@ -61,6 +61,8 @@ namespace LanviZa.Simulate
     public override async Task<bool> Startup( string logPath, string logPrefix ) {
       // The window is shown before the base startup runs.
       SimulatorWindow.Instance().Show();
+      // Powers the simulated firmware so that it answers on the simulated serial port.
+      MicroControllerSimulator.Instance.ConnectPower();
       CameraVM.CassetteOffset = 0;
       return await base.Startup( logPath, logPrefix );
     }

@@ -20,7 +20,7 @@ namespace LanviZa.Simulate
     // https://msdn.microsoft.com/en-us/library/ff650316.aspx
     private static ILanviZa _Instance;
 
-    protected LanviZaSimulateCamera() : base(LanviZa.MicroController.Kamahi.MicroController.Instance, CameraViewModel.Instance, FocusRingStack.Instance) {
+    protected LanviZaSimulateCamera() : base(global::LanviZa.MicroController.Kamahi.MicroController.Instance, CameraViewModel.Instance, FocusRingStack.Instance) {
     }
 
     /// <summary>

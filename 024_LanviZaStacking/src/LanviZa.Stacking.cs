@@ -140,9 +140,10 @@ namespace LanviZa.Stacking
 
 						if (!Path.GetFileNameWithoutExtension(tempFileName).StartsWith("FocusStacked"))
 						{
-							// The clone is what gets kept, so the file handle is released when the
-							// loaded bitmap is disposed.
-							using (Bitmap tempBitmap = new Bitmap(tempFileName))
+							// The clone is what gets kept. The file is read through the framework's
+							// file API (GDI+ opening the path itself misses Mono's path mapping), and
+							// its handle is released once read.
+							using (Bitmap tempBitmap = new Bitmap(new MemoryStream(File.ReadAllBytes(tempFileName))))
 							{
 								tempFocusImageList.AddFocusImage((Bitmap)tempBitmap.Clone());
 							}
@@ -243,7 +244,7 @@ namespace LanviZa.Stacking
 					} while (tempBlob == null);
 
 					Blob.ComputeCentroids(tempBlob);
-					Vector2D tempCenter = new Vector2D((float)tempBlob.GetBlobProperty(Blob.BlobProperties.CenterPosX), (float)tempBlob.GetBlobProperty(Blob.BlobProperties.CenterPosY));
+					Vector2D tempCenter = new Vector2D((float)tempBlob.GetBlobProperty(Blob.BlobProperties.CentroidX), (float)tempBlob.GetBlobProperty(Blob.BlobProperties.CentroidY));
 					// The blob was found on the subsampled image, so its coordinates are
 					// multiplied back. For example, a centroid of (250, 150) with factor 2 becomes
 					// (500, 300).
@@ -322,7 +323,7 @@ namespace LanviZa.Stacking
 				} while (tempBlob == null);
 
 				Blob.ComputeCentroids(tempBlob);
-				Vector2D tempCenter = new Vector2D((float)tempBlob.GetBlobProperty(Blob.BlobProperties.CenterPosX), (float)tempBlob.GetBlobProperty(Blob.BlobProperties.CenterPosY));
+				Vector2D tempCenter = new Vector2D((float)tempBlob.GetBlobProperty(Blob.BlobProperties.CentroidX), (float)tempBlob.GetBlobProperty(Blob.BlobProperties.CentroidY));
 				// Blob coordinates are relative to the search window, so adding the window origin
 				// maps them back to the full image.
 				tempFImage.Center = tempCenter + (Vector2D)searchWindowLocation;

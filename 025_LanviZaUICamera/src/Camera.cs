@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using uEye;
 using uEye.Defines;
 using uEye.Types;
+using ColorMode = uEye.Defines.ColorMode;
 
 namespace LanviZa.UICamera
 {
@@ -971,7 +972,9 @@ namespace LanviZa.UICamera
             return await Task<bool>.Factory.StartNew(() =>
             {
                 // Win32_USBHub is queried through WMI. A match requires the exact full DeviceID
-                // string, instance path included.
+                // string, instance path included. A host without WMI counts as not found.
+                try
+                {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * From Win32_USBHub"))
                 {
                     ManagementObjectCollection devices = searcher.Get();
@@ -994,6 +997,12 @@ namespace LanviZa.UICamera
                     MessageLog.Instance.LogMessage(typeof(Camera), MessageType.Debug, $"USB Camera {(deviceFound ? "" : "Not ")}Found{(deviceFound ? $" - Name: {deviceName}" : "")}", System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
                     return deviceFound;
+                }
+                }
+                catch (Exception ex)
+                {
+                    MessageLog.Instance.LogMessage(typeof(Camera), MessageType.Debug, $"USB devices could not be listed: {ex.Message}", nameof(FindCameraUSBDevice));
+                    return false;
                 }
             });
         }

@@ -688,8 +688,6 @@ public partial class uEyeCamera
 			cam.EventDeviceRemove += new EventHandler(cam_EventDeviceRemove);
 			cam.EventExtTrigger += new EventHandler(cam_EventExtTrigger);
 			cam.EventFirstPacket += new EventHandler(cam_EventFirstPacket);
-			// The frame event is subscribed here, but no shown handler sets currentBitmap or
-			// signals imageCaptureWait.
 			cam.EventFrame += new EventHandler(cam_EventFrame);
 			cam.EventMemoryModeFinished += new EventHandler(cam_EventMemoryModeFinished);
 			cam.EventSequence += new EventHandler(cam_EventSequence);

@@ -3,6 +3,7 @@ using Interfaces;
 using System.Drawing;
 using System.Drawing.Imaging;
 using ElbeRen.ColorSpace;
+using ColorConverter = ElbeRen.ColorSpace.ColorConverter;
 
 
 namespace ImageProcessing.ColorFilter

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Drawing;
 using System.Drawing.Imaging;
-using ElbeRen.DataStructure.ImageData;
 
 namespace ImageProcessing.Other
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
-using ElbeRen.DataStructure.ImageData;
 using ElbeRen.Geometry;
 
 namespace ImageProcessing.Radon

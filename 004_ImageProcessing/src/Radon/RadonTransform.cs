@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using ElbeRen.DataStructure.ImageData;
 using System.Drawing;
 using System.Drawing.Imaging;
 

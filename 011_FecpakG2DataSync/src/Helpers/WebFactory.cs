@@ -68,10 +68,16 @@ namespace FecpakG2DataSync.Helpers
         /// </summary>
         public static string UrlBase
         {
-            // Order decides the winner when several flags are set: local, staging, dev,
-            // pre-release, UAT, pilot, then production as the default.
+            // A base given by the "UrlBase" app setting (or assigned here) wins, so a server on
+            // this machine can be used. Otherwise order decides the winner when several flags are
+            // set: local, staging, dev, pre-release, UAT, pilot, then production as the default.
             get
             {
+                if ( !string.IsNullOrWhiteSpace( _urlBaseSetting ) )
+                {
+                    return _urlBaseSetting;
+                }
+
                 if ( IsLocal )
                 {
                     return _localUrlBase;
@@ -104,6 +110,7 @@ namespace FecpakG2DataSync.Helpers
 
                 return _prodUrlBase;
             }
+            set { _urlBaseSetting = value; }
         }
 
         /// <summary>
@@ -188,6 +195,7 @@ namespace FecpakG2DataSync.Helpers
             Rep = null;
         }
 
+        private static string _urlBaseSetting = System.Configuration.ConfigurationManager.AppSettings["UrlBase"];
         private static string _localUrlBase = "https://localhost:44300/";
         private static string _devUrlBase = "https://dev.sync-api.example/";
         private static string _stagingUrlBase = "https://staging.sync-api.example/";

@@ -5,6 +5,7 @@ using System.Linq;
 using Microsoft.AspNet.SignalR.Client;
 using System.Net;
 using FecpakG2DataSync.Helpers;
+using App = System.Windows.Application;
 
 namespace FecpakG2DataSync.Shared
 {

@@ -656,7 +656,7 @@ namespace FecpakG2DataSync.Sync
 
             // MicroI parameters and the client overrides are fetched on every run, not gated by
             // checksums. ReturnClientMicroIParameters merges the two sets.
-            SharedSyncData.Instance.DownloadMicroIParameters(ref totalSteps, ref currentStep);
+            SharedSyncData.Instance.DownloadMicroIParameters(ref currentStep, ref totalSteps);
             clientMicroIOverrideParameterSync.DownloadData();
             RaiseMessage(totalSteps, ++currentStep);
         }

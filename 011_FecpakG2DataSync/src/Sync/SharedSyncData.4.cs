@@ -27,10 +27,10 @@ namespace FecpakG2DataSync.Sync
                         .Join(animalTypeProductSync.ReturnData(context), p => p.Id, atp => atp.ProductId, (p, atp) => new { p, atp })
                         .Join(companyProductSync.ReturnData(context), c => c.p.Id, cp => cp.ProductId, (c, cp) => new { c, cp })
                         .Join(clientCompanySync.ReturnData(context), c => c.cp.CompanyId, cc => cc.CompanyId, (c, cc) => new { c, cc })
-                        .Where(c => c.c.atp.AnimalTypeId == animalTypeId && c.cc.ClientId == clientId && c.cc.CompanyId == companyId)
-                        .OrderBy(c => c.c.p.SortOrder)
-                        .ThenBy(c => c.c.p.Name)
-                        .Select(c => c.c.p)
+                        .Where(c => c.c.c.atp.AnimalTypeId == animalTypeId && c.cc.ClientId == clientId && c.cc.CompanyId == companyId)
+                        .OrderBy(c => c.c.c.p.SortOrder)
+                        .ThenBy(c => c.c.c.p.Name)
+                        .Select(c => c.c.c.p)
                         .Distinct()
                         .ToList();
             }

@@ -519,7 +519,7 @@ namespace ImageCaptureModule.ViewModels
         {
             Message = string.Format("Please Insert a Cassette");
 
-            MessageResult result = MessageBoxViewModel.DisplayMessage("Please Insert a Cassette", "Insert Cassette", MessageButton.OKCancel).Result;
+            MessageResult result = MessageBoxViewModel.DisplayMessage("Please Insert a Cassette", "Insert Cassette", MessageButton.OkCancel).Result;
             e.Cancel = result == MessageResult.Cancel;
         }  // Api_RequestInsertCassette
         

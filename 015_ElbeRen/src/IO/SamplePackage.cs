@@ -288,10 +288,10 @@ namespace ElbeRen.IO
         //put the leftovers in the main data buffer again
         public override ArrayList getLeftOverData()
         {
-            // Bytes after packageEndIndex+1 are kept, so the byte at packageEndIndex, the first
-            // one after the frame, is dropped.
-            if ( packageEndIndex>0 && rawData.Count > packageEndIndex+1 ) {
-                leftOvers = (ArrayList) rawData.GetRange(packageEndIndex+1, rawData.Count - packageEndIndex-1);
+            // packageEndIndex is the first byte after the frame; it and all bytes after it are
+            // kept, so a frame that follows straight on is found next.
+            if ( packageEndIndex>0 && rawData.Count > packageEndIndex ) {
+                leftOvers = (ArrayList) rawData.GetRange(packageEndIndex, rawData.Count - packageEndIndex);
             } else {
                 leftOvers.Clear();
             }

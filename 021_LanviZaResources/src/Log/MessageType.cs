@@ -61,5 +61,30 @@ namespace LanviZa.Resources.Log
         /// Message recieved from instrument during comand/setting query and response.
         /// </summary>
         MessageFromSerial,
+
+        /// <summary>
+        /// Detailed step-by-step message used when diagnosing device communication.
+        /// </summary>
+        Diagnostic,
+
+        /// <summary>
+        /// General information about a task in progress.
+        /// </summary>
+        Information,
+
+        /// <summary>
+        /// Fine-grained trace of a method's progress.
+        /// </summary>
+        Trace,
+
+        /// <summary>
+        /// An error the system cannot recover from.
+        /// </summary>
+        Fatal,
+
+        /// <summary>
+        /// A warning about a problem that does not stop execution.
+        /// </summary>
+        Warn,
 	}
 }

@@ -137,6 +137,13 @@ namespace FecpakG2DataSync.Sync.SyncClasses
         {
             SubStep?.Invoke(this, new MessageEventArgs(totalSteps, stepsComplete));
         }
+        /// <summary>
+        /// Clears the sub-step progress (no total, none complete).
+        /// </summary>
+        protected void RaiseSubStep()
+        {
+            RaiseSubStep(null, null);
+        }
 
         public string GenerateChecksum()
         {

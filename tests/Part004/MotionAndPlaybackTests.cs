@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using ImageProcessing;
+using ImageProcessing.ColorFilter;
+using Interfaces;
+using Xunit;
+
+namespace Enterprise.Tests.Part004
+{
+    public class MotionAndPlaybackTests
+    {
+        [Fact]
+        public void MotionDetectionMarksWhatChangedAgainstTheBackground()
+        {
+            // The table reads the red channel (index red + green * 256 + blue * 65536).
+            byte[] redLookup = new byte[256 * 256 * 256];
+            for (int i = 0; i < redLookup.Length; i++) redLookup[i] = (byte)(i & 0xFF);
+            MotionDetectionHue detection = new MotionDetectionHue(redLookup);
+
+            Bitmap background = TestImages.Rgb(20, 10, (x, y) => Color.FromArgb(100, 0, 0));
+            Bitmap moved = TestImages.Rgb(20, 10, (x, y) => x >= 5 && x < 9 && y >= 2 && y < 6 ? Color.FromArgb(160, 0, 0) : Color.FromArgb(103, 0, 0));
+            Assert.Equal(0, TestImages.CountSet(detection.ProcessFrame(background)));
+
+            Bitmap motion = detection.ProcessFrame(moved);
+            Assert.Equal(16, TestImages.CountSet(motion));
+            Assert.Equal(255, TestImages.Get(motion, 6, 3));
+            Assert.Equal(60, TestImages.Get(detection.GetDifferenceImage(), 6, 3));
+            Assert.Equal(3, TestImages.Get(detection.GetDifferenceImage(), 15, 8));
+            Assert.Equal(100, TestImages.Get(detection.GetBackGroundImage(), 15, 8));
+        }
+
+        [Fact]
+        public void ImageProcessingThreadPlaysAFolderOfJpgsThroughAFilter()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ipt_" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                // Camera-stamped names, written out of time order.
+                int[] levels = { 250, 40, 180 };
+                string[] stamps = { "10_00_02_000", "10_00_00_500", "10_00_01_000" };
+                for (int i = 0; i < levels.Length; i++)
+                {
+                    int level = levels[i];
+                    using (Bitmap frame = TestImages.Rgb(16, 16, (x, y) => Color.FromArgb(level, level, level)))
+                        frame.Save(Path.Combine(folder, "cam_" + stamps[i] + ".jpg"), ImageFormat.Jpeg);
+                }
+
+                LordaTec.FileImageSource source = new LordaTec.FileImageSource();
+                source.SetSourcePath(Path.Combine(folder, "any.jpg"));
+                Assert.Equal(3, source.TotalFrameCount);
+
+                ThreshHoldFilter filter = new ThreshHoldFilter { ThreshHold = 100 };
+                List<string> names = new List<string>();
+                List<byte> results = new List<byte>();
+                ManualResetEvent finished = new ManualResetEvent(false);
+
+                ImageProcessingThread player = new ImageProcessingThread { ImageSource = source };
+                player.setProcessFrameDelegate((image, info) =>
+                {
+                    names.Add(info.FileName);
+                    results.Add(TestImages.Get(filter.Apply(image), 8, 8));
+                });
+                player.setAllProcessingFinished((image, info) => finished.Set());
+                player.play();
+                player.startLoadingAndProcessing();
+
+                Assert.True(finished.WaitOne(20000), "playback did not finish");
+                Assert.Equal(new[] { "cam_10_00_00_500.jpg", "cam_10_00_01_000.jpg", "cam_10_00_02_000.jpg" }, names.ToArray());
+                Assert.Equal(new byte[] { 0, 255, 255 }, results.ToArray());
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
