@@ -7,6 +7,7 @@ using System.Threading;
 using ElbeRen;
 using ElbeRen.Interfaces;
 using Image = ElbeRen.Image;
+using ColorSpace = ElbeRen.ColorSpace;
 
 namespace ApplicationController
 {

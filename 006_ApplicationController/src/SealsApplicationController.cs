@@ -305,6 +305,23 @@ namespace ApplicationController
                 // the loop ends without reporting ProcessingFinished.
                 if (active)
                 {
+                    // Camera events other than a grab also wake the worker; a frame is processed
+                    // only once the active camera's image holds a bitmap.
+                    Image cameraImage = (Image)parentController.DeviceImageTable[activeCameraName ?? ""];
+                    if (cameraImage != null && cameraImage.BitmapImage != null)
+                    {
+                        // The scratch images take the camera image's size before the first frame
+                        // and whenever the camera size changes.
+                        if (firstTime || cameraImage.Size != size)
+                        {
+                            initialiseImages();
+                            firstTime = false;
+                        }
+                        startProcessingFrame();
+                        DoSomeProcessing();
+                        FireImagesChanged();
+                        FinishedProcessingFrame();
+                    }
                     if (active)
                     {
                         parentController.ProcessingFinished();

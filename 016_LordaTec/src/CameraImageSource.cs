@@ -6,7 +6,9 @@ using Interfaces;
 
 using ElbeRen;
 
-using NorrotraConsole;
+using ImbadaConsole;
+using ElbeRen.IO;
+using ConsoleEventArgs = Interfaces.ConsoleEventArgs;
 using FireWireDeviceLib;
 using LumeneraEtherNetDeviceLib;
 
@@ -21,7 +23,7 @@ namespace LordaTec
         #endregion Constants
 
         #region Fields
-        private NorrotraConsole.NorrotraConsole tempConsole = null;
+        private ImbadaConsole.ImbadaConsole tempConsole = null;
 
         private MessageSendCallback consoleMessageCallBack = null;
         private statusMessage streamingStatusCallback = null;
@@ -54,12 +56,12 @@ namespace LordaTec
                 {
                     return false;
                 }
-                if (tempConsole.NorrotraController == null)
+                if (tempConsole.ImbadaController == null)
                 {
                     return false;
                 }
 
-                return tempConsole.NorrotraController.isCameraConnected(tempConsole.NorrotraController.ActiveCameraName);
+                return tempConsole.ImbadaController.isCameraConnected(tempConsole.ImbadaController.ActiveCameraName);
             }
         }
 
@@ -88,7 +90,7 @@ namespace LordaTec
 
         private CameraDevice getCameraDevice()
         {
-            return (CameraDevice)tempConsole.NorrotraController.getDevice(tempConsole.NorrotraController.ActiveCameraName);
+            return (CameraDevice)tempConsole.ImbadaController.getDevice(tempConsole.ImbadaController.ActiveCameraName);
         }
 
         #region Methods
@@ -109,12 +111,12 @@ namespace LordaTec
             {
                 return;
             }
-            if (tempConsole.NorrotraController == null)
+            if (tempConsole.ImbadaController == null)
             {
                 return;
             }
 
-            tempConsole.NorrotraController.GrabImage(tempConsole.NorrotraController.ActiveCameraName);
+            tempConsole.ImbadaController.GrabImage(tempConsole.ImbadaController.ActiveCameraName);
         }
 
 
@@ -124,8 +126,8 @@ namespace LordaTec
         /// </summary>
         public void SetSubDirectory(string subDir)
         {
-            ((CameraDevice)tempConsole.NorrotraController.getDevice(
-                tempConsole.NorrotraController.ActiveCameraName)).SubDirectory = subDir;
+            ((CameraDevice)tempConsole.ImbadaController.getDevice(
+                tempConsole.ImbadaController.ActiveCameraName)).SubDirectory = subDir;
         }
 
         public override Bitmap getImage()
@@ -135,21 +137,21 @@ namespace LordaTec
             {
                 return null; 
             }
-            if (tempConsole.NorrotraController == null)
+            if (tempConsole.ImbadaController == null)
             {
                 return null;
             }
 
             // Only the Lumenera Ethernet device hands back a bitmap directly. Other devices are
             // asked to grab an image, and this call returns null for them.
-            if (tempConsole.NorrotraController.getDevice(tempConsole.NorrotraController.ActiveCameraName) is LumeneraEtherNetCameraDevice)
+            if (tempConsole.ImbadaController.getDevice(tempConsole.ImbadaController.ActiveCameraName) is LumeneraEtherNetCameraDevice)
             {
-                tempBitmap = ((LumeneraEtherNetCameraDevice)tempConsole.NorrotraController.getDevice(
-                    tempConsole.NorrotraController.ActiveCameraName)).getCurrentBitmap();
+                tempBitmap = ((LumeneraEtherNetCameraDevice)tempConsole.ImbadaController.getDevice(
+                    tempConsole.ImbadaController.ActiveCameraName)).getCurrentBitmap();
             }
             else
             {
-                tempConsole.NorrotraController.GrabImage(tempConsole.NorrotraController.ActiveCameraName);
+                tempConsole.ImbadaController.GrabImage(tempConsole.ImbadaController.ActiveCameraName);
                 return null;
             }
             
@@ -225,17 +227,17 @@ namespace LordaTec
 
             // The streaming device keeps a buffer of 10 images, newest first, saves them to file
             // and builds bitmaps so that getImage has a current bitmap to return.
-            if (tempConsole.NorrotraController.getDevice(tempConsole.NorrotraController.ActiveCameraName) is LumeneraEtherNetCameraDevice)
+            if (tempConsole.ImbadaController.getDevice(tempConsole.ImbadaController.ActiveCameraName) is LumeneraEtherNetCameraDevice)
             {
 
-                ((LumeneraEtherNetCameraDevice)tempConsole.NorrotraController.getDevice(
-                    tempConsole.NorrotraController.ActiveCameraName)).SaveImagesToFile = true;
-                ((LumeneraEtherNetCameraDevice)tempConsole.NorrotraController.getDevice(
-                    tempConsole.NorrotraController.ActiveCameraName)).NewestImageFirst =true;
-                ((LumeneraEtherNetCameraDevice)tempConsole.NorrotraController.getDevice(
-                    tempConsole.NorrotraController.ActiveCameraName)).CreateBitamp = true;
-                ((LumeneraEtherNetCameraDevice)tempConsole.NorrotraController.getDevice(
-                    tempConsole.NorrotraController.ActiveCameraName)).StreaminImageBufferSize = 10;
+                ((LumeneraEtherNetCameraDevice)tempConsole.ImbadaController.getDevice(
+                    tempConsole.ImbadaController.ActiveCameraName)).SaveImagesToFile = true;
+                ((LumeneraEtherNetCameraDevice)tempConsole.ImbadaController.getDevice(
+                    tempConsole.ImbadaController.ActiveCameraName)).NewestImageFirst =true;
+                ((LumeneraEtherNetCameraDevice)tempConsole.ImbadaController.getDevice(
+                    tempConsole.ImbadaController.ActiveCameraName)).CreateBitamp = true;
+                ((LumeneraEtherNetCameraDevice)tempConsole.ImbadaController.getDevice(
+                    tempConsole.ImbadaController.ActiveCameraName)).StreaminImageBufferSize = 10;
 
             }
 
@@ -248,11 +250,11 @@ namespace LordaTec
         /// </summary>
         public void saveImages(bool saveOn)
         {
-            if (tempConsole.NorrotraController.getDevice(tempConsole.NorrotraController.ActiveCameraName) is LumeneraEtherNetCameraDevice)
+            if (tempConsole.ImbadaController.getDevice(tempConsole.ImbadaController.ActiveCameraName) is LumeneraEtherNetCameraDevice)
             {
 
-                ((LumeneraEtherNetCameraDevice)tempConsole.NorrotraController.getDevice(
-                    tempConsole.NorrotraController.ActiveCameraName)).SaveImagesToFile = saveOn;
+                ((LumeneraEtherNetCameraDevice)tempConsole.ImbadaController.getDevice(
+                    tempConsole.ImbadaController.ActiveCameraName)).SaveImagesToFile = saveOn;
             }
         }
 
@@ -290,7 +292,7 @@ namespace LordaTec
         /// </summary>
         private void ConsoleThread()
         {
-            tempConsole = new NorrotraConsole.NorrotraConsole();
+            tempConsole = new ImbadaConsole.ImbadaConsole();
             tempConsole.ConsoleEvent += new ConsoleEventHandler(ConsoleEventHappened);
             
             tempConsole.startConsole();

@@ -174,7 +174,8 @@ namespace LanviZa
         {
             await Task.Factory.StartNew(() =>
             {
-                var entryAssembly = System.Reflection.Assembly.GetEntryAssembly();
+                // A host without a managed entry assembly (e.g. a test runner's domain) reports the API's own.
+                var entryAssembly = System.Reflection.Assembly.GetEntryAssembly() ?? this.GetType().Assembly;
 
                 MessageLog.Instance.LogMessage(this.GetType(), MessageType.Info, $"VERSION: Running from: {entryAssembly.Location}", nameof(LogComputerInformation));
                 string exeVersion = entryAssembly.GetName().Version.ToString();

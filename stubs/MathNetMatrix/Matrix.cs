@@ -60,10 +60,5 @@ namespace MathNet.Numerics.LinearAlgebra
         {
             return new Matrix(a.inner * b.inner);
         }
-
-        public override string ToString()
-        {
-            return inner.ToString();
-        }
     }
 }

@@ -11,23 +11,17 @@ namespace NSpring.Logging
     /// <summary>Severity of a logged event.</summary>
     public enum Level
     {
-        Debug,
-        Verbose,
-        Config,
-        Info,
-        Warning,
-        Exception
+        Info
     }
 
-    /// <summary>Formats an event from a pattern; "{msg}" is the message, "{level}" the level,
-    /// "{ts}" the time stamp. Suffix is added after each event (the file logger ends each event's
-    /// line itself).</summary>
+    /// <summary>Formats an event from a pattern in which "{msg}" stands for the message. Suffix is
+    /// added after each event (the file logger ends each event's line itself).</summary>
     public class EventFormatter
     {
         public EventFormatter(string pattern)
         {
             Pattern = pattern ?? "{msg}";
-            Suffix = Environment.NewLine;
+            Suffix = "";
         }
 
         public string Pattern { get; set; }
@@ -36,9 +30,7 @@ namespace NSpring.Logging
 
         public string Format(Level level, string message)
         {
-            return Pattern.Replace("{msg}", message)
-                          .Replace("{level}", level.ToString())
-                          .Replace("{ts}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")) + Suffix;
+            return Pattern.Replace("{msg}", message) + Suffix;
         }
     }
 

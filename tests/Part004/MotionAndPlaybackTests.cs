@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Enterprise.Tests.Part004
 {
+    [Collection("ElbeRen singletons")]
     public class MotionAndPlaybackTests
     {
         [Fact]

@@ -520,9 +520,18 @@ namespace FecpakG2DataSync.Sync
             {
                 var message = "Please connect to the internet to run the synchronization.";
                 RaiseMessage(message);
-                MessageBox.Show(message, "Connect to the Internet");
+                ShowConnectMessage(message);
             }
             return null;
+        }
+
+        /// <summary>
+        /// The WPF message box stays in its own method, so RunSync itself loads no WPF assembly
+        /// until a message is shown.
+        /// </summary>
+        private static void ShowConnectMessage(string message)
+        {
+            MessageBox.Show(message, "Connect to the Internet");
         }
 
         /// <summary>

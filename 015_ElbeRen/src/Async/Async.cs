@@ -67,13 +67,6 @@ namespace ElbeRen.Async
             get { lock (stateLock) { return isCompleted; } }
         }
 
-        public bool IsCancelled
-        {
-            get { lock (stateLock) { return isCancelled; } }
-        }
-
-        public Exception Exception { get; private set; }
-
         /// <summary>
         /// Work not yet started will not run; running work is aborted. For a skipped call the
         /// active work it was skipped for is cancelled or aborted.
@@ -126,14 +119,12 @@ namespace ElbeRen.Async
             {
                 callback();
             }
-            catch (ThreadAbortException exception)
+            catch (ThreadAbortException)
             {
-                Exception = exception;
                 Thread.ResetAbort();
             }
             catch (Exception exception)
             {
-                Exception = exception;
                 MessageHandler.Instance.ExceptionOccured("Async.Do: " + callback.Method.Name, exception);
             }
             finally

@@ -115,11 +115,6 @@ namespace ElbeRen.Geometry
       }
     }
 
-    public PointF ToPointF()
-    {
-      return new PointF(x, y);
-    }
-
     public override string ToString()
     {
       return "[" + x + "," + y + "]";

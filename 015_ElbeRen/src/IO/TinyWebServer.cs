@@ -28,11 +28,6 @@ namespace ElbeRen.IO
 
         public string DefaultPage { get; set; } = "index.html";
 
-        public bool IsRunning
-        {
-            get { return running; }
-        }
-
         public void Run()
         {
             if (running)

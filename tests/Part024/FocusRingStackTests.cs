@@ -1,0 +1,54 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading.Tasks;
+using LanviZa.Stacking;
+using Xunit;
+
+namespace Enterprise.Tests.Part024
+{
+    [Collection("LanviZa devices")]
+    public class FocusRingStackTests
+    {
+        /// <summary>
+        /// A well image: a bright disc with a dark ring on black, specks drawn at the given size.
+        /// </summary>
+        private static void MakeWellImage(string path, int speckSize)
+        {
+            using (var bitmap = new Bitmap(480, 342))
+            using (var g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.Black);
+                g.FillEllipse(Brushes.White, 69, 0, 342, 342);
+                using (var pen = new Pen(Color.FromArgb(20, 20, 20), 14))
+                {
+                    g.DrawEllipse(pen, 110, 41, 260, 260);
+                }
+                var random = new Random(speckSize);
+                for (int i = 0; i < 40; i++)
+                {
+                    g.FillEllipse(Brushes.Gray, random.Next(170, 310), random.Next(100, 240), speckSize, speckSize);
+                }
+                bitmap.Save(path, ImageFormat.Jpeg);
+            }
+        }
+
+        [Fact]
+        public async Task StackImages_WritesTheStackedImageOfAWellFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "stack-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            MakeWellImage(Path.Combine(folder, "0.jpg"), 3);
+            MakeWellImage(Path.Combine(folder, "75.jpg"), 6);
+            MakeWellImage(Path.Combine(folder, "150.jpg"), 9);
+
+            Assert.True(await FocusRingStack.Instance.StackImages(folder, 1, 1, null));
+
+            using (var stacked = Image.FromStream(new MemoryStream(File.ReadAllBytes(Path.Combine(folder, "images FocusStacked.jpg")))))
+            {
+                Assert.True(stacked.Width > 0 && stacked.Height > 0);
+            }
+        }
+    }
+}
