@@ -54,7 +54,7 @@ namespace GuiTools
         private bool flipUpDownOn;
         private Bitmap image;
         private PointF[] imagePoints;
-        private ImbadaContextMenu imbadaControlContextMenu;
+        private NorrotraContextMenu imbadaControlContextMenu;
         private InteractiveOverlayEditCommands interactiveOverlayEditCommand;
         private Point lastSelectedPoint;
         private Bitmap mask;
@@ -292,12 +292,12 @@ namespace GuiTools
             mouseSelectedPoints.Clear();
 
             interactiveOverlayEditCommand = aCommand;
-            if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.Add)
+            if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.draw)
             {
                 mouseMode = MouseModes.DrawOverlayObject;
                 Cursor = CursorObjectDraw;
             }
-            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.Delete)
+            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.delete)
             {
                 if (overlayObjectList != null)
                 {
@@ -310,7 +310,7 @@ namespace GuiTools
                     Refresh();
                 }
             }
-            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.DeleteContinous)
+            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.deleteContinously)
             {
                 if (overlayObjectList != null)
                 {
@@ -323,7 +323,7 @@ namespace GuiTools
                     Refresh();
                 }
             }
-            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.Select)
+            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.select)
             {
                 if (overlayObjectList != null)
                 {
@@ -336,7 +336,7 @@ namespace GuiTools
                     Refresh();
                 }
             }
-            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.Move)
+            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.moveStart)
             {
                 if (overlayObjectList != null)
                 {
@@ -354,7 +354,7 @@ namespace GuiTools
                     Refresh();
                 }
             }
-            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.Edit)
+            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.edit)
             {
                 if (overlayObjectList != null)
                 {
@@ -374,17 +374,17 @@ namespace GuiTools
                     Refresh();
                 }
             }
-            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.Stopp)
+            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.refresh)
             {
                 mouseMode = MouseModes.Nothing;
                 Refresh();
             }
-            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.ObjectFinishedDrawing)
+            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.StopCommands)
             {
                 InteractiveObjectSelectFinished();
                 InteractiveObjectEditFinished();
             }
-            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.FinishedDrawingContinue)
+            else if (interactiveOverlayEditCommand == InteractiveOverlayEditCommands.RestartEdit)
             {
                 // Stays in edit mode with the same object and notifies listeners, so editing can
                 // continue without choosing the object again.
@@ -428,7 +428,7 @@ namespace GuiTools
             {
                 overlayObjectList.Add(anOverlayObj);
             }
-            InteractiveEditObjectEdited(anOverlayObj, InteractiveOverlayEditCommands.Added);
+            InteractiveEditObjectEdited(anOverlayObj, InteractiveOverlayEditCommands.addedObject);
         }
 
         /// <summary>
@@ -481,10 +481,10 @@ namespace GuiTools
 
         private void SetupMenu()
         {
-            imbadaControlContextMenu = CommenMenus.getStandartImbadaContextMenu(this);
+            imbadaControlContextMenu = CommenMenus.getStandartNorrotraContextMenu(this);
         }
 
-        public ImbadaContextMenu ImbadaControlContextMenu
+        public NorrotraContextMenu ImbadaControlContextMenu
         {
             get { return imbadaControlContextMenu; }
             set { imbadaControlContextMenu = value; }
@@ -1093,11 +1093,11 @@ namespace GuiTools
                 {
                     case SHORTCUT_KEYS_DRAW_POINT_OBJECT:
                         var overlayObjPoint = new OverlayObjPoint();
-                        InteractiveEditObject(overlayObjPoint, InteractiveOverlayEditCommands.Add);
+                        InteractiveEditObject(overlayObjPoint, InteractiveOverlayEditCommands.draw);
                         break;
 
                     case SHORTCUT_KEYS_DELETE_OBJECT:
-                        InteractiveEditObject(null, InteractiveOverlayEditCommands.Delete);
+                        InteractiveEditObject(null, InteractiveOverlayEditCommands.delete);
                         break;
                 }
             }
@@ -1278,7 +1278,7 @@ namespace GuiTools
                         // FinishedMove.
                         if (selectedOverlayObj == null)
                         {
-                            interactiveOverlayEditCommand = InteractiveOverlayEditCommands.Move;
+                            interactiveOverlayEditCommand = InteractiveOverlayEditCommands.moveStart;
 
                             var imagePointF = scaleTrans.invScalePointF(imageCurrentLocation);
 
@@ -1305,7 +1305,7 @@ namespace GuiTools
 
                         else
                         {
-                            interactiveOverlayEditCommand = InteractiveOverlayEditCommands.FinishedMove;
+                            interactiveOverlayEditCommand = InteractiveOverlayEditCommands.moveEnd;
                             InteractiveEditObjectEdited(selectedOverlayObj, interactiveOverlayEditCommand);
                             selectedOverlayObj = null;
                         }
@@ -1420,7 +1420,7 @@ namespace GuiTools
                         {
                             UpdateScale();
                             InteractiveEditObjectEdited(aOverlayObj,
-                                                        InteractiveOverlayEditCommands.DeleteContinous);
+                                                        InteractiveOverlayEditCommands.deleteContinously);
                         }
                     }
 

@@ -29,7 +29,7 @@ namespace GuiTools
         /// </summary>
         private void InitializeCustomComponent()
         {
-            imbadaDisplayImageList = new ImbadaDisplayImageList();
+            imbadaDisplayImageList = new NorrotraDisplayImageList();
             
             activeImbadaImageControl = new ImbadaImageControl();
             this.SuspendLayout();

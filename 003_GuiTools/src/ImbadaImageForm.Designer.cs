@@ -26,7 +26,7 @@ namespace GuiTools
         /// </summary>
         private void InitializeComponent()
         {
-            GuiTools.ImbadaDisplayImageList imbadaDisplayImageList1 = new GuiTools.ImbadaDisplayImageList();
+            GuiTools.NorrotraDisplayImageList imbadaDisplayImageList1 = new GuiTools.NorrotraDisplayImageList();
             this.menuStrip1 = new System.Windows.Forms.MenuStrip();
             this.statusStrip1 = new System.Windows.Forms.StatusStrip();
             this.toolStripStatusLabelImageInfo = new System.Windows.Forms.ToolStripStatusLabel();

@@ -29,7 +29,7 @@ namespace GuiTools
         private Bitmap currentImage;
         protected string currentImagePath;
  
-        private ImbadaMenu imbadaMenu;
+        private NorrotraMenu imbadaMenu;
 
         private ToolStripMenuItem toolStripMenuItemFile;
 
@@ -240,7 +240,7 @@ namespace GuiTools
         protected void CreateImageListMenu()
         {
             if (this != null) {
-                ImbadaMenuItem imageListItem = new ImbadaMenuItem("Image List", null, this);
+                NorrotraMenuItem imageListItem = new NorrotraMenuItem("Image List", null, this);
                 CommenMenus.addImageListMenu(imageListItem, this);
                 imageListItem.DropDownOpening += new EventHandler(ImageListMenu_Opening);
                 menuStrip1.Items.Add(imageListItem);
@@ -253,7 +253,7 @@ namespace GuiTools
         /// </summary>
         private void ImageListMenu_Opening(object sender, EventArgs e)
         {
-            CommenMenus.addImageListMenu((ImbadaMenuItem)sender, this);
+            CommenMenus.addImageListMenu((NorrotraMenuItem)sender, this);
         }
 
         protected void createImageProcessingMenu()
@@ -262,8 +262,8 @@ namespace GuiTools
             // already exists at construction time.
             if (this is IImageProcessingThreadOwner) {
                 if (((IImageProcessingThreadOwner)this).ImageProcessingThread != null) {
-                    ImbadaMenuItem imageProcessingItem = new ImbadaMenuItem("Processing", null, this);
-                    CommenMenus.addStandartImbadaProcessingMenu(imageProcessingItem, this);
+                    NorrotraMenuItem imageProcessingItem = new NorrotraMenuItem("Processing", null, this);
+                    CommenMenus.addStandartNorrotraProcessingMenu(imageProcessingItem, this);
                     imageProcessingItem.DropDownOpening += new EventHandler(ProcessingMenu_Opening);
                     menuStrip1.Items.Add(imageProcessingItem);
                 }
@@ -273,7 +273,7 @@ namespace GuiTools
 
         private void ProcessingMenu_Opening(object sender, EventArgs e)
         {
-            CommenMenus.addStandartImbadaProcessingMenu((ImbadaMenuItem)sender, this);
+            CommenMenus.addStandartNorrotraProcessingMenu((NorrotraMenuItem)sender, this);
         }
 
         public void AddDropDownMenu(ToolStripMenuItem toolStripMenuItem)

@@ -15,7 +15,7 @@ namespace GuiTools
 		/// Parallel views in display order. Kept in step with flowLayoutPanel.Controls, and every
 		/// lookup by image control searches this list.
 		/// </summary>
-		private readonly List<ImbadaParallelImageControl> theImbadaParallelImageControls = new List<ImbadaParallelImageControl>();
+		private readonly List<NorrotraParallelImageControl> theImbadaParallelImageControls = new List<NorrotraParallelImageControl>();
 				
 		internal  Double zoomFactor = 1;
 		
@@ -36,7 +36,7 @@ namespace GuiTools
 			set {zoomFactor = value;}
 		}
 
-		public List<ImbadaParallelImageControl> TheImbadaParallelImageControls {
+		public List<NorrotraParallelImageControl> TheImbadaParallelImageControls {
 			get { return theImbadaParallelImageControls; }
 		}
 
@@ -47,7 +47,7 @@ namespace GuiTools
 		public void AddImbadaParallelImageControl(ImbadaImageControl anImbadaImageControl)
 		{
 			this.SuspendLayout();
-			ImbadaParallelImageControl anImbadaParallelImageControl = new ImbadaParallelImageControl(anImbadaImageControl, null, this);
+			NorrotraParallelImageControl anImbadaParallelImageControl = new NorrotraParallelImageControl(anImbadaImageControl, null, this);
 			anImbadaParallelImageControl.Size = imbadaParallelImageControlSize;
 			theImbadaParallelImageControls.Add(anImbadaParallelImageControl);
 			flowLayoutPanel.Controls.Add(anImbadaParallelImageControl);
@@ -61,9 +61,9 @@ namespace GuiTools
 		public void HighlightAnImbadaParallelImageControl(ImbadaImageControl anImageControl)
 		{
 			if (anImageControl != null) {
-				ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImageControl);
+				NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImageControl);
 				if (anImbadaParallelImageControl != null) {
-					foreach (ImbadaParallelImageControl anIpic in TheImbadaParallelImageControls) {
+					foreach (NorrotraParallelImageControl anIpic in TheImbadaParallelImageControls) {
 						anIpic.Highlight(false);
 					}
 					anImbadaParallelImageControl.Highlight(true);
@@ -76,7 +76,7 @@ namespace GuiTools
 		/// </summary>
 		public void RemoveImbadaParallelImageControl(ImbadaImageControl toBeRemovedImageControl)
 		{
-			ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(toBeRemovedImageControl);
+			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(toBeRemovedImageControl);
 			if (anImbadaParallelImageControl != null) {
 				if (theImbadaParallelImageControls.Contains(anImbadaParallelImageControl)) {
 					theImbadaParallelImageControls.Remove(anImbadaParallelImageControl);
@@ -92,7 +92,7 @@ namespace GuiTools
 
 		public void ClearALlImbadaParallelImageControl()
 		{
-			foreach (ImbadaParallelImageControl anImbadaParallelImageControl in theImbadaParallelImageControls) {
+			foreach (NorrotraParallelImageControl anImbadaParallelImageControl in theImbadaParallelImageControls) {
 				if (flowLayoutPanel.Controls.Contains(anImbadaParallelImageControl)) {
 					this.SuspendLayout();
 					flowLayoutPanel.Controls.Remove(anImbadaParallelImageControl);
@@ -104,7 +104,7 @@ namespace GuiTools
 		}
 		public void AddOverlayObjects(ImbadaImageControl anImbadaImageControl, List<IOverlayObj> overlayObjs)
 		{
-			ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
+			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
 			if (anImbadaParallelImageControl != null) {
 				anImbadaParallelImageControl.AddOverlayObjects(overlayObjs);
 			}
@@ -112,7 +112,7 @@ namespace GuiTools
 		
 		public void ClearOverlayObjects(ImbadaImageControl anImbadaImageControl)
 		{
-			ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
+			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
 			if (anImbadaParallelImageControl != null) {
 				anImbadaParallelImageControl.ClearOverlayList();
 			}
@@ -120,7 +120,7 @@ namespace GuiTools
 
 		public void UpdateScale(ImbadaImageControl anImbadaImageControl)
 		{
-			ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
+			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
 		 	if (anImbadaParallelImageControl != null) {
 		 		anImbadaParallelImageControl.UpdateScale();
 		 	}
@@ -131,15 +131,15 @@ namespace GuiTools
 		/// </summary>
 		public void UpdateScale()
 		{
-			foreach (ImbadaParallelImageControl anImbadaParallelImageControl in TheImbadaParallelImageControls) {
+			foreach (NorrotraParallelImageControl anImbadaParallelImageControl in TheImbadaParallelImageControls) {
 				anImbadaParallelImageControl.ZoomReset();
-				anImbadaParallelImageControl.TheImbadaImageControl.UpdateScale();
+				anImbadaParallelImageControl.TheNorrotraImageControl.UpdateScale();
 			}
 		}
 	
 		public void RefreshzoomAreaIndicator(ImbadaImageControl anImbadaImageControl)
 		{
-		 	ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
+		 	NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
 		 	if (anImbadaParallelImageControl != null) {
 		 		anImbadaParallelImageControl.RefreshzoomAreaIndicator();
 		 	}
@@ -149,13 +149,13 @@ namespace GuiTools
 		/// Matches either theParentImbadaImageControl or TheImbadaImageControl, so callers may pass
 		/// either one. Returns null when nothing matches.
 		/// </summary>
-		private ImbadaParallelImageControl GetCorrespondingParallelImageControl(ImbadaImageControl anImbadaImageControl)
+		private NorrotraParallelImageControl GetCorrespondingParallelImageControl(ImbadaImageControl anImbadaImageControl)
 		{
-			foreach (ImbadaParallelImageControl anImbadaParallelImageControl in theImbadaParallelImageControls) {
-				if (anImbadaParallelImageControl.theParentImbadaImageControl == anImbadaImageControl) {
+			foreach (NorrotraParallelImageControl anImbadaParallelImageControl in theImbadaParallelImageControls) {
+				if (anImbadaParallelImageControl.theParentNorrotraImageControl == anImbadaImageControl) {
 					return anImbadaParallelImageControl;
 				}
-				if (anImbadaParallelImageControl.TheImbadaImageControl == anImbadaImageControl) {
+				if (anImbadaParallelImageControl.TheNorrotraImageControl == anImbadaImageControl) {
 					return anImbadaParallelImageControl;
 				}
 			}
@@ -164,11 +164,11 @@ namespace GuiTools
 		
 		public ImbadaImageControl GetCorrespondingImageControl(ImbadaImageControl anImbadaImageControl)
 		{
-			ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
+			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
 			if (anImbadaParallelImageControl == null) {
 				return null;
 			} else{
-				return anImbadaParallelImageControl.TheImbadaImageControl;
+				return anImbadaParallelImageControl.TheNorrotraImageControl;
 			}
 		}
 		
@@ -179,12 +179,12 @@ namespace GuiTools
 				// Converts the click from control pixels to image coordinates. The sender's
 				// transform, if it has one, then maps that point into the shared space, and every
 				// view re-centres on it, the sender included.
-				Vector2D newCenterPointMousePos = someImageControl.ScaleTrans.invScaleVector2D(e.Location) as Vector2D;
-				ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl((ImbadaImageControl)sender);
+				Vector2D newCenterPointMousePos = (Vector2D)someImageControl.ScaleTrans.invScaleVector2D(e.Location);
+				NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl((ImbadaImageControl)sender);
 				
 				Vector2D transformedCenter =  (anImbadaParallelImageControl.TheTransform2D == null ) ? newCenterPointMousePos : anImbadaParallelImageControl.TheTransform2D.ForwardTransformation(newCenterPointMousePos);
 
-				foreach (ImbadaParallelImageControl anImbadaParallelImageControl2 in theImbadaParallelImageControls) {
+				foreach (NorrotraParallelImageControl anImbadaParallelImageControl2 in theImbadaParallelImageControls) {
 					anImbadaParallelImageControl2.SetNewCenterPointMousePos(transformedCenter);
 				}
 			}
@@ -194,7 +194,7 @@ namespace GuiTools
 		{
 			// The sender must be a registered view's image control, or the lookup returns null.
 			// The pointer is mapped like the middle-click centre so all views mark the same point.
-			ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl((ImbadaImageControl)sender);
+			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl((ImbadaImageControl)sender);
 			Vector2D transformedCenter;
 			if (anImbadaParallelImageControl.TheTransform2D == null) {
 				transformedCenter = (Vector2D)aPixel.Location;
@@ -202,14 +202,14 @@ namespace GuiTools
 				transformedCenter = anImbadaParallelImageControl.TheTransform2D.ForwardTransformation(Vector2D.FromPoint(aPixel.Location));
 			}
 				
-			foreach (ImbadaParallelImageControl anImbadaParallelImageControl2 in theImbadaParallelImageControls) {
+			foreach (NorrotraParallelImageControl anImbadaParallelImageControl2 in theImbadaParallelImageControls) {
 				anImbadaParallelImageControl2.ShowMouseLocation(transformedCenter);
 			}
 		}
 
 		public GroupBox GetCorrespondingGroupBox(ImbadaImageControl anImbadaImageControl)
 		{
-			ImbadaParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
+			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(anImbadaImageControl);
 			if (anImbadaParallelImageControl == null) {
 				return null;
 			} else{
@@ -253,7 +253,7 @@ namespace GuiTools
 		
 		private void SetTheSizes()
 		{
-			foreach (ImbadaParallelImageControl anImbadaParallelImageControl in TheImbadaParallelImageControls) {
+			foreach (NorrotraParallelImageControl anImbadaParallelImageControl in TheImbadaParallelImageControls) {
 				anImbadaParallelImageControl.Size = imbadaParallelImageControlSize;
 			}
 		}

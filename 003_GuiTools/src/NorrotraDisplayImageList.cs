@@ -3,10 +3,10 @@ using Interfaces;
 
 namespace GuiTools
   {
-  public class NorrotraDisplayImageList : INorrotraDisplayImageList
+  public class NorrotraDisplayImageList : IImbadaDisplayImageList
     {
 
-    private Dictionary<string, INorrotraImageControl> imageControlList;
+    private Dictionary<string, IImbadaImageControl> imageControlList;
 
     public NorrotraDisplayImageList()
       {
@@ -15,7 +15,7 @@ namespace GuiTools
 
     private void init()
       {
-      imageControlList = new Dictionary<string, INorrotraImageControl>();
+      imageControlList = new Dictionary<string, IImbadaImageControl>();
       }
 
     #region IImageControlList Members
@@ -23,13 +23,13 @@ namespace GuiTools
     /// <summary>
     /// This exposes the live dictionary, so changes made through it bypass the renaming rule.
     /// </summary>
-    public Dictionary<string, INorrotraImageControl> ImageControlList => imageControlList;
+    public Dictionary<string, IImbadaImageControl> ImageControlList => imageControlList;
 
     /// <summary>
     /// The key must be unique. A taken name gets a counter of at least three digits, from 000
     /// upward.
     /// </summary>
-    public string AddImageControl(INorrotraImageControl anNorrotraImageControl)
+    public string AddImageControl(IImbadaImageControl anNorrotraImageControl)
       {
       string displayNameKey = anNorrotraImageControl.DisplayName;
       if (imageControlList.ContainsKey(displayNameKey))
@@ -51,7 +51,7 @@ namespace GuiTools
 
     public string AddImageControl(string aDisplayName)
       {
-      var anNorrotraControlImages = new NorrotraImageControl {DisplayName = aDisplayName};
+      var anNorrotraControlImages = new ImbadaImageControl {DisplayName = aDisplayName};
       return AddImageControl(anNorrotraControlImages);
       }
 
@@ -63,7 +63,7 @@ namespace GuiTools
     /// <summary>
     /// An unknown key returns null instead of throwing.
     /// </summary>
-    public INorrotraImageControl this[string key] => imageControlList.ContainsKey(key) ? imageControlList[key] : null;
+    public IImbadaImageControl this[string key] => imageControlList.ContainsKey(key) ? imageControlList[key] : null;
 
     #endregion
     }

@@ -23,7 +23,7 @@ namespace GuiTools
         /// </summary>
         float selectedAlpha = 0.7f;
         
-        NorrotraImageControl pictureBoxNorrotra;
+        ImbadaImageControl pictureBoxNorrotra;
         List<OverlayObjImage> overlayImages;
         int activeImageIndex;
 
@@ -110,7 +110,7 @@ namespace GuiTools
         {
             this.SuspendLayout();
 
-            pictureBoxNorrotra = new NorrotraImageControl();
+            pictureBoxNorrotra = new ImbadaImageControl();
             pictureBoxNorrotra.Dock = System.Windows.Forms.DockStyle.Fill;
             // The canvas bitmap is the control's current size, 621x413 after InitializeComponent,
             // until SetSize replaces it.

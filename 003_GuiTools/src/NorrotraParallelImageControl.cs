@@ -17,7 +17,7 @@ namespace GuiTools
     /// drawn on the parent marks the visible area, and all sibling panes are moved together by
     /// middle click and arrow keys.
     /// </summary>
-    public class NorrotraParallelImageControl : UserControl, INorrotraImageControl, IImageOwner
+    public class NorrotraParallelImageControl : UserControl, IImbadaImageControl, IImageOwner
     {
         #region Definitions
 
@@ -43,7 +43,7 @@ namespace GuiTools
 
         #region Fields
 
-        private NorrotraImageControl theNorrotraImageControl;
+        private ImbadaImageControl theNorrotraImageControl;
         /// <summary>
         /// Marker for the mouse position in the source image. It cannot be edited or selected, so
         /// the user cannot interact with it.
@@ -76,7 +76,7 @@ namespace GuiTools
             NeverShowMarker = true
         };
 
-        private NorrotraParallelImagesControl theParentControl;
+        private ImbadaParallelImagesControl theParentControl;
 
         /// <summary>
         /// Centre of panelMain in panel pixels. It is refreshed in ZoomReset because the panel size
@@ -88,7 +88,7 @@ namespace GuiTools
         /// shared, inverse from shared to pane, and null means identity.
         /// </summary>
         private AffineTransform2D theTransform2D;
-        internal NorrotraImageControl theParentNorrotraImageControl;        
+        internal ImbadaImageControl theParentNorrotraImageControl;        
         
         private bool mouseInControl;
 
@@ -104,7 +104,7 @@ namespace GuiTools
             InitCustomComponents();
         }
 
-        public NorrotraParallelImageControl(NorrotraImageControl anNorrotraImageControl, AffineTransform2D aTransform2D, NorrotraParallelImagesControl aParentControl)
+        public NorrotraParallelImageControl(ImbadaImageControl anNorrotraImageControl, AffineTransform2D aTransform2D, ImbadaParallelImagesControl aParentControl)
         {           
             theParentControl = aParentControl;
             theTransform2D = aTransform2D;
@@ -149,15 +149,15 @@ namespace GuiTools
         {
             this.SuspendLayout();
 
-            theNorrotraImageControl = new NorrotraImageControl();
+            theNorrotraImageControl = new ImbadaImageControl();
             theNorrotraImageControl.Dock = DockStyle.None;
 
             // The zoomed control drops its context menu when the parent has none.
             // theParentNorrotraImageControl is set before this call only by the three-argument
             // constructor.
-            if (theParentNorrotraImageControl != null && theParentNorrotraImageControl.NorrotraControlContextMenu == null)
+            if (theParentNorrotraImageControl != null && theParentNorrotraImageControl.ImbadaControlContextMenu == null)
             {
-                theNorrotraImageControl.NorrotraControlContextMenu = null;
+                theNorrotraImageControl.ImbadaControlContextMenu = null;
             }
 
             theNorrotraImageControl.PreviewKeyDown += ParallelImageControlPreviewKeyDown;
@@ -174,7 +174,7 @@ namespace GuiTools
         
         #region Properties
 
-        public NorrotraImageControl TheNorrotraImageControl
+        public ImbadaImageControl TheNorrotraImageControl
         {
             get
             {
@@ -469,7 +469,7 @@ namespace GuiTools
         {
             if (e.Button == MouseButtons.Middle)
             {
-                NorrotraImageControl theNorrotraImageControl = (NorrotraImageControl)sender;
+                ImbadaImageControl theNorrotraImageControl = (ImbadaImageControl)sender;
                 // Converts the click from screen scale to image pixels, then to shared
                 // coordinates, so each sibling can apply its own inverse transform.
                 Vector2D pixel = (Vector2D) theNorrotraImageControl.ScaleTrans.invScaleVector2D(e.Location);
@@ -485,7 +485,7 @@ namespace GuiTools
                 }
 
                 // Every pane, including this one, is re-centred on the clicked point.
-                foreach (NorrotraParallelImageControl imageControl in theParentControl.TheNorrotraParallelImageControls)
+                foreach (NorrotraParallelImageControl imageControl in theParentControl.TheImbadaParallelImageControls)
                 {
                     imageControl.SetNewCenterPointMousePos(pixelTransformed);
                 }
@@ -562,7 +562,7 @@ namespace GuiTools
             {
                 foreach (
                     NorrotraParallelImageControl imageControl in
-                        theParentControl.TheNorrotraParallelImageControls)
+                        theParentControl.TheImbadaParallelImageControls)
                 {
                     // The same pane-coordinate centre is sent to every sibling without
                     // transformation, so panes with differing transforms can drift apart.

@@ -14,7 +14,7 @@ namespace GuiTools
             // Must run before any window is created, or the setting does not take effect.
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new NorrotraImageForm());
+            Application.Run(new ImbadaImageForm());
         }
     }
 }

@@ -119,6 +119,13 @@ namespace LanviZa
                 return true;
             }
 
+            // Shutdown detaches the camera's stream; a restart attaches it again (once).
+            if (this.Camera != null)
+            {
+                this.Camera.StreamImageCaptured -= Camera_StreamImageCaptured;
+                this.Camera.StreamImageCaptured += Camera_StreamImageCaptured;
+            }
+
             if (string.IsNullOrWhiteSpace(outputPath))
             {
                 outputPath = this.DefaultOutputPath();

@@ -1115,13 +1115,12 @@ namespace LanviZa.MicroController.Kamahi
         }
 
         /// <summary>
-        /// Each received line is handled on its own thread-pool task, so handlers for consecutive
-        /// lines can run in any order or at the same time. Every flag below is set from these tasks
-        /// and polled by the wait loops in the public methods.
+        /// Each received line is handled on the read thread, one after another in the order
+        /// received, so a reply such as the status is collected whole before its closing line is
+        /// seen. Every flag below is set here and polled by the wait loops in the public methods.
         /// </summary>
         private void RecievedDataAsync(string data)
         {
-            Task.Factory.StartNew(() =>
             {
                 if (!string.IsNullOrWhiteSpace(data))
                 {
@@ -1235,7 +1234,7 @@ namespace LanviZa.MicroController.Kamahi
                     // after each entry. ParseStatus skips blank lines.
                     this.sbResponse.AppendLine(allData.ToString());
                 }
-            });
+            }
         }
 
         private bool continueReading;

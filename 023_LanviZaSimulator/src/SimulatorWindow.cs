@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using LanviZa.Log;
-using LanviZa.Resources.Log;
 using LanviZa.Simulator.Views;
 
 namespace LanviZa.Simulator
@@ -62,8 +60,9 @@ namespace LanviZa.Simulator
             }
             catch (Exception ex)
             {
-                // A host without a desktop cannot show the window; the simulated devices run on.
-                MessageLog.Instance.LogMessage(GetType(), MessageType.Warning, $"Simulator window could not be shown: {ex.Message}", nameof(Show));
+                // A host without a desktop cannot show the window; the simulated devices run on. This
+                // runs beside the API's startup, before its log is open, so it goes to the trace.
+                System.Diagnostics.Trace.TraceWarning($"Simulator window could not be shown: {ex.Message}");
             }
 
             lock (instanceSyncLock)

@@ -65,7 +65,48 @@ namespace LanviZa
             CameraCouldNotGrabImage,
             ImagesStacked,
             ImagesStackStarting,
-            FinishedMacroCommandTakeMeasurement
+            FinishedMacroCommandTakeMeasurement,
+            AbortTakeMeasurementCommand,
+            AbortTaskFinished,
+            AbortedTakeMeasurementCommand,
+            CalibrateDone,
+            CalibrateStarted,
+            CameraCouldNotSetResolution,
+            CameraDriveState,
+            CaptureImageCommandDone,
+            CassetteNotDetected,
+            CassetteResetToStart,
+            CassetteStates,
+            ComponentsDisconnected,
+            DetectedCassette,
+            DeviceConnected,
+            DeviceDisconnected,
+            DisconnectComponents,
+            EasyDriverPowerOff,
+            EasyDriverPowerOn,
+            EjectCassetteCommandDone,
+            ErrorDeviceNotReadyForMeasurement,
+            FinishedWaitTimeAfterMove,
+            FinishedWaitTimeInitial,
+            GetMicroStatus,
+            GoCameraCapture,
+            GoCassetteEject,
+            GoCassetteHome,
+            GoCassetteWell1,
+            GoCassetteWell2,
+            HomeCassetteCommandDone,
+            MaeasurementMicroNoisy,
+            ManualGoCassetteEject,
+            MeldatroCore,
+            MicroConnected,
+            MotionError,
+            StartWaitTimeAfterMove,
+            StartWaitTimeInitial,
+            Status,
+            UpdateMicroConfigAndSaveToEeprom,
+            UserAbortProcedure,
+            WellPlate1CassetteCommandDone,
+            WellPlate2CassetteCommandDone
         }
 
         /// <summary>
@@ -81,7 +122,26 @@ namespace LanviZa
             AtWell1,
             OnTheWayToWell2,
             AtWell2,
-            OnTheWayout              
+            OnTheWayout,
+            CueWell1,
+            CueWell2,
+            Ejecting,
+            EjectionTray,
+            Home,
+            Homed,
+            InstrumentWell1,
+            InstrumentWell2,
+            MovingToHome,
+            MovingToWell1,
+            MovingToWell2,
+            NotInsertedDone,
+            NotInsertedSearching,
+            PositionUnknown,
+            Removed,
+            TransferingWell1To2,
+            WaitForCassetteAndGoToWellCenter,
+            Well1,
+            Well2
         }
 
         public enum CameraDriveStates
@@ -90,7 +150,12 @@ namespace LanviZa
             Homing,
             AtHome,
             OnTheWayToTop,
-            AtTheTop            
+            AtTheTop,
+            AtTip,
+            Homed,
+            MovingToParkPosition,
+            MovingToTip,
+            PositionUnknown
         }
         #endregion
     }

@@ -12,12 +12,13 @@ namespace uEyeCamera
             Console.WriteLine("TestConsole started.");
 
             // setup message loging
+            // The handler redirects the console to itself when it is created, so it is created
+            // before the console is set back to the standard output.
+            MessageHandler messageHandler = MessageHandler.Instance;
+            MessageHandler.ResetConsolOutput();
             // Subscribe before the first RaiseMessage so every message, including the start
             // notice, reaches the console.
             MessageHandler.Instance.MessageEvents += InstanceOnMessageEvents;
-            // The handler redirects the console to itself when it is created; writing each
-            // message back to the console needs the standard output again.
-            MessageHandler.ResetConsolOutput();
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Information, "MessageHandler started.");
 
             // find all cameras

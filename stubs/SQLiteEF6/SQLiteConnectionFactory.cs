@@ -18,7 +18,20 @@ namespace SQLiteEF6
 
         public DbConnection CreateConnection(string nameOrConnectionString)
         {
-            return new SQLiteConnection(nameOrConnectionString);
+            var builder = new SQLiteConnectionStringBuilder(nameOrConnectionString);
+            // Under Mono with MONO_IOMAP the program's Windows paths reach files with '/' in place
+            // of '\'; the native engine is given the same file.
+            if (Environment.OSVersion.Platform == PlatformID.Unix && !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_IOMAP")) && builder.DataSource != null)
+            {
+                builder.DataSource = builder.DataSource.Replace('\\', '/');
+            }
+            // The engine makes the file but not its folder.
+            var folder = builder.DataSource == null ? null : Path.GetDirectoryName(builder.DataSource);
+            if (!string.IsNullOrEmpty(folder) && builder.DataSource != ":memory:")
+            {
+                Directory.CreateDirectory(folder);
+            }
+            return new SQLiteConnection(builder.ConnectionString);
         }
 
         [DllImport("libdl.so.2")]

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using LanviZa.Log;
 using LanviZa.MicroController.Kamahi;
 using LanviZa.MicroController.SerialPort;
 using LanviZa.Simulator.Com;
@@ -30,6 +31,7 @@ namespace Enterprise.Tests.Part020
         [Fact]
         public async Task MovesLightsAndStatus_ReachTheSimulatedFirmware()
         {
+            MessageLog.Instance.StartLog(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "kamahi-" + System.Guid.NewGuid().ToString("N")), "kamahi");
             SerialPortWrapper.Instance.Simulate = true;
             var firmware = MicroControllerSimulator.Instance;
             firmware.ConnectPower();
@@ -65,6 +67,7 @@ namespace Enterprise.Tests.Part020
             {
                 await micro.Disconnect();
                 firmware.DisconnectPower();
+                MessageLog.Instance.CloseLog();
             }
 
             // Disconnecting turns the lights off.

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Threading.Tasks;
+using LanviZa.Log;
 using LanviZa.Stacking;
 using Xunit;
 
@@ -43,7 +44,15 @@ namespace Enterprise.Tests.Part024
             MakeWellImage(Path.Combine(folder, "75.jpg"), 6);
             MakeWellImage(Path.Combine(folder, "150.jpg"), 9);
 
-            Assert.True(await FocusRingStack.Instance.StackImages(folder, 1, 1, null));
+            MessageLog.Instance.StartLog(folder, "stack");
+            try
+            {
+                Assert.True(await FocusRingStack.Instance.StackImages(folder, 1, 1, null));
+            }
+            finally
+            {
+                MessageLog.Instance.CloseLog();
+            }
 
             using (var stacked = Image.FromStream(new MemoryStream(File.ReadAllBytes(Path.Combine(folder, "images FocusStacked.jpg")))))
             {

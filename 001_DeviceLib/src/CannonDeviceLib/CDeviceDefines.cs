@@ -58,6 +58,7 @@ namespace CannonDeviceLib
 	public class cdEVENT_SEVERITY
 	{
 		public const uint  cdEVENT_SEVERITY_NONE     =     0x00000000u;
+		public const uint  cdEVENT_SEVERITY_INFO     =     0x00010000u;
 		public const uint  cdEVENT_SEVERITY_SHUTDOWN =     0x00040000u;
 		public const uint  cdEVENT_SEVERITY_WARNING  =     0x00020000u;
 
@@ -95,6 +96,7 @@ namespace CannonDeviceLib
 		public const uint   cdEVENT_BATTERY_LEVEL_CHANGED		=      0x0001;
 		public const uint   cdEVENT_DIAL_CHANGE				=	0x0002;
 		public const uint   cdEVENT_CONNECTION_TIME_OUT		=	0x0005;
+		public const uint   cdEVENT_ACPOWER_CHANGED			=	0x0009;
 		/// <summary>
 		/// The codes are listed out of numeric order. When adding a code, check the whole class for
 		/// a clash, because the constructor's Add throws on a repeat.

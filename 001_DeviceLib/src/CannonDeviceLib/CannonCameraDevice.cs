@@ -79,10 +79,15 @@ namespace CannonDeviceLib
         #region public Methods
         private ElbeRen.CameraDeviceEventArgs cameraEventArg;
 
-        /// <summary>
-        /// Grabs an image and fires a frame ready event with it.
-        /// </summary>
         public override void GrabImage()
+        {
+            GrabImage(null);
+        }
+
+        /// <summary>
+        /// Grabs an image and fires a frame ready event with it, carrying aMessage.
+        /// </summary>
+        public override void GrabImage(string aMessage)
         {
             m_image = Release();
             if (m_image != null)
@@ -91,6 +96,7 @@ namespace CannonDeviceLib
                 cameraEventArg.EventType = CameraDeviceEventArgs.CameraEventTypes.FRAME_READY;
                 cameraEventArg.EventName = CameraDeviceEventArgs.CameraEventNames.EVENT_NONE;
                 cameraEventArg.EventData = m_image;
+                cameraEventArg.EventMessage = aMessage;
 
                 sessionImageCount++;
                 FireCameraEvent(cameraEventArg);
@@ -409,7 +415,7 @@ namespace CannonDeviceLib
                         MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING,
                             "cdEVENT_BATT_COVER_CHANGED (" + pData.ToString() + ")");
                         break;
-                    case cdEVENT_CAMERA_EVENTS.cdEVENT_DIAL_CHANGED:
+                    case cdEVENT_CAMERA_EVENTS.cdEVENT_DIAL_CHANGE:
                         MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING,
                             "cdEVENT_DIAL_CHANGE (" + pData.ToString() + ")");
                         break;

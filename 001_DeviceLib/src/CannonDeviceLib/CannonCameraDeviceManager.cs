@@ -651,6 +651,13 @@ Error:
 		/// 正常終了 (成功しました)
 		/// </summary>
 		public const uint cdOK = 0x00000000;
+		/// <summary>
+		/// Names the camera device compares results with: the same codes as cdOK, cdENUM_NA and
+		/// cdDEVICE_NOT_FOUND.
+		/// </summary>
+		public const uint CD_OK = cdOK;
+		public const uint CD_ERROR_NOMOREDATA = cdENUM_NA;
+		public const uint CD_ERROR_NODEVICE = cdDEVICE_NOT_FOUND;
 
 		/// <summary>
 		/// 処理がキャンセルされた

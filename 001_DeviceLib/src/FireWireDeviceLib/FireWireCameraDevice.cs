@@ -4,7 +4,7 @@ using System;
 using System.Collections;
 using System.IO;
 using ElbeRen;
-using FireWireConstants;
+using static FireWireDeviceLib.FireWireConstants;
 using System.Threading;
 namespace FireWireDeviceLib
 {

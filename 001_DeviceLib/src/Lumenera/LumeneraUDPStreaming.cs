@@ -223,7 +223,7 @@ namespace Lumenera
 								// reference are excluded while it is replaced.
 								lock (mutex = currentBitmap) {
 									try{
-										currentBitmap = Clone(tempBitMap,true);
+										currentBitmap = LumeneraEtherNetCameraDevice.Clone(tempBitMap,true);
 									}
 									catch(Exception error){
 										MessageHandler.Instance.ExceptionOccured("Error creating bitmap: ",error);
@@ -232,7 +232,7 @@ namespace Lumenera
 							}
 							else{
 								try{
-									currentBitmap = Clone(tempBitMap,true);
+									currentBitmap = LumeneraEtherNetCameraDevice.Clone(tempBitMap,true);
 								}
 								catch(Exception error){
 									MessageHandler.Instance.ExceptionOccured("Error creating bitmap: ",error);

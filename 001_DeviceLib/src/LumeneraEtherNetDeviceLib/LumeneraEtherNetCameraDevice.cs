@@ -67,7 +67,7 @@ namespace LumeneraEtherNetDeviceLib
         private AutoResetEvent statusUpdateEvent;
         private statusMessage streamingStatusCallback;
         private Thread streamingStatusThread;
-        private TestRun telnetClient;
+        private TelnetClient telnetClient;
         private BinaryReader tempBreader;
         private BufferedStream tempbuffer;
         private uint udpImageNumber;
@@ -131,7 +131,7 @@ namespace LumeneraEtherNetDeviceLib
             // startStreaming starts them.
             setupStreaming();
 
-            telnetClient = new TestRun(CameraIP, telnetPort);
+            telnetClient = new TelnetClient(CameraIP, telnetPort);
             buildParameters();
         }
 
@@ -606,6 +606,14 @@ namespace LumeneraEtherNetDeviceLib
 
         public override void GrabImage()
         {
+            GrabImage(null);
+        }
+
+        /// <summary>
+        /// Fetches one image from the camera's web server and fires it, carrying aMessage.
+        /// </summary>
+        public override void GrabImage(string aMessage)
+        {
 
             //save image to disk as it is
             String jpegFile = getTimeStampFileName() + ".jpg";
@@ -628,6 +636,7 @@ namespace LumeneraEtherNetDeviceLib
             cameraEventArg.EventType = CameraDeviceEventArgs.CameraEventTypes.Acquired;
             cameraEventArg.EventName = CameraDeviceEventArgs.CameraEventNames.Source;
             cameraEventArg.EventData = b;
+            cameraEventArg.EventMessage = aMessage;
             FireCameraEvent(cameraEventArg);
         }
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using Interfaces;
 using System.Windows.Forms;
 using System.IO;
-using Interfaces.Vector;
 using ImageProcessing;
 using GuiTools.OverlayObjects;
 using GuiTools.ExifExtractor.EXIF;
@@ -260,7 +259,7 @@ namespace GuiTools.Menu
             owner.OverlayOn = !owner.OverlayOn;
             // A null object with SHOW_HIDE_OVERLAY_OBJECTS lets the owner repaint using the new
             // OverlayOn value.
-            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.SHOW_HIDE_OVERLAY_OBJECTS);
+            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.refresh);
         }
 
         /// <summary>
@@ -369,21 +368,21 @@ namespace GuiTools.Menu
         public static void SaveControlToImage(object sender, EventArgs e)
         {
             IImageOwner image = getImageOwner(sender);
-            NorrotraImageControl norrotraControl = null;
+            ImbadaImageControl norrotraControl = null;
             if (image is IImageListOwner)
             {
                 IImageListOwner owner = (IImageListOwner)image;
-                norrotraControl = (NorrotraImageControl)owner.ActiveNorrotraImageControl;
+                norrotraControl = (ImbadaImageControl)owner.ActiveImbadaImageControl;
             }
-            else if (image is NorrotraImageControl)
+            else if (image is ImbadaImageControl)
             {
-                norrotraControl = (NorrotraImageControl)image;
+                norrotraControl = (ImbadaImageControl)image;
             }
             if (norrotraControl != null)
             {
                 // Works on a clone so that resizing to the image's pixel size and rescaling for
                 // the capture never change the visible control.
-                NorrotraImageControl dummy = norrotraControl.Clone();
+                ImbadaImageControl dummy = norrotraControl.Clone();
                 if(dummy.Image!=null)
                 {
                     // Sizing the clone to the image's pixel size makes the screenshot 1:1 with the
@@ -447,7 +446,7 @@ namespace GuiTools.Menu
         private static void OpenImageInNewFormWithOverlays(object sender, EventArgs e)
         {
             IImageOwner owner = getImageOwner(sender);
-            NorrotraImageForm imageForm = new NorrotraImageForm();
+            ImbadaImageForm imageForm = new ImbadaImageForm();
 
             Bitmap image = owner.Image;
             imageForm.Image = image;
@@ -471,7 +470,7 @@ namespace GuiTools.Menu
             IImageOwner owner = getImageOwner(sender);
             Bitmap image = owner.Image;
 
-            new NorrotraImageForm() { Image = image }.Show();
+            new ImbadaImageForm() { Image = image }.Show();
         }
 
         public static NorrotraMenuItem OpenImageInNewFormMenuItem(object owner)
@@ -483,7 +482,7 @@ namespace GuiTools.Menu
         {
             IImageOwner owner = getImageOwner(sender);
             IOverlayObj line = new OverlayObjLine();
-            owner.InteractiveEditObject(line, InteractiveOverlayEditCommands.DRAW_LINE);
+            owner.InteractiveEditObject(line, InteractiveOverlayEditCommands.draw);
         }
 
         public static NorrotraMenuItem InteractiveDrawLineMenuItem(object owner)
@@ -499,7 +498,7 @@ namespace GuiTools.Menu
         {
             IImageOwner owner = getImageOwner(sender);
             IOverlayObj angledRectangle = new OverlayObjAngledRectangle();
-            owner.InteractiveEditObject(angledRectangle, InteractiveOverlayEditCommands.DRAW_LINE);
+            owner.InteractiveEditObject(angledRectangle, InteractiveOverlayEditCommands.draw);
         }
 
         public static NorrotraMenuItem InteractiveDrawAngledRectangleMenuItem(object owner)
@@ -528,7 +527,7 @@ namespace GuiTools.Menu
         {
             IImageOwner owner = getImageOwner(sender);
             IOverlayObj polygon = new OverlayObjPolygon();
-            owner.InteractiveEditObject(polygon, InteractiveOverlayEditCommands.DRAW_LINE);
+            owner.InteractiveEditObject(polygon, InteractiveOverlayEditCommands.draw);
         }
 
         public static NorrotraMenuItem InteractiveDrawClosedPolygonMenuItem(object owner)
@@ -540,7 +539,7 @@ namespace GuiTools.Menu
         {
             IImageOwner owner = getImageOwner(sender);
             IOverlayObj circel = new OverlayObjCircle();
-            owner.InteractiveEditObject(circel, InteractiveOverlayEditCommands.DRAW_LINE);
+            owner.InteractiveEditObject(circel, InteractiveOverlayEditCommands.draw);
         }
 
         public static NorrotraMenuItem InteractiveDrawCircleMenuItem(object owner)
@@ -554,7 +553,7 @@ namespace GuiTools.Menu
         {
             IImageOwner owner = getImageOwner(sender);
             IOverlayObj point = new OverlayObjPoint();
-            owner.InteractiveEditObject(point, InteractiveOverlayEditCommands.DRAW_LINE);
+            owner.InteractiveEditObject(point, InteractiveOverlayEditCommands.draw);
         }
 
         public static NorrotraMenuItem InteractiveDrawPointMenuItem(object owner)
@@ -570,7 +569,7 @@ namespace GuiTools.Menu
         {
             IImageOwner owner = getImageOwner(sender);
             IOverlayObj horizonLine = new OverlayObjHorizontalLine();
-            owner.InteractiveEditObject(horizonLine, InteractiveOverlayEditCommands.DRAW_LINE);
+            owner.InteractiveEditObject(horizonLine, InteractiveOverlayEditCommands.draw);
         }
 
         public static NorrotraMenuItem InteractiveDrawHorizontalLineMenuItem(object owner)
@@ -582,7 +581,7 @@ namespace GuiTools.Menu
         {
             IImageOwner owner = getImageOwner(sender);
             IOverlayObj verticalLine = new OverlayObjVerticalLine();
-            owner.InteractiveEditObject(verticalLine, InteractiveOverlayEditCommands.DRAW_LINE);
+            owner.InteractiveEditObject(verticalLine, InteractiveOverlayEditCommands.draw);
         }
 
         public static NorrotraMenuItem InteractiveDrawVerticalLineMenuItem(object owner)
@@ -597,7 +596,7 @@ namespace GuiTools.Menu
         public static void InteractiveDeleteOverlayObject(object sender, EventArgs e)
         {
             IImageOwner owner = getImageOwner(sender);
-            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.DELETE_OBJECT);
+            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.delete);
         }
 
         public static NorrotraMenuItem InteractiveDeleteOverlayObjectMenuItem(object owner)
@@ -616,7 +615,7 @@ namespace GuiTools.Menu
         public static void InteractiveDeleteOverlayObjectContinously(object sender, EventArgs e)
         {
             IImageOwner owner = getImageOwner(sender);
-            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.DELETE_OBJECT_CONTINOUSLY);
+            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.deleteContinously);
         }
 
         public static NorrotraMenuItem InteractiveDeleteOverlayObjectContinouslyMenuItem(object owner)
@@ -630,7 +629,7 @@ namespace GuiTools.Menu
         public static void InteractiveSelectOverlayObject(object sender, EventArgs e)
         {
             IImageOwner owner = getImageOwner(sender);
-            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.SELECT_OBJECT);
+            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.select);
         }
 
         public static NorrotraMenuItem InteractiveSelectOverlayObjectMenuItem(object owner)
@@ -645,7 +644,7 @@ namespace GuiTools.Menu
         public static void InteractiveMoveOverlayObject(object sender, EventArgs e)
         {
             IImageOwner owner = getImageOwner(sender);
-            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.MOVE_OBJECT);
+            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.moveStart);
         }
 
         public static NorrotraMenuItem InteractiveMoveOverlayObjectMenuItem(object owner)
@@ -662,7 +661,7 @@ namespace GuiTools.Menu
         public static void InteractiveEditOverlayObject(object sender, EventArgs e)
         {
             IImageOwner owner = getImageOwner(sender);
-            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.EDIT_OBJECT);
+            owner.InteractiveEditObject(null, InteractiveOverlayEditCommands.edit);
         }
 
         public static NorrotraMenuItem InteractiveEditOverlayObjectMenuItem(object owner)
@@ -702,7 +701,7 @@ namespace GuiTools.Menu
 
             if (image != null)
             {
-                NorrotraPlotForm norrotraPlotForm = new NorrotraPlotForm();
+                ImbadaPlotForm norrotraPlotForm = new ImbadaPlotForm();
                 norrotraPlotForm.PlotTitle = "Intensity";
 
                 Histogram intensityHistogram = Histogram.IntensityHistogramFromBitmap(image, null);
@@ -726,7 +725,7 @@ namespace GuiTools.Menu
             // Does nothing when no image is loaded, like the intensity and saturation versions.
             if (image == null) return;
 
-            NorrotraPlotForm norrotraPlotForm = new NorrotraPlotForm();
+            ImbadaPlotForm norrotraPlotForm = new ImbadaPlotForm();
             norrotraPlotForm.PlotTitle = "Hue";
             Histogram hueHistogram = Histogram.HueHistogramFromBitmap(image, null);
             norrotraPlotForm.Plot = hueHistogram.GetHistogramPlot();
@@ -748,7 +747,7 @@ namespace GuiTools.Menu
 
             if (image != null)
             {
-                NorrotraPlotForm norrotraPlotForm = new NorrotraPlotForm();
+                ImbadaPlotForm norrotraPlotForm = new ImbadaPlotForm();
                 norrotraPlotForm.PlotTitle = "Saturation";
 
                 Histogram satHistogram = Histogram.SatHistogramFromBitmap(image, null);
@@ -770,10 +769,10 @@ namespace GuiTools.Menu
         private static void ShowNorrotraZoomForm(object sender, EventArgs e)
         {
             IImageOwner owner = getImageOwner(sender);
-            if (owner is NorrotraImageControl)
+            if (owner is ImbadaImageControl)
             {
-                NorrotraImageZoomForm imageForm = new NorrotraImageZoomForm();
-                imageForm.AddImageControlToParallelControl((NorrotraImageControl)owner);
+                ImbadaImageZoomForm imageForm = new ImbadaImageZoomForm();
+                imageForm.AddImageControlToParallelControl((ImbadaImageControl)owner);
                 imageForm.Show();
             }
         }
@@ -1091,11 +1090,11 @@ namespace GuiTools.Menu
             IImageListOwner aImageListOwner = CommenMenus.getImageListOwner(owner);
             NorrotraContextMenu norrotraContextMenu = new NorrotraContextMenu();
             NorrotraMenuItem norrotraMenuItem;
-            INorrotraImageControl imageControlContainer;
-            foreach (string imageControlKeys in aImageListOwner.NorrotraDisplayImageList.ImageControlList.Keys)
+            IImbadaImageControl imageControlContainer;
+            foreach (string imageControlKeys in aImageListOwner.ImbadaDisplayImageList.ImageControlList.Keys)
             {
 
-                imageControlContainer = aImageListOwner.NorrotraDisplayImageList[imageControlKeys];
+                imageControlContainer = aImageListOwner.ImbadaDisplayImageList[imageControlKeys];
                 norrotraMenuItem = new NorrotraMenuItem(imageControlContainer.DisplayName, new EventHandler(ActivateImageContainer), owner);
                 norrotraMenuItem.Tag = imageControlKeys;
                 norrotraContextMenu.Add(norrotraMenuItem);
@@ -1114,16 +1113,16 @@ namespace GuiTools.Menu
             aNorrotraMenuItem.DropDownItems.Add(new NorrotraMenuItem("Add Image", new EventHandler(AddImabadaImageControl), owner));
             aNorrotraMenuItem.DropDownItems.Add(new ToolStripSeparator());
             IImageListOwner aImageListOwner = getImageListOwner(aNorrotraMenuItem);
-            INorrotraImageControl imageControlContainer;
+            IImbadaImageControl imageControlContainer;
             NorrotraMenuItem norrotraMenuItem;
-            foreach (string imageControlKeys in aImageListOwner.NorrotraDisplayImageList.ImageControlList.Keys)
+            foreach (string imageControlKeys in aImageListOwner.ImbadaDisplayImageList.ImageControlList.Keys)
             {
 
-                imageControlContainer = aImageListOwner.NorrotraDisplayImageList[imageControlKeys];
+                imageControlContainer = aImageListOwner.ImbadaDisplayImageList[imageControlKeys];
                 norrotraMenuItem = new NorrotraMenuItem(imageControlContainer.DisplayName, new EventHandler(ActivateImageContainer), owner);
                 norrotraMenuItem.Tag = imageControlKeys;
                 // Requires an active control; if there is none, reading DisplayNameKey throws.
-                if (imageControlKeys == aImageListOwner.ActiveNorrotraImageControl.DisplayNameKey)
+                if (imageControlKeys == aImageListOwner.ActiveImbadaImageControl.DisplayNameKey)
                 {
                     norrotraMenuItem.Checked = true;
                 }
@@ -1148,7 +1147,7 @@ namespace GuiTools.Menu
         private static void AddImabadaImageControl(object sender, EventArgs e)
         {
             IImageListOwner imageListOwner = CommenMenus.getImageListOwner(sender);
-            AddNorrotraImageControlForm aNorrotraImageControlForm = new AddNorrotraImageControlForm(imageListOwner);
+            AddImbadaImageControlForm aNorrotraImageControlForm = new AddImbadaImageControlForm(imageListOwner);
             aNorrotraImageControlForm.Show();
         }
         #endregion ImageListMenus

@@ -18,17 +18,17 @@ namespace GuiTools.OverlayObjects
         {
             OverlayObjAngledRectangle anAngledRectangle = new OverlayObjAngledRectangle();
 
-            PointF a = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.affinesax),
-                (float)aBlob.GetBlobProperty(Blob.BlobProperties.affinesay));
+            PointF a = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxUpperLeftX),
+                (float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxUpperLeftY));
 
-            PointF b = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.affinesbx),
-                (float)aBlob.GetBlobProperty(Blob.BlobProperties.affinesby));
+            PointF b = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxUpperRightX),
+                (float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxUpperRightY));
 
-            PointF c = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.affinescx),
-                (float)aBlob.GetBlobProperty(Blob.BlobProperties.affinescy));
+            PointF c = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxLowerRightX),
+                (float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxLowerRightY));
 
-            PointF dontKnow = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.affinesdx),
-                (float)aBlob.GetBlobProperty(Blob.BlobProperties.affinesdy));
+            PointF dontKnow = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxLowerLeftX),
+                (float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxLowerLeftY));
 
 
             PointF temp;
@@ -63,14 +63,14 @@ namespace GuiTools.OverlayObjects
         /// </summary>
         public static List<IOverlayObj> GetEllipseOverlay(Blob aBlob)
         {
-            PointF centroid = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.centroidx),
-                (float)aBlob.GetBlobProperty(Blob.BlobProperties.centroidy));
+            PointF centroid = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.CentroidX),
+                (float)aBlob.GetBlobProperty(Blob.BlobProperties.CentroidY));
 
             // The blob stores the angle in degrees; for example 90 becomes π/2 radians.
-            double angleInRadians = aBlob.GetBlobProperty(Blob.BlobProperties.ellipseangle) / 180 * Math.PI;
+            double angleInRadians = aBlob.GetBlobProperty(Blob.BlobProperties.EllipseOrientation) / 180 * Math.PI;
 
-            double ellipseMajor = aBlob.GetBlobProperty(Blob.BlobProperties.ellipsemajor);
-            double ellipseMinor = aBlob.GetBlobProperty(Blob.BlobProperties.ellipseminor);
+            double ellipseMajor = aBlob.GetBlobProperty(Blob.BlobProperties.EllipseMajorAxisLength);
+            double ellipseMinor = aBlob.GetBlobProperty(Blob.BlobProperties.EllipseMinorAxisLength);
 
             // The angle is negated for the major axis, which matches image coordinates where y
             // grows downward. Half lengths are used so each line is centred on the centroid, e.g.

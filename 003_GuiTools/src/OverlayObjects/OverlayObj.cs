@@ -198,12 +198,7 @@ namespace GuiTools.OverlayObjects
         {
             get
             {
-                // Only the colour is saved here, so a pen width is lost in the round trip and
-                // comes back as 0.
-                PenInfo aPenInfo = new PenInfo()
-                {
-                    PenColor = this.objectPen.Color
-                };
+                PenInfo aPenInfo = new PenInfo(this.objectPen);
 
                 return aPenInfo;
             }

@@ -24,7 +24,7 @@ namespace GuiTools.OverlayObjects
             CircleCenter = aCircleCenter;
             CircleDiameter = aCircleDiameter;
         }
-        public OverlayObjCircle(PointF aCircleCenter, float aCircleDiameter, Brush aFillBrush) {
+        public OverlayObjCircle(PointF aCircleCenter, float aCircleDiameter, Brush aFillBrush = null) {
             fillBrush = aFillBrush;
             CircleCenter = aCircleCenter;
             CircleDiameter = aCircleDiameter;

@@ -235,11 +235,11 @@ namespace ElbeRen.Async
         }
 
         /// <summary>
-        /// Runs the work on the control's UI thread: queued (BeginInvoke) when async is true,
-        /// else waiting for it (Invoke). Runs it directly when already on that thread or the
+        /// Runs the work on the control's UI thread: queued (BeginInvoke) when async is true (the
+        /// default), else waiting for it (Invoke). Runs it directly when already on that thread or the
         /// control has no window yet; does nothing for a disposed control.
         /// </summary>
-        public static void UI(Dlg callback, Control control, bool async)
+        public static void UI(Dlg callback, Control control, bool async = true)
         {
             if (control == null || control.IsDisposed)
             {

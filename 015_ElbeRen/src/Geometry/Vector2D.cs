@@ -120,6 +120,14 @@ namespace ElbeRen.Geometry
       return "[" + x + "," + y + "]";
     }
 
+    /// <summary>
+    /// With aRounded the coordinates are given to whole units, e.g. "[12,7]".
+    /// </summary>
+    public string ToString(bool aRounded)
+    {
+      return aRounded ? "[" + Math.Round(x) + "," + Math.Round(y) + "]" : ToString();
+    }
+
     public override bool Equals(object obj)
     {
       return obj is Vector2D && this == (Vector2D) obj;
@@ -247,7 +255,7 @@ namespace ElbeRen.Geometry
       return !(a == b);
     }
 
-    public static explicit operator PointF(Vector2D a)
+    public static implicit operator PointF(Vector2D a)
     {
       return new PointF(a.x, a.y);
     }
@@ -257,7 +265,7 @@ namespace ElbeRen.Geometry
       return new Point((int) Math.Round(a.x), (int) Math.Round(a.y));
     }
 
-    public static explicit operator Vector2D(PointF aPointF)
+    public static implicit operator Vector2D(PointF aPointF)
     {
       return new Vector2D(aPointF);
     }

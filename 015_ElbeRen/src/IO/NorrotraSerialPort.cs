@@ -112,6 +112,15 @@ namespace ElbeRen.IO
         }
 
         /// <summary>
+        /// True while the port, or the terminal stream standing in for it, is open.
+        /// </summary>
+        [XmlIgnore]
+        public bool IsOpen
+        {
+            get { return terminal != null || (comPort != null && comPort.IsOpen); }
+        }
+
+        /// <summary>
         /// Reads the port settings of the serial port group from the settings file; an empty name
         /// uses the default settings file.
         /// </summary>

@@ -381,14 +381,14 @@ namespace LanviZa.Simulator.Com
                 case 'n':
                     LsleepAfterGo = number > 0 ? true : false;
                     print("LsleepAfterGo: ");
-                    println(LsleepAfterGo);
+                    println(LsleepAfterGo ? 1 : 0);
 
                     break;
 
                 case 'm':
                     SsleepAfterGo = number > 0 ? true : false;
                     print("SsleepAfterGo: ");
-                    println(SsleepAfterGo);
+                    println(SsleepAfterGo ? 1 : 0);
 
                     break;
 

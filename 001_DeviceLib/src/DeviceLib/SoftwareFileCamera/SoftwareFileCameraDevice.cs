@@ -42,6 +42,14 @@ namespace DeviceLib.SoftwareFileCamera
 
 		public override void GrabImage ()
 		{
+			GrabImage (null);
+		}
+
+		/// <summary>
+		/// Fires the next file's image, carrying aMessage.
+		/// </summary>
+		public override void GrabImage (string aMessage)
+		{
 			// Wraps back to the first file so the simulated camera cycles endlessly; an empty
 			// folder still fails because index 0 does not exist.
 			if(imageCounterPosition >= imageFiles.Count)
@@ -51,6 +59,7 @@ namespace DeviceLib.SoftwareFileCamera
 			cameraEventArg.EventType = CameraDeviceEventArgs.CameraEventTypes.CameraImage;
 			cameraEventArg.EventName = CameraDeviceEventArgs.CameraEventNames.NormalImageAvailable;
 			cameraEventArg.EventData = currentBitmap;
+			cameraEventArg.EventMessage = aMessage;
 			FireCameraEvent (cameraEventArg);
 			imageCounterPosition ++;
 		}
@@ -83,9 +92,10 @@ namespace DeviceLib.SoftwareFileCamera
 				return;
 			}
 			// Files are grouped by filter, so all jpg files come before bmp and gif regardless of
-			// name.
+			// name; within a filter they are in name order (the file system may list them in any).
 			foreach (String fileFilter in IMAGE_FILTERS) {
 				string[] fileCollection = Directory.GetFiles (inputDir, fileFilter);
+				Array.Sort (fileCollection, StringComparer.OrdinalIgnoreCase);
 				imageFiles.AddRange (fileCollection);
 			}
 			base.IsConnected = true;

@@ -36,6 +36,12 @@ namespace DeviceLib.ZenriLix
 			/// </summary>
 			prOK = 0x0000,
 			/// <summary>
+			/// Names the camera device uses for prOK and the two masks.
+			/// </summary>
+			prERR_NONE = prOK,
+			prERR_COMPONENTNAME_MASK = prERROR_COMPONENTID_MASK,
+			prERR_ERRORCODE_MASK = prERROR_ERRORID_MASK,
+			/// <summary>
 			/// Codes 0x2000 to 0x2020 are standard PTP response codes reported by the camera.
 			/// </summary>
 			prRESPONSE_Undefined = 0x2000,

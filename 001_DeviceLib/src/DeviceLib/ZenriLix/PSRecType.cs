@@ -111,6 +111,23 @@ namespace DeviceLib.ZenriLix
       prPTP_DEV_PROP_CAMERA_TEMP_6   = 0xD030
     }
 
+    /// <summary>
+    /// PTP data type codes at offset 2 of a device property description.
+    /// </summary>
+    public enum prptpDataTypeCode : ushort
+    {
+      PTP_DT_UINT8 = 0x0002,
+      PTP_DT_UINT16 = 0x0004
+    }
+
+    /// <summary>
+    /// PTP form flag at the end of a device property description: the values form a range.
+    /// </summary>
+    public enum prRangeForm : byte
+    {
+      prRANGE_FORM_Range = 0x01
+    }
+
     // イベントオブジェクトの定義
     public enum prptpEventCode : ushort
     {

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Drawing;
 
-using PSRecType;
+using static DeviceLib.ZenriLix.PSRecType;
 
 using ElbeRen;
 
@@ -353,10 +353,10 @@ namespace DeviceLib.ZenriLix
 
             switch (genericEvent.Code)
             {
-                case (ushort)PSRecType.prptpEventCode.prPTP_SHUT_DOWN:  // 0xD001
+                case (ushort)PSRecType.prptpEventCode.prCAL_SHUTDOWN:  // 0xD001
                     MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MESSAGE, "Camera Event: Shut Down");
                     break;
-                case (ushort)PSRecType.prptpEventCode.prPTP_F_ABORT_PC_EVF:  // 0xC006
+                case (ushort)PSRecType.prptpEventCode.prPTP_ABORT_PC_EVF:  // 0xC006
                     MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MESSAGE, "Camera Event: Abort PC EVF");
                     break;
                 case (ushort)PSRecType.prptpEventCode.prPTP_FULL_VIEW_RELEASED:  // 0xC008
@@ -365,15 +365,15 @@ namespace DeviceLib.ZenriLix
                 case (ushort)PSRecType.prptpEventCode.prPTP_THUMBNAIL_RELEASED:  // 0xC009
                     MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MESSAGE, "Camera Event: ReleaseComplete (Thumbnail)");
                     break;
-                case (ushort)PSRecType.prptpEventCode.prPTP_F_CAPTURE_COMPLETE:  // 0x400D
+                case (ushort)PSRecType.prptpEventCode.prPTP_CAPTURE_COMPLETE:  // 0x400D
                     MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MESSAGE, "Camera Event: capture complete");
                     break;
-                case (ushort)PSRecType.prptpEventCode.prPTP_F_RELEASE_ON_RECEIVED:  // 0xC00B
+                case (ushort)PSRecType.prptpEventCode.prPTP_PUSHED_RELEASE_SW:  // 0xC00B
                     MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MESSAGE, "Camera Event: ReleaseOn");
                     break;
                 // Property changes and focus-info changes are both reported as camera UI changes.
-                case (ushort)PSRecType.prptpEventCode.prPTP_F_PROPERTY__CHANGED:  // 0x4006
-                case (ushort)PSRecType.prptpEventCode.prPTP_F_FOCUS_INFO_CHANGED:  // 0xC00C
+                case (ushort)PSRecType.prptpEventCode.prPTP_DEVICE_PROP_CHANGED:  // 0x4006
+                case (ushort)PSRecType.prptpEventCode.prPTP_RC_PROP_CHANGED:  // 0xC00C
                     MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MESSAGE, "Camera Event: Change By UI");
                     break;
                 default:

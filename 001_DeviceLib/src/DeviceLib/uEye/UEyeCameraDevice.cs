@@ -5,6 +5,7 @@ using ElbeRen;
 using uEye.Types;
 using uEye;
 using uEyeCamera;
+using DeviceParameter = ElbeRen.DeviceParameter;
 
 
 namespace DeviceLib.uEye

@@ -10,6 +10,7 @@ namespace DalbeNia.Web.Models
         public virtual string ClientName { get; set; }
         public virtual string ClientAddress { get; set; }
         public virtual string ClientPhone { get; set; }
+        public virtual string ClientEmail { get; set; }
         public virtual string PropertyName { get; set; }
         public virtual bool IsActive { get; set; }
         public virtual bool MustChangePassword { get; set; }

@@ -14,5 +14,11 @@ namespace DalbeNia.Web.Models
         public virtual bool CanDoValidationMarkup { get; set; }
         public virtual bool ClientMaintenancePerm { get; set; }
         public virtual bool StaffMaintenacePerm { get; set; }
+        public virtual bool TestSubmissionPerm { get; set; }
+        public virtual bool LookupMaintenancePerm { get; set; }
+        public virtual bool ClientReportingPerm { get; set; }
+        public virtual bool StaffReportingPerm { get; set; }
+        public virtual bool ResultsandRecommendationPerm { get; set; }
+        public virtual string AgentName { get; set; }
     }
 }

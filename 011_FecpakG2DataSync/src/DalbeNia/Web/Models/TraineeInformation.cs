@@ -5,5 +5,6 @@ namespace DalbeNia.Web.Models
     /// </summary>
     public class TraineeInformation
     {
+        public virtual bool MustChangePassword { get; set; }
     }
 }

@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using GuiTools;
+using GuiTools.Menu;
+using GuiTools.OverlayObjects;
+using Interfaces;
+using Xunit;
+
+
+namespace Enterprise.Tests.Part003
+{
+    [Collection("Part003.WinForms")]
+    public class ImageViewerTests
+    {
+        internal static Bitmap TestImage(int width, int height)
+        {
+            var bmp = new Bitmap(width, height);
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                g.Clear(Color.Black);
+                g.FillRectangle(Brushes.White, width / 4, height / 4, width / 2, height / 2);
+            }
+            return bmp;
+        }
+
+        internal static ToolStripMenuItem FindItem(ToolStripItemCollection items, string text)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                var menuItem = item as ToolStripMenuItem;
+                if (menuItem == null) continue;
+                if (menuItem.Text == text) return menuItem;
+                ToolStripMenuItem found = FindItem(menuItem.DropDownItems, text);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        internal static void MouseDown(Control control, int x, int y)
+        {
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        }
+
+        [Fact]
+        public void ViewerShowsImage_DrawsLineFromMenu_AndShowsHistogram()
+        {
+            using (var form = new ImbadaImageForm())
+            {
+                form.Show();
+                form.Image = TestImage(200, 100);
+                Application.DoEvents();
+
+                var control = (ImbadaImageControl)form.ActiveImbadaImageControl;
+                Assert.Equal(new Size(200, 100), control.Image.Size);
+
+                MenuStrip menu = form.Controls.OfType<MenuStrip>().First();
+                FindItem(menu.Items, "Draw line").PerformClick();
+                Assert.Equal(InteractiveOverlayEditCommands.draw, form.InteractiveOverlayEditCommand);
+
+                MouseDown(control, 10, 20);
+                MouseDown(control, 60, 40);
+
+                OverlayObjLine line = control.OverlayObjectList.OfType<OverlayObjLine>().Single();
+                PointF start = control.ScaleTrans.invScalePointF(new PointF(10, 20));
+                PointF end = control.ScaleTrans.invScalePointF(new PointF(60, 40));
+                Assert.Equal(start, line.StartPoint);
+                Assert.Equal(end, line.EndPoint);
+
+                FindItem(menu.Items, "Intensity Histogram").PerformClick();
+                ImbadaPlotForm plot = Application.OpenForms.OfType<ImbadaPlotForm>().Single();
+                try
+                {
+                    Assert.Equal("Intensity", plot.PlotTitle);
+                    Assert.Single(plot.PlotSurface2D1.Drawables);
+                    Assert.Equal(0, plot.PlotSurface2D1.YAxis1.WorldMin);
+                    Assert.True(plot.Visible);
+                }
+                finally
+                {
+                    plot.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void ShowHideOverlayToggleFlipsOverlayAndAsksForRefresh()
+        {
+            using (var form = new ImbadaImageForm())
+            {
+                form.Show();
+                form.Image = TestImage(50, 50);
+                MenuStrip menu = form.Controls.OfType<MenuStrip>().First();
+                bool before = form.OverlayOn;
+                ToolStripMenuItem item = FindItem(menu.Items, "Hide Overlay Objects") ?? FindItem(menu.Items, "Show Overlay Objects");
+                item.PerformClick();
+                Assert.Equal(!before, form.OverlayOn);
+                Assert.Equal(InteractiveOverlayEditCommands.refresh, form.InteractiveOverlayEditCommand);
+            }
+        }
+
+        [Fact]
+        public void ZoomFormAndParallelPanesOpenOnTwoImages()
+        {
+            var first = new ImbadaImageControl { Image = TestImage(80, 60) };
+            var second = new ImbadaImageControl { Image = TestImage(40, 30) };
+            using (var zoomForm = new ImbadaImageZoomForm())
+            {
+                zoomForm.AddImageControlToParallelControl(first);
+                zoomForm.AddImageControlToParallelControl(second);
+                zoomForm.Show();
+                Application.DoEvents();
+
+                ImbadaParallelImagesControl panes = FindControl<ImbadaParallelImagesControl>(zoomForm);
+                Assert.Equal(2, panes.TheImbadaParallelImageControls.Count);
+                Assert.Equal(new Size(40, 30), panes.GetCorrespondingImageControl(second).Image.Size);
+                Assert.Equal(new Size(80, 60), panes.GetCorrespondingImageControl(first).Image.Size);
+            }
+        }
+
+        [Fact]
+        public void MultiImageAlignTakesTwoImagesAndMovesTheActiveOne()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part003_" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            try
+            {
+                string a = System.IO.Path.Combine(dir, "a.bmp"), b = System.IO.Path.Combine(dir, "b.BMP");
+                TestImage(30, 20).Save(a, System.Drawing.Imaging.ImageFormat.Bmp);
+                TestImage(20, 10).Save(b, System.Drawing.Imaging.ImageFormat.Bmp);
+                using (var form = new NorrotraMultiImageAlignForm())
+                {
+                    typeof(NorrotraMultiImageAlignForm).GetMethod("LoadImages", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(form, new object[] { new[] { a, b, System.IO.Path.Combine(dir, "c.txt") } });
+                    form.Show();
+                    NorrotraMultiImageAlignControl align = FindControl<NorrotraMultiImageAlignControl>(form);
+                    Assert.Equal(2, align.OverlayImages.Count);
+                    Assert.Equal(2, align.GetMultiImage().OffsetList.Count);
+                    Assert.Same(align.OverlayImages[1], align.ActiveImage());
+
+                    align.MoveActiveImage(7, 0);
+                    Assert.Equal(new PointF(7, 0), align.ActiveImage().Location);
+                    Assert.Equal(new PointF(0, 0), align.OverlayImages[0].Location);
+                }
+            }
+            finally
+            {
+                System.IO.Directory.Delete(dir, true);
+            }
+        }
+
+        internal static T FindControl<T>(Control parent) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is T) return (T)c;
+                T inner = FindControl<T>(c);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+    }
+}
