@@ -1,4 +1,3 @@
-using System.IO.Ports;
 using LanviZa.Interfaces.SerialPort;
 using LanviZa.Resources.SerialPort;
 using LanviZa.Simulator.Com;
