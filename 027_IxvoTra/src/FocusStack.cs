@@ -222,8 +222,8 @@ namespace IxvoTra
                     Blob.ComputeCentroids(aBlob);
 
                     var centroid = new Vector2D(
-                            (float)aBlob.GetBlobProperty(Blob.BlobProperties.xCenter),
-                            (float)aBlob.GetBlobProperty(Blob.BlobProperties.yCenter)
+                            (float)aBlob.GetBlobProperty(Blob.BlobProperties.CentroidX),
+                            (float)aBlob.GetBlobProperty(Blob.BlobProperties.CentroidY)
                         );
                     MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.NOTICE, "centroid: " + centroid);
                     // Blob coordinates are measured on the subsampled image, so they are scaled
@@ -284,8 +284,8 @@ namespace IxvoTra
 
 					Blob.ComputeCentroids(aBlob);
 					var centroidCroppedImage = new Vector2D(
-							(float)aBlob.GetBlobProperty(Blob.BlobProperties.xCenter),
-							(float)aBlob.GetBlobProperty(Blob.BlobProperties.yCenter)
+							(float)aBlob.GetBlobProperty(Blob.BlobProperties.CentroidX),
+							(float)aBlob.GetBlobProperty(Blob.BlobProperties.CentroidY)
 						);
 
 					// Adds the crop offset back so the centroid is in full-image coordinates.

@@ -45,9 +45,9 @@ namespace IxvoTra
 
                 MeldaTroettings settings = new MeldaTroettings();
                 // The passed-in default instance is kept when the file does not exist.
-                settings = (MeldaTroettings)ImbadaSerializer.LoadFromXmlIfExists(fileName, settings);
+                settings = (MeldaTroettings)NorrotraSerializer.LoadFromXmlIfExists(fileName, settings);
                 MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.SETTINGS_LOADED, "Loading settings from: " + fileName);
-                MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.NOTICE, "Settings: ".AddNewLine() + ImbadaSerializer.SerializeObjectToXml(settings));
+                MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.NOTICE, "Settings: ".AddNewLine() + NorrotraSerializer.SerializeObjectToXml(settings));
                 return settings;
             }
             catch (Exception ec)
@@ -76,7 +76,7 @@ namespace IxvoTra
                 MessageHandler.GetExecutableDirectory(),
                 fileName);
             // GetSettings must have been called first, otherwise theGlobalSettings is null.
-            ImbadaSerializer.SaveToXml(fileName, theGlobalSettings.theSettingsSet);
+            NorrotraSerializer.SaveToXml(fileName, theGlobalSettings.theSettingsSet);
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.SETTINGS_LOADED, "Saved settings to: " + fileName);
         }
     }

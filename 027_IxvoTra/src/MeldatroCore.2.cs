@@ -152,7 +152,7 @@ namespace IxvoTra
                         {
                             // Any value above zero means Forward. Zero or a negative value means
                             // Reverse. The raw value is also passed on as Steps.
-                            cassetteStepper.CurrentDirection = dir > 0 ? StepperMotor.Directions.Forward : StepperMotor.Directions.Reverse;
+                            cassetteStepper.CurrentDirection = dir > 0 ? StepperMotor.Directions.Clockwise : StepperMotor.Directions.CounterClockwise;
                             // This flag pairs the later "Finished GO" line, which arrives with no
                             // command running, with this manual cassette move.
                             StartedManualGoCassette = true;
@@ -280,7 +280,7 @@ namespace IxvoTra
                         int dir = -1;
                         if (Int32.TryParse(parseStr, out dir))
                         {
-                            cameraStepper.CurrentDirection = dir > 0 ? StepperMotor.Directions.Forward : StepperMotor.Directions.Reverse;
+                            cameraStepper.CurrentDirection = dir > 0 ? StepperMotor.Directions.Clockwise : StepperMotor.Directions.CounterClockwise;
                             StartedManualGoCamera = true;
                             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.StartedManualGoCamera) { Steps = dir });
                             return;

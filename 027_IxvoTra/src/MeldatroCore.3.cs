@@ -474,7 +474,7 @@ namespace IxvoTra
             this.abortMacroCommand = false;
             this.executingApiCommand = true;
             // Unknown hardware is treated the same as Version1.
-            if (this.hardwareVersion == HardwareVersions.Version1 || this.hardwareVersion == HardwareVersions.Unknown)
+            if (this.hardwareVersion == HardwareVersions.VersionOne || this.hardwareVersion == HardwareVersions.Unknown)
             {
                 this.MacroCommandTakeMeasurementHardwareV1Async();
             }
@@ -553,7 +553,7 @@ namespace IxvoTra
             this.executingApiCommand = true;
             // Only the 149x camera starts a timed image series. On Version1 or Unknown hardware
             // nothing is started here.
-            if (this.hardwareVersion != HardwareVersions.Version1 && this.hardwareVersion != HardwareVersions.Unknown)
+            if (this.hardwareVersion != HardwareVersions.VersionOne && this.hardwareVersion != HardwareVersions.Unknown)
             {
                 switch (this.TheMicroscopeCamera.CameraType)
                 {
@@ -618,7 +618,7 @@ namespace IxvoTra
             this.executingApiCommand = true;
 
             // Unknown hardware uses the Version1 calibration.
-            if (this.hardwareVersion == HardwareVersions.Version1 || this.hardwareVersion == HardwareVersions.Unknown)
+            if (this.hardwareVersion == HardwareVersions.VersionOne || this.hardwareVersion == HardwareVersions.Unknown)
             {
                 this.MacroCommandCalibrateSystemHardwareV1Async();
             }
@@ -659,7 +659,7 @@ namespace IxvoTra
             this.abortMacroCommand = false;
             this.executingApiCommand = true;
 
-            if (this.hardwareVersion == HardwareVersions.Version1 || this.hardwareVersion == HardwareVersions.Unknown)
+            if (this.hardwareVersion == HardwareVersions.VersionOne || this.hardwareVersion == HardwareVersions.Unknown)
             {
                 this.MacroCommandCaptureHotPixelImageV2CommandAsync();
             }
@@ -766,7 +766,7 @@ namespace IxvoTra
                     this.macroCommandFinishedWait.WaitOne();
 
                     // The blue status LED is switched off on every version except Version1.
-                    if (this.hardwareVersion != HardwareVersions.Version1)
+                    if (this.hardwareVersion != HardwareVersions.VersionOne)
                     {
                         Thread.Sleep(preQueCommandWait);
                         this.QueCommand(new ArduinoCommand(ArduinoCommand.ArduinoCommandset.SetStatusLedBlue, 0));

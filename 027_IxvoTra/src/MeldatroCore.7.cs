@@ -33,7 +33,6 @@ namespace IxvoTra
 {
     public partial class MeldatroCore : IDisposable
     {
-        public delegate void MeldatroCoreEventHandlerDel(object sender, MeldatroCoreEventArgs args);
         public enum HardwareVersions { VersionOne, VersionTwo, Unknown };
 
         public void HotPixelImageSave(Bitmap tempImage)
@@ -518,19 +517,19 @@ namespace IxvoTra
                         // steps Forward. Target 3200 gives 0, which picks Backward.
                         int tempStepsDelta = (int)this.TheCameraDrive.CurrentAbsoluteMicroPosition;
                         aArduinoCommand.Value = (aArduinoCommand.AbsolutValue - tempStepsDelta);
-                        this.cameraStepper.CurrentDirection = aArduinoCommand.Value > 0 ? StepperMotor.Directions.Forward : StepperMotor.Directions.Backward;
+                        this.cameraStepper.CurrentDirection = aArduinoCommand.Value > 0 ? StepperMotor.Directions.Clockwise : StepperMotor.Directions.CounterClockwise;
                         break;
                     case ArduinoCommand.ArduinoCommandset.GoStepsCamera:
                     case ArduinoCommand.ArduinoCommandset.GoHomeStepsCamera:
 
                         // Any value that is not positive, zero included, sets Backward. The sign
                         // of Value alone chooses the direction.
-                        this.cameraStepper.CurrentDirection = aArduinoCommand.Value > 0 ? StepperMotor.Directions.Forward : StepperMotor.Directions.Backward;
+                        this.cameraStepper.CurrentDirection = aArduinoCommand.Value > 0 ? StepperMotor.Directions.Clockwise : StepperMotor.Directions.CounterClockwise;
                         break;
 
                     case ArduinoCommand.ArduinoCommandset.GoStepsCassette:
                     case ArduinoCommand.ArduinoCommandset.GoHomeStepsCassette:
-                        this.cassetteStepper.CurrentDirection = aArduinoCommand.Value > 0 ? StepperMotor.Directions.Forward : StepperMotor.Directions.Backward;
+                        this.cassetteStepper.CurrentDirection = aArduinoCommand.Value > 0 ? StepperMotor.Directions.Clockwise : StepperMotor.Directions.CounterClockwise;
                         break;
                     case ArduinoCommand.ArduinoCommandset.GetInfo:
                         break;

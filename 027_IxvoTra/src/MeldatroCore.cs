@@ -58,7 +58,6 @@ namespace IxvoTra {
         private readonly AutoResetEvent commandWaitingFinish = new AutoResetEvent(false);
 
         private MeldatroProperties properties;
-        protected internal MeldatroProperties Properties { get; set; }
         private MeldatroCore.MeldatroCoreEventHandlerDel meldatroCoreEventHandlerDel;
         private MeldatroConstants.MeldatroEventHandler meldatroEventHandler;
         private bool closingMainThread;

@@ -5,6 +5,7 @@ using LanviZa;
 using IxvoTra.Commands;
 using System.Management;
 using System.Reflection;
+using LanviZa.Resources.Usb;
 
 namespace IxvoTra.API
 {
@@ -18,6 +19,14 @@ namespace IxvoTra.API
         /// The meldatro core from where we reroute commands from the communication system
         /// </summary>
         protected MeldatroCore theMeldatroCore = null;  // Will be set up when connection is achieved.
+
+        /// <summary>
+        /// The core this API drives, for the panels that show and work it.
+        /// </summary>
+        public MeldatroCore TheMeldatroCore
+        {
+            get { return theMeldatroCore; }
+        }
 
         public LanviZa()
         {
@@ -100,7 +109,7 @@ namespace IxvoTra.API
             // A failure to list the USB devices is logged but does not stop startup.
             try
             {
-                List<USBDeviceInfo> devices = GetUSBDevices();
+                List<UsbDeviceInfo> devices = GetUSBDevices();
                 ElbeRen.MessageHandler.Instance.RaiseMessage(ElbeRen.MessageHandler.MessageEventTypes.Status, "SYSTEM: USB: Connected USB Devices");
 
                 foreach (var device in devices)
@@ -121,12 +130,24 @@ namespace IxvoTra.API
         }
 
         /// <summary>
+        /// Creates the meldatro core, which sets itself going (micro search, then camera), hands it
+        /// the properties and routes its events to this API.
+        /// </summary>
+        private void Start()
+        {
+            theMeldatroCore = new MeldatroCore();
+            theMeldatroCore.Properties = properties;
+            theMeldatroCore.TheMeldatroCoreEventHandler += TheMeldatroCore_TheMeldatroCoreEventHandler;
+            theMeldatroCore.TheMeldatroEventHandler += TheMeldatroCore_TheMeldatroEventHandler;
+        }
+
+        /// <summary>
         /// Finds all of the usb devices connected to the system
         /// </summary>
         /// <returns>The list of usb devices connected</returns>
-        private static List<USBDeviceInfo> GetUSBDevices()
+        private static List<UsbDeviceInfo> GetUSBDevices()
         {
-            List<USBDeviceInfo> devices = new List<USBDeviceInfo>();
+            List<UsbDeviceInfo> devices = new List<UsbDeviceInfo>();
 
             ManagementObjectCollection collection;
             // The searcher is disposed once Get returns, but the collection it gave back is still
@@ -138,7 +159,7 @@ namespace IxvoTra.API
             {
                 // Each WMI property is cast straight to string, so a missing property becomes a
                 // null field and not an exception.
-                devices.Add(new USBDeviceInfo(
+                devices.Add(new UsbDeviceInfo(
                     (string)device.GetPropertyValue("DeviceID"),
                     (string)device.GetPropertyValue("PNPDeviceID"),
                     (string)device.GetPropertyValue("Description")

@@ -56,7 +56,11 @@ namespace IxvoTra.Camera
             DxHdCamera,
             UEyeUi149xLeC,
             Unknown,
-            Undefined
+            Undefined,
+            UEyeUi1480LeC,
+            UEyeUi1225LeCSighting,
+            UEyeUi149xSeC,
+            UEyeUi149xSeM
         }
 
         private string cameraDeviceName;

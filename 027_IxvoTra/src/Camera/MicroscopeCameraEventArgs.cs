@@ -6,7 +6,7 @@ namespace IxvoTra.Camera
     /// Event from the microscope camera; CameraCommand and Path are filled only for the event types
     /// that have them.
     /// </summary>
-    public class MicroscopeCameraEventArgs : ImbadaEvent
+    public class MicroscopeCameraEventArgs : NorrotraEvent
     {
         public enum EventTypes
         {

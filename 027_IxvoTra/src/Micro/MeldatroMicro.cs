@@ -354,7 +354,7 @@ namespace IxvoTra.Micro {
 		/// </summary>
 		private void MicroDataSend(MicroSendCommands aCommand){
 
-            if (!microSerialPort.ComPort.IsOpen) {
+            if (!microSerialPort.IsOpen) {
                 MicroAvailable(false);
 			    MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.SeriousWarning, "The serial port has closed.");
 			    CloseMicroSerialPort();
@@ -379,7 +379,7 @@ namespace IxvoTra.Micro {
         public bool IsMicroConnected() {
             // The port can be open while the board is marked unavailable, for example after a
             // failed recheck, so all three conditions are required.
-            if (microSerialPort != null && microSerialPort.ComPort.IsOpen &&  microAvailable) return true;
+            if (microSerialPort != null && microSerialPort.IsOpen &&  microAvailable) return true;
             return false;
         }
 
@@ -397,7 +397,7 @@ namespace IxvoTra.Micro {
 				return;
 			}
 
-			if (!microSerialPort.ComPort.IsOpen) {
+			if (!microSerialPort.IsOpen) {
 				MicroAvailable(false);
 				MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.SeriousWarning, "MeldatroMicro.SendData(" + commandString + "): The serial port has closed.");
 				CloseMicroSerialPort();

@@ -105,11 +105,24 @@ namespace IxvoTra.UserControls
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.SETTING, "Saved MeldatroProperties to: " + fileName);
         }
 
+        /// <summary>
+        /// The API this panel drives. Setting it subscribes the panel to the API's events and
+        /// hands the panel the API's core, which builds the panel's controls.
+        /// </summary>
         public IxvoTra.API.LanviZa TheLanviZa
         {
             get
             {
                 return this.theLanviZa;
+            }
+            set
+            {
+                this.theLanviZa = value;
+                if (this.theLanviZa != null)
+                {
+                    this.theLanviZa.TheMeldatroEventHandler += theLanviZa_TheMeldatroEventHandler;
+                    this.TheMeldatroCore = this.theLanviZa.TheMeldatroCore;
+                }
             }
         }
 
@@ -481,7 +494,7 @@ namespace IxvoTra.UserControls
             switch (args.EventType)
             {
                 
-                case MeldatroConstants.EventTypes.EEventCassetteRemoved:
+                case MeldatroConstants.EventTypes.CassetteResetToStart:
                     // Cassette events are only acted on while a measurement, calibration or
                     // hot-pixel capture started from this panel is waiting. Closing the waiting
                     // dialog clears the flag, so later cassette events are ignored.
@@ -504,7 +517,7 @@ namespace IxvoTra.UserControls
                     }
                     break;
 
-                case MeldatroConstants.EventTypes.EEventCassetteInserted:
+                case MeldatroConstants.EventTypes.DetectedCassette:
                     if (waitingForCassetteStarted)
                     {
 						if (this.theMeldatroCore.Calibrating)
@@ -519,7 +532,7 @@ namespace IxvoTra.UserControls
                     break;
                 // Measurement completion also closes the prompt, so the dialog does not stay open
                 // if it is still showing when the run finishes.
-                case MeldatroConstants.EventTypes.EEventTakeMeasurementComplete:
+                case MeldatroConstants.EventTypes.MeldatroCore:
                     if (waitingForCassetteStarted)
                     {
 
@@ -533,13 +546,13 @@ namespace IxvoTra.UserControls
 						}
                     }
                     break;
-                case MeldatroConstants.EventTypes.EUpdateCameraState:
+                case MeldatroConstants.EventTypes.CameraDriveState:
                     Async.UI(() => this.UpdateCameraState(args.Message), this, true);
                     break;
-                case MeldatroConstants.EventTypes.EUpdateCassetteState:
+                case MeldatroConstants.EventTypes.CassetteStates:
                     Async.UI(() => this.UpdateCassetteState(args.Message), this, true);
 				    break;
-				case MeldatroConstants.EventTypes.EEventCalibrationComplete:
+				case MeldatroConstants.EventTypes.CalibrateDone:
 					Async.UI(() => this.ShowAcceptCalibrationResults(), this, true);
 					break;
             }
@@ -637,7 +650,7 @@ namespace IxvoTra.UserControls
 				Label resLabel = null;
 				// Only hardware version one reports the two well positions. Other versions show
 				// only the camera result.
-				if(theMeldatroCore.HardwareVersion == MeldatroHardwareVersions.HardwareVersionOne)
+				if(theMeldatroCore.HardwareVersion == MeldatroCore.HardwareVersions.VersionOne)
 				{
 					resLabel = GetLabel("W1: " + TheMeldatroCore.theCalibrationResults.Well1Res.CenterPos.ToString() 
 					                               + " W2: " + TheMeldatroCore.theCalibrationResults.Well2Res.CenterPos.ToString()
@@ -768,6 +781,54 @@ namespace IxvoTra.UserControls
 		{
 			this.Dock = DockStyle.Fill;
 			this.Initbase();
+
+			// The controls are built once the API has been handed in; until then the panel stays
+			// empty.
+			if (this.theLanviZa != null)
+			{
+				buttonTakeMeasurement = GetButton("Take Measurement", WidthMarginFull);
+				buttonTakeMeasurement.Click += ButtonTakeMeasurementClick;
+				buttonGetStatus = GetButton("Get Status", WidthMarginHalf);
+				buttonGetStatus.Click += ButtonGetStatusClick;
+				buttonAbort = GetButton("Abort", WidthMarginHalf);
+				buttonAbort.Click += ButtonAbortCassetteClick;
+				buttonEject = GetButton("Eject Cassette", WidthMarginFull);
+				buttonEject.Click += ButtonEjectCassetteClick;
+				buttonCalibrateSystem = GetButton("Calibrate System", WidthMarginHalf);
+				buttonCalibrateSystem.Click += ButtonCalibrateSystem;
+				buttonCaptureHotPixelImage = GetButton("Hot Pixel Image", WidthMarginHalf);
+				buttonCaptureHotPixelImage.Click += ButtonCaptureHotPixelImage;
+
+				labelCameraStatus = GetLabel("Camera state: ", WidthMarginFull);
+				labelCassetteStatus = GetLabel("Cassette state: ", WidthMarginFull);
+				labelInitialWait = GetLabel("Initial wait: ", WidthMarginFull);
+				labelInitialWait.MouseDoubleClick += LabelInitialWaitMouseDoubleClick;
+				labelAfterMoveWait = GetLabel("After move wait: ", WidthMarginFull);
+				labelAfterMoveWait.MouseDoubleClick += LabelAfterMoveWaitMouseDoubleClick;
+				labelIllumValue = GetLabel("Illumination [0-255]: ", WidthMarginFull);
+				labelIllumValue.MouseClick += LabelIllumValueClick;
+				labelManualFocusHeights = GetLabel("Manual focus heights:", WidthMarginFull);
+
+				listboxContextMenu = new ContextMenuStrip();
+				listboxContextMenu.Opening += ListboxContextMenuOpening;
+				listViewManualFocusHeights = new ListBox() { Width = WidthMarginFull, Height = 80, ContextMenuStrip = listboxContextMenu };
+				listViewManualFocusHeights.MouseDown += ListViewManualFocusHeightsMouseDown;
+
+				focusStackCheckBox = new CheckBox() { Text = "Focus stack images", Width = WidthMarginFull };
+				focusStackCheckBox.CheckedChanged += FocusStackCheckBoxCheckedChanged;
+				buttonSettingsDefault = GetButton("Default Settings", WidthMarginHalf);
+				buttonSettingsDefault.Click += ButtonSettingsDefaultClick;
+				buttonSettingsSave = GetButton("Save Settings", WidthMarginHalf);
+				buttonSettingsSave.Click += ButtonSettingsSaveClick;
+
+				FlowLayoutPanel1.Controls.Clear();
+				FlowLayoutPanel1.Controls.AddRange(new Control[] {
+					buttonTakeMeasurement, buttonGetStatus, buttonAbort, buttonEject,
+					buttonCalibrateSystem, buttonCaptureHotPixelImage, labelCameraStatus, labelCassetteStatus,
+					labelInitialWait, labelAfterMoveWait, labelIllumValue, labelManualFocusHeights,
+					listViewManualFocusHeights, focusStackCheckBox, buttonSettingsDefault, buttonSettingsSave });
+				UpdateProperties();
+			}
 		}
 		protected override void TheMeldatroCore_TheMeldatroCoreEventHandler(object sender, MeldatroCoreEventArgs args)
 		{

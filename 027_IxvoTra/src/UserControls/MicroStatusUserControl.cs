@@ -84,23 +84,23 @@ namespace IxvoTra.UserControls {
 			if (theMeldatroCore != null) {
 				theMeldatroCore.TheMeldatroCoreEventHandler += theMeldatroCore_TheMeldatroCoreEventHandler;
 
-				GetStatus = GuiTools.UserControlBase.GetButton("Get status", flowLayoutPanel1.Width - 6);
+				GetStatus = UserControlBase.GetButton("Get status", flowLayoutPanel1.Width - 6);
 				GetStatus.Click += GetStatusClick;
 
-				labelApp = GuiTools.UserControlBase.GetLabel("App: ", flowLayoutPanel1.Width - 10);
-				labelVersion = GuiTools.UserControlBase.GetLabel("Version: ", flowLayoutPanel1.Width - 10);
-				labelTemp = GuiTools.UserControlBase.GetLabel("Temp: ", WidthMarginHalf);
-				labelPower = GuiTools.UserControlBase.GetLabel(StrPower, WidthMarginHalf); 
-				labelStatusLed = GuiTools.UserControlBase.GetLabel(StrStatusLed, flowLayoutPanel1.Width / 2 - 6);
-				labelIlluminationLed = GuiTools.UserControlBase.GetLabel(StrIllLed, flowLayoutPanel1.Width / 2 - 6);
-				labelEndSwitch1Stepper = GuiTools.UserControlBase.GetLabel(StrEnd1Step, flowLayoutPanel1.Width / 3 - 6);
-				labelEndSwitch2 = GuiTools.UserControlBase.GetLabel(StrEnd2, flowLayoutPanel1.Width / 3 - 6);
-				labelEndSwitch3LinAct = GuiTools.UserControlBase.GetLabel(StrEnd3LinAct, flowLayoutPanel1.Width / 3 - 6);
-				labelPushButtons = GuiTools.UserControlBase.GetLabel("Push buttons: ", WidthMarginFull);
-				labelMicroConfigW1 = GuiTools.UserControlBase.GetLabel("W1: ", WidthMarginThird);
-				labelMicroConfigW2 = GuiTools.UserControlBase.GetLabel("W2: ", WidthMarginThird);
-				labelMicroConfigCameraOffset = GuiTools.UserControlBase.GetLabel("Camera offset: ", WidthMarginThird);
-				labelMicroConfigEjectOffset = GuiTools.UserControlBase.GetLabel("Eject offset: ", WidthMarginThird);
+				labelApp = UserControlBase.GetLabel("App: ", flowLayoutPanel1.Width - 10);
+				labelVersion = UserControlBase.GetLabel("Version: ", flowLayoutPanel1.Width - 10);
+				labelTemp = UserControlBase.GetLabel("Temp: ", WidthMarginHalf);
+				labelPower = UserControlBase.GetLabel(StrPower, WidthMarginHalf); 
+				labelStatusLed = UserControlBase.GetLabel(StrStatusLed, flowLayoutPanel1.Width / 2 - 6);
+				labelIlluminationLed = UserControlBase.GetLabel(StrIllLed, flowLayoutPanel1.Width / 2 - 6);
+				labelEndSwitch1Stepper = UserControlBase.GetLabel(StrEnd1Step, flowLayoutPanel1.Width / 3 - 6);
+				labelEndSwitch2 = UserControlBase.GetLabel(StrEnd2, flowLayoutPanel1.Width / 3 - 6);
+				labelEndSwitch3LinAct = UserControlBase.GetLabel(StrEnd3LinAct, flowLayoutPanel1.Width / 3 - 6);
+				labelPushButtons = UserControlBase.GetLabel("Push buttons: ", WidthMarginFull);
+				labelMicroConfigW1 = UserControlBase.GetLabel("W1: ", WidthMarginThird);
+				labelMicroConfigW2 = UserControlBase.GetLabel("W2: ", WidthMarginThird);
+				labelMicroConfigCameraOffset = UserControlBase.GetLabel("Camera offset: ", WidthMarginThird);
+				labelMicroConfigEjectOffset = UserControlBase.GetLabel("Eject offset: ", WidthMarginThird);
 
 				// Clearing first drops whatever the panel held before, and the add order below is
 				// the visual order in the flow layout.

@@ -29,6 +29,6 @@ namespace DalbeNia.Web.Models
         public virtual DateTime? Last_Treated { get; set; }
         public virtual int? YearOfBirth { get; set; }
         public virtual string TestComments { get; set; }
-        public virtual bool StockPerformanceConcern { get; set; }
+        public virtual bool? StockPerformanceConcern { get; set; }
     }
 }
