@@ -360,9 +360,10 @@ namespace LanviZa.Stacking
             Y = Math.Min(Y, height - distanceToMark - 1);
             Y = Math.Max(Y, distanceToMark + 1);
 
+            // Read and write: only the cross is drawn, the rest of the image must stay as it is.
             BitmapData data = aBitmap.LockBits(
                new Rectangle(0, 0, width, height),
-               ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+               ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
             byte* dstPtr;
             dstPtr = (byte*)data.Scan0.ToPointer();
@@ -584,9 +585,10 @@ namespace LanviZa.Stacking
             }
 
 
+            // Read and write, so that canvas pixels no image covers keep the new bitmap's black.
             BitmapData dstData = stackedImage.LockBits(
                 new Rectangle(0, 0, newImageWidth, newImageHeight),
-                ImageLockMode.WriteOnly, stackedImage.PixelFormat);
+                ImageLockMode.ReadWrite, stackedImage.PixelFormat);
 
             IntPtr Scan0 = dstData.Scan0;
 

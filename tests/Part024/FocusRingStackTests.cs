@@ -59,5 +59,78 @@ namespace Enterprise.Tests.Part024
                 Assert.True(stacked.Width > 0 && stacked.Height > 0);
             }
         }
+
+        /// <summary>
+        /// A disc on black: textured with a fine checker (in focus) or plain grey (out of focus).
+        /// </summary>
+        private static Bitmap MakeDisc(bool sharp)
+        {
+            var bitmap = new Bitmap(480, 342, PixelFormat.Format24bppRgb);
+            for (int y = 0; y < bitmap.Height; y++)
+            {
+                for (int x = 0; x < bitmap.Width; x++)
+                {
+                    double dx = x - 240, dy = y - 171;
+                    int value = 0;
+                    if (dx * dx + dy * dy < 160 * 160)
+                    {
+                        value = sharp ? ((((x / 4) + (y / 4)) % 2 == 0) ? 110 : 240) : 175;
+                    }
+                    bitmap.SetPixel(x, y, Color.FromArgb(value, value, value));
+                }
+            }
+
+            return bitmap;
+        }
+
+        private static double MeanDifference(Bitmap a, Bitmap b, Rectangle area)
+        {
+            double sum = 0;
+            for (int y = area.Top; y < area.Bottom; y++)
+            {
+                for (int x = area.Left; x < area.Right; x++)
+                {
+                    sum += Math.Abs(a.GetPixel(x, y).G - b.GetPixel(x, y).G);
+                }
+            }
+
+            return sum / (area.Width * area.Height);
+        }
+
+        [Fact]
+        public async Task StackImages_TakesTheWellFromTheImageInFocus()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "stack-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            foreach (var image in new[] { "0", "75", "150" })
+            {
+                using (var bitmap = MakeDisc(image == "75"))
+                {
+                    bitmap.Save(Path.Combine(folder, image + ".jpg"), ImageFormat.Jpeg);
+                }
+            }
+
+            using (var blurred = MakeDisc(false))
+            using (var sharp = MakeDisc(true))
+            {
+
+                MessageLog.Instance.StartLog(folder, "stack");
+                try
+                {
+                    Assert.True(await FocusRingStack.Instance.StackImages(folder, 1, 1, null));
+                }
+                finally
+                {
+                    MessageLog.Instance.CloseLog();
+                }
+
+                using (var stacked = new Bitmap(new MemoryStream(File.ReadAllBytes(Path.Combine(folder, "images FocusStacked.jpg")))))
+                {
+                    // Inside the disc, away from the centre mark.
+                    var area = new Rectangle(250, 120, 60, 40);
+                    Assert.True(MeanDifference(stacked, sharp, area) < MeanDifference(stacked, blurred, area) / 2);
+                }
+            }
+        }
     }
 }
