@@ -339,7 +339,7 @@ namespace IxvoTra
             float threshold = threshHold; // finding illumination ring
             Bitmap currentFrame = tempImage;
             // The input is converted to grey before thresholding, whatever its format.
-            currentFrame = BitmapConverter.ConvertToGrayScale(currentFrame);
+            currentFrame = ImageHelper.ConvertTo8bppIndexed(currentFrame);
             FloatImage grayFloat = new FloatImage(currentFrame);
 
             Blob tempBlob = null;

@@ -7,7 +7,6 @@ using NorvoVio.StaffWindows;
 using NorvoVio.TestSubmissionWindows;
 using NorvoVio.ViewModels;
 using LorvaTec.Shared;
-using LorvaTec.Shared.Interfaces;
 using RalreTra.Controls;
 using RalreTra.Login;
 using RalreTra.Shared;

@@ -29,9 +29,9 @@ namespace UpdateUI
                     if (ConnectionChecker.IsConnectedToInternet())
                     {
                         Uri uri = new Uri(updateUrl);
-                        // Only the scheme and host are tested, so a reachable host with a wrong
-                        // path still goes on to the update manager.
-                        if (ConnectionChecker.IsConnectedToInternet(uri.Scheme + "://" + uri.Host))
+                        // Only the scheme, host and port are tested, so a reachable host with a
+                        // wrong path still goes on to the update manager.
+                        if (ConnectionChecker.IsConnectedToInternet(uri.GetLeftPart(UriPartial.Authority)))
                         {
                             using (UpdateManager um = new UpdateManager(updateUrl))
                             {

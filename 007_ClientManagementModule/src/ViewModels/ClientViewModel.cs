@@ -432,7 +432,7 @@ namespace ClientManagementModule.ViewModels
 
 		private async Task<IEnumerable<Contact>> LoadedContacts(int companyId, int pageNumber, int pageSize)
 		{
-			PagedResults<Representitive> results = await representitvesService.ReturnPagedRepresentitives(companyId, pageNumber, pageSize);
+			LorvaTec.Shared.Data.PagedData<Representitive> results = await representitvesService.ReturnPagedRepresentitives(companyId, pageNumber, pageSize);
 			IEnumerable<int> contactIds = results.Results.Select(rep => rep.ContactId);
 			return await contactService.ReturnContactsByIds(contactIds);
 		}
@@ -712,6 +712,16 @@ namespace ClientManagementModule.ViewModels
 		{
 			await LoadCientContactsAsync();
 			await LoadClientSubscriptionAsync();
+		}
+
+		/// <summary>
+		/// The window works on the clients it was given through LoadClient; a reload reads each
+		/// saved one again from the service.
+		/// </summary>
+		protected override async Task<IEnumerable<Account>> ReturnData()
+		{
+			var ids = DataList.Select(v => v.Data.Id).Where(id => id > 0).ToList();
+			return await Task.WhenAll(ids.Select(id => clientExtensionService.ReturnClientExtension(id)));
 		}
 
 		protected async override Task<Account> DoSaveItem(Account data)

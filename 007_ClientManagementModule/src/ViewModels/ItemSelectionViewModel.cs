@@ -116,6 +116,11 @@ namespace ClientManagementModule.ViewModels
             this.SetupCommand(() => this.RemoveCommand, RemoveCommandExecute);
         }
 
+        protected override Task<ItemSelectionItem> DoSaveItem(ItemSelectionItem data) =>
+            this.clientSelectionService.SaveChanges(data);
+
+        protected override ItemSelectionItem ReturnNewData() => new ItemSelectionItem();
+
         protected override Task<IEnumerable<ItemSelectionItem>> ReturnData() =>
             this.clientSelectionService.ReturnsClientSelectionItems();
         #endregion “Command”

@@ -105,7 +105,7 @@ namespace ClientManagementModule.ViewModels
         {
             var comp1 = result.TreeBuilder.AddCompany("Cysavel Group");
             var comp2 = result.TreeBuilder.AddCompany("Greenvale Farms");
-            var samp = result.TreeBuilder.AddSampleType(comp1, "Fluke");
+            var samp = result.TreeBuilder.AddSampleType(comp1, new[] { "Fluke" });
             var prod1 = result.TreeBuilder.AddProduct(samp, "Basic");
             var prod2 = result.TreeBuilder.AddProduct(samp, "Hosted");
             result.TreeBuilder.AddServiceType(prod1, "Lamb Plan");

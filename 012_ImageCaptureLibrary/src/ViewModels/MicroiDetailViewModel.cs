@@ -522,32 +522,32 @@ namespace ImageCaptureLibrary.ViewModels
         {
             switch (args.EventType)
             {
-                case MeldatroConstants.EventTypes.ABORT_FINISHED:
+                case MeldatroConstants.EventTypes.AbortedTakeMeasurementCommand:
                     AbortFinished();
                     break;
-                case MeldatroConstants.EventTypes.CALIBRATION_COMPLETE:
+                case MeldatroConstants.EventTypes.CalibrateDone:
                     this.CalibrationComplete(args);
                     break;
-                case MeldatroConstants.EventTypes.CASSETTE_DETECTED:
+                case MeldatroConstants.EventTypes.DetectedCassette:
                     this.CassetteDetected();
                     break;
-                case MeldatroConstants.EventTypes.CLOSE_FINISHED:
+                case MeldatroConstants.EventTypes.ComponentsDisconnected:
                     this.CloseApiFinished();
                     break;
-                case MeldatroConstants.EventTypes.CALIBRATION_STORED_FINISHED:
+                case MeldatroConstants.EventTypes.UpdateMicroConfigAndSaveToEeprom:
                     this.CalibrationStored();
                     break;
-                case MeldatroConstants.EventTypes.SYSTEM_STATUS_RECEIVED:
+                case MeldatroConstants.EventTypes.Status:
                     ReceivedStatus(args);
                     break;
-                case MeldatroConstants.EventTypes.READY:
+                case MeldatroConstants.EventTypes.ReadyToReceiveCommands:
                     // Continues whichever flow was chosen by Calibrate or GatherDeviceDetails.
                     if (ActionOnReady != null)
                     {
                         ActionOnReady();
                     }
                     break;
-                case MeldatroConstants.EventTypes.REQUEST_CASSETTE:
+                case MeldatroConstants.EventTypes.CassetteResetToStart:
                     RequestCassette();
                     break;
                 default:

@@ -17,6 +17,7 @@ using LanviZa.Interfaces.Api;
 
 using LanviZa.Microi;
 using LanviZa.Simulate;
+using ILanviZa = LanviZa.Interfaces.Api.ILanviZa;
 
 using System.Diagnostics;
 

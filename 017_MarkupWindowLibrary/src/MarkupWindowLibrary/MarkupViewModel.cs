@@ -4,6 +4,8 @@ using System.Linq;
 using System.Text;
 using RalreTra.ViewModels;
 using NorvoVio.Models;
+using AnimalType = NorvoVio.Models.AnimalType;
+using WebFactory = RalreTra.Shared.WebFactory;
 using System.Collections.ObjectModel;
 using System.Net;
 using System.Windows;
@@ -1460,8 +1462,10 @@ namespace MarkupWindowLibrary
 
 				if (markup != null)
 				{
+					// The originals are a second copy, so switching a saved point off shows up in
+					// HasChanges.
 					_OrigSampleMarkup.Clear();
-					foreach (var m in markup)
+					foreach (var m in JsonConvert.DeserializeObject<IEnumerable<SampleMarkup>>(e.Result))
 						_OrigSampleMarkup.Add(m);
 				}
 
@@ -1571,9 +1575,10 @@ namespace MarkupWindowLibrary
 						SetParticleCounts();
 						// The original copies are reset after a successful save, so HasChanges
 						// reports no changes until the next edit.
-						OrigSample = m.Sample;
+						var m2 = JsonConvert.DeserializeObject<SampleWithMarkup>(e.Result);
+						OrigSample = m2.Sample;
 						_OrigSampleMarkup.Clear();
-						foreach (var s in m.Markup)
+						foreach (var s in m2.Markup)
 							_OrigSampleMarkup.Add(s);
 					}
 
@@ -1635,11 +1640,11 @@ namespace MarkupWindowLibrary
 							// near one tutor point give one correct mark and one incorrect.
 							// Whatever is left in the copy afterwards was missed by the trainee.
 							tutorMarkupCopy.Remove(firstMatch); // remove tutor point so we can check for missing trainee points
-							markupResults.Add(new TraineeSampleMarkup(point.SampleID, firstMatch.ParticleTypeID, (double)point.X.Value, (double)point.Y.Value, true)); //mark as correct
+							markupResults.Add(new TraineeSampleMarkup(point.SampleID, firstMatch.ParticleTypeID, (int)point.X.Value, (int)point.Y.Value, true)); //mark as correct
 						}
 						else
 						{
-							markupResults.Add(new TraineeSampleMarkup(point.SampleID, point.ParticleTypeID, (double)point.X.Value, (double)point.Y.Value, false));
+							markupResults.Add(new TraineeSampleMarkup(point.SampleID, point.ParticleTypeID, (int)point.X.Value, (int)point.Y.Value, false));
 							//mark as incorrect
 						}
 					}
@@ -1725,7 +1730,7 @@ namespace MarkupWindowLibrary
 			foreach (var point in SampleMarkup)
 			{
 				bool correct = checkMarkCorrect(point);
-				marks.Add(new TraineeSampleMarkup(TraineeSample.TrainingSampleID, point.ParticleTypeID, (double)point.X, (double)point.Y, correct));
+				marks.Add(new TraineeSampleMarkup(TraineeSample.TrainingSampleID, point.ParticleTypeID, (int)point.X, (int)point.Y, correct));
 			}
 
 			return marks;
@@ -1898,7 +1903,7 @@ namespace MarkupWindowLibrary
 						var m2 = JsonConvert.DeserializeObject<SampleWithMarkup>(e.Result);
 						OrigSample = m2.Sample;
 						_OrigSampleMarkup.Clear();
-						foreach (var s in m.Markup)
+						foreach (var s in m2.Markup)
 							_OrigSampleMarkup.Add(s);
 
 						MessageBox.Show("Sample markup saved and sample referred to manager." + (IsReview ? "" : Environment.NewLine + "You will be allocated another sample."), "Sample Referred");
@@ -2038,7 +2043,7 @@ namespace MarkupWindowLibrary
 						var m2 = JsonConvert.DeserializeObject<SampleWithMarkup>(e.Result);
 						OrigSample = m2.Sample;
 						_OrigSampleMarkup.Clear();
-						foreach (var s in m.Markup)
+						foreach (var s in m2.Markup)
 							_OrigSampleMarkup.Add(s);
 
 						RaisePropertyChanged(() => IsComplete);

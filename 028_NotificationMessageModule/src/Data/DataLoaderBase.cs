@@ -7,7 +7,6 @@ using ObvoTia.Helpers;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
-using FecpakG2DataSync.EventArgs;
 using FecpakG2DataSync.Helpers;
 
 namespace NotificationMessageModule.Data

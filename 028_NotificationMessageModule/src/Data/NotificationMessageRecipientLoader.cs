@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NorvoVio.Data;
-using NorvoVio.Data.Schema;
 using NotificationMessageModule.Model;
-using NotificationMessageModule.Service;
 
 namespace NotificationMessageModule.Data
 {

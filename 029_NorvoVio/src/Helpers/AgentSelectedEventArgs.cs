@@ -2,11 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using ClientManagementModule.Controls;
 using RalreTra.Controls;
-using ClientManagementModule.Helper;
 using ObvoTia;
-using ClientManagementModule.Converter;
 
 namespace NorvoVio.Helpers
 {

@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using RalreTra.Controls;
-using NorvoVio.Views.Configurations;
-using NorvoVio.Views.Common;
 using NorvoVio.ViewModels;
 using NorvoVio.Models;
 using NorvoVio.Helpers;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using LorvaTec.Shared.Sync;
 using NorvoVio.ViewModels;
 using NotificationMessageModule;
 using NorvoVio.Helpers;
@@ -29,7 +28,7 @@ namespace NorvoVio.TableMaintenanceWindows
         /// </summary>
         void AddCountryWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            NorvoVio.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
         }
 

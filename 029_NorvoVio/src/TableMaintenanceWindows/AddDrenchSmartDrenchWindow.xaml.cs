@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using LorvaTec.Shared.Sync;
 using NorvoVio.ViewModels;
 
 namespace NorvoVio.TableMaintenanceWindows

@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using NotificationMessageModule;
 using NorvoVio.Models;
-using LorvaTec.Shared.Sync;
 using ClientManagementModule.ViewModels;
-using ClientManagementModule.Models;
 using NorvoVio.ViewModels;
 
 
@@ -54,7 +52,7 @@ namespace NorvoVio.TableMaintenanceWindows
         /// </summary>
         void AddIndividualWindow_Loading(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            NorvoVio.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
         }
 

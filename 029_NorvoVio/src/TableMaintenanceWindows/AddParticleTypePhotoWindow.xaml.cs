@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using NotificationMessageModule;
 using NorvoVio.Models;
-using LorvaTec.Shared.Sync;
 using ClientManagementModule.ViewModels;
-using ClientManagementModule.Models;
 using NorvoVio.ViewModels;
 
 namespace NorvoVio.TableMaintenanceWindows

@@ -33,7 +33,7 @@ namespace NorvoVio.TableMaintenanceWindows
         {
             // Pushes the focused control's pending edit into the view model first, so CloseSave
             // sees it.
-            Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             // A false result from CloseSave keeps the window open.
             e.Cancel = !vm.CloseSave();
         }

@@ -26,7 +26,7 @@ namespace NorvoVio.TableMaintenanceWindows
         /// </summary>
         void EditAgentWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
         }
 

@@ -37,7 +37,7 @@ namespace NorvoVio.TableMaintenanceWindows
         /// </summary>
         void EditParticleTypeWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
         }
 

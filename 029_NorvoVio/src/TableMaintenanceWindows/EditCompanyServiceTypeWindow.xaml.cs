@@ -28,7 +28,7 @@ namespace NorvoVio.TableMaintenanceWindows
         /// </summary>
         void EditCompanyServiceTypeWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
         }
 

@@ -27,7 +27,7 @@ namespace NorvoVio.TestSubmissionWindows
         /// </summary>
         private void AddDrenchSmartSampleWindow_Closing(object sender, CancelEventArgs e)
         {
-            Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace NorvoVio.TestSubmissionWindows
         /// </summary>
         private void AddSampleWindow_Closing(object sender, CancelEventArgs e)
         {
-            Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
         }
 

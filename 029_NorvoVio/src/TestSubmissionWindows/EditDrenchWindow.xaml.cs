@@ -28,7 +28,7 @@ namespace NorvoVio.TestSubmissionWindows
         /// </summary>
         private void EditDrenchWindow_Closing(object sender, CancelEventArgs e)
         {
-            Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
         }
 

@@ -38,7 +38,7 @@ namespace NorvoVio.TestSubmissionWindows
         /// </summary>
         private void EditSampleWindow_Closing(object sender, CancelEventArgs e)
         {
-            Helpers.ChangeTrackingHelper.CommitFocusedField(this);
+            ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
         }
 

@@ -25,6 +25,10 @@ namespace NorvoVio.TestSubmissionWindows
             Loaded -= TestSubmissionsClientsWindow_Loaded;
 
             Closed -= TestSubmissionsClientsWindow_Closed;
+            if (vm != null)
+            {
+                vm.TestSubmissionSelected -= vm_TestSubmissionSelected;
+            }
         }
 
         private void TestSubmissionsClientsWindow_Loaded(object sender, RoutedEventArgs e)
@@ -33,8 +37,18 @@ namespace NorvoVio.TestSubmissionWindows
             // bindings first see the loaded tree rather than an empty one.
             vm = new TestSubmissionsClientViewModel();
             vm.LoadAgentsTreeWithSubmissionCount();
+            vm.TestSubmissionSelected += vm_TestSubmissionSelected;
 
             DataContext = vm;
+        }
+    
+        /// <summary>
+        /// A recommendation test submission picked for editing opens in the test editor.
+        /// </summary>
+        private void vm_TestSubmissionSelected(object sender, NorvoVio.Helpers.TestSubmissionSelectedEventArgs e)
+        {
+            var etw = new EditTestWindow(e.LabID);
+            etw.ShowDialog();
         }
     }
 }

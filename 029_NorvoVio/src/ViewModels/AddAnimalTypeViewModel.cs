@@ -41,7 +41,7 @@ namespace NorvoVio.ViewModels
             if (HasChanges() == false)
                 return true;
             var result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?",
-                                               showCancel: true);
+                                               cancelEnabled: true);
             if (result == MessageBoxResult.No)
                 return true;
             // Any other result, such as Cancel, falls through and blocks the close without saving.

@@ -65,7 +65,7 @@ namespace NorvoVio.ViewModels
 
         {
             // Compares the working record with the baseline created in LoadNewICDRecord.
-            return Helpers.ChangeTrackingHelper.HasChanges<ICDRecord>(OrigICDRecord, ICDRecord);
+            return ObvoTia.Helpers.ChangeTrackingHelper.HasChanges<ICDRecord>(OrigICDRecord, ICDRecord);
         }
 
         public RalreTra.ViewModels.RelayCommand AddCommand

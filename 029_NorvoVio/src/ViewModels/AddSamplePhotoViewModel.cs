@@ -13,7 +13,7 @@ using ObvoTia.Helpers;
 using RalreTra.Controls;
 using RalreTra.Shared;
 using RalreTra.ViewModels;
-using ImageCaptureLibrary.ImageCapture;
+using ImageCaptureModule.Views;
 
 namespace NorvoVio.ViewModels
 {
@@ -155,7 +155,7 @@ namespace NorvoVio.ViewModels
         private void AddPhotoWithICDCommandExecute()
         {
             // Open ICD interface
-            ImageCaptureWindow w = new ImageCaptureWindow(true, sampleId, false);
+            ImageCaptureWindow w = new ImageCaptureWindow(sampleId);
             // ShowDialog blocks until the capture window closes, so the reload below picks up
             // whatever it saved.
             w.ShowDialog();

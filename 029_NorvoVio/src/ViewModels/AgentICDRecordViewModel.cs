@@ -1,4 +1,3 @@
-using ClientManagementModule.Shared.ViewModels;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Windows.Media.Animation;
 using NorvoVio.Helpers;
 using NorvoVio.Models;
 
-using LorvaTec.Shared.FecpakBase;
 using LorvaTec.Shared;
 using ObvoTia.Helpers;
 

@@ -94,7 +94,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             CloseCommandExecute();
-            TestSubmissionWindows.EditSampleWindow wnd = new TestSubmissionWindows.EditSampleWindow(isBSR: true);
+            TestSubmissionWindows.EditSampleWindow wnd = new TestSubmissionWindows.EditSampleWindow(true);
             wnd.LoadExistingSample(SelectedSample.SampleID);
             wnd.ShowDialog();
         }

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows;
 using NorvoVio.Helpers;
 using NorvoVio.Models;
-using NorvoVio.Models.TemplateModels;
 using NorvoVio.Shared;
 using ObvoTia.Helpers;
 using RalreTra.Controls;
@@ -15,7 +14,6 @@ using RalreTra.Helpers;
 using RalreTra.Shared;
 using RalreTra.ViewModels;
 using NorvoVio.TableMaintenanceWindows;
-using NorvoVio.Library;
 
 namespace NorvoVio.ViewModels
 {

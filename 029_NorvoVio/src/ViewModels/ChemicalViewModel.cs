@@ -7,7 +7,6 @@ namespace NorvoVio.ViewModels
     using System.Net;
     using Newtonsoft.Json;
     using RalreTra.Shared;
-    using NorvoVio.ViewModels.Collections;
     using ObvoTia.Helpers;
     using RalreTra.ViewModels;
     using NorvoVio.Models;

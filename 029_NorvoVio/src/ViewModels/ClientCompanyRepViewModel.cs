@@ -7,7 +7,6 @@ namespace NorvoVio.ViewModels
     using System.Linq;
     using System.Net;
     using NorvoVio.Models;
-    using NorvoVio.ViewModels.Collections;
     using NorvoVio.Helpers;
     using RalreTra.Shared;
     using ObvoTia.Helpers;

@@ -9,7 +9,6 @@ using System.Net;
 using System.Windows;
 using NorvoVio.Helpers;
 using NorvoVio.Models;
-using NorvoVio.Shared.Interfaces;
 using NorvoVio.Shared.ViewModels;
 using ObvoTia.Helpers;
 using RalreTra.ViewModels;

@@ -12,13 +12,13 @@ using Newtonsoft.Json;
 using NorvoVio.ClientWindows;
 using NorvoVio.Helpers;
 using NorvoVio.Models;
-using NorvoVio.Properties;
 using NorvoVio.TestSubmissionWindows;
 using DalbeNia.Web.Models;
 using ObvoTia.Helpers;
 using RalreTra.Controls;
 using RalreTra.ViewModels;
 using RalreTra.Shared;
+using WebFactory = RalreTra.Shared.WebFactory;
 
 #endregion
 

@@ -312,7 +312,7 @@ namespace NorvoVio.ViewModels
         {
             // Compares the untouched baseline with the edited entity. Both come from separate
             // deserializations of one response, so edits to one never reach the other.
-            return NorvoVio.Helpers.ChangeTrackingHelper.HasChanges<NorvoVio.Models.CompanyServiceTypeEmail>(OriginalCompanyServiceTypeEmail, CompanyServiceTypeEmail);
+            return ObvoTia.Helpers.ChangeTrackingHelper.HasChanges<NorvoVio.Models.CompanyServiceTypeEmail>(OriginalCompanyServiceTypeEmail, CompanyServiceTypeEmail);
            
         }
         #endregion

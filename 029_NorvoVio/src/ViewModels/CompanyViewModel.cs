@@ -103,7 +103,7 @@ namespace NorvoVio.ViewModels
                 return true;
 
             MessageBoxResult result =
-            SavePromptWindow.Show("Save Changes?", Answer1: "Yes", Answer2: "No", PromptWindowMsg: "Do you wish to save changes?", ShiftEnterButtons: true, SwapEnterKeyActions: true);
+            SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
 
             // Any answer other than No or Yes keeps the view open.
             if (result == MessageBoxResult.No)
@@ -311,7 +311,7 @@ namespace NorvoVio.ViewModels
                     else
                     {
                         MessageBoxResult result =
-                        SavePromptWindow.Show("Save Changes?", Answer1: "Yes", Answer2: "No", PromptWindowMsg: "Do you wish to save changes?", ShiftEnterButtons: true, SwapEnterKeyActions: true);
+                        SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
 
                         if (result == MessageBoxResult.No)
                         {

@@ -1,6 +1,5 @@
 using System;
 using RalreTra.ViewModels;
-using MarkupWindowLibrary.Controls;
 using NorvoVio.Models;
 using RalreTra.ExtensionMethods;
 using System.ComponentModel;

@@ -14,8 +14,8 @@ using Newtonsoft.Json;
 using NorvoVio.ClientWindows;
 using NorvoVio.Models;
 using NorvoVio.TestSubmissionWindows;
-using ObvoTia.Converters;
 using ObvoTia.Helpers;
+using RalreTra.Converters;
 using RalreTra.ViewModels;
 using Application = System.Windows.Application;
 

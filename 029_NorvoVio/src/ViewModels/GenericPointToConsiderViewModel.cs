@@ -14,7 +14,6 @@ using System.Windows;
 using ObvoTia.Helpers;
 
 using RalreTra.ViewModels;
-using NorvoVio.Services;
 using TableMaintenanceWindows = NorvoVio.TableMaintenanceWindows;
 using RalreTra.Controls;
 

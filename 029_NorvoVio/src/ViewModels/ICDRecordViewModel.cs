@@ -190,7 +190,7 @@ namespace NorvoVio.ViewModels
 
         public bool HasChanges()
         {
-            return NorvoVio.Helpers.ChangeTrackingHelper.HasChanges(OrigICDRecord, ICDRecord);
+            return ObvoTia.Helpers.ChangeTrackingHelper.HasChanges(OrigICDRecord, ICDRecord);
         }
 
         #region MicroIOverrideCommand

@@ -17,7 +17,6 @@ namespace NorvoVio.ViewModels
     using DalbeNia.Web.Models;
     using ObvoTia;
     using ObvoTia.Helpers;
-    using ObvoTia.Report;
     using RalreTra.ViewModels;
 
     /// <summary>

@@ -21,7 +21,6 @@ using RalreTra.ViewModels;
 using RalreTra.Converters;
 using RalreTra.Shared;
 using ObvoTia.Helpers;
-using ObvoTia.Converters;
 
 namespace NorvoVio.ViewModels
 {
@@ -571,7 +570,7 @@ namespace NorvoVio.ViewModels
                             sec = sec + ((double)(s.TimeTaken.Value) / (double)Samples.Count);
                         }
 
-                        return new ObvoTia.Converters.SecondsToMinSecConverter().Convert((int)sec).ToString();
+                        return new RalreTra.Converters.SecondsToMinSecConverter().Convert((int)sec).ToString();
                     }
                     else
                     {

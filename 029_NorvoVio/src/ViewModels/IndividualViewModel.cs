@@ -149,7 +149,7 @@ namespace NorvoVio.ViewModels
                 return true;
             }
             MessageBoxResult messageBoxResult = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?"
-                      , useNativeWindow: true, saveEmail: true);
+                      , true, true);
 
             if (messageBoxResult == MessageBoxResult.No)
             {
@@ -341,7 +341,7 @@ namespace NorvoVio.ViewModels
                     else
                     {
                         MessageBoxResult messageBoxResult = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?"
-                            , useNativeWindow: true, saveEmail: true);
+                            , true, true);
                         if (messageBoxResult == MessageBoxResult.No)
                         {
                             _SelectedIndividual = value;
@@ -541,7 +541,7 @@ namespace NorvoVio.ViewModels
                     else
                     {
                         MessageBoxResult messageBoxResult = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?"
-                            , useNativeWindow: true, saveEmail: true);
+                            , true, true);
                         if (messageBoxResult == MessageBoxResult.No)
                         {
                             _SelectedMob = value;

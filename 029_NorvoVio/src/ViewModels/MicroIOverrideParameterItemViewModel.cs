@@ -9,7 +9,6 @@ using RalreTra.ViewModels.Filters;
 using FecpakG2DataSync.Helpers;
 using Newtonsoft.Json;
 using System.Windows;
-using FecpakG2DataSync.Collections;
 using RalreTra.Models;
 using NorvoVio.Models;
 

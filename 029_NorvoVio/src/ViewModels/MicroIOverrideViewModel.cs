@@ -265,7 +265,7 @@ namespace NorvoVio.ViewModels
             if (HasChanges())
             {
                 // We need to show a prompt if the user is trying to close but has changes.
-                var savePromptResult = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?",cancelButtoVisible:true);
+                var savePromptResult = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?",cancelEnabled: true);
                 // Cancel keeps the window open. Yes closes only if SaveChanges returns true. No,
                 // and any other result, close without saving.
                 switch (savePromptResult)

@@ -10,6 +10,7 @@ using System.Net;
 using System.Windows;
 using NorvoVio.Models;
 using RalreTra.Shared;
+using WebFactory = RalreTra.Shared.WebFactory;
 using RalreTra.ViewModels;
 
 namespace NorvoVio.ViewModels

@@ -12,7 +12,6 @@ using RalreTra.Controls;
 using RalreTra.Shared;
 using RalreTra.ViewModels;
 using Newtonsoft.Json;
-using CysavelClientManagementModule.TableMaintenanceWindows;
 namespace NorvoVio.ViewModels
 {
     /// <summary>

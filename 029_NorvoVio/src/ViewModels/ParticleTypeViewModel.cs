@@ -6,7 +6,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using NorvoVio.Helpers;
 using NorvoVio.Models;
-using CysavelClientManagementModule.TableMaintenanceWindows;
 using ObvoTia.Helpers;
 using RalreTra.Controls;
 using RalreTra.Shared;

@@ -156,7 +156,7 @@ namespace NorvoVio.ViewModels
         {
             // Compares the loaded item with the baseline snapshot taken when it was loaded or
             // saved.
-            return Helpers.ChangeTrackingHelper.HasChanges(OrigPointToConsider, PointToConsider);
+            return ObvoTia.Helpers.ChangeTrackingHelper.HasChanges(OrigPointToConsider, PointToConsider);
         }
         #endregion
 

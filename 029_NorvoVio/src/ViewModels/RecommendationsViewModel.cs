@@ -10,10 +10,8 @@ using System.Windows;
 using RalreTra.Shared;
 using Newtonsoft.Json;
 using ObvoTia.Helpers;
-using NorvoVio.Enumerations;
 using RalreTra.Messaging;
 using RalreTra;
-using ObvoTia.EventHelpers;
 using NorvoVio.Helpers;
 namespace NorvoVio.ViewModels
 {

@@ -15,7 +15,6 @@ using System.ComponentModel;
 using System.Threading;
 using NorvoVio.Helpers;
 using System.Resources;
-using NorvoVio.Resources.Strings;
 using RalreTra.Controls;
 
 
@@ -249,7 +248,7 @@ namespace NorvoVio.ViewModels
                 return true;
             }
             MessageBoxResult Result;
-            Result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", promptForSave: true);
+            Result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true);
 
 
             
@@ -462,7 +461,7 @@ namespace NorvoVio.ViewModels
                     else
                     {
                         MessageBoxResult Result;
-                        Result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", promptForSave: true);
+                        Result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true);
 
 
                         if (Result == MessageBoxResult.No)
@@ -695,7 +694,7 @@ namespace NorvoVio.ViewModels
                     else
                     {
                         MessageBoxResult Result;
-                        Result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", promptForSave: true);
+                        Result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true);
 
 
                         if (Result == MessageBoxResult.No)

@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using RalreTra.ViewModels;
 using NorvoVio.Models;
 using NorvoVio.Helpers;
-using NorvoVio.Old_Windows_and_viewmodels;
 using RalreTra.Shared;
 using System.Net;
 using Newtonsoft.Json;
@@ -12,7 +11,6 @@ using System.Threading;
 using NorvoVio.TableMaintenanceWindows;
 using RalreTra.Controls;
 using System.Windows;
-using Cysavel.Controls;
 
 namespace NorvoVio.ViewModels
 {

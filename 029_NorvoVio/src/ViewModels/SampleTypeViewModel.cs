@@ -128,7 +128,7 @@ namespace NorvoVio.ViewModels
 
         public bool HasChanges()
         {
-            return Helpers.ChangeTrackingHelper.HasChanges(OrigSampleType, SampleType);
+            return ObvoTia.Helpers.ChangeTrackingHelper.HasChanges(OrigSampleType, SampleType);
         }
 
         RelayCommand _UpdateCommand;

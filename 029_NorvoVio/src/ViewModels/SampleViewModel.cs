@@ -1,7 +1,8 @@
 using FecpakG2DataSync.Entities.Shared;
 using NorvoVio.Helpers;
 using NorvoVio.Models;
-using NorvoVio.Shared.Helpers;
+using Mob = NorvoVio.Models.Mob;
+using AnimalType = NorvoVio.Models.AnimalType;
 using NorvoVio.TestSubmissionWindows;
 using DalbeNia.Web.Models;
 using MarkupWindowLibrary;
@@ -196,7 +197,7 @@ namespace NorvoVio.ViewModels
         /// A read-only view never reports changes. Otherwise, edits to the selected individual
         /// count as well as edits to the sample.
         /// </summary>
-        public bool HasChanges { get { return IsNotReadonly && (OrigSample.HasChanges(Sample) || (SelectedIndividual != null && SelectedIndividual.HasChanges)); } }
+        public bool HasChanges { get { return IsNotReadonly && (ChangeTrackingHelper.HasChanges(OrigSample, Sample) || (SelectedIndividual != null && SelectedIndividual.HasChanges)); } }
 
         #region Private Loading Functions
 
@@ -745,7 +746,7 @@ namespace NorvoVio.ViewModels
                     // separate writable editor. That sample can differ from this one.
                     if (markupWindow.ShowDialog().Value)
                     {
-                        var editSample = new EditSampleWindow(isWriteable: true);
+                        var editSample = new EditSampleWindow(true);
                         editSample.LoadExistingSample(markupWindow.SampleId);
                         editSample.ShowDialog();
                     }

@@ -447,7 +447,10 @@ namespace NorvoVio.ViewModels
                 List<object> resultList = new List<object>();
 
                 //Gets the Type definition of the currently selected tab, allowing us to dynamically load the results based on the TabName;
-                Type resultType = Assembly.GetAssembly(typeof(SearchAllViewModel)).GetType("NorvoVio.Models." + SelectedTabName);
+                // NorvoVio.Models.Sample is built in the markup library, so it is looked up there
+                // when this assembly has no model of that name.
+                Type resultType = Assembly.GetAssembly(typeof(SearchAllViewModel)).GetType("NorvoVio.Models." + SelectedTabName)
+                    ?? typeof(NorvoVio.Models.Sample).Assembly.GetType("NorvoVio.Models." + SelectedTabName);
                 
                 //Moves through the results of the API call
                 foreach (var temp in tempList.Where(x => x != null))

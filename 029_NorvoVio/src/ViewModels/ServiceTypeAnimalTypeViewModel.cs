@@ -6,7 +6,6 @@ using System.Windows;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using NorvoVio.Helpers;
-using NorvoVio.Messages;
 using NorvoVio.Models;
 using ObvoTia.Helpers;
 using RalreTra.Misc;

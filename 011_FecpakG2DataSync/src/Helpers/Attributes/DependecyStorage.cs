@@ -21,15 +21,6 @@ namespace FecpakG2DataSync.Helpers.Attributes
         }
 
         /// <summary>
-        /// Finalising any instance drops the shared list for all callers, so later static calls
-        /// fail until a new instance is constructed.
-        /// </summary>
-        ~DependecyStorage()
-        {
-            dependencyItems = null;
-        }
-
-        /// <summary>
         /// Searches newest first, so the last registration of a type wins; returns null when none
         /// exists.
         /// </summary>

@@ -2,10 +2,6 @@ using System;
 
 using RalreTra.ViewModels;
 
-using LanviZa.SetupManagers;
-using LanviZa.Interfaces.SetupManagers;
-using LanviZa.Simulate.SetupManagers;
-using LanviZa.Microi.SetupManagers;
 
 namespace ImageCaptureModule.ViewModels.DeviceSetup
 {

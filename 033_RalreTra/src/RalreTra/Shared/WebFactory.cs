@@ -227,6 +227,20 @@ namespace RalreTra.Shared
 			return new Uri(UrlBase + relativeAddress);
 		}
 
+		// The dialogs are made in methods of their own, so the sign-in code around them runs
+		// (e.g. under test) where the window types cannot be loaded.
+		private static void ShowConnectMessage()
+		{
+			MessageBox.Show("Please connect to the internet to Login", "Connect to the Internet");
+		}
+
+		private static void ShowChangePassword(char userType, bool allowOfflineLogin, ClientAuth clientAuth, EventHandler closed)
+		{
+			Window cpw = new ChangePasswordWindow(userType, allowOfflineLogin, clientAuth);
+			cpw.Closed += closed;
+			cpw.ShowDialog();
+		}
+
 		#region water/virtual staff login, forgot password
 		/// <summary>
 		/// Forgot password for water staff
@@ -369,7 +383,7 @@ namespace RalreTra.Shared
 			// Reached when online, or when offline sign-in was refused or found no match.
 			if (!ConnectionChecker.IsConnectedToInternet())
 			{
-				MessageBox.Show("Please connect to the internet to Login", "Connect to the Internet");
+				ShowConnectMessage();
 				if (continuation != null)
 				{
 					continuation(false, false, null);
@@ -421,7 +435,7 @@ namespace RalreTra.Shared
 
 			if (!ConnectionChecker.IsConnectedToInternet())
 			{
-				MessageBox.Show("Please connect to the internet to Login", "Connect to the Internet");
+				ShowConnectMessage();
 				if (continuation != null)
 				{
 					continuation(false, false, null);
@@ -539,9 +553,7 @@ namespace RalreTra.Shared
 					};
 					// The character passed tells the dialog which account type it is for: 'S'
 					// staff, 'C' client, 'R' rep, 'T' trainee.
-					Window cpw = new ChangePasswordWindow('S');
-					cpw.Closed += cpwClosed;
-					cpw.ShowDialog();
+					ShowChangePassword('S', false, null, cpwClosed);
 				}
 				else
 				{
@@ -673,9 +685,7 @@ namespace RalreTra.Shared
 					// dialog receives them.
 					Client.Username = loginModel.UserName;
 					Client.TGID = TGID;
-					Window cpw = new ChangePasswordWindow('C', allowOfflineLogin, Client);
-					cpw.Closed += cpwClosed;
-					cpw.ShowDialog();
+					ShowChangePassword('C', allowOfflineLogin, Client, cpwClosed);
 				}
 				else
 				{
@@ -753,9 +763,7 @@ namespace RalreTra.Shared
 						}
 						((Action<bool, bool, Exception>)e.UserState).Invoke(success, doReturn, null);
 					};
-					Window cpw = new ChangePasswordWindow('R');
-					cpw.Closed += cpwClosed;
-					cpw.ShowDialog();
+					ShowChangePassword('R', false, null, cpwClosed);
 				}
 				else
 				{
@@ -833,9 +841,7 @@ namespace RalreTra.Shared
 						}
 						continuation(success, doReturn, null);
 					};
-					Window cpw = new ChangePasswordWindow('T');
-					cpw.Closed += cpwClosed;
-					cpw.ShowDialog();
+					ShowChangePassword('T', false, null, cpwClosed);
 				}
 				else
 				{

@@ -67,10 +67,16 @@ namespace RalreTra.ViewModels
 			}
 			else
 			{
-				MessageBox.Show(
+				ShowMessage(
 					"Please ensure that your new password is the same"
 					+ Environment.NewLine + "and not blank");
 			}
+		}
+
+		// Kept apart so the command runs (e.g. under test) where the window types cannot be loaded.
+		private static void ShowMessage(string message)
+		{
+			MessageBox.Show(message);
 		}
 
 		//Public properties

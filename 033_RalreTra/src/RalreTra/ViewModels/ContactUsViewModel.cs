@@ -90,8 +90,14 @@ namespace RalreTra.ViewModels
 			}
 			else
 			{
-				MessageBox.Show("Please enter a message");
+				ShowMessage("Please enter a message");
 			}
+		}
+
+		// Kept apart so the command runs (e.g. under test) where the window types cannot be loaded.
+		private static void ShowMessage(string message)
+		{
+			MessageBox.Show(message);
 		}
 
 		private void SendMessage()

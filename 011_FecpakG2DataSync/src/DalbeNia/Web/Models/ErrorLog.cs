@@ -1,3 +1,5 @@
+using System;
+
 namespace DalbeNia.Web.Models
 {
     /// <summary>
@@ -5,5 +7,11 @@ namespace DalbeNia.Web.Models
     /// </summary>
     public class ErrorLog
     {
+        public int ProgramID { get; set; }
+        public DateTime ErrorDate { get; set; }
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public string StackTrace { get; set; }
+        public string Version { get; set; }
     }
 }

@@ -7,5 +7,6 @@ namespace DalbeNia.Web.Models
     {
         public string UserName { get; set; }
         public string Password { get; set; }
+        public bool RememberMe { get; set; }
     }
 }
