@@ -1,0 +1,119 @@
+using System;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using RalreTra.ViewModels;
+using Xunit;
+using WebFactory = RalreTra.Shared.WebFactory;
+
+namespace Enterprise.Tests.Part033
+{
+	/// <summary>
+	/// Sign-in of the lab program (LoginViewModel over RalreTra's WebFactory) against a stand-in
+	/// of the lab web API.
+	/// </summary>
+	[Collection("WebFactory.UrlBase")]
+	public class SignInTests : IDisposable
+	{
+		private readonly LabApiStandIn api = new LabApiStandIn();
+
+		public SignInTests()
+		{
+			FecpakG2DataSync.Helpers.WebFactory.UrlBase = api.UrlBase;
+		}
+
+		public void Dispose()
+		{
+			// Signs out (closing the hub connections) while the stand-in still answers.
+			WebFactory.Logout();
+			api.Dispose();
+		}
+
+		private static bool Run(LoginViewModel vm, Action command)
+		{
+			using (var done = new ManualResetEventSlim())
+			{
+				vm.Completed += (s, e) => done.Set();
+				command();
+				return done.Wait(15000);
+			}
+		}
+
+		[Fact]
+		public void A_client_signs_in_with_the_right_password_and_the_session_token_is_kept()
+		{
+			api.On("api/accountapi/loginclient", 200, "{\"ClientID\":42,\"ClientName\":\"Hill Farm\",\"MustChangePassword\":false}", tgid: "tg-42");
+			var vm = new LoginViewModel(false, false) { UserName = "hill", Password = "s3cret" };
+			bool loggedIn = false;
+			vm.LoggedIn += (s, e) => loggedIn = true;
+
+			Assert.True(Run(vm, vm.LoginCommand.Execute));
+
+			var request = api.Next();
+			Assert.Equal("POST", request.Method);
+			var sent = JObject.Parse(request.Body);
+			Assert.Equal("hill", (string)sent["UserName"]);
+			Assert.Equal("s3cret", (string)sent["Password"]);
+			Assert.True(loggedIn);
+			Assert.Null(vm.Message);
+			Assert.Equal("tg-42", WebFactory.TGID);
+			Assert.Equal(42, WebFactory.Client.ClientID);
+		}
+
+		[Fact]
+		public void Lab_staff_sign_in_with_the_right_password_and_go_on_to_the_program()
+		{
+			api.OnSignalR();
+			api.On("api/accountapi/loginstaff", 200, "{\"StaffId\":7,\"IsAdmin\":false,\"MustChangePassword\":false}", tgid: "tg-7");
+			var vm = new LoginViewModel(true, false) { UserName = "lab7", Password = "right" };
+			bool loggedIn = false;
+			vm.LoggedIn += (s, e) => loggedIn = true;
+
+			Assert.True(Run(vm, vm.LoginCommand.Execute));
+
+			Assert.True(loggedIn);
+			Assert.Equal("tg-7", WebFactory.TGID);
+			Assert.Equal(7, WebFactory.Staff.StaffId);
+			Assert.Null(WebFactory.AdminStaff);
+		}
+
+		[Fact]
+		public void A_wrong_staff_password_is_refused_and_the_user_is_told()
+		{
+			api.On("api/accountapi/loginstaff", 401, "{\"Message\":\"Authorization has been denied\"}");
+			var vm = new LoginViewModel(true, false) { UserName = "lab1", Password = "wrong" };
+			bool loggedIn = false;
+			vm.LoggedIn += (s, e) => loggedIn = true;
+
+			Assert.True(Run(vm, vm.LoginCommand.Execute));
+
+			Assert.Equal("api/accountapi/loginstaff", api.Next().Path);
+			Assert.False(loggedIn);
+			Assert.False(vm.IsBusy);
+			Assert.Equal("Incorrect username or password.", vm.Message);
+		}
+
+		[Fact]
+		public void A_sign_in_without_username_or_password_sends_nothing()
+		{
+			var vm = new LoginViewModel(true, false) { UserName = "lab1" };
+
+			vm.LoginCommand.Execute();
+
+			Assert.Equal("Please enter your username and password.", vm.Message);
+			Assert.Null(api.Next(300));
+		}
+
+		[Fact]
+		public void A_forgotten_staff_password_is_sent_for_the_username()
+		{
+			api.On("api/accountapi/ForgotPasswordStaff", 200, "true");
+			var vm = new LoginViewModel(true, false) { UserName = "lab&1" };
+
+			Assert.True(Run(vm, vm.ForgotPasswordCommand.Execute));
+
+			var request = api.Next();
+			Assert.Equal("?staffUsername=lab%261", request.Query);
+			Assert.Equal("A new password has been sent to your email address.", vm.Message);
+		}
+	}
+}
