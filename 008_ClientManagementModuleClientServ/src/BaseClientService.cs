@@ -33,7 +33,7 @@ namespace ClientManagementModule.ClientService
         /// </summary>
         protected string UrlBuilder(string actionName, string urlItems, params object[] args)
         {
-            string url = $"{WebFactory.UrlBase}/api/{Controller()}/{actionName}";
+            string url = $"{WebFactory.UrlBase}api/{Controller()}/{actionName}";
 
             string url2 = null;
 

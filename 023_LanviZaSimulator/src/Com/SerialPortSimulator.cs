@@ -24,6 +24,9 @@ namespace LanviZa.Simulator.Com
 
             this._portName = portConfig.Name;
 
+            // A port that is just opened has nothing to read yet: board lines written while no
+            // port was open (e.g. the end of a move after the last port closed) are not delivered.
+            SerialBufferSimulator.Instance.DiscardOutBuffer();
             _isOpen = true;
         }
 
