@@ -551,6 +551,9 @@ namespace IxvoTra
                 // The command is marked as sent before the string goes out, so any reply handler
                 // that checks the flag sees it set.
                 aArduinoCommand.HasBeenSend = true;
+                // A reply that came in with no command waiting (the two info replies at start-up)
+                // must not finish this command before its own reply.
+                commandWaitingFinish.Reset();
                 SendStringToArduino(microCommandString);
                 // The return value of the wait is ignored. After the timeout, the next queued
                 // command runs whether or not the device has finished.

@@ -293,8 +293,8 @@ namespace ClientManagementModule.ViewModels
             get { return new ItemSelectionViewModel(new ClientManagementModule.MockClientService.Clients.ClientServiceTypeSelectionService()); }
         }
         /// <summary>
-        /// Staff, client type and client subscription services are registered with mock
-        /// implementations in both modes; the rest follow the design-mode switch.
+        /// Staff and client subscription services are registered with mock implementations in
+        /// both modes (the web services have none for them); the rest follow the design-mode switch.
         /// </summary>
         public override void RegisterServices()
         {
@@ -313,6 +313,7 @@ namespace ClientManagementModule.ViewModels
                 // PropertyService at run time.
                 RegisterService(typeof(IPropertyService), () => { return new ClientManagementModule.MockClientService.Clients.PropertyExtensionService(); });
                 RegisterService(typeof(IClientExtensionService), () => { return new ClientManagementModule.MockClientService.Clients.ClientExtensionService(); });
+                RegisterService(typeof(IClientTypeService), () => { return new ClientManagementModule.MockClientService.Clients.ClientTypeService(); });
             }
             else
             {
@@ -325,9 +326,9 @@ namespace ClientManagementModule.ViewModels
                 RegisterService(typeof(ICountryService), () => { return new ClientManagementModule.ClientService.Resources.CountryService(); });
                 RegisterService(typeof(IPropertyService), () => { return new ClientManagementModule.ClientService.Clients.PropertyService(); });
                 RegisterService(typeof(IClientExtensionService), () => { return new ClientManagementModule.ClientService.Clients.ClientExtensionService(); });
+                RegisterService(typeof(IClientTypeService), () => { return new ClientManagementModule.ClientService.Clients.ClientTypeService(); });
             }
 
-            RegisterService(typeof(IClientTypeService), () => { return new ClientManagementModule.MockClientService.Clients.ClientTypeService(); });
             RegisterService(typeof(IClientSubscriptionService), () => { return new ClientManagementModule.MockClientService.Clients.ClientSubscriptionService(); });
         }
 

@@ -20,6 +20,7 @@ namespace ImageCaptureLibrary.ViewModels
         private ILanviZa theApi;
         private bool measurementStarted = false;
         private bool closeRequested = false;
+        private string cameraType;
         private readonly bool closeWhenFinished;
         private readonly bool useOfflineData;
 
@@ -155,9 +156,18 @@ namespace ImageCaptureLibrary.ViewModels
                     if (!measurementStarted && !closeRequested)
                     {
                         measurementStarted = true;
+                        if (!ApplySampleParameters())
+                        {
+                            Message = "Settings could not be loaded, please synchronize and try again";
+                            CloseApi();
+                            break;
+                        }
                         Message = "Capturing images";
                         theApi.TakeMeasurement();
                     }
+                    break;
+                case MeldatroConstants.EventTypes.Status:
+                    if (args.Status != null) cameraType = args.Status.cameraType;
                     break;
                 case MeldatroConstants.EventTypes.CassetteResetToStart:
                     Message = "Please Insert Cassette";
@@ -187,6 +197,29 @@ namespace ImageCaptureLibrary.ViewModels
                     ApiClosed();
                     break;
             }
+        }
+
+        /// <summary>
+        /// Puts the capture settings kept for the sample's animal type and this camera kind on the
+        /// device; false when the local store has none.
+        /// </summary>
+        private bool ApplySampleParameters()
+        {
+            bool isUEyeCamera = new DataSyncEntities.MeldatroStatus { CameraType = cameraType }.IsUEyeCamera();
+            var parameters = ClientSyncData.Instance.ReturnIcdParametersBySubmissionSampleId(SampleId.Value, isUEyeCamera);
+            if (parameters == null) return false;
+
+            var properties = theApi.Properties;
+            properties.WaitTimeBeforeMeasuremntInitialSec = parameters.WaitBeforeInitialSec;
+            properties.WaitTimeBeforeMeasuremntAfterMoveSec = parameters.WaitAfterMoveSec;
+            properties.ManualFocusHeights = parameters.ManualFocusHeightsList();
+            properties.IlluminationValue = parameters.IlluminationValue;
+            properties.CameraExposureAuto = parameters.CameraExposureAuto;
+            if (parameters.CameraExposureValue.HasValue) properties.CameraUEyeExposureValue = parameters.CameraExposureValue.Value;
+            properties.CameraUEyeMasterExposureWellSearchValue = parameters.UEyeWellSearchExposure;
+            if (parameters.SaveImages.HasValue) properties.SaveImagesLocally = parameters.SaveImages.Value;
+            theApi.Properties = properties;
+            return true;
         }
 
         /// <summary>

@@ -312,7 +312,9 @@ namespace ImageCaptureModule.CaptureManagers
 
                 // Each entry points to a folder, and the stacked JPEG inside it is decoded and
                 // then re-encoded to get the bytes and dimensions to store.
-                using (var image = new Bitmap(string.Format(@"{0}\images FocusStacked.jpg", args.ImagePath)))
+                // Read through a file stream: GDI+ opens a path by itself and takes no mapped one.
+                using (var file = File.OpenRead(string.Format(@"{0}\images FocusStacked.jpg", args.ImagePath)))
+                using (var image = new Bitmap(file))
                 {
                     width = image.Width;
                     height = image.Height;
@@ -474,7 +476,7 @@ namespace ImageCaptureModule.CaptureManagers
             // the caller.
             while (!checkSuccess && tryCount < 4)
             {
-                var result = await wc.UploadDataTaskAsync(WebFactory.BuildUri("/api/sample/UploadMicroIPhotoPart?imgId={0}&sampleId={1}&wellPosition={2}&blockSize={3}&partNumber={4}&localChecksum={5}", imgId, sampleId, wellPosition, blockSize, partNum, checksum), data);
+                var result = await wc.UploadDataTaskAsync(WebFactory.BuildUri("api/sample/UploadMicroIPhotoPart?imgId={0}&sampleId={1}&wellPosition={2}&blockSize={3}&partNumber={4}&localChecksum={5}", imgId, sampleId, wellPosition, blockSize, partNum, checksum), data);
 
                 // The server replies with a JSON boolean that says whether the part it received
                 // matches the local checksum.
@@ -493,7 +495,7 @@ namespace ImageCaptureModule.CaptureManagers
         /// </summary>
         private async Task CombineParts(int imgId, int? sampleId, int wellPosition, int numParts)
         {
-            await WebFactory.ReturnWebClient().DownloadStringTaskAsync(WebFactory.BuildUri("/api/sample/CombineMicroIPhotoParts?imgId={0}&sampleId={1}&wellposition={2}&numParts={3}", imgId, sampleId, wellPosition, numParts));
+            await WebFactory.ReturnWebClient().DownloadStringTaskAsync(WebFactory.BuildUri("api/sample/CombineMicroIPhotoParts?imgId={0}&sampleId={1}&wellposition={2}&numParts={3}", imgId, sampleId, wellPosition, numParts));
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
@@ -297,11 +298,19 @@ namespace ElbeRen.IO
         private readonly System.Collections.Generic.List<byte> received = new System.Collections.Generic.List<byte>();
         private readonly object receivedLock = new object();
         private volatile bool open = true;
+        private readonly Thread pump;
 
         public TerminalStream(string aPath)
         {
+            // A read on the terminal returns after at most 0.1 s without data (VMIN 0, VTIME 1),
+            // so Close can stop the pump before the file is released; a read still blocked on a
+            // closed descriptor would take the data of the next file opened under its number.
+            using (Process stty = Process.Start(new ProcessStartInfo("stty", "-F " + aPath + " min 0 time 1") { UseShellExecute = false }))
+            {
+                stty.WaitForExit();
+            }
             stream = new FileStream(aPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            Thread pump = new Thread(Pump);
+            pump = new Thread(Pump);
             pump.IsBackground = true;
             pump.Name = "TerminalStream " + aPath;
             pump.Start();
@@ -328,7 +337,7 @@ namespace ElbeRen.IO
                 }
                 if (count <= 0)
                 {
-                    break;
+                    continue;
                 }
                 lock (receivedLock)
                 {
@@ -396,6 +405,7 @@ namespace ElbeRen.IO
         public void Close()
         {
             open = false;
+            pump.Join(1000);
             stream.Dispose();
         }
     }

@@ -76,6 +76,9 @@ namespace LanviZa.Simulator.Com
 
         #endregion S-DRIVE
 
+        // EEPROM configuration: micro steps to well 1, to well 2, camera offset, eject offset.
+        private int[] config = { 240, 400, 2000, 0 };
+
         private MicroControllerSimulator()
         {
         }
@@ -148,12 +151,9 @@ namespace LanviZa.Simulator.Com
                 return;
             }
 
-            // Each command runs on its own task, so replies to two quickly sent commands can
-            // interleave in the out buffer and run out of order.
-            Task.Factory.StartNew(() =>
-            {
-                CommandReceived(data);
-            });
+            // Commands are answered one after another, as the firmware does; moves run on their
+            // own task, so 'e' and 'p' still reach a running move.
+            CommandReceived(data);
         }
 
         #endregion port read thread
@@ -236,8 +236,11 @@ namespace LanviZa.Simulator.Com
             {
                 // These letters are accepted but do nothing here, and unknown letters also fall
                 // through with no reply.
-                case 'q':
                 case 'w':
+                    SetConfig(command.Substring(1));
+                    break;
+
+                case 'q':
                 case 'v':
 
                 case 'x':
@@ -528,7 +531,7 @@ namespace LanviZa.Simulator.Com
         }
 
         /// <summary>
-        /// Only the field labels are printed; no configuration values follow them.
+        /// Prints the configuration held in the EEPROM, each value after its label.
         /// </summary>
         private void ShowConfig()
         {
@@ -536,10 +539,38 @@ namespace LanviZa.Simulator.Com
             print("Magic: ");
             print(MAGIC);
             print(" microStepsWell1: ");
+            print(config[0]);
             print(" microStepsWell2: ");
+            print(config[1]);
             print(" microStepsCameraOffset: ");
+            print(config[2]);
             print(" microStepsEjectOffset: ");
+            print(config[3]);
             println();
+        }
+
+        /// <summary>
+        /// 'w' stores "well1 well2 cameraOffset [ejectOffset]" in the EEPROM and reports the
+        /// saved configuration; a line that does not parse leaves the configuration as it was.
+        /// </summary>
+        private void SetConfig(string values)
+        {
+            string[] parts = values.Trim().Split(' ');
+            int[] newConfig = (int[])config.Clone();
+            if (parts.Length < 3 || parts.Length > 4)
+            {
+                return;
+            }
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (!int.TryParse(parts[i], out newConfig[i]))
+                {
+                    return;
+                }
+            }
+            config = newConfig;
+            print("Saving config to EEPROM: ");
+            ShowConfig();
         }
 
         //**** IlluminationLed ****

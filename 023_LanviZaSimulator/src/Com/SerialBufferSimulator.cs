@@ -15,6 +15,7 @@ namespace LanviZa.Simulator.Com
 
         private static object inBufferSyncLock = new object();
         private static object outBufferSyncLock = new object();
+        private static object outLineSyncLock = new object();
         private static ISerialBuffer _Instance;
 
         private Queue<string> InBuffer;
@@ -96,32 +97,38 @@ namespace LanviZa.Simulator.Com
 
         public void WriteOut(object message)
         {
-            if (CurrentOutLine == null)
+            lock (outLineSyncLock)
             {
-                CurrentOutLine = new StringBuilder();
-            }
+                if (CurrentOutLine == null)
+                {
+                    CurrentOutLine = new StringBuilder();
+                }
 
-            if (message != null)
-            {
-                CurrentOutLine.Append(message.ToString());
+                if (message != null)
+                {
+                    CurrentOutLine.Append(message.ToString());
+                }
             }
         }
 
         public void WriteLineOut(object message)
         {
-            WriteOut(message);
-
-            if (CurrentOutLine != null)
+            lock (outLineSyncLock)
             {
-                var result = CurrentOutLine.ToString();
+                WriteOut(message);
 
-                lock (outBufferSyncLock)
+                if (CurrentOutLine != null)
                 {
-                    OutBuffer.Enqueue(result);
-                }
-            }
+                    var result = CurrentOutLine.ToString();
 
-            CurrentOutLine = null;
+                    lock (outBufferSyncLock)
+                    {
+                        OutBuffer.Enqueue(result);
+                    }
+                }
+
+                CurrentOutLine = null;
+            }
         }
 
         public void WriteLineOut()
