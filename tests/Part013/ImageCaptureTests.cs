@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using DalbeNia.Web.Models;
+using FecpakG2DataSync.Helpers;
+using ImageCaptureModule.ViewModels;
+using ImageCaptureModule.ViewModels.DeviceSetup;
+using RalreTra.MessageBoxControl.ViewModels;
+using Xunit;
+
+namespace Enterprise.Tests.Part013
+{
+    /// <summary>
+    /// Image capture and device setup on the simulated MICRO-I (the program's simulate switch),
+    /// with the lab web API stood in for on 127.0.0.1.
+    /// </summary>
+    [Collection("WebFactory.UrlBase")]
+    public class ImageCaptureTests : IDisposable
+    {
+        private readonly LabApiStandIn api = new LabApiStandIn();
+
+        static ImageCaptureTests()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "Part013-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+        }
+
+        public ImageCaptureTests()
+        {
+            WebFactory.UrlBase = api.BaseUrl;
+            ImageCaptureViewModel.Simulate = true;
+        }
+
+        public void Dispose()
+        {
+            WebFactory.Staff = null;
+            ImageCaptureViewModel.Simulate = false;
+            api.Dispose();
+        }
+
+        private static void WaitFor(Func<bool> condition, int seconds, string what)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < until, "timed out waiting for " + what);
+                Thread.Sleep(50);
+            }
+        }
+
+        [Fact]
+        public async Task A_capture_on_the_simulated_MICRO_I_loads_the_settings_and_uploads_each_well_image()
+        {
+            WebFactory.Staff = new StaffInformation { StaffId = 5 };
+            api.Answer("api/ICD/MicroICameraParametersUsingSampleID/",
+                "{\"StaffTestUEyeWellSearchExposure\":5,\"StaffTestIlluminationValue\":100,\"StaffTestCameraExposureValue\":9," +
+                "\"StaffTestCameraExposureAuto\":false,\"StaffTestManualFocusHeights\":\"[0,75,150]\",\"StaffTestWaitBeforeInitialSec\":0,\"StaffTestWaitAfterMoveSec\":0}");
+            api.Answer("api/Sample/UploadCaptureStatus/", "");
+            api.Answer("api/sample/UploadMicroIPhotoCreateContainer/", "77");
+            api.Answer("api/sample/UploadMicroIPhotoPart", "true");
+            api.Answer("api/sample/CombineMicroIPhotoParts", "");
+            api.Answer("api/Sample/UploadCompleteV2/", "");
+
+            var window = new ImageCaptureWindowViewModel(42);
+            var capture = window.ImgCapture;
+            capture.StartCaptureCommand.Execute();
+
+            // The simulated device asks for a cassette; the user answers OK.
+            WaitFor(() => capture.MessageBoxViewModel.IsOpen, 60, "the insert-cassette prompt");
+            capture.MessageBoxViewModel.Answer(MessageResult.Ok);
+            WaitFor(() => capture.Message == "Capture Completed", 180, "the capture to be stored");
+
+            var lines = api.Lines;
+            Assert.StartsWith("GET api/ICD/MicroICameraParametersUsingSampleID/?sampleid=42&isUEyeCam=True&serialNumber=S!MU1A70R", lines[0]);
+            Assert.StartsWith("POST api/Sample/UploadCaptureStatus/?sampleId=42&wellPosition=1&meldatroSerial=S!MU1A70R", lines[1]);
+            // One container per well (cassette 1, wells 1 and 2), its parts, then one combine each.
+            foreach (int well in new[] { 1, 2 })
+            {
+                Assert.Single(lines, l => l.StartsWith("GET api/sample/UploadMicroIPhotoCreateContainer/?sampleId=42&wellPosition=" + well + "&"));
+                Assert.Contains(lines, l => l.StartsWith("POST api/sample/UploadMicroIPhotoPart?imgId=77&sampleId=42&wellPosition=" + well + "&blockSize=262144&partNumber=0&"));
+                Assert.Single(lines, l => l.StartsWith("GET api/sample/CombineMicroIPhotoParts?imgId=77&sampleId=42&wellposition=" + well + "&numParts="));
+            }
+            var part = api.Requests.First(r => r.Item1.Contains("UploadMicroIPhotoPart"));
+            Assert.Equal(0xFF, part.Item2[0]);
+            Assert.Equal(0xD8, part.Item2[1]);
+            Assert.Equal("POST api/Sample/UploadCompleteV2/?sampleId=42", lines.Last());
+            Assert.False(capture.IsCapturing);
+
+            var closed = new ManualResetEventSlim();
+            window.ReadyToClose += (s, e) => closed.Set();
+            await window.Shutdown();
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
+        }
+
+        [Fact]
+        public void A_capture_without_settings_from_the_API_stops_and_says_so()
+        {
+            WebFactory.Staff = new StaffInformation { StaffId = 5 };
+            api.Answer("api/ICD/MicroICameraParametersUsingSampleID/", "null");
+
+            var window = new ImageCaptureWindowViewModel(43);
+            window.ImgCapture.StartCaptureCommand.Execute();
+
+            WaitFor(() => window.ImgCapture.Message != null && window.ImgCapture.Message.StartsWith("Settings could not be loaded"), 60, "the settings failure");
+            Assert.False(window.ImgCapture.IsCapturing);
+            Assert.DoesNotContain(api.Lines, l => l.Contains("api/Sample/"));
+            window.Shutdown().Wait();
+        }
+
+        [Fact]
+        public void Device_setup_reads_the_MICRO_I_status_and_shuts_it_down_before_closing()
+        {
+            var setup = new MicroiDetailViewModel();
+            WaitFor(() => setup.DeviceVm.Message == "MICRO-I connected", 60, "the device status");
+            Assert.Equal("S!MU1A70R", setup.DeviceVm.Status.MicroControllerStatus.SerialNumber);
+
+            var closed = new ManualResetEventSlim();
+            setup.CloseView += (s, e) => closed.Set();
+            setup.Closing();
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
+        }
+    }
+}
