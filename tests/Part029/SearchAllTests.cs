@@ -60,7 +60,9 @@ namespace Enterprise.Tests.Part029
                 : "[{\"LabID\":120,\"ClientID\":5,\"TestComments\":\"first\\nsecond\"}]");
 
             Set("SearchString", "@L120");
-            WaitFor(() => Get("AllResultIds") != null);
+            // The reply is applied on a pool thread here (on the UI thread in the program), so a
+            // tab is picked only once the whole reply is in and the screen asks for one.
+            WaitFor(() => Get("AllResultIds") != null && Equals(Get("Message"), "Select Result Type to Search"));
             Assert.Contains("searchString=@L120", api.Requests.Take().PathAndQuery);
 
             Set("SelectedTabName", "TestSubmission");

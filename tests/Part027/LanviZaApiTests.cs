@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using IxvoTra;
+using IxvoTra.UserControls;
+using LanviZa;
+using Xunit;
+using CoreEvent = IxvoTra.MeldatroCoreEventArgs.EventTypes;
+using EventTypes = LanviZa.MeldatroConstants.EventTypes;
+
+namespace Enterprise.Tests.Part027
+{
+    /// <summary>
+    /// IxvoTra.API.LanviZa on the stand-ins (see MeldatroRig): each job through the API, with
+    /// the events it raises.
+    /// </summary>
+    [Collection("ElbeRen singletons")]
+    public class LanviZaApiTests : IDisposable
+    {
+        private const int MeasurementTimeoutMs = 240000;
+        // Each job starts on a freshly started API: a job that ends early (e.g. no cassette seen)
+        // leaves the core busy, as on the device.
+        private readonly MeldatroRig rig = new MeldatroRig();
+
+        public void Dispose()
+        {
+            rig.Dispose();
+        }
+
+        /// <summary>Asserts the events come in this order (others may lie between them).</summary>
+        internal static void AssertInOrder(List<EventTypes> anEvents, int aFrom, params EventTypes[] anExpected)
+        {
+            int position = aFrom;
+            foreach (EventTypes expected in anExpected)
+            {
+                int found = anEvents.IndexOf(expected, position);
+                Assert.True(found >= 0, expected + " missing after position " + position + " in: " + string.Join(", ", anEvents.Skip(aFrom)));
+                position = found + 1;
+            }
+        }
+
+        [Fact]
+        public void StatusReportsTheMicroAndTheCamera()
+        {
+            int from = rig.Count;
+            rig.Api.Status();
+            int status = rig.WaitFor(EventTypes.Status, 10000, from);
+            Assert.True(status >= 0);
+            AssertInOrder(rig.Events, from, EventTypes.GetMicroStatus, EventTypes.Status);
+            MeldatroStatus reported = rig[status].Status;
+            Assert.Equal("1850", reported.microFirmware);
+            Assert.Equal("2.1", reported.pcbVersion);
+            Assert.Equal("UEyeUi149xLeC", reported.cameraType);
+        }
+
+        [Fact]
+        public void EjectMovesTheCassetteOut()
+        {
+            long before = rig.Api.TheMeldatroCore.CassetteStepper.CurrentAbsoluteMicroPosition;
+            int from = rig.Count;
+            rig.Api.EjectCassette();
+            Assert.True(rig.WaitFor(EventTypes.EjectCassetteCommandDone, 30000, from) >= 0);
+            AssertInOrder(rig.Events, from, EventTypes.ManualGoCassetteEject, EventTypes.GoCassetteEject, EventTypes.EjectCassetteCommandDone);
+            Assert.True(rig.Api.TheMeldatroCore.CassetteStepper.CurrentAbsoluteMicroPosition > before, "the cassette stepper did not move");
+        }
+
+        [Fact]
+        public void TakeMeasurementCapturesBothWellsStacksAndEjects()
+        {
+            int from = rig.Count;
+            rig.Api.TakeMeasurement();
+            int finished = rig.WaitFor(EventTypes.MeldatroCore, MeasurementTimeoutMs, from);
+            Assert.True(finished >= 0, "no end of measurement in: " + string.Join(", ", rig.Events.Skip(from)));
+            AssertInOrder(rig.Events, from,
+                EventTypes.CassetteResetToStart, EventTypes.DetectedCassette,
+                EventTypes.GoCameraCapture, EventTypes.CaptureImageCommandDone,
+                EventTypes.GoCameraCapture, EventTypes.CaptureImageCommandDone,
+                EventTypes.GoCassetteEject, EventTypes.EjectCassetteCommandDone, EventTypes.MeldatroCore);
+            int captured = rig.Events.IndexOf(EventTypes.CaptureImageCommandDone, from);
+            MeldatroData data = rig[captured].Data;
+            Assert.Equal(rig.Api.Properties.ManualFocusHeights.Count, data.Images.Count);
+            Assert.All(data.Images, image => Assert.NotNull(image.Image));
+            // The focus stack combines each well's images into one image, tagged with the well.
+            int stacked = rig.WaitFor(EventTypes.ImagesStacked, 60000, from);
+            Assert.True(stacked >= 0);
+            MeldatroImage stack = rig[stacked].Data.FocusStackedImage;
+            Assert.NotNull(stack.Image);
+            Assert.Equal(MeldatroConstants.CassetteStates.Well1, stack.CassetteState);
+        }
+
+        [Fact]
+        public void CalibrateSystemFindsTheCameraCentreAndReportsIt()
+        {
+            rig.Api.Properties.CameraUEyeCalibrationSearchHeightStart = 1500;
+            rig.Api.Properties.CameraUEyeCalibrationSearchHeightEnd = 1600;
+            int from = rig.Count;
+            rig.Api.CalibrateSystem();
+            int done = rig.WaitFor(EventTypes.CalibrateDone, MeasurementTimeoutMs, from);
+            Assert.True(done >= 0, "no end of calibration in: " + string.Join(", ", rig.Events.Skip(from)));
+            AssertInOrder(rig.Events, from, EventTypes.CalibrateStarted, EventTypes.CassetteResetToStart,
+                EventTypes.DetectedCassette, EventTypes.EjectCassetteCommandDone, EventTypes.CalibrateDone);
+            MeldatroCalibrationResult result = rig[done].CalibrationResult;
+            Assert.True(result.CalibrationSuccessful, result.ToString());
+            Assert.InRange(result.PositionCameraTop, 1500, 1600);
+        }
+
+        [Fact]
+        public void HotPixelImageIsCapturedSavedAndLoaded()
+        {
+            File.Delete("hotPixelImage.png");
+            try
+            {
+                Assert.True(rig.RunAndWaitForCore(() => rig.Api.CaptureHotPixelImage(),
+                    CoreEvent.FinishedMacroCommandCaptureHotPixelImage, MeasurementTimeoutMs));
+                Assert.True(rig.Api.HotPixelImageExists());
+                using (System.Drawing.Bitmap loaded = rig.Api.HotPixelImageLoad())
+                {
+                    Assert.Equal(PixelFormat.Format8bppIndexed, loaded.PixelFormat);
+                }
+            }
+            finally
+            {
+                File.Delete("hotPixelImage.png");
+            }
+        }
+
+        [Fact]
+        public void GrabImagesAtTimesCapturesAtTheIntervalAndEjects()
+        {
+            int from = rig.Count;
+            rig.Api.GrabImagesAtTimes(TimeSpan.FromSeconds(1), 1, 1);
+            int finished = rig.WaitFor(EventTypes.MeldatroCore, MeasurementTimeoutMs, from);
+            Assert.True(finished >= 0, "no end of the timed grabs in: " + string.Join(", ", rig.Events.Skip(from)));
+            AssertInOrder(rig.Events, from, EventTypes.DetectedCassette,
+                EventTypes.CaptureImageCommandDone, EventTypes.CaptureImageCommandDone,
+                EventTypes.GoCassetteEject, EventTypes.MeldatroCore);
+        }
+
+        [Fact]
+        public void LanviZaUserControlOnAFormWorksTheApi()
+        {
+            using (Form form = new Form())
+            {
+                LanviZaUserControl panel = new LanviZaUserControl("LanviZa");
+                form.Controls.Add(panel);
+                panel.TheLanviZa = rig.Api;
+                form.Show();
+                Application.DoEvents();
+                Control[] controls = panel.Controls.Find("FlowLayoutPanel1", true);
+                Button getStatus = controls[0].Controls.OfType<Button>().Single(b => b.Text == "Get Status");
+                Label initialWait = controls[0].Controls.OfType<Label>().Single(l => l.Text.StartsWith("Initial wait"));
+                Assert.Equal("Initial wait: " + rig.Api.Properties.WaitTimeBeforeMeasuremntInitialSec + " sec", initialWait.Text);
+
+                int from = rig.Count;
+                getStatus.PerformClick();
+                Assert.True(rig.WaitFor(EventTypes.Status, 10000, from) >= 0);
+                AssertInOrder(rig.Events, from, EventTypes.GetMicroStatus, EventTypes.Status);
+            }
+        }
+
+        [Fact]
+        public void CameraMacrosDriveTheCameraHomeAndToTheTip()
+        {
+            MeldatroCore core = rig.Api.TheMeldatroCore;
+            core.MacroCommandCameraHome();
+            Assert.Equal(MeldatroConstants.CameraDriveStates.Homed, core.TheCameraDrive.State);
+            long home = core.CameraStepper.CurrentAbsoluteMicroPosition;
+            core.MacroCommandCameraToTip();
+            Assert.Equal(MeldatroConstants.CameraDriveStates.AtTip, core.TheCameraDrive.State);
+            // The tip lies the EEPROM camera offset away from home.
+            Assert.Equal(core.CurrentInfo.MircoEepromConfig.MicroStepsCameraOffset, Math.Abs(core.CameraStepper.CurrentAbsoluteMicroPosition - home));
+        }
+    }
+}
