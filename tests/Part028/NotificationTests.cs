@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
+using Enterprise.Tests.Part017;
 using NorvoVio.Models;
 using NotificationMessageModule.Data;
 using NotificationMessageModule.Model;
