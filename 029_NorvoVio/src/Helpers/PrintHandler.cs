@@ -82,17 +82,26 @@ namespace NorvoVio.Helpers
                 return;
             }
 
+            pages = ProcessPages();
+
+            PrintDocument doc = new PrintDocument();
+            doc.BeginPrint += (s, e) => { pageNumber = 0; };
+            doc.PrintPage += PrintPageHandler;
+            PrintLabels(doc, isPreview);
+        }
+
+        /// <summary>
+        /// Puts the document on the label paper and shows it in a preview, or prints it through
+        /// the print dialog; says so when no printer is set up.
+        /// </summary>
+        internal static void PrintLabels(PrintDocument doc, bool isPreview)
+        {
             if (string.IsNullOrWhiteSpace(DefaultPrinterName()))
             {
                 System.Windows.Forms.MessageBox.Show("Please connect a printer");
                 return;
             }
 
-            pages = ProcessPages();
-
-            PrintDocument doc = new PrintDocument();
-            doc.BeginPrint += (s, e) => { pageNumber = 0; };
-            doc.PrintPage += PrintPageHandler;
             doc.DefaultPageSettings.PaperSize = new PaperSize(PaperKind.Custom.ToString(), 196, 90);
             doc.DefaultPageSettings.Margins = new Margins(7, 7, 3, 3);
 

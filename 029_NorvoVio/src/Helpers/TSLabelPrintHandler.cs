@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing.Printing;
 using System.Linq;
-using System.Windows.Forms;
 using DalbeNia.Web.Models;
 
 namespace NorvoVio.Helpers
@@ -44,42 +42,12 @@ namespace NorvoVio.Helpers
                 return;
             }
 
-            if (string.IsNullOrWhiteSpace(PrintHandler.DefaultPrinterName()))
-            {
-                System.Windows.Forms.MessageBox.Show("Please connect a printer");
-                return;
-            }
-
             pages = ProcessPages();
 
             PrintDocument doc = new PrintDocument();
             doc.BeginPrint += (s, e) => { pageNumber = 0; };
             doc.PrintPage += PrintPageHandler;
-            doc.DefaultPageSettings.PaperSize = new PaperSize(PaperKind.Custom.ToString(), 196, 90);
-            doc.DefaultPageSettings.Margins = new Margins(7, 7, 3, 3);
-
-            if (isPreview)
-            {
-                try
-                {
-                    var preview = new PrintPreviewDialog();
-                    preview.Document = doc;
-                    preview.ShowDialog();
-                }
-                catch
-                {
-                    System.Windows.Forms.MessageBox.Show("Problem with printer" + Environment.NewLine + "Check default printer is set correctly");
-                }
-            }
-            else
-            {
-                var pdialog = new System.Windows.Forms.PrintDialog();
-                pdialog.Document = doc;
-                if (pdialog.ShowDialog() == DialogResult.OK)
-                {
-                    pdialog.Document.Print();
-                }
-            }
+            PrintHandler.PrintLabels(doc, isPreview);
         }
 
         private void PrintPageHandler(object sender, PrintPageEventArgs e)
