@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using ClientManagementModule.ViewModels;
-using Enterprise.Tests.Part013;
 using FecpakG2DataSync.Helpers;
 using Xunit;
 
@@ -20,16 +18,9 @@ namespace Enterprise.Tests.Part007
         private readonly LabApiStandIn api = new LabApiStandIn();
         private readonly ViewModelLocator locator;
 
-        static ControlPanelTests()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "Part007-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-        }
-
         public ControlPanelTests()
         {
-            WebFactory.UrlBase = api.BaseUrl;
+            WebFactory.UrlBase = api.UrlBase;
             locator = new ViewModelLocator();
         }
 
@@ -52,8 +43,8 @@ namespace Enterprise.Tests.Part007
         [Fact]
         public void Client_types_are_listed_and_an_edit_is_saved_through_the_injected_service()
         {
-            api.Answer("api/ClientTypeService/ReturnClientTypes", "[{\"Id\":1,\"Name\":\"Farmer\"},{\"Id\":2,\"Name\":\"Vet\",\"HasSubscription\":true}]");
-            api.Answer("api/ClientTypeService/SaveChanges", "{\"Id\":1,\"Name\":\"Farmers\"}");
+            api.On("api/ClientTypeService/ReturnClientTypes", "[{\"Id\":1,\"Name\":\"Farmer\"},{\"Id\":2,\"Name\":\"Vet\",\"HasSubscription\":true}]");
+            api.On("api/ClientTypeService/SaveChanges", "{\"Id\":1,\"Name\":\"Farmers\"}");
 
             var vm = locator.ClientTypeViewModel;
             WaitFor(() => vm.DataList != null && vm.DataList.Count == 2, "the client types");
@@ -65,14 +56,14 @@ namespace Enterprise.Tests.Part007
 
             WaitFor(() => !vm.SaveCommand.CanExecute(), "the saved answer");
             Assert.Contains(api.Lines, l => l == "POST api/ClientTypeService/SaveChanges");
-            Assert.Contains("\"Name\":\"Farmers\"", System.Text.Encoding.UTF8.GetString(api.Requests.Last().Item2));
+            Assert.Contains("\"Name\":\"Farmers\"", api.Requests.Last().Body);
         }
 
         [Fact]
         public void A_new_contact_is_saved_and_takes_the_id_the_API_gives_it()
         {
-            api.Answer("api/ContactService/ReturnContacts", "[{\"Id\":5,\"FirstName\":\"Ann\"}]");
-            api.Answer("api/ContactService/SaveChanges", "{\"Id\":12,\"FirstName\":\"Bob\"}");
+            api.On("api/ContactService/ReturnContacts", "[{\"Id\":5,\"FirstName\":\"Ann\"}]");
+            api.On("api/ContactService/SaveChanges", "{\"Id\":12,\"FirstName\":\"Bob\"}");
 
             var vm = locator.ContactViewModel;
             WaitFor(() => vm.DataList != null && vm.DataList.Count == 1, "the contacts");
@@ -84,14 +75,14 @@ namespace Enterprise.Tests.Part007
             vm.SaveCommand.Execute();
 
             WaitFor(() => vm.SelectedItem.Data.Id == 12, "the saved contact");
-            Assert.Contains("\"Id\":-1", System.Text.Encoding.UTF8.GetString(api.Requests.Last().Item2));
+            Assert.Contains("\"Id\":-1", api.Requests.Last().Body);
         }
 
         [Fact]
         public void Subscription_types_and_the_parameters_of_one_type_are_loaded_from_the_API()
         {
-            api.Answer("api/SubscriptionTypeService/ReturnSubscriptionTypes", "[{\"Id\":3,\"Name\":\"Commercial\"}]");
-            api.Answer("api/SubscriptionTypeParameterService/ReturnSubscriptionTypeParameters/", "[{\"Id\":8,\"SubscriptionTypeId\":3}]");
+            api.On("api/SubscriptionTypeService/ReturnSubscriptionTypes", "[{\"Id\":3,\"Name\":\"Commercial\"}]");
+            api.On("api/SubscriptionTypeParameterService/ReturnSubscriptionTypeParameters/", "[{\"Id\":8,\"SubscriptionTypeId\":3}]");
 
             var types = locator.SubscriptionTypeViewModel;
             WaitFor(() => types.DataList != null && types.DataList.Count == 1, "the subscription types");

@@ -23,13 +23,13 @@ namespace Enterprise.Tests.Part011
             using (var env = new Part011Env())
             {
                 var server = new List<DrenchLookup> { new DrenchLookup { DrenchId = 5, DrenchName = "Five new" }, new DrenchLookup { DrenchId = 7, DrenchName = "Seven" } };
-                env.Api.On("GET", "/api/ClientDataSync/Drench", r => new LabApiStandIn.Reply { Body = JsonConvert.SerializeObject(server) });
-                env.Api.On("POST", "/api/ClientDataSync/AddDrench", r =>
+                env.Api.On("GET /api/ClientDataSync/Drench", r => new LabApiStandIn.Answer { Body = JsonConvert.SerializeObject(server) });
+                env.Api.On("POST /api/ClientDataSync/AddDrench", r =>
                 {
                     var added = JsonConvert.DeserializeObject<DrenchLookup>(r.Body);
                     added.DrenchId = 100;
                     server.Add(added);
-                    return new LabApiStandIn.Reply { Body = JsonConvert.SerializeObject(added) };
+                    return new LabApiStandIn.Answer { Body = JsonConvert.SerializeObject(added) };
                 });
 
                 var sync = new SyncDrenchLookup();

@@ -24,19 +24,19 @@ namespace Enterprise.Tests.Part011
             {
                 WebFactory.Client = new ClientAuth { ClientID = 12, AgentId = 3 };
                 var server = new List<DrenchLookup> { new DrenchLookup { DrenchId = 8, DrenchName = "Eight" } };
-                env.Api.On("POST", "/api/ClientDataSync/AddDrench", r =>
+                env.Api.On("POST /api/ClientDataSync/AddDrench", r =>
                 {
                     var added = JsonConvert.DeserializeObject<DrenchLookup>(r.Body);
                     added.DrenchId = 90;
                     server.Add(added);
-                    return new LabApiStandIn.Reply { Body = JsonConvert.SerializeObject(added) };
+                    return new LabApiStandIn.Answer { Body = JsonConvert.SerializeObject(added) };
                 });
-                env.Api.OnJson("POST", "/api/ClientDataSync/CheckChecksums", "{\"DrenchRequired\":true,\"AnimalTypeRequired\":true}");
-                env.Api.On("GET", "/api/ClientDataSync/Drench", r => new LabApiStandIn.Reply { Body = JsonConvert.SerializeObject(server) });
-                env.Api.OnJson("GET", "/api/ClientDataSync/animaltypes", "[{\"AnimalTypeId\":1,\"AnimalName\":\"Sheep\"}]");
-                env.Api.OnJson("GET", "/api/OfflineDataSync/BaseMicroIParameters", "[]");
-                env.Api.OnJson("GET", "/api/OfflineDataSync/MicroIOverrideParameters", "[]");
-                env.Api.OnJson("GET", "/api/OfflineDataSync/ClientMicroIOverrideParameters", "[]");
+                env.Api.On("POST /api/ClientDataSync/CheckChecksums", "{\"DrenchRequired\":true,\"AnimalTypeRequired\":true}");
+                env.Api.On("GET /api/ClientDataSync/Drench", r => new LabApiStandIn.Answer { Body = JsonConvert.SerializeObject(server) });
+                env.Api.On("GET /api/ClientDataSync/animaltypes", "[{\"AnimalTypeId\":1,\"AnimalName\":\"Sheep\"}]");
+                env.Api.On("GET /api/OfflineDataSync/BaseMicroIParameters", "[]");
+                env.Api.On("GET /api/OfflineDataSync/MicroIOverrideParameters", "[]");
+                env.Api.On("GET /api/OfflineDataSync/ClientMicroIOverrideParameters", "[]");
 
                 var sync = ClientSyncData.Instance;
                 sync.AddDrench(new DrenchLookup { DrenchName = "Offline" });
@@ -71,16 +71,16 @@ namespace Enterprise.Tests.Part011
             using (var env = new Part011Env())
             {
                 WebFactory.Staff = new StaffInformation { StaffId = 3, AgentId = 9 };
-                env.Api.On("POST", "/api/OfflineDataSync/AddClientAsync", r =>
+                env.Api.On("POST /api/OfflineDataSync/AddClientAsync", r =>
                 {
                     var client = JsonConvert.DeserializeObject<ClientSync>(r.Body);
                     client.Id = 500;
-                    return new LabApiStandIn.Reply { Body = JsonConvert.SerializeObject(client) };
+                    return new LabApiStandIn.Answer { Body = JsonConvert.SerializeObject(client) };
                 });
-                env.Api.OnJson("POST", "/api/OfflineDataSync/CheckChecksums", "{\"ClientRequired\":true}");
-                env.Api.OnJson("GET", "/api/OfflineDataSync/Clients", "[{\"Id\":500,\"FirstName\":\"Ann\",\"Active\":true},{\"Id\":600,\"FirstName\":\"Bob\",\"Active\":true}]");
-                env.Api.OnJson("GET", "/api/OfflineDataSync/BaseMicroIParameters", "[]");
-                env.Api.OnJson("GET", "/api/OfflineDataSync/MicroIOverrideParameters", "[]");
+                env.Api.On("POST /api/OfflineDataSync/CheckChecksums", "{\"ClientRequired\":true}");
+                env.Api.On("GET /api/OfflineDataSync/Clients", "[{\"Id\":500,\"FirstName\":\"Ann\",\"Active\":true},{\"Id\":600,\"FirstName\":\"Bob\",\"Active\":true}]");
+                env.Api.On("GET /api/OfflineDataSync/BaseMicroIParameters", "[]");
+                env.Api.On("GET /api/OfflineDataSync/MicroIOverrideParameters", "[]");
 
                 var shared = SharedSyncData.Instance;
                 var added = shared.AddClient(new ClientSync { FirstName = "Ann", Address = "1 Road", Phone = "123", FarmLocation = "Hill", CountryId = 1, Username = "ann", Active = true });

@@ -27,12 +27,12 @@ namespace Enterprise.Tests.Part011
         {
             using (var env = new Part011Env())
             {
-                env.Api.On("POST", "/api/accountapi/loginrep", r => new LabApiStandIn.Reply
+                env.Api.On("POST /api/accountapi/loginrep", r => new LabApiStandIn.Answer
                 {
                     Body = "{\"MustChangePassword\":false}",
                     Headers = new Dictionary<string, string> { { "TGID", "R-token-1" } },
                 });
-                env.Api.OnJson("GET", "/api/ClientDataSync/Drench", "[]");
+                env.Api.On("GET /api/ClientDataSync/Drench", "[]");
 
                 var result = SignIn("rep1", "pw1");
 
@@ -54,7 +54,7 @@ namespace Enterprise.Tests.Part011
         {
             using (var env = new Part011Env())
             {
-                env.Api.On("POST", "/api/accountapi/loginrep", r => new LabApiStandIn.Reply { Status = 401, Body = "{}" });
+                env.Api.On("POST /api/accountapi/loginrep", r => new LabApiStandIn.Answer { Status = 401, Body = "{}" });
                 WebFactory.TGID = "old";
 
                 var refused = SignIn("rep1", "bad");
@@ -64,7 +64,7 @@ namespace Enterprise.Tests.Part011
                 Assert.Null(WebFactory.Rep);
                 Assert.Equal("old", WebFactory.TGID);
 
-                env.Api.OnJson("POST", "/api/accountapi/loginrep", "{\"MustChangePassword\":false}");
+                env.Api.On("POST /api/accountapi/loginrep", "{\"MustChangePassword\":false}");
 
                 var noToken = SignIn("rep1", "pw1");
 
@@ -72,7 +72,7 @@ namespace Enterprise.Tests.Part011
                 Assert.Null(noToken.Item3);
                 Assert.Null(WebFactory.Rep);
                 Assert.True(string.IsNullOrEmpty(WebFactory.TGID));
-                env.Api.OnJson("GET", "/api/x", "1");
+                env.Api.On("GET /api/x", "1");
                 WebFactory.ReturnWebClient().DownloadString(WebFactory.BuildUri("api/x"));
                 Assert.Null(env.Api.RequestsTo("/api/x")[0].Headers["TGID"]);
             }

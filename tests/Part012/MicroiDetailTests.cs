@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using ArduinoSerialSimulator;
 using ElbeRen;
-using Enterprise.Tests.Part013;
 using FecpakG2DataSync.Helpers;
 using ImageCaptureLibrary.ViewModels;
 using Xunit;
@@ -28,16 +27,9 @@ namespace Enterprise.Tests.Part012
         private const string link = "/dev/ttyUSB012";
         private readonly string devicePath = Path.Combine(Path.GetTempPath(), "Part012-" + Guid.NewGuid().ToString("N"));
 
-        static MicroiDetailTests()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "Part012-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-        }
-
         public MicroiDetailTests()
         {
-            WebFactory.UrlBase = api.BaseUrl;
+            WebFactory.UrlBase = api.UrlBase;
             // The camera controller reads the settings 027 ships beside its assembly.
             typeof(Settings).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Settings.GetSettings(Path.Combine(Path.GetDirectoryName(new Uri(typeof(IxvoTra.MeldatroCore).Assembly.CodeBase).LocalPath), "settings.xml"));
@@ -103,7 +95,7 @@ namespace Enterprise.Tests.Part012
         [Fact]
         public void Calibration_fetches_the_settings_from_the_API_and_stops_when_there_are_none()
         {
-            api.Answer("api/ICD/UeyeCalibrationSettings", "null");
+            api.On("api/ICD/UeyeCalibrationSettings", "null");
             var vm = new MicroiDetailViewModel();
             vm.CalibrateCommand.Execute();
 

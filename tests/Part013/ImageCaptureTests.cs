@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -21,16 +20,9 @@ namespace Enterprise.Tests.Part013
     {
         private readonly LabApiStandIn api = new LabApiStandIn();
 
-        static ImageCaptureTests()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "Part013-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-        }
-
         public ImageCaptureTests()
         {
-            WebFactory.UrlBase = api.BaseUrl;
+            WebFactory.UrlBase = api.UrlBase;
             ImageCaptureViewModel.Simulate = true;
         }
 
@@ -55,14 +47,14 @@ namespace Enterprise.Tests.Part013
         public async Task A_capture_on_the_simulated_MICRO_I_loads_the_settings_and_uploads_each_well_image()
         {
             WebFactory.Staff = new StaffInformation { StaffId = 5 };
-            api.Answer("api/ICD/MicroICameraParametersUsingSampleID/",
+            api.On("api/ICD/MicroICameraParametersUsingSampleID/",
                 "{\"StaffTestUEyeWellSearchExposure\":5,\"StaffTestIlluminationValue\":100,\"StaffTestCameraExposureValue\":9," +
                 "\"StaffTestCameraExposureAuto\":false,\"StaffTestManualFocusHeights\":\"[0,75,150]\",\"StaffTestWaitBeforeInitialSec\":0,\"StaffTestWaitAfterMoveSec\":0}");
-            api.Answer("api/Sample/UploadCaptureStatus/", "");
-            api.Answer("api/sample/UploadMicroIPhotoCreateContainer/", "77");
-            api.Answer("api/sample/UploadMicroIPhotoPart", "true");
-            api.Answer("api/sample/CombineMicroIPhotoParts", "");
-            api.Answer("api/Sample/UploadCompleteV2/", "");
+            api.On("api/Sample/UploadCaptureStatus/", "");
+            api.On("api/sample/UploadMicroIPhotoCreateContainer/", "77");
+            api.On("api/sample/UploadMicroIPhotoPart", "true");
+            api.On("api/sample/CombineMicroIPhotoParts", "");
+            api.On("api/Sample/UploadCompleteV2/", "");
 
             var window = new ImageCaptureWindowViewModel(42);
             var capture = window.ImgCapture;
@@ -83,9 +75,9 @@ namespace Enterprise.Tests.Part013
                 Assert.Contains(lines, l => l.StartsWith("POST api/sample/UploadMicroIPhotoPart?imgId=77&sampleId=42&wellPosition=" + well + "&blockSize=262144&partNumber=0&"));
                 Assert.Single(lines, l => l.StartsWith("GET api/sample/CombineMicroIPhotoParts?imgId=77&sampleId=42&wellposition=" + well + "&numParts="));
             }
-            var part = api.Requests.First(r => r.Item1.Contains("UploadMicroIPhotoPart"));
-            Assert.Equal(0xFF, part.Item2[0]);
-            Assert.Equal(0xD8, part.Item2[1]);
+            var part = api.Requests.First(r => r.PathAndQuery.Contains("UploadMicroIPhotoPart"));
+            Assert.Equal(0xFF, part.Bytes[0]);
+            Assert.Equal(0xD8, part.Bytes[1]);
             Assert.Equal("POST api/Sample/UploadCompleteV2/?sampleId=42", lines.Last());
             Assert.False(capture.IsCapturing);
 
@@ -99,7 +91,7 @@ namespace Enterprise.Tests.Part013
         public void A_capture_without_settings_from_the_API_stops_and_says_so()
         {
             WebFactory.Staff = new StaffInformation { StaffId = 5 };
-            api.Answer("api/ICD/MicroICameraParametersUsingSampleID/", "null");
+            api.On("api/ICD/MicroICameraParametersUsingSampleID/", "null");
 
             var window = new ImageCaptureWindowViewModel(43);
             window.ImgCapture.StartCaptureCommand.Execute();

@@ -46,7 +46,7 @@ namespace Enterprise.Tests.Part029
 
             var tree = Wait<IEnumerable<AgentTree>>(AgentTreeLoader.LoadAgentTree).ToList();
 
-            Assert.Equal("GET", api.Requests.Take().Method);
+            Assert.Equal("GET", api.Next().Method);
             var root = Assert.Single(tree);
             Assert.Equal("Head office", root.Name);
             Assert.Equal(7, Assert.Single(root.Children).AgentID);
@@ -60,7 +60,7 @@ namespace Enterprise.Tests.Part029
             var delegations = new List<StaffMarkupDelegation> { new StaffMarkupDelegation { StaffId = 3, AgentId = 9, ProductId = 4, SortOrder = 10 } };
             var saved = Wait<List<StaffMarkupDelegation>>(done => StaffMarkupDelegationLoader.SaveDelegationsForStaffAgent(delegations, 3, 9, done));
 
-            var request = api.Requests.Take();
+            var request = api.Next();
             Assert.Equal("POST", request.Method);
             Assert.Contains("staffId=3&agentId=9", request.PathAndQuery);
             var one = Assert.Single(saved);
@@ -75,7 +75,7 @@ namespace Enterprise.Tests.Part029
 
             var ids = Wait<IEnumerable<object>>(done => IdNumberLoader.LoadAgentIdWithDelegationsForStaffmember(3, done));
 
-            Assert.Contains("staffId=3", api.Requests.Take().PathAndQuery);
+            Assert.Contains("staffId=3", api.Next().PathAndQuery);
             Assert.Equal(new[] { 2, 15 }, ids.Select(v => int.Parse(v.ToString())));
         }
     }

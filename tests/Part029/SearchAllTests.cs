@@ -63,11 +63,11 @@ namespace Enterprise.Tests.Part029
             // The reply is applied on a pool thread here (on the UI thread in the program), so a
             // tab is picked only once the whole reply is in and the screen asks for one.
             WaitFor(() => Get("AllResultIds") != null && Equals(Get("Message"), "Select Result Type to Search"));
-            Assert.Contains("searchString=@L120", api.Requests.Take().PathAndQuery);
+            Assert.Contains("searchString=@L120", api.Next().PathAndQuery);
 
             Set("SelectedTabName", "TestSubmission");
             WaitFor(() => Get("SelectedRecord") != null);
-            Assert.Contains("type=TestSubmission&Ids=[120]", Uri.UnescapeDataString(api.Requests.Take().PathAndQuery));
+            Assert.Contains("type=TestSubmission&Ids=[120]", Uri.UnescapeDataString(api.Next().PathAndQuery));
             var submission = Assert.IsType<TestSubmission>(Get("SelectedRecord"));
             Assert.Equal(120, submission.LabID);
             Assert.Equal(5, submission.ClientID);

@@ -27,7 +27,7 @@ namespace Enterprise.Tests.Part033
 		[Fact]
 		public void Change_password_posts_the_new_password_for_the_account_type()
 		{
-			api.On("api/AccountApi/ChangePasswordRep", 200, "null");
+			api.On("api/AccountApi/ChangePasswordRep", "null");
 			var vm = QueueingContext.Under(() =>
 			{
 				var m = new ChangePasswordViewModel('R', false, null) { Password = "N3w-pass", ConfirmPassword = "N3w-pass" };
@@ -44,7 +44,7 @@ namespace Enterprise.Tests.Part033
 		[Fact]
 		public void Contact_us_posts_the_form_on_the_staff_address()
 		{
-			api.On("api/contactus/sendmessagestaff", 200, "{\"Data\":{},\"Message\":null}");
+			api.On("api/contactus/sendmessagestaff", "{\"Data\":{},\"Message\":null}");
 			QueueingContext.Under(() =>
 			{
 				var m = new ContactUsViewModel(true);

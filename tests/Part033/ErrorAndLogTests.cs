@@ -28,7 +28,7 @@ namespace Enterprise.Tests.Part033
 		{
 			string file = Path.Combine(Path.GetTempPath(), "Part033-" + Guid.NewGuid() + ".txt");
 			ErrorLogHelper.LogFile = file;
-			api.On("api/ErrorLog/Log", 200, "");
+			api.On("api/ErrorLog/Log", "");
 			using (var posted = new ManualResetEventSlim())
 			{
 				EventHandler<Exception> onPosted = (s, e) => posted.Set();
@@ -60,18 +60,18 @@ namespace Enterprise.Tests.Part033
 		{
 			api.On("api/ErrorLog/ReturnErrorLogsNoUser", r => new LabApiStandIn.Answer
 			{
-				Body = r.Query.Contains("pageNumber=1&")
+				Body = r.Query("pageNumber") == "1"
 					? "{\"TotalResults\":3,\"MoreResults\":true,\"Results\":[{\"Id\":7,\"Note\":\"first\",\"LogUrlPath\":\"api/ErrorLog/Download/{0}\"},{\"Id\":8,\"Note\":\"second\"}]}"
 					: "{\"TotalResults\":3,\"MoreResults\":false,\"Results\":[{\"Id\":9,\"Note\":\"third\"}]}"
 			});
-			api.On("api/ErrorLog/Download/7", 200, "line one\nline two");
+			api.On("api/ErrorLog/Download/7", "line one\nline two");
 			var vm = new LogViewerViewModel();
 			var loaded = new AutoResetEvent(false);
 			vm.LoadCompleted += (s, e) => loaded.Set();
 
 			vm.LoadLogs("/api/ErrorLog/ReturnErrorLogsNoUser/?pageNumber={0}&pageSize={1}");
 			Assert.True(loaded.WaitOne(15000));
-			Assert.Equal("?pageNumber=1&pageSize=20", api.Next().Query);
+			Assert.EndsWith("?pageNumber=1&pageSize=20", api.Next().PathAndQuery);
 			Assert.Equal(new[] { "first", "second" }, new[] { vm.Logs[0].Note, vm.Logs[1].Note });
 			Assert.True(vm.NextPageCommand.CanExecute());
 
@@ -82,7 +82,7 @@ namespace Enterprise.Tests.Part033
 
 			vm.NextPageCommand.Execute();
 			Assert.True(loaded.WaitOne(15000));
-			Assert.Equal("?pageNumber=2&pageSize=20", api.Next().Query);
+			Assert.EndsWith("?pageNumber=2&pageSize=20", api.Next().PathAndQuery);
 			Assert.Equal("third", Assert.Single(vm.Logs).Note);
 			Assert.False(vm.NextPageCommand.CanExecute());
 			Assert.True(vm.PreviousPageCommand.CanExecute());

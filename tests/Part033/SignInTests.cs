@@ -41,7 +41,7 @@ namespace Enterprise.Tests.Part033
 		[Fact]
 		public void A_client_signs_in_with_the_right_password_and_the_session_token_is_kept()
 		{
-			api.On("api/accountapi/loginclient", 200, "{\"ClientID\":42,\"ClientName\":\"Hill Farm\",\"MustChangePassword\":false}", tgid: "tg-42");
+			api.On("api/accountapi/loginclient", r => new LabApiStandIn.Answer { Body = "{\"ClientID\":42,\"ClientName\":\"Hill Farm\",\"MustChangePassword\":false}", Headers = { { "TGID", "tg-42" } } });
 			var vm = new LoginViewModel(false, false) { UserName = "hill", Password = "s3cret" };
 			bool loggedIn = false;
 			vm.LoggedIn += (s, e) => loggedIn = true;
@@ -63,7 +63,7 @@ namespace Enterprise.Tests.Part033
 		public void Lab_staff_sign_in_with_the_right_password_and_go_on_to_the_program()
 		{
 			api.OnSignalR();
-			api.On("api/accountapi/loginstaff", 200, "{\"StaffId\":7,\"IsAdmin\":false,\"MustChangePassword\":false}", tgid: "tg-7");
+			api.On("api/accountapi/loginstaff", r => new LabApiStandIn.Answer { Body = "{\"StaffId\":7,\"IsAdmin\":false,\"MustChangePassword\":false}", Headers = { { "TGID", "tg-7" } } });
 			var vm = new LoginViewModel(true, false) { UserName = "lab7", Password = "right" };
 			bool loggedIn = false;
 			vm.LoggedIn += (s, e) => loggedIn = true;
@@ -79,7 +79,7 @@ namespace Enterprise.Tests.Part033
 		[Fact]
 		public void A_wrong_staff_password_is_refused_and_the_user_is_told()
 		{
-			api.On("api/accountapi/loginstaff", 401, "{\"Message\":\"Authorization has been denied\"}");
+			api.On("api/accountapi/loginstaff", "{\"Message\":\"Authorization has been denied\"}", 401);
 			var vm = new LoginViewModel(true, false) { UserName = "lab1", Password = "wrong" };
 			bool loggedIn = false;
 			vm.LoggedIn += (s, e) => loggedIn = true;
@@ -106,13 +106,13 @@ namespace Enterprise.Tests.Part033
 		[Fact]
 		public void A_forgotten_staff_password_is_sent_for_the_username()
 		{
-			api.On("api/accountapi/ForgotPasswordStaff", 200, "true");
+			api.On("api/accountapi/ForgotPasswordStaff", "true");
 			var vm = new LoginViewModel(true, false) { UserName = "lab&1" };
 
 			Assert.True(Run(vm, vm.ForgotPasswordCommand.Execute));
 
 			var request = api.Next();
-			Assert.Equal("?staffUsername=lab%261", request.Query);
+			Assert.EndsWith("?staffUsername=lab%261", request.PathAndQuery);
 			Assert.Equal("A new password has been sent to your email address.", vm.Message);
 		}
 	}

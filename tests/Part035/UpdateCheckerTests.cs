@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
-using Enterprise.Tests.Part033;
 using RalreTra.ErrorLogger;
 using UpdateUI;
 using Xunit;
