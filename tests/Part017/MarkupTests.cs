@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -16,8 +17,9 @@ namespace Enterprise.Tests.Part017
 {
 	// Markup of a sample: the markup window's view model loads the sample, its images, particle
 	// types and marks from the lab web API (a stand-in here), the technician clicks marks on and
-	// off, counts per particle type follow, and an audit is completed with the marked-up sample.
-	// The window itself (WPF) does not run here, nor the paths that show a message box.
+	// off, counts per particle type follow, the sample is saved, referred or reported with a reason,
+	// and an audit is completed with the marked-up sample. The windows (WPF) do not run here: their
+	// message boxes and dialogs are answered by the test (Markup, ReasonDialog).
 	[Collection("WebFactory.UrlBase")]
 	public class MarkupTests : IDisposable
 	{
@@ -41,6 +43,17 @@ namespace Enterprise.Tests.Part017
 			api.On("api/markup/ReturnTechnicianSampleMarkupDetailsBySample", r => "[]");
 			api.On("api/markup/ReturnTechnicianSampleMarkupPointsBySample", r => "[]");
 			api.On("api/markup/CompleteAuditMarkup", r => "{\"AuditCompleteStatus\":1}");
+			// The server's copy after a save (new marks get ids), a referral and a reported issue.
+			api.On("api/markup/save", r => Reply(r, m => { foreach (var n in m.Markup.Where(x => x.MarkupID == 0)) n.MarkupID = 8; }));
+			api.On("api/markup/refer", r => Reply(r, m => m.Sample.Referred = true));
+			api.On("api/sample/Reject", r => JsonConvert.SerializeObject(new Sample { SampleID = SampleId, LabID = 120, Active = true, Rejected = true, RejectedReason = r.Query("rejectedReason") }));
+		}
+
+		private static string Reply(LabApiStandIn.Request r, Action<SampleWithMarkup> change)
+		{
+			var m = JsonConvert.DeserializeObject<SampleWithMarkup>(r.Body);
+			change(m);
+			return JsonConvert.SerializeObject(m);
 		}
 
 		public void Dispose()
@@ -49,13 +62,70 @@ namespace Enterprise.Tests.Part017
 		}
 
 		/// <summary>
-		/// Opens the sample as an audit (the lab's own markup and its review work the same way
-		/// but start the inactivity countdown, which times out through a message box).
+		/// The markup view model with the user's side answered here: messages are kept, and the
+		/// refer and issue dialogs run their view model as the windows do, with Reason typed in
+		/// (null: the dialog is cancelled).
 		/// </summary>
-		private static MarkupViewModel OpenForAudit()
+		private class Markup : MarkupViewModel
+		{
+			public readonly List<string> Messages = new List<string>();
+			public readonly List<Exception> WebErrors = new List<Exception>();
+			public string Reason;
+			public ReasonDialog Dialog;
+
+			public Markup(bool isReview, bool isAudit) : base(SampleId, isReview, isAudit) { }
+
+			protected override void ShowMessage(string message, string caption) { Messages.Add(message); }
+
+			protected override void ShowWebError(Exception error) { WebErrors.Add(error); }
+
+			protected override string AskReferReason()
+			{
+				if (Reason == null) return null;
+				string referred = null;
+				Dialog = new ReasonDialog(Reason);
+				Dialog.SampleReferred += (s, e) => referred = e.Reason;
+				Dialog.ReferCommand.Execute();
+				return referred;
+			}
+
+			protected override Sample ShowRejectedReasonWindow()
+			{
+				if (Reason == null) return null;
+				Dialog = new ReasonDialog(Reason);
+				Dialog.RejectSingle(SampleId);
+				Dialog.RejectCommand.Execute();
+				// The dialog stays up until it closes on the answer, or on a failed one.
+				UiThread.PumpUntil(() => Dialog.Closed || Dialog.WebErrors.Any(), "the issue got no answer");
+				return Dialog.RejectedSample;
+			}
+		}
+
+		private class ReasonDialog : RejectSampleViewModel
+		{
+			public readonly List<string> Messages = new List<string>();
+			public readonly List<Exception> WebErrors = new List<Exception>();
+			public bool Closed;
+
+			public ReasonDialog(string reason)
+			{
+				RejectedReason = reason;
+				Close += (s, e) => Closed = true;
+			}
+
+			protected override void ShowMessage(string message, string caption) { Messages.Add(message); }
+
+			protected override void ShowWebError(Exception error) { WebErrors.Add(error); }
+		}
+
+		/// <summary>
+		/// Opens the sample as an audit, or as a review (the lab's own markup works the same way
+		/// but starts the inactivity countdown, and a referral there asks for the next sample).
+		/// </summary>
+		private static Markup Open(bool review = false)
 		{
 			UiThread.Start();
-			var vm = new MarkupViewModel(SampleId, false, true);
+			var vm = new Markup(review, !review);
 			// Its finalizer would close the help window (WPF), which does not load under Mono.
 			GC.SuppressFinalize(vm);
 			UiThread.PumpUntil(() => vm.Sample != null && vm.SamplePhotos != null && vm.ParticleTypes != null
@@ -82,7 +152,7 @@ namespace Enterprise.Tests.Part017
 		[Fact]
 		public void Opening_a_sample_loads_its_images_and_marks_and_counts_active_marks_per_particle_type()
 		{
-			var vm = OpenForAudit();
+			var vm = Open();
 
 			Assert.Equal(120, vm.Sample.LabID);
 			Assert.Equal(new[] { 1, 2 }, vm.SamplePhotos.Select(p => p.PhotoID));
@@ -99,7 +169,7 @@ namespace Enterprise.Tests.Part017
 		[Fact]
 		public void Clicks_add_remove_and_restore_marks_and_counts_follow()
 		{
-			var vm = OpenForAudit();
+			var vm = Open();
 
 			// Near a saved mark of the type: it is switched off (kept for the server), then on.
 			Click(vm, "Strongyle", 110, 95);
@@ -139,7 +209,7 @@ namespace Enterprise.Tests.Part017
 		[Fact]
 		public void Completing_an_audit_sends_the_marked_up_sample_with_the_audit_and_action()
 		{
-			var vm = OpenForAudit();
+			var vm = Open();
 			Click(vm, "Nematodirus", 800, 200);
 			SampleMarkupManager.CurrentAuditId = 9;
 
@@ -185,6 +255,131 @@ namespace Enterprise.Tests.Part017
 			vm.Close += (s, e) => atClose = vm.Result;
 			button(vm).Execute();
 			return atClose;
+		}
+
+		[Fact]
+		public void Saving_sends_the_marked_up_sample_and_takes_back_the_saved_copy()
+		{
+			var vm = Open();
+			Click(vm, "Nematodirus", 800, 200);
+
+			vm.SaveCommand.Execute();
+			// A second press while the first save is on its way is turned away.
+			vm.SaveCommand.Execute();
+			Assert.Equal(new[] { "Save in progress. " + Environment.NewLine + "Please wait." }, vm.Messages);
+			UiThread.PumpUntil(() => !vm.IsSaving, "the save got no answer");
+
+			var sent = JsonConvert.DeserializeObject<SampleWithMarkup>(api.Requests.Single(r => r.Path == "api/markup/save").Body);
+			Assert.Equal(SampleId, sent.Sample.SampleID);
+			Assert.True(sent.IsAudit);
+			Assert.Contains(sent.Markup, m => m.MarkupID == 0 && m.ParticleTypeID == 2 && m.X == 800 && m.Y == 200 && m.Active);
+			Assert.Equal(4, sent.Markup.Count());
+
+			Assert.Equal("Markup saved successfully", vm.Messages.Last());
+			Assert.Contains(vm.SampleMarkup, m => m.MarkupID == 8 && m.X == 800);
+			Assert.Equal(1, Count(vm, "Nematodirus"));
+			Assert.False(vm.HasChanges());
+		}
+
+		[Fact]
+		public void Referring_with_a_reason_sends_the_sample_with_it_and_closes_the_window()
+		{
+			var vm = Open(review: true);
+			bool closed = false;
+			vm.Close += (s, e) => closed = true;
+
+			// The reason dialog cancelled: nothing is sent.
+			vm.ReferCommand.Execute();
+			Assert.DoesNotContain(api.Requests, r => r.Path == "api/markup/refer");
+
+			vm.Reason = "Eggs unclear on image 2";
+			vm.ReferCommand.Execute();
+			Assert.True(vm.IsReferring);
+			UiThread.PumpUntil(() => closed, "the window was not closed after the referral");
+
+			var sent = JsonConvert.DeserializeObject<SampleWithMarkup>(api.Requests.Single(r => r.Path == "api/markup/refer").Body);
+			Assert.Equal("Eggs unclear on image 2", sent.Sample.RejectedReason);
+			Assert.Equal(3, sent.Markup.Count());
+			Assert.True(vm.Sample.Referred);
+			Assert.Equal("Sample markup saved and sample referred to manager.", vm.Messages.Single());
+		}
+
+		[Fact]
+		public void Reporting_an_issue_with_a_reason_rejects_the_sample_and_closes_the_window()
+		{
+			var vm = Open();
+			bool closed = false;
+			vm.Close += (s, e) => closed = true;
+
+			vm.Reason = "Slide cracked & smeared";
+			vm.AddRejectedReasonWindowCommand.Execute();
+
+			var sent = api.Requests.Single(r => r.Path == "api/sample/Reject");
+			Assert.Equal("77", sent.Query("sampleId"));
+			Assert.Equal("Slide cracked & smeared", sent.Query("rejectedReason"));
+			Assert.Equal(new[] { "Sample Issue recorded." }, vm.Dialog.Messages);
+			Assert.True(vm.Sample.Rejected);
+			Assert.True(closed);
+			// Closing then asks nothing: the rejected sample is the saved one.
+			Assert.False(vm.HasChanges());
+		}
+
+		[Fact]
+		public void The_refer_and_issue_dialogs_need_a_reason_and_a_trainees_issue_stays_on_the_training_sample()
+		{
+			var refer = new ReasonDialog("  ");
+			bool referred = false;
+			refer.SampleReferred += (s, e) => referred = true;
+			refer.ReferCommand.Execute();
+			Assert.False(referred);
+			Assert.Equal(new[] { "Please enter a reason for referral" }, refer.Messages);
+
+			var issue = new ReasonDialog("");
+			issue.RejectSingle(SampleId);
+			issue.RejectCommand.Execute();
+			Assert.Equal(new[] { "A Sample Issue is required" }, issue.Messages);
+			Assert.False(issue.Closed);
+
+			var training = new CyneRex.Models.TrainingSample();
+			var trainee = new ReasonDialog("Wrong slide") { trainingSample = training };
+			trainee.RejectSingle(SampleId);
+			trainee.RejectCommand.Execute();
+			Assert.True(training.Rejected);
+			Assert.Equal("Wrong slide", training.RejectedReason);
+			Assert.True(trainee.Closed);
+
+			Assert.Empty(api.Requests);
+		}
+
+		[Fact]
+		public void A_failed_save_referral_or_issue_is_shown_and_leaves_the_sample_open_for_another_try()
+		{
+			api.On("api/markup/save", r => null);
+			api.On("api/markup/refer", r => null);
+			api.On("api/sample/Reject", r => null);
+			var vm = Open();
+			bool closed = false;
+			vm.Close += (s, e) => closed = true;
+			Click(vm, "Nematodirus", 800, 200);
+
+			vm.SaveCommand.Execute();
+			UiThread.PumpUntil(() => vm.WebErrors.Count == 1, "the failed save was not shown");
+			Assert.False(vm.IsSaving);
+			Assert.True(vm.HasChanges());
+
+			vm.Reason = "Eggs unclear";
+			vm.ReferCommand.Execute();
+			UiThread.PumpUntil(() => vm.WebErrors.Count == 2, "the failed referral was not shown");
+			Assert.False(vm.IsReferring);
+
+			vm.AddRejectedReasonWindowCommand.Execute();
+			Assert.Single(vm.Dialog.WebErrors);
+			Assert.False(vm.Dialog.IsRejecting);
+			Assert.False(vm.Dialog.Closed);
+			Assert.False(vm.Sample.Rejected);
+
+			Assert.Empty(vm.Messages);
+			Assert.False(closed);
 		}
 	}
 }

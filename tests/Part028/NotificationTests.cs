@@ -51,6 +51,9 @@ namespace Enterprise.Tests.Part028
 		public void Dispose()
 		{
 			api.Dispose();
+			NotificationMessageRecipientsViewModel.SearchClientFunction = null;
+			NotificationMessageRecipientsViewModel.SearchStaffFunction = null;
+			NotificationMessageRecipientsViewModel.SearchStaffEmail = null;
 		}
 
 		private static string Json(object value)
@@ -206,6 +209,46 @@ namespace Enterprise.Tests.Part028
 			recipient.Email = "";
 			Assert.Null(recipient.StaffId);
 			Assert.Null(recipient.RepId);
+		}
+
+		[Fact]
+		public void Recipients_found_by_the_programs_client_and_staff_searches_are_saved_and_listed_once()
+		{
+			// The lab's records behind a recipient's row: client 12 and staff member 5.
+			const string root = "api/NotificationMessage/";
+			api.On(root + "SaveNotificationMessageRecipient", r => Json(Store(recipients, Read<NotificationMessageRecipient>(r), x => x.Id, (x, id) => x.Id = id)));
+			api.On(root + "NotificationMessageRecipientView/*", r =>
+			{
+				var x = recipients.Single(v => v.Id == LastId(r));
+				return Json(new NotificationMessageRecipientView { Id = x.Id, ClientId = x.ClientId, StaffId = x.StaffId, IsClient = x.ClientId != null, IsStaff = x.StaffId != null,
+					Email = x.ClientId == 12 ? "farm@mail.example" : "vet@lab.example" });
+			});
+			NotificationMessageRecipientsViewModel.SearchClientFunction = () => "12,farm@mail.example";
+			NotificationMessageRecipientsViewModel.SearchStaffFunction = () => 5;
+			NotificationMessageRecipientsViewModel.SearchStaffEmail = () => "vet@lab.example,5";
+
+			UiThread.Start();
+			var vm = new Recipients { ScheduleId = 40 };
+			UiThread.PumpUntil(() => vm.Recipients != null, "the recipients were not listed");
+			vm.NewClientRecipientCommand.Execute();
+			UiThread.PumpUntil(() => vm.Recipients.Count == 1, "the client was not added");
+			vm.NewStaffRecipientCommand.Execute();
+			UiThread.PumpUntil(() => vm.Recipients.Count == 2, "the staff member was not added");
+
+			// The same client's address once more is turned away.
+			vm.NewClientRecipientCommand.Execute();
+			Assert.Equal(new[] { "This email address farm@mail.example has already been added for the selected client." }, vm.Messages);
+
+			Assert.Equal(new[] { "12:", ":5" }, recipients.Select(x => x.ClientId + ":" + x.StaffId));
+			Assert.All(recipients, x => Assert.Equal(40, x.ScheduleId));
+			Assert.Equal(new[] { "farm@mail.example", "vet@lab.example" }, vm.Recipients.Select(x => x.Email));
+		}
+
+		private class Recipients : NotificationMessageRecipientsViewModel
+		{
+			public readonly List<string> Messages = new List<string>();
+
+			protected override void ShowMessage(string message) { Messages.Add(message); }
 		}
 	}
 }

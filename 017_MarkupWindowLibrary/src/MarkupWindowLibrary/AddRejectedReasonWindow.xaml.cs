@@ -58,6 +58,14 @@ namespace MarkupWindowLibrary
             vm.RejectSingle(sampleId);
         }
 
+        /// <summary>
+        /// The sample the issue was recorded on; null when none was.
+        /// </summary>
+        public NorvoVio.Models.Sample RejectedSample
+        {
+            get { return vm.RejectedSample; }
+        }
+
         void AddRejectedReasonWindow_Loaded(object sender, RoutedEventArgs e)
         {
             this.DataContext = vm;

@@ -750,22 +750,11 @@ namespace MarkupWindowLibrary
 		/// </summary>
 		private void AddRejectedReasonWindow()
 		{
-			AddRejectedReasonWindow w;
-
-			//Get rejected reason from user.
-			if (IsLabMarkup)
-			{
-				w = new AddRejectedReasonWindow();
-			}
-			else
-			{
-				w = new AddRejectedReasonWindow(TraineeSample);
-			}
-
-			// The sample id is passed to the window before it is shown.
-			w.RejectSingle(sampleId);
-
-			w.ShowDialog();
+			// The sample the server recorded the issue on takes the place of the shown one, as a
+			// referral's reply does, so a rejected lab sample is known here.
+			var rejected = ShowRejectedReasonWindow();
+			if (rejected != null)
+				Sample = OrigSample = rejected;
 
 			continueTest = true;
 
@@ -786,6 +775,42 @@ namespace MarkupWindowLibrary
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Asks for the issue in the dialog; gives the sample back when an issue was recorded on it.
+		/// </summary>
+		protected virtual Sample ShowRejectedReasonWindow()
+		{
+			AddRejectedReasonWindow w;
+
+			//Get rejected reason from user.
+			if (IsLabMarkup)
+			{
+				w = new AddRejectedReasonWindow();
+			}
+			else
+			{
+				w = new AddRejectedReasonWindow(TraineeSample);
+			}
+
+			// The sample id is passed to the window before it is shown.
+			w.RejectSingle(sampleId);
+
+			w.ShowDialog();
+			return w.RejectedSample;
+		}
+
+		// Kept apart, as the dialogs are, so the jobs run (e.g. under test) where the window types
+		// cannot be loaded.
+		protected virtual void ShowMessage(string message, string caption = "")
+		{
+			MessageBox.Show(message, caption);
+		}
+
+		protected virtual void ShowWebError(Exception error)
+		{
+			ObvoTia.Helpers.WebErrorHelper.ProcessWebError(error);
 		}
 
 		public RelayCommand CompleteCommand
@@ -1492,12 +1517,12 @@ namespace MarkupWindowLibrary
 			// completion handlers.
 			if (IsCompleting)
 			{
-				MessageBox.Show("Completing is progress. " + Environment.NewLine + "Please wait.");
+				ShowMessage("Completing is progress. " + Environment.NewLine + "Please wait.");
 				return;
 			}
 			if (IsSaving)
 			{
-				MessageBox.Show("Save in progress. " + Environment.NewLine + "Please wait.");
+				ShowMessage("Save in progress. " + Environment.NewLine + "Please wait.");
 				return;
 			}
 
@@ -1584,7 +1609,7 @@ namespace MarkupWindowLibrary
 
 					ReloadTechnicianMarkups();
 				}
-				MessageBox.Show("Markup saved successfully", "Save Successful");
+				ShowMessage("Markup saved successfully", "Save Successful");
 
 				isSaved = true;
 				// _closeSave is set only by CloseSave's Yes path. It is cleared after every reply,
@@ -1596,7 +1621,7 @@ namespace MarkupWindowLibrary
 			}
 			else
 			{
-				ObvoTia.Helpers.WebErrorHelper.ProcessWebError(e.Error);
+				ShowWebError(e.Error);
 			}
 			wc.Dispose();
 			_closeSave = false;
@@ -1856,15 +1881,15 @@ namespace MarkupWindowLibrary
 		{
 			if (IsReferring)
 			{
-				MessageBox.Show("Referring sample in progress. " + Environment.NewLine + "Please wait.");
+				ShowMessage("Referring sample in progress. " + Environment.NewLine + "Please wait.");
 				return;
 			}
 
-			ReferSampleReasonWindow w = new ReferSampleReasonWindow();
-			if (!w.ShowDialog().Value)
+			string reason = AskReferReason();
+			if (reason == null)
 				return;
 
-			Sample.RejectedReason = w.ReferredReason;//set referrered sample reason
+			Sample.RejectedReason = reason;//set referrered sample reason
 
 			SetSampleCoccidiaAndTapeworm();
 
@@ -1874,6 +1899,17 @@ namespace MarkupWindowLibrary
 			wc.UploadStringCompleted += ReferSample_wc_UploadStringCompleted;
 			var markupWithSample = new SampleWithMarkup { Markup = SampleMarkup, Sample = Sample, IsAudit = IsAudit };
 			wc.UploadStringAsync(WebFactory.BuildUri("api/markup/refer/"), JsonConvert.SerializeObject(markupWithSample));
+		}
+
+		/// <summary>
+		/// Asks for the referral reason in the dialog; null when it was cancelled.
+		/// </summary>
+		protected virtual string AskReferReason()
+		{
+			ReferSampleReasonWindow w = new ReferSampleReasonWindow();
+			if (!w.ShowDialog().Value)
+				return null;
+			return w.ReferredReason;
 		}
 
 		void ReferSample_wc_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
@@ -1906,7 +1942,7 @@ namespace MarkupWindowLibrary
 						foreach (var s in m2.Markup)
 							_OrigSampleMarkup.Add(s);
 
-						MessageBox.Show("Sample markup saved and sample referred to manager." + (IsReview ? "" : Environment.NewLine + "You will be allocated another sample."), "Sample Referred");
+						ShowMessage("Sample markup saved and sample referred to manager." + (IsReview ? "" : Environment.NewLine + "You will be allocated another sample."), "Sample Referred");
 						if(!IsReview)
 							SampleMarkupManager.AutoRetrieveSampleMarkup(null);
 						
@@ -1916,7 +1952,7 @@ namespace MarkupWindowLibrary
 			}
 			else
 			{
-				ObvoTia.Helpers.WebErrorHelper.ProcessWebError(e.Error);
+				ShowWebError(e.Error);
 			}
 
 			wc.Dispose();

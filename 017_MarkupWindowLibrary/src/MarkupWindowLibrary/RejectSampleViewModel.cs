@@ -69,7 +69,7 @@ namespace MarkupWindowLibrary
             }
             else
             {
-                MessageBox.Show("Please enter a reason for referral");
+                ShowMessage("Please enter a reason for referral");
             }
         }
 
@@ -131,7 +131,7 @@ namespace MarkupWindowLibrary
             }
             else
             {
-                MessageBox.Show("A Sample Issue is required");
+                ShowMessage("A Sample Issue is required");
             }
         }
 
@@ -230,7 +230,7 @@ namespace MarkupWindowLibrary
         {
             trainingSample.Rejected = true;
             trainingSample.RejectedReason = this.RejectedReason;
-            MessageBox.Show("Sample Referred.", "Sample Referred");
+            ShowMessage("Sample Referred.", "Sample Referred");
             this.CloseCommand.Execute();
         }
 
@@ -243,7 +243,7 @@ namespace MarkupWindowLibrary
             // the completion handler.
             if (IsRejecting)
             {
-                MessageBox.Show("Reporting Sample Issue in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Reporting Sample Issue in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
@@ -286,16 +286,33 @@ namespace MarkupWindowLibrary
                 // A null or error-flagged sample leaves the dialog open with no message.
                 if (sample != null && sample.HasErrors == false)
                 {
-                    MessageBox.Show("Sample Issue recorded.", "Sample Issue Recorded");
+                    RejectedSample = sample;
+                    ShowMessage("Sample Issue recorded.", "Sample Issue Recorded");
 
                     this.CloseCommand.Execute();
                 }
             }
             else
             {
-                WebErrorHelper.ProcessWebError(e.Error);
+                ShowWebError(e.Error);
             }
             wc.Dispose();
+        }
+
+        /// <summary>
+        /// The sample as the server returned it once its issue was recorded; null until then.
+        /// </summary>
+        public Sample RejectedSample { get; private set; }
+
+        // Kept apart so the commands run (e.g. under test) where the window types cannot be loaded.
+        protected virtual void ShowMessage(string message, string caption = "")
+        {
+            MessageBox.Show(message, caption);
+        }
+
+        protected virtual void ShowWebError(Exception error)
+        {
+            WebErrorHelper.ProcessWebError(error);
         }
 
         /// <summary>
@@ -305,7 +322,7 @@ namespace MarkupWindowLibrary
         {
             if (IsRejecting)
             {
-                MessageBox.Show("Reporting all Sample Issues in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Reporting all Sample Issues in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
@@ -334,7 +351,7 @@ namespace MarkupWindowLibrary
 
                 if (noCheckingLeft == true)
                 {
-                    MessageBox.Show("All Sample Issues recorded.", "All Sample Issues Recorded");
+                    ShowMessage("All Sample Issues recorded.", "All Sample Issues Recorded");
 
                     this.CloseCommand.Execute();
                 }

@@ -119,7 +119,7 @@ namespace NotificationMessageModule.ViewModels
                 {
                     if (Convert.ToInt32(selectedClientId) == email.ClientId)
                     { 
-                        MessageBox.Show("This email address " + clientEmail + " has already been added for the selected client.");
+                        ShowMessage("This email address " + clientEmail + " has already been added for the selected client.");
                         attachExist = true;
                         break;
                     }
@@ -200,7 +200,7 @@ namespace NotificationMessageModule.ViewModels
                 {
                     if (Convert.ToInt32(staffId) == potentialAgent.StaffId)
                     {
-                        MessageBox.Show("This email address " + email + " has already been added for the selected staff.");
+                        ShowMessage("This email address " + email + " has already been added for the selected staff.");
                         attachExist = true;
                         break;
                     }
@@ -305,7 +305,7 @@ namespace NotificationMessageModule.ViewModels
             // Distinct reduces to one.
             if (emails[0] == "" && emailsLength ==1)
             {
-                MessageBox.Show("Please enter valid email address.");
+                ShowMessage("Please enter valid email address.");
             }
             else
             {
@@ -328,7 +328,7 @@ namespace NotificationMessageModule.ViewModels
                             {
                                 if (notificationMessage.StaffId == null)
                                 {
-                                    MessageBox.Show("This email address " + email + " has already been added.");
+                                    ShowMessage("This email address " + email + " has already been added.");
                                     attachExist = true;
                                 }
                             }
@@ -379,7 +379,7 @@ namespace NotificationMessageModule.ViewModels
                     }
                     else
                     {
-                        MessageBox.Show(newEmail + " is not a valid email address! Please enter valid email address.");
+                        ShowMessage(newEmail + " is not a valid email address! Please enter valid email address.");
                     }
                   
                 }
@@ -452,7 +452,7 @@ namespace NotificationMessageModule.ViewModels
             // A selection is required before the confirmation prompt is shown.
             if (this.SelectedRecipient == null)
             {
-                MessageBox.Show("Please select email to delete.");
+                ShowMessage("Please select email to delete.");
                 return;
             }
 
@@ -733,6 +733,12 @@ namespace NotificationMessageModule.ViewModels
         }
 
         #endregion
+
+        // Kept apart so the commands run (e.g. under test) where the window types cannot be loaded.
+        protected virtual void ShowMessage(String message)
+        {
+            MessageBox.Show(message);
+        }
 
         protected override void DoDispose(Boolean disposing)
         {
