@@ -354,9 +354,9 @@ namespace Enterprise.Tests.Part017
 		[Fact]
 		public void A_failed_save_referral_or_issue_is_shown_and_leaves_the_sample_open_for_another_try()
 		{
-			api.On("api/markup/save", r => null);
-			api.On("api/markup/refer", r => null);
-			api.On("api/sample/Reject", r => null);
+			api.On("api/markup/save", r => (string)null);
+			api.On("api/markup/refer", r => (string)null);
+			api.On("api/sample/Reject", r => (string)null);
 			var vm = Open();
 			bool closed = false;
 			vm.Close += (s, e) => closed = true;

@@ -88,9 +88,12 @@ namespace Enterprise.Tests
 			routes[route.Substring(0, space + 1) + Fold(route.Substring(space + 1))] = answer;
 		}
 
+		/// <summary>
+		/// Answers with the body the function gives; null answers 404.
+		/// </summary>
 		public void On(string route, Func<Request, string> body)
 		{
-			On(route, r => new Answer { Body = body(r) });
+			On(route, r => { string b = body(r); return b == null ? new Answer { Status = 404 } : new Answer { Body = b }; });
 		}
 
 		public void On(string route, string body, int status = 200)
