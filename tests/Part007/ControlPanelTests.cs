@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using ClientManagementModule.Shared.Models.Contacts;
 using ClientManagementModule.ViewModels;
+using ClientManagementModule.ViewModels.ItemViewModels;
 using Enterprise.Tests.Part013;
 using FecpakG2DataSync.Helpers;
 using Xunit;
@@ -56,7 +61,7 @@ namespace Enterprise.Tests.Part007
             api.Answer("api/ClientTypeService/SaveChanges", "{\"Id\":1,\"Name\":\"Farmers\"}");
 
             var vm = locator.ClientTypeViewModel;
-            WaitFor(() => vm.DataList != null && vm.DataList.Count == 2, "the client types");
+            WaitFor(() => vm.DataList != null && vm.DataList.Count == 2 && vm.SelectedItem != null, "the client types");
             Assert.Equal("Farmer", vm.SelectedItem.Data.Name);
 
             vm.SelectedItem.Data.Name = "Farmers";
@@ -78,7 +83,7 @@ namespace Enterprise.Tests.Part007
             WaitFor(() => vm.DataList != null && vm.DataList.Count == 1, "the contacts");
 
             vm.NewCommand.Execute();
-            WaitFor(() => vm.DataList.Count == 2, "the new contact");
+            WaitFor(() => vm.DataList.Count == 2 && vm.SelectedItem == vm.DataList[1], "the new contact");
             Assert.Equal(-1, vm.SelectedItem.Data.Id);
             vm.SelectedItem.Data.FirstName = "Bob";
             vm.SaveCommand.Execute();
@@ -94,7 +99,7 @@ namespace Enterprise.Tests.Part007
             api.Answer("api/SubscriptionTypeParameterService/ReturnSubscriptionTypeParameters/", "[{\"Id\":8,\"SubscriptionTypeId\":3}]");
 
             var types = locator.SubscriptionTypeViewModel;
-            WaitFor(() => types.DataList != null && types.DataList.Count == 1, "the subscription types");
+            WaitFor(() => types.DataList != null && types.DataList.Count == 1 && types.SelectedItem != null, "the subscription types");
             Assert.Equal("Commercial", types.SelectedItem.Data.Name);
 
             var parameters = locator.SubscriptionTypeParameterViewModel;
@@ -104,8 +109,76 @@ namespace Enterprise.Tests.Part007
 
             // A new parameter belongs to the loaded type.
             parameters.NewCommand.Execute();
-            WaitFor(() => parameters.DataList.Count == 2, "the new parameter");
+            WaitFor(() => parameters.DataList.Count == 2 && parameters.SelectedItem == parameters.DataList[1], "the new parameter");
             Assert.Equal(3, parameters.SelectedItem.Data.SubscriptionTypeId);
+        }
+
+        [Fact]
+        public void A_client_s_properties_and_their_contacts_are_loaded_and_saved_property_first()
+        {
+            api.Answer("api/CountryService/ReturnCountries", "[{\"Id\":1,\"Name\":\"New Zealand\"}]");
+            api.Answer("api/PropertyService/ReturnClientPropertyExtensions/",
+                "[{\"Id\":4,\"ClientId\":7,\"PropertyName\":\"Hill\",\"Address\":\"1 Road\",\"PostCode\":\"9000\",\"Region\":\"Otago\",\"CountryId\":1}]");
+            api.Answer("api/PropertyContactService/ReturnPropertyContacts/", "[{\"Id\":6,\"PropertyId\":4,\"ContactId\":5,\"ContactRelationship\":\"Owner\"}]");
+            api.Answer("api/ContactService/ReturnContact/", "{\"Id\":5,\"FirstName\":\"Ann\"}");
+            api.Answer("api/PropertyService/SaveChanges", "{\"Id\":4,\"ClientId\":7,\"PropertyName\":\"Hill Top\"}");
+            api.Answer("api/PropertyContactService/SaveChanges", "{\"Id\":6,\"PropertyId\":4,\"ContactId\":5,\"IsPrimary\":true}");
+
+            var vm = locator.PropertyViewModel;
+            vm.LoadPropertiesForClient(7);
+            WaitFor(() => vm.Countries != null && vm.PropertyContacts != null && vm.PropertyContacts.Count == 1 && vm.PropertyContacts[0].ContactData != null, "the property contacts");
+            Assert.Contains("GET api/PropertyService/ReturnClientPropertyExtensions/?clientId=7", api.Lines);
+            Assert.Contains("GET api/PropertyContactService/ReturnPropertyContacts/?propertyId=4", api.Lines);
+            Assert.Equal("Ann", vm.PropertyContacts[0].ContactData.FirstName);
+
+            vm.SelectedItem.Data.PropertyName = "Hill Top";
+            vm.PropertyContacts[0].IsPrimary = true;
+            vm.SaveCommand.Execute();
+
+            WaitFor(() => !vm.SaveCommand.CanExecute(), "the saved answers");
+            var saves = api.Lines.Where(l => l.StartsWith("POST")).ToList();
+            Assert.Equal(new[] { "POST api/PropertyService/SaveChanges", "POST api/PropertyContactService/SaveChanges" }, saves);
+            Assert.Contains("\"PropertyName\":\"Hill Top\"", System.Text.Encoding.UTF8.GetString(api.Requests[api.Lines.IndexOf(saves[0])].Item2));
+        }
+
+        /// <summary>
+        /// The edit window's view model over the lab web API services, as the locator builds it, with
+        /// the contact selection window stood in for by picking contacts (and no WPF binding lock).
+        /// </summary>
+        private class PickingRepresentitivesEditViewModel : RepresentitivesEditViewModel
+        {
+            public Func<Func<int, Task>, Func<int, Task>, Task> Pick;
+            public PickingRepresentitivesEditViewModel()
+                : base(new ClientManagementModule.ClientService.Contacts.ContactService(), new ClientManagementModule.ClientService.Contacts.RepresentitivesService()) { }
+            protected override void ShowContactSelection(Func<Task<IEnumerable<Contact>>> selectedContacts, Func<int, Task> addContact, Func<int, Task> removeContact)
+            {
+                Pick(addContact, removeContact).Wait();
+            }
+            protected override void EnableCollectionSynchronization(ObservableCollection<RepresentitiveItemViewModel> list) { }
+        }
+
+        [Fact]
+        public void A_representative_picked_for_a_company_is_handed_to_the_caller_and_saved()
+        {
+            api.Answer("api/ContactService/ReturnContact/", "{\"Id\":12,\"FirstName\":\"Bob\"}");
+            api.Answer("api/CompanyService/ReturnCompanyById/3", "{\"Id\":3,\"Name\":\"Cysavel Group\"}");
+            api.Answer("api/RepresentitivesService/SaveChanges", "null");
+
+            var handed = new List<string>();
+            var vm = new PickingRepresentitivesEditViewModel();
+            vm.LoadCompanyRepresentitivesAsync(3);
+            vm.SelectContacts(() => Task.FromResult(Enumerable.Empty<Representitive>()), id => Task.Run(() => handed.Add("+" + id)), id => Task.Run(() => handed.Add("-" + id)));
+            WaitFor(() => vm.SelectedReps != null, "the company's representatives");
+
+            vm.Pick = async (add, remove) => { await add(12); await add(13); await remove(13); };
+            vm.SelectContactsCommand.Execute();
+            Assert.Equal(new[] { "+12", "+13", "-13" }, handed);
+            Assert.Single(vm.SelectedReps);
+
+            vm.SaveCommand.Execute();
+            WaitFor(() => !vm.SaveCommand.CanExecute(), "the saved representative");
+            var save = Assert.Single(api.Requests, r => r.Item1 == "POST api/RepresentitivesService/SaveChanges");
+            Assert.Contains("\"ContactId\":12,\"CompanyId\":3", System.Text.Encoding.UTF8.GetString(save.Item2));
         }
     }
 }

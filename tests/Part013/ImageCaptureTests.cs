@@ -122,5 +122,23 @@ namespace Enterprise.Tests.Part013
             setup.Closing();
             Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
         }
+
+        [Fact]
+        public void Device_setup_auto_exposure_changes_the_MICRO_I_illumination_and_reads_it_back()
+        {
+            var setup = new MicroiDetailViewModel();
+            WaitFor(() => setup.DeviceVm.Message == "MICRO-I connected", 60, "the device status");
+            Assert.NotEqual(150, setup.DeviceVm.Status.MicroControllerStatus.IlluminationValue);
+
+            setup.DeviceVm.AutoExposureCommand.Execute();
+            WaitFor(() => setup.DeviceVm.Message.StartsWith("Auto exposure set"), 60, "the auto exposure");
+            // The device starts its exposure search at illumination 150 and reports it in its status.
+            Assert.Equal(150, setup.DeviceVm.Status.MicroControllerStatus.IlluminationValue);
+
+            var closed = new ManualResetEventSlim();
+            setup.CloseView += (s, e) => closed.Set();
+            setup.Closing();
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
+        }
     }
 }

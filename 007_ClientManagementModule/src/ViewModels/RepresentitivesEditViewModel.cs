@@ -127,9 +127,14 @@ namespace ClientManagementModule.ViewModels
                 )
                 );
 
-            // Lets WPF bindings read SelectedReps while the add and remove callbacks change it
-            // from worker threads.
-            BindingOperations.EnableCollectionSynchronization(SelectedReps, new Object());
+            EnableCollectionSynchronization(SelectedReps);
+        }
+
+        // Lets WPF bindings read SelectedReps while the add and remove callbacks change it from
+        // worker threads. Kept apart so the list loads (e.g. under test) where WPF cannot be loaded.
+        protected virtual void EnableCollectionSynchronization(ObservableCollection<RepresentitiveItemViewModel> list)
+        {
+            BindingOperations.EnableCollectionSynchronization(list, new Object());
         }
 
         private RepresentitiveItemViewModel GetRepresentitiveFromContactId(int contactId)
@@ -172,8 +177,6 @@ namespace ClientManagementModule.ViewModels
 
         private void SelectContactsCommandExecute()
         {
-            ContactSelectionWindow contactWindow = new ContactSelectionWindow();
-
             // Runs on a worker thread; adding a contact that is already listed does nothing, so a
             // repeated pick cannot log a second add.
             Func<int, Task> addRepFunction = (id) => Task.Factory.StartNew(() =>
@@ -190,6 +193,7 @@ namespace ClientManagementModule.ViewModels
                 var new_rep_item = new RepresentitiveItemViewModel(new_rep);
                 Representitives_Changes.Add(new ChangeLogItem { id = -1, change = ChangeLogItem.Change_Type.Added_Value, owner = new_rep_item });
                 SelectedReps.Add(new_rep_item);
+                AddRepAction?.Invoke(id)?.Wait();
             }
             );
 
@@ -201,6 +205,7 @@ namespace ClientManagementModule.ViewModels
                 if (rep != null)
                 {
                     SelectedReps.Remove(rep);
+                    RemoveRepAction?.Invoke(id)?.Wait();
 
                     // An unsaved representative has nothing stored to delete, so its pending add
                     // is dropped instead, leaving no change if it was added and removed before
@@ -229,7 +234,14 @@ namespace ClientManagementModule.ViewModels
 
             // The selection window reads the current picks through GetSelectedContacts and reports
             // each pick or unpick through the two callbacks.
-            contactWindow.SelectContacts(GetSelectedContacts, addRepFunction, removeRepFunction, null, null);
+            ShowContactSelection(GetSelectedContacts, addRepFunction, removeRepFunction);
+        }
+
+        // Kept apart so the command runs (e.g. under test) where the window types cannot be loaded.
+        protected virtual void ShowContactSelection(Func<Task<IEnumerable<Contact>>> selectedContacts, Func<int, Task> addContact, Func<int, Task> removeContact)
+        {
+            ContactSelectionWindow contactWindow = new ContactSelectionWindow();
+            contactWindow.SelectContacts(selectedContacts, addContact, removeContact, null, null);
             contactWindow.ShowDialog();
         }
 

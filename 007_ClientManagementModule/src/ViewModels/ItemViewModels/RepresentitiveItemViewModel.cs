@@ -57,7 +57,8 @@ namespace ClientManagementModule.ViewModels.ItemViewModels
             if (Company == null && Data != null)
                 Company = await companyService.ReturnCompanyById(Data.CompanyId);
             // Visibility depends only on Data, and is raised once both lookups have finished.
-            RaisePropertyChanged(() => Visibility);
+            // Named by string so this load runs where the WPF Visibility type cannot be loaded.
+            RaisePropertyChanged("Visibility");
         }
 
         private Company _Company;

@@ -11,7 +11,8 @@ namespace ImageCaptureModule.ViewModels.DeviceSetup
     /// <summary>
     /// The MICRO-I shown in the device setup window: the same device the capture screen uses (the
     /// simulated ones when ImageCaptureViewModel.Simulate or SimulateCamera is set), started when
-    /// the view opens so its status can be read, and shut down before the window closes.
+    /// the view opens so its status can be read, set by auto exposure (illumination and exposure),
+    /// and shut down before the window closes.
     /// </summary>
     public class MicroiViewModel : ViewModelBase
     {
@@ -33,8 +34,11 @@ namespace ImageCaptureModule.ViewModels.DeviceSetup
             {
                 api = LanviZaMicroi.Instance;
             }
+            AutoExposureCommand = new RelayCommand(RunAutoExposureAsync);
             StartupAsync();
         }
+
+        public RelayCommand AutoExposureCommand { get; private set; }
 
         public string Message
         {
@@ -69,6 +73,18 @@ namespace ImageCaptureModule.ViewModels.DeviceSetup
             {
                 Message = string.Format("The MICRO-I was not found.{0}Please ensure the MICRO-I is connected, powered on & the drivers are installed.", Environment.NewLine);
             }
+        }
+
+        /// <summary>
+        /// Lets the device set its illumination and exposure, then reads the status back so the
+        /// window shows what the device now holds.
+        /// </summary>
+        private async void RunAutoExposureAsync()
+        {
+            Message = "Running auto exposure";
+            double exposure = await api.RunAutoExposure();
+            Status = await api.LoadStatus();
+            Message = string.Format("Auto exposure set the exposure to {0}", exposure);
         }
 
         /// <summary>
