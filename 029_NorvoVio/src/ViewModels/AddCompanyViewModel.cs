@@ -76,7 +76,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
-                MessageBox.Show("Please enter a company name.");
+                ShowMessage("Please enter a company name.");
             }
         }
 
@@ -115,7 +115,7 @@ namespace NorvoVio.ViewModels
             // clears it.
             if (IsSaving)
             {
-                MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save is progress. " + Environment.NewLine + "Please wait.");
             }
             else
             {
@@ -141,7 +141,7 @@ namespace NorvoVio.ViewModels
 
             if (e.Error == null)
             {
-                Company _ = JsonConvert.DeserializeObject<Company>(e.Result);
+                Company = JsonConvert.DeserializeObject<Company>(e.Result);
             }
             else
             {
@@ -157,6 +157,11 @@ namespace NorvoVio.ViewModels
         }
 
         public event EventHandler CompanyAdded;
+
+        /// <summary>
+        /// The WPF call of this screen's messages, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
         #endregion
 
         #region Dispose

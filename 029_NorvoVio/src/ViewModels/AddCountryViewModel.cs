@@ -97,7 +97,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
-                MessageBox.Show("Please enter an Country name.");
+                ShowMessage("Please enter an Country name.");
             }
         }
 
@@ -150,7 +150,7 @@ namespace NorvoVio.ViewModels
         private void AddCountry()
         {
             // A click during an upload only shows the message. Nothing is queued.
-            if (IsSaving) MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
+            if (IsSaving) ShowMessage("Save is progress. " + Environment.NewLine + "Please wait.");
 
             else
             {
@@ -193,6 +193,11 @@ namespace NorvoVio.ViewModels
         }
 
         public event EventHandler CountryAdded;
+
+        /// <summary>
+        /// The WPF call of this screen's messages, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
         #endregion
 
         /// <summary>

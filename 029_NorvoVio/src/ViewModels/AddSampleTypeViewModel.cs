@@ -128,6 +128,7 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 var result = JsonConvert.DeserializeObject<SampleType>(e.Result);
+                this.SampleType = result;
             }
             else
             {
@@ -135,7 +136,7 @@ namespace NorvoVio.ViewModels
             }
             wc.Dispose();
 
-            // This handler does not replace SampleType, so this checks the object that was posted.
+            // On success the server's copy has replaced SampleType, so this checks what was returned.
             if (!this.SampleType.HasErrors && this.SampleTypeAdded != null)
             {
                 this.SampleTypeAdded(this, EventArgs.Empty);

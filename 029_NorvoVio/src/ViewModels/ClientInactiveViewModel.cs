@@ -78,7 +78,7 @@ namespace NorvoVio.ViewModels
         {
             if (!ActivateCommandCanExecute())
             {
-                System.Windows.MessageBox.Show("Please contact the Client Administrator to activate the client");
+                ShowMessage("Please contact the Client Administrator to activate the client");
                 return;
             }
 
@@ -86,10 +86,8 @@ namespace NorvoVio.ViewModels
         }
         private void ActivateClient()
         {
-            EditClientWindow wind = new EditClientWindow(ClientID);
-            // ShowDialog blocks until the edit window closes, so the reload below sees any saved
-            // change.
-            wind.ShowDialog();
+            // The edit window is modal, so the reload below sees any saved change.
+            OpenEditClient();
 
             // return after possible client edit
             LoadClient();
@@ -100,6 +98,17 @@ namespace NorvoVio.ViewModels
                 CloseView(this, EventArgs.Empty);
             }
         }
+
+        protected virtual void OpenEditClient()
+        {
+            EditClientWindow wind = new EditClientWindow(ClientID);
+            wind.ShowDialog();
+        }
+
+        /// <summary>
+        /// The WPF call of this screen's message, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { System.Windows.MessageBox.Show(text); }
 
         #endregion LogsClient Commands
         #region Exit Methods

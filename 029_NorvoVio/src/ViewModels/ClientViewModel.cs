@@ -326,7 +326,7 @@ namespace NorvoVio.ViewModels
                 AddClient();
             }
             else
-                MessageBox.Show("Changes not detected");
+                ShowMessage("Changes not detected");
         }
 
         #endregion SaveCommand
@@ -418,7 +418,7 @@ namespace NorvoVio.ViewModels
                 UpdateClient();
             }
             else
-                MessageBox.Show("Changes not detected");
+                ShowMessage("Changes not detected");
         }
 
         #endregion SubmitCommand
@@ -749,7 +749,7 @@ namespace NorvoVio.ViewModels
                 this.RaisePropertyChanged(() => Client);
                 this.RaisePropertyChanged(() => NotRataCreated);
                 this.RaisePropertyChanged(() => PropertySelected);
-                ReportCommand.RaiseCanExecuteChanged();
+                Requery(ReportCommand);
             }
         }
 
@@ -1316,7 +1316,7 @@ namespace NorvoVio.ViewModels
         {
             if (this.IsSaving == true)
             {
-                MessageBox.Show("Save in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
@@ -1372,7 +1372,7 @@ namespace NorvoVio.ViewModels
                 }
                 else
                 {
-                    MessageBox.Show(clientDetail.Client.ClientName + " successfully updated", "Successful Updated");
+                    ShowMessage(clientDetail.Client.ClientName + " successfully updated", "Successful Updated");
                     ClientUpdated?.Invoke(this, EventArgs.Empty);
                     // The result is read a second time so that OrigClient is a separate object
                     // from Client. It is refreshed only on full success, so a response with errors
@@ -1427,7 +1427,7 @@ namespace NorvoVio.ViewModels
         {
             if (this.IsSaving == true)
             {
-                MessageBox.Show("Save in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
@@ -1471,7 +1471,7 @@ namespace NorvoVio.ViewModels
                     // and only when no errors came back.
                     ClientDetail detail = JsonConvert.DeserializeObject<ClientDetail>(e.Result);
                     this.OrigClient = detail.Client;
-                    MessageBox.Show(clientDetail.Client.ClientName + " successfully registered", "Successful Registration");
+                    ShowMessage(clientDetail.Client.ClientName + " successfully registered", "Successful Registration");
                     // The edit window is opened only when something listens for registration, and
                     // only after the server has assigned the new ClientID.
                     if (ClientRegistered != null)
@@ -1494,11 +1494,18 @@ namespace NorvoVio.ViewModels
             _closeSave = false;
         }
 
-        private void OpenEditClient()
+        protected virtual void OpenEditClient()
         {
             EditClientWindow win = new EditClientWindow(this.Client.ClientID);
             win.ShowDialog();
         }
+
+        /// <summary>
+        /// The WPF calls of this screen, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text, string caption = "") { MessageBox.Show(text, caption); }
+
+        protected virtual void Requery(RelayCommand command) { command.RaiseCanExecuteChanged(); }
 
         public event EventHandler ClientRegistered;
 

@@ -154,7 +154,7 @@ namespace NorvoVio.ViewModels
             if (UpdateCommandCanExecute())
                 UpdateCountry();
             else
-                MessageBox.Show("Changes not detected.");
+                ShowMessage("Changes not detected.");
         }
         #endregion
 
@@ -306,23 +306,22 @@ namespace NorvoVio.ViewModels
                     }
                     else
                     {
-                        MessageBoxResult result =
-                        SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
+                        bool? result = AskSaveChanges();
 
-                        if (result == MessageBoxResult.No)
+                        if (result == false)
                         {
                             _selectedCountry = value;
                             RaisePropertyChanged(() => this.SelectedCountry);
                             LoadCountry();
                         }
-                        else if (result == MessageBoxResult.Yes)
+                        else if (result == true)
                         {
                             // The switch is deferred and applied by the update completion after a
                             // save without errors.
                             newCountrieselection = value;
                             UpdateCountry();
                         }
-                        else if (result == MessageBoxResult.Cancel)
+                        else
                         {
                             ReselectCountry();
                         }
@@ -367,7 +366,7 @@ namespace NorvoVio.ViewModels
             // Refuses to start while a save is flagged as running.
             if (IsSaving)
             {
-                MessageBox.Show("Save in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
             WebClient wc = (WebClient)WebFactory.ReturnWebClient();
@@ -384,7 +383,7 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 var ret = JsonConvert.DeserializeObject<Country>(e.Result);
-                MessageBox.Show("Country Updated");
+                ShowMessage("Country Updated");
                 // The server's copy replaces the edited one even when it reports errors.
                 Country = ret;
                 if (ret != null)
@@ -433,6 +432,20 @@ namespace NorvoVio.ViewModels
         }
 
         public event EventHandler CloseView;
+
+        /// <summary>
+        /// The WPF call of this screen's messages, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
+
+        /// <summary>
+        /// The save prompt: Yes gives true, No false, Cancel null.
+        /// </summary>
+        protected virtual bool? AskSaveChanges()
+        {
+            MessageBoxResult result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
+            return result == MessageBoxResult.Yes ? true : result == MessageBoxResult.No ? false : (bool?)null;
+        }
 
         #endregion
 

@@ -167,7 +167,7 @@ namespace NorvoVio.ViewModels
                 }
                 else
                 {
-                    MessageBox.Show("Please select a client");
+                    ShowMessage("Please select a client");
                 }
             }
         }
@@ -225,7 +225,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
-                MessageBox.Show("You do not have permission to register new clients");
+                ShowMessage("You do not have permission to register new clients");
             }
         }
         #endregion
@@ -579,7 +579,7 @@ namespace NorvoVio.ViewModels
                 {
                     _selectedClient = value;
                     RaisePropertyChanged(() => SelectedClient);
-                    SelectCommand.RaiseCanExecuteChanged();
+                    Requery(SelectCommand);
                 }
             }
         }
@@ -912,6 +912,13 @@ namespace NorvoVio.ViewModels
             }
         }
         #endregion
+
+        /// <summary>
+        /// The WPF calls of this screen, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
+
+        protected virtual void Requery(RelayCommand command) { command.RaiseCanExecuteChanged(); }
 
         public SearchClientViewModel(bool active)
         {

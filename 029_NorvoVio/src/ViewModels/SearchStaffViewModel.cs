@@ -165,7 +165,7 @@ namespace NorvoVio.ViewModels
                 }
                 else
                 {
-                    MessageBox.Show("Please select a Staff member");
+                    ShowMessage("Please select a Staff member");
                 }
             }
         }
@@ -428,10 +428,17 @@ namespace NorvoVio.ViewModels
                     RaisePropertyChanged(() => SelectedStaff);
 
                     // Lets the Select button re-query its state whenever the selection changes.
-                    SelectCommand.RaiseCanExecuteChanged();
+                    Requery(SelectCommand);
                 }
             }
         }
+
+        /// <summary>
+        /// The WPF calls of this screen, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void Requery(RelayCommand command) { command.RaiseCanExecuteChanged(); }
+
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
 
         private ObservableCollection<AgentTree> _Agents;
         public void LoadAgentsTree()

@@ -75,10 +75,15 @@ namespace NorvoVio.ViewModels
                 LoadingAgent = false;
                 AgentSelected(this, new AgentSelectedEventArgs(SelectedAgent.AgentID));
             }
-            else MessageBox.Show("Please select a Agent");
+            else ShowMessage("Please select a Agent");
         }
 
         public event EventHandler<AgentSelectedEventArgs> AgentSelected;
+
+        /// <summary>
+        /// The WPF call of this screen's messages, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
 
         #endregion
 
@@ -107,7 +112,7 @@ namespace NorvoVio.ViewModels
         {
             if (LoadingAgents)
             {
-                MessageBox.Show("Loading Agents. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Loading Agents. " + Environment.NewLine + "Please wait.");
                 return;
             }
 

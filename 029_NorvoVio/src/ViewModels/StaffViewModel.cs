@@ -177,7 +177,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
-                MessageBox.Show("No changes were detected");
+                ShowMessage("No changes were detected");
             }
         }
 
@@ -204,7 +204,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
-                MessageBox.Show("No changes were detected");
+                ShowMessage("No changes were detected");
             }
         }
 
@@ -404,7 +404,7 @@ namespace NorvoVio.ViewModels
             // message.
             if (this.IsSaving)
             {
-                MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save is progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
             this.IsSaving = true;
@@ -431,7 +431,7 @@ namespace NorvoVio.ViewModels
                 // form holds what the server returned.
                 if (!Staff.HasErrors)
                 {
-                    MessageBox.Show("Staff details successfully updated.");
+                    ShowMessage("Staff details successfully updated.");
                     if (StaffUpdated != null)
                     {
                         StaffUpdated(this, EventArgs.Empty);
@@ -459,7 +459,7 @@ namespace NorvoVio.ViewModels
         {
             if (this.IsSaving)
             {
-                MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save is progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
             this.IsSaving = true;
@@ -469,6 +469,11 @@ namespace NorvoVio.ViewModels
                 JsonConvert.SerializeObject(this.Staff));
             
         }
+
+        /// <summary>
+        /// The WPF call of this screen's messages, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
 
         #region Events
 
@@ -494,7 +499,7 @@ namespace NorvoVio.ViewModels
                     // and the close prompt will ask again.
                     this.OrigStaff = JsonConvert.DeserializeObject<Models.Staff>(e.Result);
 
-                    MessageBox.Show(Staff.StaffName + " successfully registered");
+                    ShowMessage(Staff.StaffName + " successfully registered");
                     if (StaffAdded != null)
                     {
                         StaffAdded(this, EventArgs.Empty);

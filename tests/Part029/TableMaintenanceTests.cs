@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using NorvoVio.ViewModels;
+using Xunit;
+using static Enterprise.Tests.Part029.ClientTests;
+
+namespace Enterprise.Tests.Part029
+{
+    // Table maintenance through api/lookupmaintenance/*: each entity kind lists, loads the picked
+    // record, updates it and adds new ones from its add window. Countries take the shared path;
+    // agent-scoped kinds (companies here) differ in that the list and a new record carry the
+    // agent chosen first.
+    [Collection("WebFactory.UrlBase")]
+    public class TableMaintenanceTests : IDisposable
+    {
+        private readonly LabApiStandIn api = new LabApiStandIn();
+
+        public TableMaintenanceTests()
+        {
+            FecpakG2DataSync.Helpers.WebFactory.UrlBase = api.UrlBase;
+        }
+
+        public void Dispose()
+        {
+            api.Dispose();
+        }
+
+        private class CountryScreen : CountryViewModel
+        {
+            public string Message;
+            public bool AskedToSave;
+            protected override void ShowMessage(string text) { Message = text; }
+            protected override bool? AskSaveChanges() { AskedToSave = true; return false; }
+        }
+
+        private class AddCountryScreen : AddCountryViewModel
+        {
+            protected override void ShowMessage(string text) { }
+        }
+
+        private class AddCompanyScreen : AddCompanyViewModel
+        {
+            public AddCompanyScreen(int agentId) : base(agentId) { }
+            protected override void ShowMessage(string text) { }
+        }
+
+        [Fact]
+        public void A_kind_is_listed_its_picked_record_updated_in_the_list_and_a_new_one_added()
+        {
+            api.On("api/lookupmaintenance/Countries", r => "[{\"CountryID\":1,\"EnglishShortName\":\"New Zealand\"},{\"CountryID\":2,\"EnglishShortName\":\"Australia\"}]");
+            api.On("api/lookupmaintenance/Country", r => r.PathAndQuery.Contains("countryID=2")
+                ? "{\"CountryID\":2,\"EnglishShortName\":\"Australia\"}" : "{\"CountryID\":1,\"EnglishShortName\":\"New Zealand\"}");
+            api.On("api/lookupmaintenance/updateCountry", r => r.Body);
+            api.On("api/lookupmaintenance/addCountry", r => r.Body.Replace("\"CountryID\":0", "\"CountryID\":3"));
+
+            var vm = new CountryScreen();
+            WaitFor(() => vm.Countries != null);
+            vm.SelectedCountry = vm.Countries[1];
+            WaitFor(() => vm.Country != null);
+            vm.Country.EnglishShortName = "Commonwealth of Australia";
+            vm.UpdateCommand.Execute();
+            // Picking the saved entry again reloads it.
+            WaitFor(() => vm.Message != null && api.Requests.Count(r => r.PathAndQuery.Contains("countryID=2")) == 2);
+
+            Assert.Contains("\"CountryID\":2", Sent(api, "updateCountry").Body);
+            Assert.Equal("Country Updated", vm.Message);
+            Assert.Equal("Commonwealth of Australia", vm.Countries[1].EnglishShortName);
+            Assert.False(vm.HasChanges());
+            Assert.False(vm.AskedToSave);
+
+            var add = new AddCountryScreen();
+            add.LoadNewCountry();
+            bool added = false;
+            add.CountryAdded += (s, e) => added = true;
+            add.Country.EnglishShortName = "Fiji";
+            add.AddCommand.Execute();
+            WaitFor(() => added);
+            Assert.Contains("\"EnglishShortName\":\"Fiji\"", Sent(api, "addCountry").Body);
+            Assert.Equal(3, add.Country.CountryID);
+        }
+
+        [Fact]
+        public void An_agent_scoped_kind_lists_and_adds_for_the_chosen_agent()
+        {
+            api.On("api/lookupmaintenance/Companies", r => "[{\"CompanyID\":4,\"CompanyName\":\"Vets Ltd\",\"AgentID\":7}]");
+            api.On("api/lookupmaintenance/addCompany", r => r.Body.Replace("\"CompanyID\":0", "\"CompanyID\":8"));
+
+            var list = new CompanyViewModel(7);
+            WaitFor(() => list.Companies != null);
+            Assert.Contains("AgentID=7", Sent(api, "api/lookupmaintenance/Companies").PathAndQuery);
+            Assert.Equal("Vets Ltd", list.Companies.Single().CompanyName);
+
+            var add = new AddCompanyScreen(7);
+            bool added = false;
+            add.CompanyAdded += (s, e) => added = true;
+            add.Company.CompanyName = "Farm Vets";
+            add.AddCommand.Execute();
+            WaitFor(() => added);
+            var body = Sent(api, "addCompany").Body;
+            Assert.Contains("\"AgentID\":7", body);
+            Assert.Contains("\"Active\":true", body);
+            Assert.Equal(8, add.Company.CompanyID);
+        }
+    }
+}
