@@ -9,7 +9,8 @@ namespace Enterprise.Tests.Part029
     // Table maintenance through api/lookupmaintenance/*: each entity kind lists, loads the picked
     // record, updates it and adds new ones from its add window. Countries take the shared path;
     // agent-scoped kinds (companies here) differ in that the list and a new record carry the
-    // agent chosen first.
+    // agent chosen first; ordered kinds under an animal type (breeds here) are listed per animal
+    // type and agent and reordered by saving the whole list.
     [Collection("WebFactory.UrlBase")]
     public class TableMaintenanceTests : IDisposable
     {
@@ -36,6 +37,14 @@ namespace Enterprise.Tests.Part029
         private class AddCountryScreen : AddCountryViewModel
         {
             protected override void ShowMessage(string text) { }
+        }
+
+        private class BreedScreen : BreedViewModel
+        {
+            public bool AskedToSave;
+            public BreedScreen(int agentId) : base(agentId) { }
+            protected override void ShowMessage(string text) { }
+            protected override bool? AskSaveChanges() { AskedToSave = true; return false; }
         }
 
         private class AddCompanyScreen : AddCompanyViewModel
@@ -100,6 +109,38 @@ namespace Enterprise.Tests.Part029
             Assert.Contains("\"AgentID\":7", body);
             Assert.Contains("\"Active\":true", body);
             Assert.Equal(8, add.Company.CompanyID);
+        }
+    
+        [Fact]
+        public void An_ordered_kind_is_listed_per_animal_type_and_agent_and_a_reorder_saves_the_whole_list()
+        {
+            api.On("api/lookupmaintenance/animaltypes", r => "[{\"AnimalTypeID\":1}]");
+            api.On("api/lookupmaintenance/AnimalBreeds", r => "[{\"BreedID\":11,\"BreedName\":\"Romney\",\"SortOrder\":2},{\"BreedID\":10,\"BreedName\":\"Merino\",\"SortOrder\":1}]");
+            int romneyOrder = 2;
+            api.On("api/lookupmaintenance/Breed", r => "{\"BreedID\":11,\"BreedName\":\"Romney\",\"SortOrder\":" + romneyOrder + "}");
+            api.On("api/lookupmaintenance/updatebreedlist", r => { romneyOrder = 1; return r.Body; });
+
+            var vm = new BreedScreen(7);
+            WaitFor(() => vm.AnimalTypes != null);
+            vm.SelectedAnimalType = vm.AnimalTypes.Single();
+            WaitFor(() => vm.Breeds != null);
+            Assert.Contains("animaltypeId=1&AgentID=7", Sent(api, "AnimalBreeds").PathAndQuery);
+            Assert.Equal(new[] { "Merino", "Romney" }, vm.Breeds.Select(b => b.BreedName));
+
+            vm.SelectedBreed = vm.Breeds[1];
+            WaitFor(() => vm.Breed != null);
+            vm.ChangeOrderCommand.Execute();
+            vm.EarlierSortCommand.Execute();
+            Assert.Equal(new[] { "Romney", "Merino" }, vm.Breeds.Select(b => b.BreedName));
+            vm.SaveAllCommand.Execute();
+            // The saved list comes back, and the open breed is loaded again from it.
+            WaitFor(() => !vm.BreedOrderChange && vm.Breed != vm.SelectedBreed);
+
+            Assert.Contains("\"BreedID\":11,\"BreedName\":\"Romney\"", Sent(api, "updatebreedlist").Body);
+            Assert.Equal(new[] { 1, 2 }, vm.Breeds.Select(b => b.SortOrder));
+            Assert.Equal(1, vm.Breed.SortOrder);
+            Assert.Equal(11, vm.SelectedBreed.BreedID);
+            Assert.False(vm.AskedToSave);
         }
     }
 }

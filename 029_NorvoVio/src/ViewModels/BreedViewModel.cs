@@ -88,7 +88,7 @@ namespace NorvoVio.ViewModels
         {
             if (!SaveAllCommandCanExecute())
             {
-                MessageBox.Show("Changes not detected");
+                ShowMessage("Changes not detected");
                 return;
             }
 
@@ -135,6 +135,18 @@ namespace NorvoVio.ViewModels
             wc.Dispose();
         }
         #endregion SAVEALL COMMAND
+
+        /// <summary>
+        /// The WPF calls of this screen (a message, the save prompt), kept apart so that its logic
+        /// runs without WPF. The prompt's Yes gives true, No false, Cancel null.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
+
+        protected virtual bool? AskSaveChanges()
+        {
+            MessageBoxResult result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
+            return result == MessageBoxResult.Yes ? true : result == MessageBoxResult.No ? false : (bool?)null;
+        }
 
         #region CHANGEORDERSTATUS COMMAND
         private RelayCommand _ChangeOrderCommand;
@@ -556,19 +568,19 @@ namespace NorvoVio.ViewModels
                 {
                     if (SelectedBreed != null && HasChanges() && !BreedOrderChange)
                     {
-                        MessageBoxResult result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
-                        if (result == MessageBoxResult.No)
+                        bool? result = AskSaveChanges();
+                        if (result == false)
                         {
                             _SelectedBreed = value;
                             RaisePropertyChanged(() => SelectedBreed);
                             LoadBreed();
                         }
-                        else if (result == MessageBoxResult.Yes)
+                        else if (result == true)
                         {
                             newBreedSelection = value;
                             UpdateBreed();
                         }
-                        else if (result == MessageBoxResult.Cancel)
+                        else
                         {
                             ReselectBreed();
                         }
@@ -734,8 +746,8 @@ namespace NorvoVio.ViewModels
                     }
                     if (SelectedAnimalType != null && HasChanges())
                     {
-                        MessageBoxResult result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
-                        if (result == MessageBoxResult.No)
+                        bool? result = AskSaveChanges();
+                        if (result == false)
                         {
                             _SelectedAnimalType = value;
                             // Answering No makes the edited breed the new baseline, so nothing
@@ -744,12 +756,12 @@ namespace NorvoVio.ViewModels
                             RaisePropertyChanged(() => SelectedAnimalType);
                             LoadAnimalType();
                         }
-                        else if (result == MessageBoxResult.Yes)
+                        else if (result == true)
                         {
                             newAnimalTypeSelection = value;
                             UpdateBreed();
                         }
-                        else if (result == MessageBoxResult.Cancel)
+                        else
                         {
                             ReselectAnimalType();
                         }
