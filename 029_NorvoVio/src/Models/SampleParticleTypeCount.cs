@@ -22,9 +22,13 @@ namespace NorvoVio.Models
             if (PropertyChanged != null)
             {
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-                CommandManager.InvalidateRequerySuggested();
+                RequerySuggested();
             }
         }
+
+        // Kept apart so a count can change (e.g. under test) where the WPF command manager cannot
+        // be loaded.
+        private static Action RequerySuggested = () => CommandManager.InvalidateRequerySuggested();
 
         protected void RaisePropertyChanged<P>(Expression<Func<P>> propertyExpression)
         {

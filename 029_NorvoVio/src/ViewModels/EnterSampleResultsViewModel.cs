@@ -120,6 +120,9 @@ namespace NorvoVio.ViewModels
         #endregion
 
         public event EventHandler CloseView;
+
+        // Kept apart so the results save (e.g. under test) where the window types cannot be loaded.
+        private Action<string> ShowMessage = message => MessageBox.Show(message);
         #region SaveCommand
         public RelayCommand SaveCommand
         {
@@ -142,7 +145,7 @@ namespace NorvoVio.ViewModels
             {
                 if (HasError())
                 {
-                    MessageBox.Show("Please correct the errors");
+                    ShowMessage("Please correct the errors");
                     return;
                 }
                 SaveSampleResults();
@@ -172,7 +175,7 @@ namespace NorvoVio.ViewModels
             {
                 if (HasError())
                 {
-                    MessageBox.Show("Please correct the errors");
+                    ShowMessage("Please correct the errors");
                     return false;
                 }
                 SaveSampleResults();
@@ -188,7 +191,7 @@ namespace NorvoVio.ViewModels
             // handler.
             if (IsSaving)
             {
-                MessageBox.Show("Save in progress. " + System.Environment.NewLine + "Please wait.");
+                ShowMessage("Save in progress. " + System.Environment.NewLine + "Please wait.");
                 return;
             }
             IsSaving = true;
@@ -220,7 +223,7 @@ namespace NorvoVio.ViewModels
                 // as changes again.
                 OrigSampleParticleTypeCounts = new ObservableCollection<SampleParticleTypeCount>(JsonConvert.DeserializeObject<IEnumerable<SampleParticleTypeCount>>(JsonConvert.SerializeObject(particleCounts)));
                 OrigPGMultiplier = JsonConvert.DeserializeObject<SampleParticleTypeMultiplier>(JsonConvert.SerializeObject(PGMultiplier));
-                MessageBox.Show("Results Saved.");
+                ShowMessage("Results Saved.");
             }
 
             else

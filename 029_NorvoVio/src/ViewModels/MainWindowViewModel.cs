@@ -460,7 +460,7 @@ namespace NorvoVio.ViewModels
                         // LoadingSearch before anything else, on success and on error.
                         if (LoadingSearch)
                         {
-                            MessageBox.Show("Locating search. " + Environment.NewLine + "Please wait.");
+                            ShowMessage("Locating search. " + Environment.NewLine + "Please wait.");
                             return;
                         }
                         else
@@ -485,7 +485,7 @@ namespace NorvoVio.ViewModels
                     {
                         if (LoadingSearch)
                         {
-                            MessageBox.Show("Locating sample. " + Environment.NewLine + "Please wait.");
+                            ShowMessage("Locating sample. " + Environment.NewLine + "Please wait.");
                             return;
                         }
                         else
@@ -504,7 +504,7 @@ namespace NorvoVio.ViewModels
                     // name.
                     if (LoadingSearch)
                     {
-                        MessageBox.Show("Locating search. " + Environment.NewLine + "Please wait.");
+                        ShowMessage("Locating search. " + Environment.NewLine + "Please wait.");
                         return;
                     }
                     else
@@ -529,7 +529,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
-                MessageBox.Show("Please enter search details");
+                ShowMessage("Please enter search details");
             }
         }
         void bsrSampleExists_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -573,12 +573,11 @@ namespace NorvoVio.ViewModels
                 var submissionNumber = (int)e.UserState;
                 if (res)
                 {
-                    var aw = new EditTestWindow(submissionNumber);
-                    aw.ShowDialog();
+                    OpenTestSubmission(submissionNumber);
                 }
                 else
                 {
-                    MessageBox.Show("Submission " + submissionNumber.ToString() + " not found");
+                    ShowMessage("Submission " + submissionNumber.ToString() + " not found");
                 }
             }
             else
@@ -586,6 +585,19 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
             }
             wc.Dispose();
+        }
+
+        // Kept apart so the barcode lookup runs (e.g. under test) where the window types cannot be
+        // loaded.
+        protected virtual void ShowMessage(string message)
+        {
+            MessageBox.Show(message);
+        }
+
+        protected virtual void OpenTestSubmission(int labId)
+        {
+            var aw = new EditTestWindow(labId);
+            aw.ShowDialog();
         }
 
         void sampleExists_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)

@@ -137,6 +137,13 @@ namespace NorvoVio.ViewModels
         }
 
         public event EventHandler Close;
+
+        // Kept apart so the decision support loads and saves (e.g. under test) where the window
+        // types cannot be loaded.
+        protected virtual void ShowMessage(string message, string caption = "")
+        {
+            MessageBox.Show(message, caption);
+        }
         #endregion       
         
         #region Save Commands
@@ -172,7 +179,7 @@ namespace NorvoVio.ViewModels
             {
                 // Also reached when no record is loaded, because the check above fails for a null
                 // Recommendation.
-                MessageBox.Show("Changes not detected");
+                ShowMessage("Changes not detected");
             }
         }
 
@@ -202,7 +209,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
-                MessageBox.Show("Changes not detected");
+                ShowMessage("Changes not detected");
             }
         }
 
@@ -324,7 +331,7 @@ namespace NorvoVio.ViewModels
             // overlap.
             if (this.LoadingRecommendations)
             {
-                MessageBox.Show("Generating Decision Support. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Generating Decision Support. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
@@ -352,7 +359,7 @@ namespace NorvoVio.ViewModels
         {
             if (this.LoadingRecommendations)
             {
-                MessageBox.Show("Loading Decision Support. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Loading Decision Support. " + Environment.NewLine + "Please wait.");
                 return;
             }
             this.LoadingRecommendations = true;
@@ -426,7 +433,7 @@ namespace NorvoVio.ViewModels
         {
             if (this.LoadingInformation)
             {
-                MessageBox.Show("Loading Sample Information. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Loading Sample Information. " + Environment.NewLine + "Please wait.");
                 return;
             }
             this.LoadingInformation = true;
@@ -603,7 +610,7 @@ namespace NorvoVio.ViewModels
             // the list reloads.
             if (this.LoadingRecommendation)
             {
-                MessageBox.Show("Loading selected decision support "+Environment.NewLine+"Please wait.");
+                ShowMessage("Loading selected decision support "+Environment.NewLine+"Please wait.");
                 return;
             }
 
@@ -676,7 +683,7 @@ namespace NorvoVio.ViewModels
             // flag.
             if (this.IsSaving)
             {
-                MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save is progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
@@ -714,7 +721,7 @@ namespace NorvoVio.ViewModels
                     // stays true and the user can save again.
                     this.OrigRecommendation = JsonConvert.DeserializeObject<Recommendation>(e.Result);
 
-                    MessageBox.Show("Decision Support Saved", "Decision Support Saved");
+                    ShowMessage("Decision Support Saved", "Decision Support Saved");
 
 
                     // Closing follows the message box, which blocks until it is dismissed.

@@ -903,25 +903,25 @@ namespace NorvoVio.ViewModels
         {
             if (IsAddingMob)
             {
-                MessageBox.Show("Adding Mob in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Adding Mob in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
             if (IsAddingDrench)
             {
-                MessageBox.Show("Adding Drench in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Adding Drench in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
             if (IsAddingIndividual)
             {
-                MessageBox.Show("Adding Individual in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Adding Individual in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
             if (IsSaving)
             {
-                MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save is progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
             IsSaving = true;
@@ -959,6 +959,13 @@ namespace NorvoVio.ViewModels
             wc.Dispose();
         }
         public event EventHandler SampleAdded;
+
+        // Kept apart so the sample's commands run (e.g. under test) where the window types cannot
+        // be loaded.
+        protected virtual void ShowMessage(string message)
+        {
+            MessageBox.Show(message);
+        }
 
         private void AddClientMob()
         {

@@ -495,7 +495,7 @@ namespace NorvoVio.ViewModels
             SaveTestSubmission();
          }
          else
-            MessageBox.Show("Please enter test information.");
+            ShowMessage("Please enter test information.");
       }
 
       /// <summary>
@@ -1103,13 +1103,13 @@ namespace NorvoVio.ViewModels
       {
          if (IsAddingBreed)
          {
-            MessageBox.Show("Adding Breed in progress. " + Environment.NewLine + "Please wait.");
+            ShowMessage("Adding Breed in progress. " + Environment.NewLine + "Please wait.");
             return;
          }
 
          if (IsSaving)
          {
-            MessageBox.Show("Save in progress. " + Environment.NewLine + "Please wait.");
+            ShowMessage("Save in progress. " + Environment.NewLine + "Please wait.");
             return;
          }
 
@@ -1148,7 +1148,7 @@ namespace NorvoVio.ViewModels
                }
             }
             else
-               MessageBox.Show("Some errors exist");
+               ShowMessage("Some errors exist");
          }
          else
          {
@@ -1166,10 +1166,17 @@ namespace NorvoVio.ViewModels
       /// <summary>
       /// Opens the test submission
       /// </summary>
-      private void OpenTestSubmission()
+      protected virtual void OpenTestSubmission()
       {
          var wnd = new EditTestWindow(TestSubmission.LabID);
          wnd.ShowDialog();
+      }
+
+      // Kept apart so the submission's commands run (e.g. under test) where the window types
+      // cannot be loaded.
+      protected virtual void ShowMessage(string message)
+      {
+         MessageBox.Show(message);
       }
 
       /// <summary>
@@ -1995,7 +2002,12 @@ namespace NorvoVio.ViewModels
          // entry and repeats the grouping and sort descriptions. BreedID -1 marks the entry, and
          // ShowAddBreed tests for it.
          Breeds.Insert(0, new BreedLookup() { BreedID = -1, BreedName = "Add New..." });
+         GroupBreedList();
+      }
 
+      // The grouping lives in the WPF list view, kept apart so the breeds load where WPF does not.
+      protected virtual void GroupBreedList()
+      {
          // bind breed List 
          var view = (ListCollectionView)CollectionViewSource.GetDefaultView(Breeds);
          // The default view of an ObservableCollection is a ListCollectionView, so the cast holds.
