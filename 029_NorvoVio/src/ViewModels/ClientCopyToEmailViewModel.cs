@@ -220,7 +220,24 @@ namespace NorvoVio.ViewModels
             if (AddCommandCanExecute() == false)
                 return;
 
-            if (SelectedClientCopyToEmail != null && this.HasChanges == true)
+            if (SelectedClientCopyToEmail != null && this.HasChanges == true && !PromptSaveBeforeAdd())
+                return;
+
+            // With nothing to save, validation messages on the entry being replaced are cleared.
+            if (this.HasChanges == false && SelectedClientCopyToEmail != null)
+            {
+                SelectedClientCopyToEmail.ClearErrors();
+            }
+
+            
+            AddNewItem();
+
+        }
+
+        // Kept apart so an entry is added (e.g. under test) where the prompt window cannot be
+        // loaded. False when the add is left to the save callback or cancelled.
+        private bool PromptSaveBeforeAdd()
+        {
             {
                 // Yes saves and adds the new entry from the save callback. No discards the edits
                 // first. Cancel adds nothing.
@@ -267,24 +284,15 @@ namespace NorvoVio.ViewModels
                     if (validationFailed == false)
                     {
                         SaveClientCopyToEmail(AddNewItem);
-                        return;
+                        return false;
                     }
                 }
                 else if (result == MessageBoxResult.Cancel)
                 {
-                    return;
+                    return false;
                 }
             }
-
-            // With nothing to save, validation messages on the entry being replaced are cleared.
-            if (this.HasChanges == false && SelectedClientCopyToEmail != null)
-            {
-                SelectedClientCopyToEmail.ClearErrors();
-            }
-
-            
-            AddNewItem();
-
+            return true;
         }
 
         /// <summary>
@@ -373,7 +381,7 @@ namespace NorvoVio.ViewModels
                 }
                 if (count > 1 || validationFailed == true)
                 {
-                    MessageBox.Show(currEmail + " Email already exists.");
+                    ShowMessage(currEmail + " Email already exists.");
                     validationFailed = true;
                     count = 0;
                 }
@@ -774,7 +782,7 @@ namespace NorvoVio.ViewModels
         {
             if (this.IsUpdating == true)
             {
-                MessageBox.Show("Updating in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Updating in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
@@ -787,6 +795,13 @@ namespace NorvoVio.ViewModels
             var jsonData = JsonConvert.SerializeObject(this.SelectedClientCopyToEmail);
 
             wc.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/Lookup/SaveClientResultsCopyToEmail/"), "POST", jsonData, callback);
+        }
+
+        // Kept apart so the addresses are saved (e.g. under test) where the window types cannot be
+        // loaded.
+        protected virtual void ShowMessage(string message)
+        {
+            MessageBox.Show(message);
         }
 
         void SaveClientCopyToEmail_wc_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)

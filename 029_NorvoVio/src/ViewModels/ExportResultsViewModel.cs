@@ -36,11 +36,12 @@ namespace NorvoVio.ViewModels
         /// <summary>
         /// These three are assigned from outside. pdfViewer and pdfContainer must be set before
         /// PDFReport is assigned or the report is closed, because LoadPdf and UnloadPdf use them
-        /// directly.
+        /// directly. They are a PdfDocumentView, a DocumentContainer and a WebBrowser, held as
+        /// object so the class loads (e.g. under test) where WPF cannot be loaded.
         /// </summary>
-        internal PdfDocumentView pdfViewer;
-        internal Syncfusion.Windows.Tools.Controls.DocumentContainer pdfContainer;
-        public WebBrowser wb;
+        internal object pdfViewer;
+        internal object pdfContainer;
+        public object wb;
         #endregion
 
         public ExportResultsViewModel()
@@ -124,7 +125,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
-                MessageBox.Show("Unable to generate Html Report");
+                ShowMessage("Unable to generate Html Report");
             }
         }
 
@@ -201,8 +202,10 @@ namespace NorvoVio.ViewModels
                 LoadPdf();
 
                 RaisePropertyChanged(() => PDFReport);
-                RaisePropertyChanged(() => PDFBrowserVisible);
-                RaisePropertyChanged(() => WebBrowserVisible);
+                // By name, so the setter runs where WPF's Visibility type cannot be loaded (e.g.
+                // under test).
+                RaisePropertyChanged(nameof(PDFBrowserVisible));
+                RaisePropertyChanged(nameof(WebBrowserVisible));
             }
         }
 
@@ -297,19 +300,16 @@ namespace NorvoVio.ViewModels
 
         private void SavePDFReport()
         {
-            var saveFileDialog = new SaveFileDialog();
-
             // The suggested name comes from the generatefilename request. It is null if that
             // request has not completed or failed.
-            saveFileDialog.FileName = Filename;
-            saveFileDialog.Filter = "PDF File (.pdf)|*.pdf";
-            if (saveFileDialog.ShowDialog() == true)
+            var fileName = AskSaveFileName(Filename, "PDF File (.pdf)|*.pdf");
+            if (fileName != null)
             {
                 try
                 {
                     // The catch covers a file that cannot be opened for writing, such as one still
                     // open in another program.
-                    using (var stream = (FileStream) saveFileDialog.OpenFile())
+                    using (var stream = File.Create(fileName))
                     {
 
                         using (var memoryStream = new MemoryStream(PDFReport))
@@ -323,10 +323,23 @@ namespace NorvoVio.ViewModels
                 }
                 catch
                 {
-                    MessageBox.Show("Cannot export to file '" + saveFileDialog.FileName + "'" + Environment.NewLine +
+                    ShowMessage("Cannot export to file '" + fileName + "'" + Environment.NewLine +
                                     "Please ensure that the file is not open");
                 }
             }
+        }
+
+        // The save dialog and message box are kept apart so the export runs (e.g. under test)
+        // where WPF cannot be loaded. Returns the chosen file, or null when cancelled.
+        protected virtual string AskSaveFileName(string fileName, string filter)
+        {
+            var saveFileDialog = new SaveFileDialog { FileName = fileName, Filter = filter };
+            return saveFileDialog.ShowDialog() == true ? saveFileDialog.FileName : null;
+        }
+
+        protected virtual void ShowMessage(string message)
+        {
+            MessageBox.Show(message);
         }
 
         private void SaveHtmlReport()
@@ -357,13 +370,14 @@ namespace NorvoVio.ViewModels
             }
         }
 
-        private void LoadPdf()
+        protected virtual void LoadPdf()
         {
+            var pdfViewer = (PdfDocumentView)this.pdfViewer;
             // Unloading first also removes the LayoutUpdated handler, so repeated loads never
             // attach it twice.
             UnloadPdf();
 
-            pdfContainer.IsInMDIMaximizedState = true;
+            ((Syncfusion.Windows.Tools.Controls.DocumentContainer)pdfContainer).IsInMDIMaximizedState = true;
             // Uses Filename as it is when the PDF arrives. If the file name request has not
             // finished yet, no tooltip is shown.
             pdfViewer.ToolTip = Filename;
@@ -377,14 +391,16 @@ namespace NorvoVio.ViewModels
         /// </summary>
         void PdfViewer_LayoutUpdated(object sender, EventArgs e)
         {
+            var pdfViewer = (PdfDocumentView)this.pdfViewer;
             if (pdfViewer.ZoomPercentage < 50)
             {
                 pdfViewer.ZoomTo(50);
             }
         }
 
-        private void UnloadPdf()
+        protected virtual void UnloadPdf()
         {
+            var pdfViewer = (PdfDocumentView)this.pdfViewer;
             pdfViewer.LayoutUpdated -= PdfViewer_LayoutUpdated;
             pdfViewer.Unload();
         }
@@ -399,7 +415,7 @@ namespace NorvoVio.ViewModels
 
                     // Prints the document already loaded in the viewer, not the raw PDFReport
                     // bytes.
-                    DocumentPaginator documentPaginator = pdfViewer.PrintDocument.DocumentPaginator;
+                    DocumentPaginator documentPaginator = ((PdfDocumentView)pdfViewer).PrintDocument.DocumentPaginator;
                     printDialog.PrintDocument(documentPaginator, "PDF Reports Print");
 
                 }
@@ -416,7 +432,7 @@ namespace NorvoVio.ViewModels
             // browser's own print dialog.
             try
             {
-                (wb.Document as mshtml.IHTMLDocument2).execCommand("Print", true, null);
+                (((WebBrowser)wb).Document as mshtml.IHTMLDocument2).execCommand("Print", true, null);
             }
             catch
             {

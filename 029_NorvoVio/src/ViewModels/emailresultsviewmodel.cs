@@ -56,15 +56,17 @@ namespace NorvoVio.ViewModels
         private int _Progress;
         private string _Transfered;
         private string _Total;
-        private ProgressWindow progressWin;
+        private object progressWin;
         private ObservableCollection<string> _bcc = new ObservableCollection<string>();
         private ObservableCollection<string> _CC = new ObservableCollection<string>();
 
         #endregion
         #region Public Fields
 
-        internal PdfDocumentView pdfViewer;
-        internal DocumentContainer pdfContainer;
+        // The view hands in its PdfDocumentView and DocumentContainer. They are held as object (like
+        // the progress window) so the class loads (e.g. under test) where WPF cannot be loaded.
+        internal object pdfViewer;
+        internal object pdfContainer;
         bool IsPDFReport = true;
         #endregion
         #region Contructors
@@ -294,19 +296,19 @@ namespace NorvoVio.ViewModels
                                 else
                                 {
                                     a = false;
-                                    MessageBox.Show("This Email Address " + emailStripped + " has already been added.");
+                                    ShowMessage("This Email Address " + emailStripped + " has already been added.");
                                 }
                             }
                             else
                             {
                                 a = false;
-                                MessageBox.Show("This Email Address " + emailStripped + " has already been added in Bcc.");
+                                ShowMessage("This Email Address " + emailStripped + " has already been added in Bcc.");
                             }
                         }
                         else
                         {
                             a = false;
-                            MessageBox.Show(emailStripped + " is not a valid Email Address! Please enter valid Email Address.");
+                            ShowMessage(emailStripped + " is not a valid Email Address! Please enter valid Email Address.");
                         }
 
                         // Runs even when the address was rejected as a duplicate or invalid.
@@ -331,7 +333,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
-                MessageBox.Show("Please enter valid Email Address.");
+                ShowMessage("Please enter valid Email Address.");
             }
         }
 
@@ -699,8 +701,10 @@ namespace NorvoVio.ViewModels
                 UpdateAttachment();
 
                 RaisePropertyChanged(() => PDFReport);
-                RaisePropertyChanged(() => PDFBrowserVisible);
-                RaisePropertyChanged(() => WebBrowserVisible);
+                // By name, so the setter runs where WPF's Visibility type cannot be loaded (e.g.
+                // under test).
+                RaisePropertyChanged(nameof(PDFBrowserVisible));
+                RaisePropertyChanged(nameof(WebBrowserVisible));
                 RaisePropertyChanged(() => IsSendEnabled);
             }
         }
@@ -920,15 +924,30 @@ namespace NorvoVio.ViewModels
         private void SendEmail()
         {
             var wc = WebFactory.ReturnWebClient();
-            // The progress window exists before the upload starts so the progress handler has a
-            // target. ShowDialog blocks here until the completed handler closes it.
-            progressWin = new ProgressWindow(wc) { Status = "Sending Email" };
             wc.UploadDataCompleted += wc_UploadEmail_UploadDataCompleted;
-            wc.UploadProgressChanged += wc_UploadProgressChanged;
             var resultsEmailData = JsonConvert.SerializeObject(ResultsEmail);
             var bytes = new UTF8Encoding().GetBytes(resultsEmailData);
             wc.UploadDataAsync(WebFactory.BuildUri("api/email/SendEmail/"), bytes);
-            progressWin?.ShowDialog();
+            ShowProgress(wc);
+        }
+
+        /// <summary>
+        /// The upload's events reach this thread only once ShowDialog runs its loop, so the window
+        /// made here gets every progress report. ShowDialog blocks until the upload completes: the
+        /// handler added here closes it after the completed handler. Kept apart so the email is
+        /// sent (e.g. under test) where the window types cannot be loaded.
+        /// </summary>
+        protected virtual void ShowProgress(WebClient wc)
+        {
+            progressWin = new ProgressWindow(wc) { Status = "Sending Email" };
+            wc.UploadProgressChanged += wc_UploadProgressChanged;
+            wc.UploadDataCompleted += (s, e) => ((ProgressWindow)progressWin).Close();
+            ((ProgressWindow)progressWin).ShowDialog();
+        }
+
+        protected virtual void ShowMessage(string message, string caption = "")
+        {
+            MessageBox.Show(message, caption);
         }
 
         /// <summary>
@@ -937,6 +956,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void wc_UploadProgressChanged(object sender, UploadProgressChangedEventArgs e)
         {
+            var progressWin = this.progressWin as ProgressWindow;
             if (progressWin != null)
             {
                 progressWin.Progress = (double)e.BytesSent / e.TotalBytesToSend * 100;
@@ -947,13 +967,13 @@ namespace NorvoVio.ViewModels
 
         private void wc_UploadEmail_UploadDataCompleted(object sender, UploadDataCompletedEventArgs e)
         {
-            // The cancelled branch and the normal branch both dispose the client and close the
-            // progress window, which releases the blocked ShowDialog in SendEmail.
+            // The cancelled branch and the normal branch both dispose the client; the progress
+            // window, closed after this, releases the blocked ShowDialog in ShowProgress.
             WebClient wc = (WebClient)sender;
 
             if (e.Cancelled)
             {
-                MessageBox.Show("Email cancelled.");
+                ShowMessage("Email cancelled.");
             }
             else
             {
@@ -970,12 +990,12 @@ namespace NorvoVio.ViewModels
 
                     if (data == null)
                     {
-                        MessageBox.Show("Results Successfully Sent", "Success");
+                        ShowMessage("Results Successfully Sent", "Success");
                         Close?.Invoke(this, EventArgs.Empty);
                     }
                     else
                     {
-                        MessageBox.Show("Error Sending Email", "Error");
+                        ShowMessage("Error Sending Email", "Error");
                         UpdateReport();
                     }
                 }
@@ -985,9 +1005,6 @@ namespace NorvoVio.ViewModels
                 }
             }
             wc.Dispose();
-
-            if (progressWin != null)
-                progressWin.Close();
         }
 
         /// <summary>
@@ -1073,10 +1090,11 @@ namespace NorvoVio.ViewModels
         /// Unloads first, which also detaches LayoutUpdated. Repeated reports therefore never
         /// attach the handler twice or leave an old document loaded.
         /// </summary>
-        private void LoadPdf()
+        protected virtual void LoadPdf()
         {
+            var pdfViewer = (PdfDocumentView)this.pdfViewer;
             UnloadPdf();
-            pdfContainer.IsInMDIMaximizedState = true;
+            ((DocumentContainer)pdfContainer).IsInMDIMaximizedState = true;
             pdfViewer.ToolTip = Filename;
 
             if (_PDFReport != null)
@@ -1093,6 +1111,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         void PdfViewer_LayoutUpdated(object sender, EventArgs e)
         {
+            var pdfViewer = (PdfDocumentView)this.pdfViewer;
             if (pdfViewer.IsLoaded)
             {
                 if (pdfViewer.ZoomPercentage < 50)
@@ -1102,8 +1121,9 @@ namespace NorvoVio.ViewModels
             }
         }
 
-        private void UnloadPdf()
+        protected virtual void UnloadPdf()
         {
+            var pdfViewer = (PdfDocumentView)this.pdfViewer;
             pdfViewer.LayoutUpdated -= PdfViewer_LayoutUpdated;
             // Unload is called only when the viewer reports itself loaded.
             if (pdfViewer.IsLoaded ) 

@@ -36,6 +36,14 @@ namespace NorvoVio.Shared.ViewModels
             get { return Data.Id; }
         }
 
+        /// <summary>
+        /// Posted with Id and Email: the list screen sends this view model as the address to save.
+        /// </summary>
+        public int ClientID
+        {
+            get { return Data.ClientID; }
+        }
+
         public string Email
         {
             get { return Data.Email; }
