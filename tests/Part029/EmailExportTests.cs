@@ -85,7 +85,7 @@ namespace Enterprise.Tests.Part029
             vm.SendCommand.Execute();
             UiThread.PumpUntil(() => closed == 1, "the email window was not closed after sending");
             Assert.NotNull(vm.Progress);
-            var sent = JObject.Parse(api.Requests.Single(r => r.PathAndQuery == "/api/email/SendEmail/").Body);
+            var sent = JObject.Parse(api.Requests.Single(r => r.PathAndQuery == "api/email/SendEmail/").Body);
             Assert.Equal("farm@example.com", (string)sent["EmailTo"]);
             Assert.Equal(vm.CC, sent["EmailCC"].Select(a => (string)a));
             Assert.Equal(Report, Convert.FromBase64String((string)sent["Attachments"]["Results 120.pdf"]));
