@@ -14,7 +14,7 @@ namespace Enterprise.Tests.Part029
 
     // The loaders share 028's DataLoaderBase: a relative address on WebFactory.UrlBase, JSON in
     // and out, the answer handed to a callback on the web client's completion.
-    [Collection("Part029")]
+    [Collection("WebFactory.UrlBase")]
     public class LookupMaintenanceLoaderTests : IDisposable
     {
         private readonly LabApiStandIn api = new LabApiStandIn();

@@ -11,7 +11,7 @@ namespace Enterprise.Tests.Part029
 {
     // The main window's search box hands its text to the search-all screen: one call finds the ids
     // per result type, then picking a type's tab loads those records as lab models.
-    [Collection("Part029")]
+    [Collection("WebFactory.UrlBase")]
     public class SearchAllTests : IDisposable
     {
         private readonly LabApiStandIn api = new LabApiStandIn();
