@@ -1,13 +1,6 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using ArduinoSerialSimulator;
-using ElbeRen;
-using Enterprise.Tests.Part013;
-using FecpakG2DataSync.Helpers;
 using ImageCaptureLibrary.ViewModels;
 using Xunit;
 
@@ -15,74 +8,11 @@ namespace Enterprise.Tests.Part012
 {
     /// <summary>
     /// The older device setup (Micro-I details and calibration) driving IxvoTra.API.LanviZa on its
-    /// stand-ins: the Arduino firmware simulator behind a pseudo-terminal that MeldatroMicro finds
-    /// as /dev/ttyUSB*, and the uEye camera stand-in; the lab web API is stood in for on 127.0.0.1.
+    /// stand-ins (see MicroiRig).
     /// </summary>
     [Collection("WebFactory.UrlBase")]
-    public class MicroiDetailTests : IDisposable
+    public class MicroiDetailTests : MicroiRig
     {
-        private readonly LabApiStandIn api = new LabApiStandIn();
-        private readonly Process socat;
-        private readonly SerialSimulatorBridge bridge;
-        // A serial device the API's port search lists under Mono (creating it needs root).
-        private const string link = "/dev/ttyUSB012";
-        private readonly string devicePath = Path.Combine(Path.GetTempPath(), "Part012-" + Guid.NewGuid().ToString("N"));
-
-        static MicroiDetailTests()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "Part012-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-        }
-
-        public MicroiDetailTests()
-        {
-            WebFactory.UrlBase = api.BaseUrl;
-            // The camera controller reads the settings 027 ships beside its assembly.
-            typeof(Settings).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Settings.GetSettings(Path.Combine(Path.GetDirectoryName(new Uri(typeof(IxvoTra.MeldatroCore).Assembly.CodeBase).LocalPath), "settings.xml"));
-            // The API logs its host program (Assembly.GetEntryAssembly()); a test domain has none,
-            // so the stand-in's own program (it only prints its usage) is run once to be that host.
-            if (Assembly.GetEntryAssembly() == null)
-            {
-                AppDomain.CurrentDomain.ExecuteAssembly(new Uri(typeof(SerialSimulatorBridge).Assembly.CodeBase).LocalPath);
-            }
-            socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={link} pty,raw,echo=0,link={devicePath}") { UseShellExecute = false });
-            try
-            {
-                WaitFor(() => File.Exists(link) && File.Exists(devicePath), 10, "the serial line");
-                bridge = new SerialSimulatorBridge(devicePath);
-                bridge.Start();
-            }
-            catch
-            {
-                // xunit does not dispose a test class whose constructor failed.
-                Dispose();
-                throw;
-            }
-        }
-
-        public void Dispose()
-        {
-            if (bridge != null) bridge.Stop();
-            if (!socat.HasExited) socat.Kill();
-            socat.WaitForExit(5000);
-            // Killed outright, socat leaves its links behind.
-            File.Delete(link);
-            File.Delete(devicePath);
-            api.Dispose();
-        }
-
-        private static void WaitFor(Func<bool> condition, int seconds, string what)
-        {
-            var until = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < until, "timed out waiting for " + what);
-                Thread.Sleep(50);
-            }
-        }
-
         [Fact]
         public void Details_are_read_from_the_device_and_the_session_closed_again()
         {

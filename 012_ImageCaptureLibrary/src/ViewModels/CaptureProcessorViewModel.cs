@@ -598,12 +598,25 @@ namespace ImageCaptureLibrary.ViewModels
                 closeString.AppendLine("You will not receive results until your submissions are complete & synchronized");
             }
 
-            if (MessageBox.Show(closeString.ToString(), "Confirm Close", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No) return;
+            if (!ConfirmClose(closeString.ToString())) return;
 
             if (SubFormComplete())
             {
                 DoCloseView();
             }
+        }
+
+        /// <summary>
+        /// Asks the user to confirm closing; false when the answer is No.
+        /// </summary>
+        protected virtual bool ConfirmClose(string text)
+        {
+            return MessageBox.Show(text, "Confirm Close", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.No;
+        }
+
+        protected virtual void ShowMessage(string text, string caption)
+        {
+            MessageBox.Show(text, caption);
         }
 
         /// <summary>
@@ -626,7 +639,7 @@ namespace ImageCaptureLibrary.ViewModels
 
                 if (SubmissionVm.TestSubmission != null && SubmissionVm.TestSubmission.IsTemp && !ShowCapture && captureFinished)
                 {
-                    MessageBox.Show("Please complete and save your submission form", "Complete Submission Form");
+                    ShowMessage("Please complete and save your submission form", "Complete Submission Form");
                     return false;
                 }
             }

@@ -1440,6 +1440,12 @@ namespace ImageCaptureLibrary.ViewModels
         private object BreedLabel;
 
         /// <summary>
+        /// Runs a step that works on WPF types (the placeholders' LabelConverter, the breeds'
+        /// grouped view); where WPF does not run (tests under Mono) it may be set to skip them.
+        /// </summary>
+        public static Action<Action> WpfStep = step => step();
+
+        /// <summary>
         /// The placeholder prompts use each label's display text for the current animal type, for
         /// example "Select {label}...".
         /// </summary>
@@ -1483,7 +1489,7 @@ namespace ImageCaptureLibrary.ViewModels
 
             // This runs even when Labels is null, so the placeholders are refreshed on every
             // animal type change.
-            UpdatePlaceholderText();
+            WpfStep(UpdatePlaceholderText);
         }
         #endregion
         #region Load Breeds
@@ -1549,7 +1555,11 @@ namespace ImageCaptureLibrary.ViewModels
             // the same grouping as the real breeds. Each reload builds a new collection, so these
             // group and sort descriptions are added to a fresh default view and do not pile up.
             Breeds.Insert(0,SelectBreedItem);
+            WpfStep(GroupBreeds);
+        }
 
+        private void GroupBreeds()
+        {
             ListCollectionView view = (ListCollectionView)CollectionViewSource.GetDefaultView(Breeds);
 
             view.GroupDescriptions.Add(new PropertyGroupDescription("BreedGroup"));

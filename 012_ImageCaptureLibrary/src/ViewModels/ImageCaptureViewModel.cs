@@ -20,6 +20,11 @@ namespace ImageCaptureLibrary.ViewModels
         private ILanviZa theApi;
         private bool measurementStarted = false;
         private bool closeRequested = false;
+        // Focus stacks run on after the measurement has ended; the device is closed once the
+        // measurement has finished and every stack started has been stored.
+        private readonly object stackLock = new object();
+        private int stacksPending;
+        private bool measurementFinished;
         private string cameraType;
         private readonly bool closeWhenFinished;
         private readonly bool useOfflineData;
@@ -128,6 +133,8 @@ namespace ImageCaptureLibrary.ViewModels
             IsCapturing = true;
             measurementStarted = false;
             closeRequested = false;
+            stacksPending = 0;
+            measurementFinished = false;
             Message = "Connecting to the MICRO-I";
             theApi = new IxvoTra.API.LanviZa();
             theApi.TheMeldatroEventHandler += theApi_TheMeldatroEventHandler;
@@ -175,14 +182,22 @@ namespace ImageCaptureLibrary.ViewModels
                 case MeldatroConstants.EventTypes.DetectedCassette:
                     Message = "Cassette Detected";
                     break;
+                case MeldatroConstants.EventTypes.ImagesStackStarting:
+                    lock (stackLock) stacksPending++;
+                    break;
                 case MeldatroConstants.EventTypes.ImagesStacked:
                     StoreImage(args.Data);
+                    lock (stackLock) stacksPending--;
+                    CloseWhenStored();
                     break;
                 case MeldatroConstants.EventTypes.MeldatroCore:
                     Message = "Capture complete";
-                    CloseApi();
+                    lock (stackLock) measurementFinished = true;
+                    CloseWhenStored();
                     break;
-                case MeldatroConstants.EventTypes.AbortedTakeMeasurementCommand:
+                // Raised once the aborted measurement has let go of the device; the eject is
+                // refused while the measurement still runs (as at AbortedTakeMeasurementCommand).
+                case MeldatroConstants.EventTypes.UserAbortProcedure:
                     theApi.EjectCassette();
                     break;
                 case MeldatroConstants.EventTypes.EjectCassetteCommandDone:
@@ -288,6 +303,16 @@ namespace ImageCaptureLibrary.ViewModels
                 default:
                     return 1;
             }
+        }
+
+        private void CloseWhenStored()
+        {
+            lock (stackLock)
+            {
+                if (!measurementFinished || stacksPending > 0) return;
+                measurementFinished = false;
+            }
+            CloseApi();
         }
 
         private void CloseApi()

@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using FecpakG2DataSync.Entities;
+using FecpakG2DataSync.Sync;
+using FecpakG2DataSync.Sync.SyncClasses;
+using ImageCaptureLibrary.ViewModels;
+using LanviZa.Simulator.Com;
+using Xunit;
+
+namespace Enterprise.Tests.Part012
+{
+    /// <summary>
+    /// The capture processor (a client's offline capture and submission) driving
+    /// IxvoTra.API.LanviZa on its stand-ins (see MicroiRig).
+    /// </summary>
+    [Collection("WebFactory.UrlBase")]
+    public class CaptureProcessorTests : MicroiRig
+    {
+        private readonly Action<Action> wpfStep = ClientTestSubmissionViewModel1.WpfStep;
+
+        public CaptureProcessorTests()
+        {
+            // The synchronised lookups a capture reads from the local store. Stand-in settings: no
+            // settle waits, and a well-search exposure at which the simulated camera's frame is
+            // dark, so the search sees the cassette come in.
+            new SyncAnimalTypeLookup().AddRecord(new AnimalTypeLookup { AnimalTypeId = 1, AnimalName = "Sheep" });
+            new SyncClientIcdParameters().AddRecord(new ClientIcdParameter { Id = 1, AnimalTypeId = 1, uEyeParameters = true,
+                ManualFocusHeights = "[200,250]", IlluminationValue = 100, CameraExposureValue = 9, UEyeWellSearchExposure = 0 });
+            // The submission form's label placeholders and grouped breed list are WPF's.
+            ClientTestSubmissionViewModel1.WpfStep = step => { };
+        }
+
+        public override void Dispose()
+        {
+            ClientTestSubmissionViewModel1.WpfStep = wpfStep;
+            base.Dispose();
+        }
+
+        [Fact]
+        public void A_capture_keeps_each_wells_stacked_image_for_a_new_submission()
+        {
+            var vm = new CaptureProcessorViewModel();
+            vm.ContinueCommand.Execute();
+            var capture = vm.CaptureVm;
+            capture.StartCaptureCommand.Execute();
+            // With no sample chosen the capture starts a new submission, whose form opens beside it.
+            Assert.True(vm.ShowCaptureAndSubmission);
+            int sampleId = vm.SubmissionVm.TestSubmission.SubmissionSampleId;
+            Assert.Equal(sampleId, capture.SampleId);
+
+            WaitFor(() => !vm.ShowCapture, 300, "the capture to finish");
+            Assert.Equal(new[] { 1, 2 }, ClientSyncData.Instance.ReturnCapturedData().Where(d => d.SampleId == sampleId).Select(d => d.WellPosition).OrderBy(w => w));
+            Assert.False(capture.IsCapturing);
+            // The photos are done; the form stays open until the submission is saved.
+            Assert.True(vm.ShowSubmissionForm);
+        }
+
+        /// <summary>The capture processor with its close prompt answered Yes.</summary>
+        private class ClosingCaptureProcessor : CaptureProcessorViewModel
+        {
+            protected override bool ConfirmClose(string text)
+            {
+                return true;
+            }
+        }
+
+        [Fact]
+        public void Closing_during_a_capture_stops_it_and_ejects_the_cassette_before_the_view_closes()
+        {
+            var vm = new ClosingCaptureProcessor();
+            vm.ContinueCommand.Execute();
+            var capture = vm.CaptureVm;
+            capture.StartCaptureCommand.Execute();
+            WaitFor(() => capture.Message == "Cassette Detected", 90, "the cassette to come in");
+
+            int position = MicroControllerSimulator.Instance.Sposition;
+            vm.CloseCommand.Execute();
+            Assert.Same(capture, vm.CaptureVm);
+
+            WaitFor(() => vm.CaptureVm == null, 120, "the view to close");
+            Assert.False(capture.IsCapturing);
+            Assert.True(MicroControllerSimulator.Instance.Sposition > position, "the cassette was not ejected");
+        }
+    }
+}
