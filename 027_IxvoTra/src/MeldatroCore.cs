@@ -50,7 +50,7 @@ namespace IxvoTra {
         private bool uEyeStreaming;
         private bool easyDriverPower;
         private AutoResetEvent macroCommandFinishedWait = new AutoResetEvent(false);
-        private string sampleImagesTempLocation = String.Format("{0}\\Meldatro\\SampleImages", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
+        private string sampleImagesTempLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Meldatro", "SampleImages");
         private BinaryShrinkMainlyBlackFast shrink = new BinaryShrinkMainlyBlackFast();
         private CultureInfo provider;
         private ObjectBuffer commandBuffer = new ObjectBuffer("Command Buffer");

@@ -4,6 +4,8 @@
 // device end of a pseudo-terminal pair made with socat, e.g.
 //   socat pty,raw,echo=0,link=/dev/ttyUSB0 pty,raw,echo=0,link=/tmp/arduino
 // The program then finds the board on /dev/ttyUSB0 while this bridge serves /tmp/arduino.
+using System;
+using System.IO;
 using System.Threading;
 using ElbeRen.IO;
 using LanviZa.Simulator.Com;
@@ -12,9 +14,6 @@ namespace ArduinoSerialSimulator
 {
     public class SerialSimulatorBridge
     {
-        private static readonly object powerLock = new object();
-        private static bool powered;
-
         private readonly NorrotraSerialPort port;
         private Thread outThread;
         private volatile bool running;
@@ -26,17 +25,22 @@ namespace ArduinoSerialSimulator
         }
 
         /// <summary>
-        /// Opens the device end, powers the simulated board once per process (it prints its
-        /// start-up banner) and starts carrying lines both ways.
+        /// Opens the device end, powers the simulated board (it prints its start-up banner) and
+        /// starts carrying lines both ways. The board is a singleton that other users (part 020's
+        /// tests) power off, so each bridge powers it afresh, after dropping lines left in its
+        /// buffers from before.
         /// </summary>
         public void Start()
         {
             port.OpenPort();
             running = true;
+            while (SerialBufferSimulator.Instance.ReadLineIn() != null || SerialBufferSimulator.Instance.ReadLineOut() != null)
+            {
+            }
             // Lines the program sends go into the board's input.
             port.SetProcessSerialStringDataDelegate(line => SerialBufferSimulator.Instance.WriteLineIn(line));
             port.StartReading();
-            // The board's replies go out on the line.
+            // The board's replies go out on the line, until the line is gone.
             outThread = new Thread(() =>
             {
                 while (running)
@@ -47,23 +51,24 @@ namespace ArduinoSerialSimulator
                         Thread.Sleep(1);
                         continue;
                     }
-                    port.WriteLine(line);
+                    try
+                    {
+                        port.WriteLine(line);
+                    }
+                    catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+                    {
+                        break;
+                    }
                 }
             }) { IsBackground = true, Name = "Arduino simulator out" };
             outThread.Start();
-            lock (powerLock)
-            {
-                if (!powered)
-                {
-                    powered = true;
-                    MicroControllerSimulator.Instance.ConnectPower();
-                }
-            }
+            MicroControllerSimulator.Instance.ConnectPower();
         }
 
         public void Stop()
         {
             running = false;
+            MicroControllerSimulator.Instance.DisconnectPower();
             if (outThread != null)
             {
                 outThread.Join(1000);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using IxvoTra;
 using IxvoTra.UserControls;
@@ -165,10 +166,11 @@ namespace Enterprise.Tests.Part027
         public void CameraMacrosDriveTheCameraHomeAndToTheTip()
         {
             MeldatroCore core = rig.Api.TheMeldatroCore;
-            core.MacroCommandCameraHome();
+            // A reply that never comes leaves a macro waiting for good: the test fails instead.
+            Assert.True(Task.Run(() => core.MacroCommandCameraHome()).Wait(60000), "homing the camera did not end");
             Assert.Equal(MeldatroConstants.CameraDriveStates.Homed, core.TheCameraDrive.State);
             long home = core.CameraStepper.CurrentAbsoluteMicroPosition;
-            core.MacroCommandCameraToTip();
+            Assert.True(Task.Run(() => core.MacroCommandCameraToTip()).Wait(60000), "driving the camera to the tip did not end");
             Assert.Equal(MeldatroConstants.CameraDriveStates.AtTip, core.TheCameraDrive.State);
             // The tip lies the EEPROM camera offset away from home.
             Assert.Equal(core.CurrentInfo.MircoEepromConfig.MicroStepsCameraOffset, Math.Abs(core.CameraStepper.CurrentAbsoluteMicroPosition - home));

@@ -15,14 +15,15 @@ namespace Enterprise.Tests.Part027
     /// <summary>
     /// The microscope API on this machine's stand-ins: the Arduino is part 023's firmware
     /// simulator on one end of a pseudo-terminal pair whose other end is linked as
-    /// /dev/ttyUSB027 (a serial device the API's port search lists under Mono; creating it needs
-    /// root), the camera is the uEye stand-in found through 001/006 with the settings.xml 027
-    /// ships. The API is started and left ready to receive commands.
+    /// /dev/ttyUSB027-&lt;id&gt; (a serial device the API's port search lists under Mono; creating
+    /// it needs root), the camera is the uEye stand-in found through 001/006 with the
+    /// settings.xml 027 ships. The API is started and left ready to receive commands.
     /// </summary>
     public sealed class MeldatroRig : IDisposable
     {
-        public const string Device = "/dev/ttyUSB027";
+        private const string DevicePrefix = "/dev/ttyUSB027-";
 
+        public readonly string Device;
         private readonly Process socat;
         private readonly string deviceEnd;
         private readonly SerialSimulatorBridge bridge;
@@ -39,28 +40,32 @@ namespace Enterprise.Tests.Part027
             Settings.GetSettings(Path.Combine(Path.GetDirectoryName(new Uri(typeof(IxvoTra.MeldatroCore).Assembly.CodeBase).LocalPath), "settings.xml"));
 
             deviceEnd = Path.Combine(Path.GetTempPath(), "Part027_arduino_" + Guid.NewGuid().ToString("N"));
+            // A link of its own per rig: a socat of an earlier rig (or run) removes its link when
+            // it ends, whatever the link points to by then.
+            Device = DevicePrefix + Guid.NewGuid().ToString("N").Substring(0, 8);
             socat = Process.Start(new ProcessStartInfo("socat",
                 "pty,raw,echo=0,link=" + Device + " pty,raw,echo=0,link=" + deviceEnd) { UseShellExecute = false });
-            for (int i = 0; i < 50 && !(File.Exists(Device) && File.Exists(deviceEnd)); i++)
-            {
-                Thread.Sleep(100);
-            }
-            bridge = new SerialSimulatorBridge(deviceEnd);
-            bridge.Start();
-
-            // The API logs the host program it runs in (Assembly.GetEntryAssembly()); a test
-            // domain has none, so the stand-in's own program is run once (it only prints its
-            // usage) to be that host.
-            if (Assembly.GetEntryAssembly() == null)
-            {
-                AppDomain.CurrentDomain.ExecuteAssembly(new Uri(typeof(SerialSimulatorBridge).Assembly.CodeBase).LocalPath);
-            }
             try
             {
+                for (int i = 0; i < 50 && !(File.Exists(Device) && File.Exists(deviceEnd)); i++)
+                {
+                    Thread.Sleep(100);
+                }
+                bridge = new SerialSimulatorBridge(deviceEnd);
+                bridge.Start();
+
+                // The API logs the host program it runs in (Assembly.GetEntryAssembly()); a test
+                // domain has none, so the stand-in's own program is run once (it only prints its
+                // usage) to be that host.
+                if (Assembly.GetEntryAssembly() == null)
+                {
+                    AppDomain.CurrentDomain.ExecuteAssembly(new Uri(typeof(SerialSimulatorBridge).Assembly.CodeBase).LocalPath);
+                }
                 Start();
             }
             catch
             {
+                // xunit does not dispose a test class whose constructor failed.
                 Dispose();
                 throw;
             }
@@ -163,18 +168,28 @@ namespace Enterprise.Tests.Part027
             try
             {
                 Close();
-                bridge.Stop();
             }
             finally
             {
-                if (!socat.HasExited)
+                try
                 {
-                    socat.Kill();
+                    // The bridge stops before its line goes away.
+                    if (bridge != null)
+                    {
+                        bridge.Stop();
+                    }
                 }
-                socat.WaitForExit(5000);
-                // Killed outright, socat leaves its links behind.
-                File.Delete(Device);
-                File.Delete(deviceEnd);
+                finally
+                {
+                    if (!socat.HasExited)
+                    {
+                        socat.Kill();
+                    }
+                    socat.WaitForExit(5000);
+                    // Killed outright, socat leaves its links behind.
+                    File.Delete(Device);
+                    File.Delete(deviceEnd);
+                }
             }
         }
     }
