@@ -17,6 +17,7 @@ namespace Enterprise.Tests.Part012
     public class CaptureProcessorTests : MicroiRig
     {
         private readonly Action<Action> wpfStep = ClientTestSubmissionViewModel1.WpfStep;
+        private CaptureProcessorViewModel vm;
 
         public CaptureProcessorTests()
         {
@@ -33,13 +34,19 @@ namespace Enterprise.Tests.Part012
         public override void Dispose()
         {
             ClientTestSubmissionViewModel1.WpfStep = wpfStep;
+            // A view left open (its submission form unsaved) lets go of the shared sync singleton's
+            // events as its close does, so no later test's sync reaches its WPF-only handlers.
+            if (vm != null && vm.CaptureVm != null)
+            {
+                typeof(CaptureProcessorViewModel).GetMethod("UnhookEvents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(vm, null);
+            }
             base.Dispose();
         }
 
         [Fact]
         public void A_capture_keeps_each_wells_stacked_image_for_a_new_submission()
         {
-            var vm = new CaptureProcessorViewModel();
+            vm = new CaptureProcessorViewModel();
             vm.ContinueCommand.Execute();
             var capture = vm.CaptureVm;
             capture.StartCaptureCommand.Execute();
@@ -68,6 +75,7 @@ namespace Enterprise.Tests.Part012
         public void Closing_during_a_capture_stops_it_and_ejects_the_cassette_before_the_view_closes()
         {
             var vm = new ClosingCaptureProcessor();
+            this.vm = vm;
             vm.ContinueCommand.Execute();
             var capture = vm.CaptureVm;
             capture.StartCaptureCommand.Execute();
