@@ -25,10 +25,18 @@ namespace NorvoVio.ClientWindows
         public string ClientEmail { get; private set; }
 
         public SearchClientWindow(bool active)
+            : this(new SearchClientViewModel(active))
+        {
+        }
+
+        /// <summary>
+        /// The window over a search the caller has set up (e.g. one manager's clients).
+        /// </summary>
+        protected SearchClientWindow(SearchClientViewModel searchVm)
         {
             InitializeComponent();
 
-            vm = new SearchClientViewModel(active);
+            vm = searchVm;
             vm.ClientSelected += vm_ClientSelected;
             vm.Close += vm_Close;
             DataContext = vm;
