@@ -8,7 +8,8 @@ runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.conso
 tests=tests/bin/Debug/net48/Enterprise.Tests.dll
 rc=0
 # Part027's rig drives the process-wide firmware simulator and micro-controller singletons that
-# other parts' tests also start and stop, so its tests run in a process of their own.
-xvfb-run -a mono "$runner" "$tests" -parallel none -nonamespace Enterprise.Tests.Part027 || rc=1
-xvfb-run -a mono "$runner" "$tests" -parallel none -namespace Enterprise.Tests.Part027 || rc=1
+# other parts' tests also start and stop, so its tests run in a process of their own. Every wait in
+# a test has its own bound; a test process that still outlives its time limit is ended and fails.
+xvfb-run -a timeout 2400 mono "$runner" "$tests" -parallel none -nonamespace Enterprise.Tests.Part027 || rc=1
+xvfb-run -a timeout 1800 mono "$runner" "$tests" -parallel none -namespace Enterprise.Tests.Part027 || rc=1
 exit $rc

@@ -11,7 +11,7 @@ namespace Enterprise.Tests.Part002
     [Collection("LanviZa devices")]
     public class LanviZaMicroiTests
     {
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task Startup_OnRealDevices_FindsNoMicroControllerHere_AndReportsIt()
         {
             bool simulate = SerialPortWrapper.Instance.Simulate;

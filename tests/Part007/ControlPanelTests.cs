@@ -143,7 +143,7 @@ namespace Enterprise.Tests.Part007
                 : base(new ClientManagementModule.ClientService.Contacts.ContactService(), new ClientManagementModule.ClientService.Contacts.RepresentitivesService()) { }
             protected override void ShowContactSelection(Func<Task<IEnumerable<Contact>>> selectedContacts, Func<int, Task> addContact, Func<int, Task> removeContact)
             {
-                Pick(addContact, removeContact).Wait();
+                Assert.True(Pick(addContact, removeContact).Wait(TimeSpan.FromSeconds(30)), "the picks were not saved");
             }
             protected override void EnableCollectionSynchronization(ObservableCollection<RepresentitiveItemViewModel> list) { }
         }

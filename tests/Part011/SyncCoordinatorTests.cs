@@ -46,7 +46,7 @@ namespace Enterprise.Tests.Part011
                 var progress = new List<string>();
                 EventHandler<MessageEventArgs> onMessage = (s, e) => { if (s == null && e.NumberOfSteps != null) progress.Add(e.StepsComplete + "/" + e.NumberOfSteps); };
                 sync.MessageRaised += onMessage;
-                try { sync.RunSync().Wait(); }
+                try { Assert.True(sync.RunSync().Wait(TimeSpan.FromSeconds(60)), "the sync did not end"); }
                 finally { sync.MessageRaised -= onMessage; }
 
                 // Every step is counted against one fixed total and the last one completes it.

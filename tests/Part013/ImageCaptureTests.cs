@@ -43,7 +43,7 @@ namespace Enterprise.Tests.Part013
             }
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task A_capture_on_the_simulated_MICRO_I_loads_the_settings_and_uploads_each_well_image()
         {
             WebFactory.Staff = new StaffInformation { StaffId = 5 };
@@ -99,7 +99,7 @@ namespace Enterprise.Tests.Part013
             WaitFor(() => window.ImgCapture.Message != null && window.ImgCapture.Message.StartsWith("Settings could not be loaded"), 60, "the settings failure");
             Assert.False(window.ImgCapture.IsCapturing);
             Assert.DoesNotContain(api.Lines, l => l.Contains("api/Sample/"));
-            window.Shutdown().Wait();
+            Assert.True(window.Shutdown().Wait(TimeSpan.FromSeconds(60)), "the capture window did not shut down");
         }
 
         [Fact]

@@ -7,20 +7,27 @@ namespace Enterprise.Tests.Part017
 {
 	/// <summary>
 	/// Makes the test's thread work like the program's UI thread: web call completions and the view
-	/// models' delay timers run on its dispatcher while the test pumps it.
+	/// models' delay timers run on its dispatcher while the test pumps it. Start it in the test's
+	/// body, not in the class's constructor: xunit counts every web call started under the context
+	/// it wraps around the constructor's and waits, without a bound, for all of them to complete
+	/// after the body, and a completion posted here after the last pump never runs. Completions of
+	/// an earlier test (a later body started another UiThread) are dropped.
 	/// </summary>
 	public sealed class UiThread : SynchronizationContext
 	{
+		private static UiThread current;
 		private readonly Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
 		public static void Start()
 		{
-			SetSynchronizationContext(new UiThread());
+			if (Current == current && current != null) return;
+			current = new UiThread();
+			SetSynchronizationContext(current);
 		}
 
 		public override void Post(SendOrPostCallback d, object state)
 		{
-			dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => d(state)));
+			dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => { if (current == this) d(state); }));
 		}
 
 		public override SynchronizationContext CreateCopy()

@@ -28,7 +28,7 @@ namespace Enterprise.Tests.Part020
             return condition();
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task MovesLightsAndStatus_ReachTheSimulatedFirmware()
         {
             MessageLog.Instance.StartLog(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "kamahi-" + System.Guid.NewGuid().ToString("N")), "kamahi");

@@ -66,11 +66,11 @@ namespace Enterprise.Tests.Part022
         {
             if (!Events().Contains("ShutdownComplete"))
             {
-                api.Shutdown().Wait();
+                Assert.True(api.Shutdown().Wait(TimeSpan.FromSeconds(60)), "the simulator did not shut down");
             }
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task Startup_ConnectsBothSimulatedDevices_LoadStatusReportsThem_ShutdownEnds()
         {
             Assert.True(await api.Startup(outputPath, "start"));
@@ -88,7 +88,7 @@ namespace Enterprise.Tests.Part022
             Assert.True(Directory.GetFiles(Path.Combine(outputPath, "Logs"), "start-*.log").Length > 0);
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task StartCapture_RunsAFullCassette_WritesImagesPerWell_StacksThem_AndEjects()
         {
             Assert.True(await api.Startup(outputPath, "run"));
@@ -137,7 +137,7 @@ namespace Enterprise.Tests.Part022
             Assert.Equal(5400, MicroControllerSimulator.Instance.Sposition);
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task AbortCapture_StopsARunningCapture()
         {
             Assert.True(await api.Startup(outputPath, "abort"));
@@ -156,7 +156,7 @@ namespace Enterprise.Tests.Part022
             Assert.DoesNotContain("CompletingStacking:True", recorded);
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task CaptureImage_Streaming_AndAutoExposure_WorkOnTheSimulatedCamera()
         {
             Assert.True(await api.Startup(outputPath, "camera"));
@@ -198,7 +198,7 @@ namespace Enterprise.Tests.Part022
             Assert.True(Volatile.Read(ref frames) > afterStop);
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task StartCapture_BeforeStartup_DoesNothing()
         {
             await api.StartCapture(Parameters());
@@ -206,7 +206,7 @@ namespace Enterprise.Tests.Part022
             Assert.Empty(Events());
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task StartCapture_WhenTheUserCancelsTheCassetteRequest_EndsAsAnAbort()
         {
             Assert.True(await api.Startup(outputPath, "cancel"));

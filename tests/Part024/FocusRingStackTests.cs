@@ -35,7 +35,7 @@ namespace Enterprise.Tests.Part024
             }
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task StackImages_WritesTheStackedImageOfAWellFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "stack-" + Guid.NewGuid().ToString("N"));
@@ -97,7 +97,7 @@ namespace Enterprise.Tests.Part024
             return sum / (area.Width * area.Height);
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task StackImages_TakesTheWellFromTheImageInFocus()
         {
             string folder = Path.Combine(Path.GetTempPath(), "stack-" + Guid.NewGuid().ToString("N"));

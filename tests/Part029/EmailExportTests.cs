@@ -23,7 +23,6 @@ namespace Enterprise.Tests.Part029
         public EmailExportTests()
         {
             FecpakG2DataSync.Helpers.WebFactory.UrlBase = api.UrlBase;
-            UiThread.Start();
             api.On("api/email/GetPDFReport", r => Encoding.ASCII.GetString(Report));
             api.On("api/clientreport/generatefilename", r => "\"Results 120\"");
         }
@@ -63,6 +62,7 @@ namespace Enterprise.Tests.Part029
         [Fact]
         public void Results_are_emailed_with_the_report_attached_to_the_client_and_copies()
         {
+            UiThread.Start();
             api.On("api/Lookupmaintenance/RepresentativesByLabID", r => "[{\"AgentID\":8,\"RepEmail\":\"rep@example.com\"}]");
             api.On("api/email/GetEmailAddresses", r => "{\"LabId\":120,\"ClientId\":5,\"EmailTo\":\"farm@example.com\",\"EmailCC\":[\"copy@example.com\"],\"EmailBcc\":[]}");
             api.On("api/email/SendEmail", r => "null");
@@ -95,6 +95,7 @@ namespace Enterprise.Tests.Part029
         [Fact]
         public void Exported_results_are_the_report_saved_where_the_user_chose_or_a_message()
         {
+            UiThread.Start();
             var vm = new ExportModel();
             GC.SuppressFinalize(vm);
             vm.GeneratePDFReport(120);
@@ -120,6 +121,7 @@ namespace Enterprise.Tests.Part029
         [Fact]
         public void A_client_gets_another_results_copy_address_but_not_one_it_has()
         {
+            UiThread.Start();
             api.On("api/Lookup/ClientResultsCopyToEmailsForClient", r => "[{\"Id\":1,\"ClientID\":5,\"Email\":\"vet@example.com\"}]");
             api.On("api/Lookup/SaveClientResultsCopyToEmail", r => "{\"Id\":2,\"ClientID\":5,\"Email\":\"office@example.com\"}");
             var vm = new CopyToModel();

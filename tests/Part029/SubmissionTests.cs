@@ -21,7 +21,6 @@ namespace Enterprise.Tests.Part029
         public SubmissionTests()
         {
             FecpakG2DataSync.Helpers.WebFactory.UrlBase = api.UrlBase;
-            UiThread.Start();
         }
 
         public void Dispose()
@@ -61,6 +60,7 @@ namespace Enterprise.Tests.Part029
         [Fact]
         public void Barcode_box_opens_the_submission_it_names_and_says_when_none_is_found()
         {
+            UiThread.Start();
             api.On("api/StaffSubmission/TestSubmissionExists", r => r.PathAndQuery.EndsWith("labID=120") ? "true" : "false");
             var vm = new MainWindowModel();
             GC.SuppressFinalize(vm);
@@ -83,6 +83,7 @@ namespace Enterprise.Tests.Part029
         [Fact]
         public void A_new_test_for_a_client_fills_its_choices_and_is_added_then_opened()
         {
+            UiThread.Start();
             api.On("api/client/client/5", r => "{\"ClientID\":5,\"PropertyName\":\"Home\"}");
             api.On("api/staffsubmission/CompanyByClientId", r => "[{\"CompanyID\":3}]");
             api.On("api/staffsubmission/RepByCompanyIdandClientId", r => "");
@@ -118,6 +119,7 @@ namespace Enterprise.Tests.Part029
         [Fact]
         public void A_sample_is_added_to_a_submission_with_its_mob_and_type()
         {
+            UiThread.Start();
             api.On("api/sample/returnMobsByLabID", r => "[{\"MobID\":11,\"MobName\":\"Ewes\"}]");
             api.On("api/sample/returnAnimalTypeByLabID", r => "{\"AnimalTypeID\":1}");
             api.On("api/staffsubmission/returnSampleTypesByLabID", r => "[{\"SampleTypeID\":2},{\"SampleTypeID\":3}]");
@@ -153,6 +155,7 @@ namespace Enterprise.Tests.Part029
         [Fact]
         public void Entered_counts_give_the_total_and_are_saved_for_the_sample()
         {
+            UiThread.Start();
             api.On("api/markup/SampleAvailableParticleTypes", r => "[]");
             api.On("api/sample/SampleParticleTypeMultipliers", r => "{\"IsCompleted\":true}");
             api.On("api/sample/ParticleTypeMultipliersForSample", r => "[{\"ParticleTypeId\":1,\"Multipler\":50},{\"ParticleTypeId\":2,\"Multipler\":25}]");
@@ -195,6 +198,7 @@ namespace Enterprise.Tests.Part029
         [Fact]
         public void A_samples_decision_support_is_loaded_edited_and_saved_for_it_alone()
         {
+            UiThread.Start();
             api.On("api/Recommendation/SampleRecommendations", r => "[{\"RecID\":31,\"SampleID\":77}]");
             api.On("api/Recommendation/RecommendationInformation", r => "{\"ClientId\":5}");
             api.On("api/Recommendation/Recommendation/31", r => "{\"RecID\":31,\"SampleID\":77,\"Comments\":\"Drench\"}");
