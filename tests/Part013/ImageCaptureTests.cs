@@ -6,6 +6,8 @@ using DalbeNia.Web.Models;
 using FecpakG2DataSync.Helpers;
 using ImageCaptureModule.ViewModels;
 using ImageCaptureModule.ViewModels.DeviceSetup;
+using LanviZa.Resources.Parameters;
+using LanviZa.Resources.Status;
 using RalreTra.MessageBoxControl.ViewModels;
 using Xunit;
 
@@ -30,6 +32,7 @@ namespace Enterprise.Tests.Part013
         {
             WebFactory.Staff = null;
             ImageCaptureViewModel.Simulate = false;
+            WebFactory.SimulateICD = false;
             api.Dispose();
         }
 
@@ -84,6 +87,25 @@ namespace Enterprise.Tests.Part013
             var closed = new ManualResetEventSlim();
             window.ReadyToClose += (s, e) => closed.Set();
             await window.Shutdown();
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
+        }
+
+        [Fact]
+        public async Task The_simulate_switch_starts_the_capture_on_the_simulated_MICRO_I()
+        {
+            // Only the switch as WebFactory.AppStartup sets it for /simulate.
+            ImageCaptureViewModel.Simulate = false;
+            WebFactory.SimulateICD = true;
+            LanviZaStatus status = null;
+            var capture = new ImageCaptureViewModel("44", s => { status = s; return Task.FromResult<CaptureParameters>(null); }, () => Task.CompletedTask);
+            capture.StartCaptureCommand.Execute();
+
+            WaitFor(() => capture.Message != null && capture.Message.StartsWith("Settings could not be loaded"), 60, "the start-up");
+            Assert.Equal("S!MU1A70R", status.MicroControllerStatus.SerialNumber);
+
+            var closed = new ManualResetEventSlim();
+            capture.ReadyToClose += (s, e) => closed.Set();
+            await capture.Shutdown();
             Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
         }
 

@@ -86,12 +86,12 @@ namespace ImageCaptureModule.ViewModels
 
         /// <summary>
         /// Static, so the choice applies to every instance. Simulate takes precedence over
-        /// SimulateCamera when both are set.
+        /// SimulateCamera when both are set. It is the program's /simulate switch.
         /// </summary>
         public static bool Simulate
         {
-            get;
-            set;
+            get { return FecpakG2DataSync.Helpers.WebFactory.SimulateICD; }
+            set { FecpakG2DataSync.Helpers.WebFactory.SimulateICD = value; }
         }  // Simulate
 
         public static bool SimulateCamera
