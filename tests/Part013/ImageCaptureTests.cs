@@ -90,7 +90,7 @@ namespace Enterprise.Tests.Part013
             Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
         }
 
-        [Fact]
+        [Fact(Timeout = 300000)]
         public async Task The_simulate_switch_starts_the_capture_on_the_simulated_MICRO_I()
         {
             // Only the switch as WebFactory.AppStartup sets it for /simulate.
