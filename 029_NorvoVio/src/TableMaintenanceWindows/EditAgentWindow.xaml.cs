@@ -64,6 +64,16 @@ namespace NorvoVio.TableMaintenanceWindows
 
 
         /// <summary>
+        /// A tree view's selected item cannot be bound, so the picked node is handed to the view
+        /// model here.
+        /// </summary>
+        private void agentTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if (vm != null)
+                vm.SelectedAgent = e.NewValue as NorvoVio.Models.AgentTree;
+        }
+
+        /// <summary>
         /// Removing the Closing handler first stops a close requested by the view model from
         /// prompting to save again.
         /// </summary>

@@ -170,6 +170,7 @@ namespace NorvoVio.ViewModels
         {
             UpdateCommand = new RelayCommand(UpdateCommandExecute);
             AddNewWindowCommand = new RelayCommand(AddNewWindowCommandExecute);
+            AddCommand = new RelayCommand(AddCommandExecute);
         }
 
 
