@@ -10,7 +10,9 @@ namespace Enterprise.Tests.Part029
     // record, updates it and adds new ones from its add window. Countries take the shared path;
     // agent-scoped kinds (companies here) differ in that the list and a new record carry the
     // agent chosen first; ordered kinds under an animal type (breeds here) are listed per animal
-    // type and agent and reordered by saving the whole list.
+    // type and agent and reordered by saving the whole list. ICD records take the shared path over
+    // api/ICD/*; mob event types, like stock conditions, save the picked entry and put the server's
+    // copy in its place.
     [Collection("WebFactory.UrlBase")]
     public class TableMaintenanceTests : IDisposable
     {
@@ -51,6 +53,23 @@ namespace Enterprise.Tests.Part029
         {
             public AddCompanyScreen(int agentId) : base(agentId) { }
             protected override void ShowMessage(string text) { }
+        }
+
+        private class ICDRecordScreen : ICDRecordViewModel
+        {
+            public string Message;
+            public bool AskedToSave;
+            protected override void ShowMessage(string text) { Message = text; }
+            protected override bool? AskSaveChanges() { AskedToSave = true; return false; }
+            protected override void FilterRecords() { }
+        }
+
+        private class MobEventTypeScreen : MobEventTypeViewModel
+        {
+            public string Message;
+            public bool AskedToSave;
+            protected override void ShowMessage(string text) { Message = text; }
+            protected override bool? AskSaveChanges() { AskedToSave = true; return false; }
         }
 
         [Fact]
@@ -140,6 +159,64 @@ namespace Enterprise.Tests.Part029
             Assert.Equal(new[] { 1, 2 }, vm.Breeds.Select(b => b.SortOrder));
             Assert.Equal(1, vm.Breed.SortOrder);
             Assert.Equal(11, vm.SelectedBreed.BreedID);
+            Assert.False(vm.AskedToSave);
+        }
+
+        [Fact]
+        public void ICD_records_are_listed_and_the_picked_one_is_edited_and_saved_over_the_ICD_api()
+        {
+            api.On("api/ICD/ICDRecords", r => "[{\"ICDRecordId\":1,\"MeldatroSerial\":\"MI-0001\",\"CysavelID\":11},{\"ICDRecordId\":2,\"MeldatroSerial\":\"MI-0002\",\"CysavelID\":12}]");
+            string comments = "bench";
+            api.On("api/ICD/ICDRecord", r => r.Query("icdRecordID") == "2"
+                ? "{\"ICDRecordId\":2,\"MeldatroSerial\":\"MI-0002\",\"CysavelID\":12,\"Comments\":\"" + comments + "\",\"Active\":true}" : null);
+            api.On("api/ICD/ReturnMicroiLogsView", "[]");
+            api.On("api/ICD/UpdateICDRecord", r => { comments = "field unit"; return r.Body; });
+
+            var vm = new ICDRecordScreen();
+            WaitFor(() => vm.ICDRecords != null);
+            vm.SelectedICDRecord = vm.ICDRecords[1];
+            WaitFor(() => vm.ICDRecord != null && vm.MicroiLogs != null);
+            Assert.Equal("bench", vm.ICDRecord.Comments);
+
+            vm.ICDRecord.Comments = "field unit";
+            Assert.True(vm.HasChanges());
+            vm.UpdateCommand.Execute();
+            // The saved record replaces the listed one, which is picked and loaded again.
+            WaitFor(() => vm.Message != null && api.RequestsTo("api/ICD/ICDRecord").Count == 2 && vm.ICDRecord.Comments == "field unit" && !vm.HasChanges());
+
+            var sent = Sent(api, "api/ICD/UpdateICDRecord").Body;
+            Assert.Contains("\"ICDRecordId\":2", sent);
+            Assert.Contains("\"Comments\":\"field unit\"", sent);
+            Assert.Equal("ICDRecord Updated", vm.Message);
+            Assert.Equal("field unit", vm.ICDRecords[1].Comments);
+            Assert.Same(vm.ICDRecords[1], vm.SelectedICDRecord);
+            Assert.False(vm.AskedToSave);
+        }
+
+        [Fact]
+        public void Mob_event_types_are_listed_renamed_and_saved_and_a_new_one_is_added()
+        {
+            api.On("api/lookupmaintenance/mobeventtypes", r => "[{\"MobEventTypeId\":1,\"EventTypeName\":\"Drenched\"},{\"MobEventTypeId\":2,\"EventTypeName\":\"Weighed\"}]");
+            api.On("api/lookupmaintenance/savemobeventtype", r => r.Body);
+
+            var vm = new MobEventTypeScreen();
+            WaitFor(() => vm.SelectedMobEventType != null);
+            Assert.Equal(new[] { "Drenched", "Weighed" }, vm.MobEventTypes.Select(t => t.EventTypeName));
+
+            vm.SelectedMobEventType = vm.MobEventTypes[1];
+            vm.SelectedMobEventType.EventTypeName = "Weighed (kg)";
+            vm.SaveCommand.Execute();
+            WaitFor(() => vm.Message != null);
+
+            Assert.Contains("\"MobEventTypeId\":2,\"EventTypeName\":\"Weighed (kg)\"", Sent(api, "savemobeventtype").Body);
+            Assert.Equal("Save Complete", vm.Message);
+            Assert.Same(vm.MobEventTypes[1], vm.SelectedMobEventType);
+            Assert.Equal("Weighed (kg)", vm.MobEventTypes[1].EventTypeName);
+
+            // The saved item has no edits, so a new one is picked without a prompt.
+            vm.NewMobEventTypeCommand.Execute();
+            Assert.Equal(3, vm.MobEventTypes.Count);
+            Assert.Same(vm.MobEventTypes[2], vm.SelectedMobEventType);
             Assert.False(vm.AskedToSave);
         }
     }

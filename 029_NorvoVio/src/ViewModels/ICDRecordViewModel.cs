@@ -239,7 +239,7 @@ namespace NorvoVio.ViewModels
             {
                 UpdateICDRecord();
             }
-            else { MessageBox.Show("Changes not detected."); }
+            else { ShowMessage("Changes not detected."); }
 
         }
         #endregion UpdateCommand
@@ -314,9 +314,9 @@ namespace NorvoVio.ViewModels
         /// <summary>
         /// GetDefaultView returns a view per collection instance. The filter therefore has to be
         /// assigned again whenever ICDRecords is replaced. Assigning it also refreshes the view, so
-        /// each search keystroke re-filters.
+        /// each search keystroke re-filters. Overridable because it names a WPF type.
         /// </summary>
-        private void FilterRecords()
+        protected virtual void FilterRecords()
         {
             if (ICDRecords != null)
             {
@@ -490,8 +490,8 @@ namespace NorvoVio.ViewModels
                     }
                     else
                     {
-                        MessageBoxResult res = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
-                        if (res == MessageBoxResult.No)
+                        bool? res = AskSaveChanges();
+                        if (res == false)
                         {
                             _selectedICDRecord = value;
                             RaisePropertyChanged(() => SelectedICDRecord);
@@ -499,7 +499,7 @@ namespace NorvoVio.ViewModels
                             LoadICDRecord();
                             return;
                         }
-                        if (res == MessageBoxResult.Yes)
+                        if (res == true)
                         {
                             // The save completion applies this pending target after OrigICDRecord
                             // has been refreshed. HasChanges is then false, so this setter takes
@@ -508,7 +508,7 @@ namespace NorvoVio.ViewModels
                             UpdateICDRecord();
                             return;
                         }
-                        if (res == MessageBoxResult.Cancel)
+                        if (res == null)
                         {
                             ReselectICDRecord();
 
@@ -576,7 +576,7 @@ namespace NorvoVio.ViewModels
         {
             if (IsSaving)
             {
-                MessageBox.Show("Save in progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
             WebClient wc = (WebClient)WebFactory.ReturnWebClient();
@@ -595,7 +595,7 @@ namespace NorvoVio.ViewModels
             {
                 ICDRecord rec = JsonConvert.DeserializeObject<ICDRecord>(e.Result);
                 
-                MessageBox.Show("ICDRecord Updated");
+                ShowMessage("ICDRecord Updated");
                 ICDRecord = rec;
                 if (rec != null)
                 {
@@ -651,6 +651,20 @@ namespace NorvoVio.ViewModels
         #region ClosveView
 
         public event EventHandler CloseView;
+
+        /// <summary>
+        /// The WPF call of this screen's messages, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
+
+        /// <summary>
+        /// The save prompt: Yes gives true, No false, Cancel null.
+        /// </summary>
+        protected virtual bool? AskSaveChanges()
+        {
+            MessageBoxResult result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
+            return result == MessageBoxResult.Yes ? true : result == MessageBoxResult.No ? false : (bool?)null;
+        }
 
         #endregion ClosveView
 
