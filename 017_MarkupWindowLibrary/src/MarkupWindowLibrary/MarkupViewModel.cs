@@ -51,6 +51,9 @@ namespace MarkupWindowLibrary
 		//Actions
 		internal Action ZoomInAction;
 		internal Action ZoomOutAction;
+		// Makes the sample comments window (a Window, held as object as WPF types are kept out of
+		// what runs under test); the window's opener may give one of its own.
+		internal Func<object> NewCommentsWindow = () => new ViewSampleCommentsWindow();
 
 		private RelayCommand _ClearSelectedParticlesCommand;
 		private RelayCommand _AddRejectedReasonWindowCommand;
@@ -889,7 +892,7 @@ namespace MarkupWindowLibrary
 		{
 			if (ViewSampleCommentsCommandCanExecute())
 			{
-				ViewSampleCommentsWindow w = new ViewSampleCommentsWindow();
+				Window w = (Window)NewCommentsWindow();
 				w.DataContext = this;
 				w.ShowDialog();
 			}
@@ -1053,7 +1056,7 @@ namespace MarkupWindowLibrary
 				completeResponse.AppendLine("");
 				completeResponse.AppendLine("You will be assigned the next sample to Audit.");
 
-				MessageBox.Show( completeResponse.ToString(), "Sample Audit Completed");
+				ShowMessage( completeResponse.ToString(), "Sample Audit Completed");
 
 				// Only the non-ResultsSent branches reach this point. They fetch the next audit
 				// sample and close.
@@ -1064,12 +1067,15 @@ namespace MarkupWindowLibrary
 			}
 			else
 			{
-				ObvoTia.Helpers.WebErrorHelper.ProcessWebError(e.Error);
+				ShowWebError(e.Error);
 			}
 			wc.Dispose();
 		}
 
-		private AuditAction? PromptAuditAction(AuditCompleteResponse response)
+		/// <summary>
+		/// Asks, in the dialog, which action the audit is sent again with.
+		/// </summary>
+		protected virtual AuditAction? PromptAuditAction(AuditCompleteResponse response)
 		{
 			var dialog = new AuditActionDialog(response);
 			dialog.ShowDialog();
@@ -1131,7 +1137,7 @@ namespace MarkupWindowLibrary
 				// the shown markup matches what gets counted.
 				if (SelectedMarkupTechRecord != null)
 				{
-					MessageBox.Show("Points cannot be added or removed while reviewing technician changes." + Environment.NewLine + "Please clear the selected technican review to make changes.");
+					ShowMessage("Points cannot be added or removed while reviewing technician changes." + Environment.NewLine + "Please clear the selected technican review to make changes.");
 					return;
 				}
 
@@ -1143,7 +1149,7 @@ namespace MarkupWindowLibrary
 					{
 						m.AppendLine("Please clear using technican Mark-up for the final results to make changes.");
 					}
-					MessageBox.Show(m.ToString());
+					ShowMessage(m.ToString());
 					return;
 				}
 
@@ -2008,13 +2014,13 @@ namespace MarkupWindowLibrary
 		{
 			if (IsSaving)
 			{
-				MessageBox.Show("Save in progress. " + Environment.NewLine + "Please wait.");
+				ShowMessage("Save in progress. " + Environment.NewLine + "Please wait.");
 				return;
 			}
 
 			if (IsCompleting)
 			{
-				MessageBox.Show("Completing is progress. " + Environment.NewLine + "Please wait.");
+				ShowMessage("Completing is progress. " + Environment.NewLine + "Please wait.");
 				return;
 			}
 			// Training samples complete through the scoring save. continueTest is set first.
@@ -2083,7 +2089,7 @@ namespace MarkupWindowLibrary
 							_OrigSampleMarkup.Add(s);
 
 						RaisePropertyChanged(() => IsComplete);
-						MessageBox.Show("Sample markup saved and marked complete." + (IsReview ? "" : Environment.NewLine + "You will be allocated another sample."), "Sample Completed");
+						ShowMessage("Sample markup saved and marked complete." + (IsReview ? "" : Environment.NewLine + "You will be allocated another sample."), "Sample Completed");
 
 						if(!IsReview)
 							SampleMarkupManager.AutoRetrieveSampleMarkup(null);
@@ -2094,7 +2100,7 @@ namespace MarkupWindowLibrary
 			}
 			else
 			{
-				ObvoTia.Helpers.WebErrorHelper.ProcessWebError(e.Error);
+				ShowWebError(e.Error);
 			}
 			wc.Dispose();
 		}

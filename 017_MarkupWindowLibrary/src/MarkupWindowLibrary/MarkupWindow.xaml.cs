@@ -93,6 +93,15 @@ namespace MarkupWindowLibrary
             get { return _sampleId; }
         }
 
+        /// <summary>
+        /// Makes the sample comments window (a Window) this mark-up opens, for an opener that has
+        /// one of its own.
+        /// </summary>
+        public Func<object> SampleCommentsWindow
+        {
+            set { vm.NewCommentsWindow = value; }
+        }
+
         void vm_OpenSample(object sender, RalreTra.Helpers.GenericSelectedEventArgs e)
         {
             // Unsubscribes first so the window cannot try to set DialogResult and close a second

@@ -115,6 +115,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             var win = new MarkupWindow(SelectedAuditSample.SampleId, true, false);
+            win.SampleCommentsWindow = () => new NorvoVio.Markup.ViewSampleCommentsWindow();
             win.ShowDialog();
         }
 

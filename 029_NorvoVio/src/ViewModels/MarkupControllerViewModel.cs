@@ -189,6 +189,7 @@ namespace NorvoVio.ViewModels
             if (OpenReferredSampleMarkupCommandCanExecute())
             {
                 MarkupWindowLibrary.MarkupWindow mw = new MarkupWindowLibrary.MarkupWindow(SelectedReferredSample.SampleID, true, false);
+                mw.SampleCommentsWindow = () => new NorvoVio.Markup.ViewSampleCommentsWindow();
                 if (mw.ShowDialog() == true)
                 {
                     TestSubmissionWindows.EditSampleWindow ewin = new TestSubmissionWindows.EditSampleWindow(true);
@@ -293,6 +294,7 @@ namespace NorvoVio.ViewModels
             if (OpenRejectedSampleMarkupCommandCanExecute())
             {
                 MarkupWindowLibrary.MarkupWindow mw = new MarkupWindowLibrary.MarkupWindow(SelectedRejectedSample.SampleID, true, false);
+                mw.SampleCommentsWindow = () => new NorvoVio.Markup.ViewSampleCommentsWindow();
                 if (mw.ShowDialog() == true)
                 {
                     TestSubmissionWindows.EditSampleWindow ewin = new TestSubmissionWindows.EditSampleWindow(true);

@@ -73,6 +73,7 @@ namespace NorvoVio.ViewModels
             if(ReviewMarkupCommandCanExecute() == true)
             {
                 MarkupWindowLibrary.MarkupWindow mw = new MarkupWindowLibrary.MarkupWindow(SamplesReadOnly.SampleID, true, false);
+                mw.SampleCommentsWindow = () => new NorvoVio.Markup.ViewSampleCommentsWindow();
                 Boolean? result =  mw.ShowDialog();
 
                 // The editor opens only on a dialog result of true, using the sample id reported

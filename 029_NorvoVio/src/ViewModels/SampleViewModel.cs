@@ -252,6 +252,7 @@ namespace NorvoVio.ViewModels
         void AuditMarkupCommandExecute()
         {
             var markupWindow = new MarkupWindow(Sample.SampleID, true, true);
+            markupWindow.SampleCommentsWindow = () => new NorvoVio.Markup.ViewSampleCommentsWindow();
             markupWindow.ShowDialog();
         }
 
@@ -742,6 +743,7 @@ namespace NorvoVio.ViewModels
                 if (ReviewMarkupCommandCanExecute())
                 {
                     var markupWindow = new MarkupWindow(Sample.SampleID, true, false);
+                    markupWindow.SampleCommentsWindow = () => new NorvoVio.Markup.ViewSampleCommentsWindow();
                     // On a true result, the sample the markup window reports is opened in a
                     // separate writable editor. That sample can differ from this one.
                     if (markupWindow.ShowDialog().Value)
