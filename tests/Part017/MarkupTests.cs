@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using DalbeNia.Web.Models;
 using MarkupWindowLibrary;
 using MarkupWindowLibrary.Markup;
@@ -16,15 +15,18 @@ using MarkupViewModel = MarkupWindowLibrary.MarkupViewModel;
 namespace Enterprise.Tests.Part017
 {
 	// Markup of a sample: the markup window's view model loads the sample, its images, particle
-	// types and marks from the lab web API (a stand-in here), the technician clicks marks on and
-	// off, counts per particle type follow, the sample is saved, referred or reported with a reason,
-	// and an audit is completed with the marked-up sample. The windows (WPF) do not run here: their
-	// message boxes and dialogs are answered by the test (Markup, ReasonDialog).
+	// types and marks from the lab web API (a stand-in here), the technician picks a particle type
+	// and clicks marks on and off, counts per particle type follow, the sample is saved, completed,
+	// referred or reported with a reason, and an audit is completed with the marked-up sample. The
+	// windows (WPF) do not run here: their message boxes and dialogs are answered by the test
+	// (Markup, ReasonDialog).
 	[Collection("WebFactory.UrlBase")]
 	public class MarkupTests : IDisposable
 	{
 		private const int SampleId = 77;
 		private readonly LabApiStandIn api = new LabApiStandIn();
+		// Set by the tests of permission rules; the signed-in staff member is put back afterwards.
+		private readonly StaffInformation staff = FecpakG2DataSync.Helpers.WebFactory.Staff;
 
 		public MarkupTests()
 		{
@@ -36,13 +38,16 @@ namespace Enterprise.Tests.Part017
 				+ "{\"PhotoID\":2,\"SampleID\":77,\"PhotoURL\":\"" + api.UrlBase + "photos/2.jpg\",\"PhotoWidth\":2048,\"PhotoHeight\":1536}]");
 			api.On("api/markup/SampleAvailableParticleTypes", r => "[{\"ParticleTypeID\":1,\"FullName\":\"Strongyle\",\"MarkSize\":20},"
 				+ "{\"ParticleTypeID\":2,\"FullName\":\"Nematodirus\",\"MarkSize\":20}]");
-			api.On("api/markup/SampleParticleTypePhotos", r => "[]");
+			api.On("api/markup/SampleParticleTypePhotos", r => "[{\"ParticleTypePhotoID\":3,\"ParticleTypeID\":2,\"PhotoURL\":\"" + api.UrlBase + "examples/3.jpg\",\"Active\":true}]");
 			api.On("api/markup/samplemarkup", r => "[{\"MarkupID\":5,\"SampleID\":77,\"ParticleTypeID\":1,\"X\":100,\"Y\":100,\"Active\":true},"
 				+ "{\"MarkupID\":6,\"SampleID\":77,\"ParticleTypeID\":1,\"X\":300,\"Y\":300,\"Active\":true},"
 				+ "{\"MarkupID\":7,\"SampleID\":77,\"ParticleTypeID\":2,\"X\":500,\"Y\":500,\"Active\":false}]");
 			api.On("api/markup/ReturnTechnicianSampleMarkupDetailsBySample", r => "[]");
 			api.On("api/markup/ReturnTechnicianSampleMarkupPointsBySample", r => "[]");
-			api.On("api/markup/CompleteAuditMarkup", r => "{\"AuditCompleteStatus\":1}");
+			// Results already sent: the first completion of an audit asks what to do with them.
+			api.On("api/markup/CompleteAuditMarkup", r => JsonConvert.DeserializeObject<AuditSampleWithMarkup>(r.Body).AuditAction == AuditAction.CheckSave
+				? "{\"AuditCompleteStatus\":0,\"DateResultsSent\":\"2026-03-02T00:00:00\"}" : "{\"AuditCompleteStatus\":3}");
+			api.On("api/markup/complete", r => Reply(r, m => m.Sample.Date_Completed = new DateTime(2026, 3, 4)));
 			// The server's copy after a save (new marks get ids), a referral and a reported issue.
 			api.On("api/markup/save", r => Reply(r, m => { foreach (var n in m.Markup.Where(x => x.MarkupID == 0)) n.MarkupID = 8; }));
 			api.On("api/markup/refer", r => Reply(r, m => m.Sample.Referred = true));
@@ -58,6 +63,7 @@ namespace Enterprise.Tests.Part017
 
 		public void Dispose()
 		{
+			FecpakG2DataSync.Helpers.WebFactory.Staff = staff;
 			api.Dispose();
 		}
 
@@ -72,6 +78,8 @@ namespace Enterprise.Tests.Part017
 			public readonly List<Exception> WebErrors = new List<Exception>();
 			public string Reason;
 			public ReasonDialog Dialog;
+			public AuditAction? Picked;
+			public AuditCompleteResponse Prompted;
 
 			public Markup(bool isReview, bool isAudit) : base(SampleId, isReview, isAudit) { }
 
@@ -87,6 +95,12 @@ namespace Enterprise.Tests.Part017
 				Dialog.SampleReferred += (s, e) => referred = e.Reason;
 				Dialog.ReferCommand.Execute();
 				return referred;
+			}
+
+			protected override AuditAction? PromptAuditAction(AuditCompleteResponse response)
+			{
+				Prompted = response;
+				return Picked;
 			}
 
 			protected override Sample ShowRejectedReasonWindow()
@@ -156,6 +170,7 @@ namespace Enterprise.Tests.Part017
 
 			Assert.Equal(120, vm.Sample.LabID);
 			Assert.Equal(new[] { 1, 2 }, vm.SamplePhotos.Select(p => p.PhotoID));
+			Assert.Equal(new[] { 3 }, vm.ExampleParticlePhotos.Select(p => p.ParticleTypePhotoID));
 			Assert.Equal("New Zealand", vm.ClientCountry);
 			Assert.Equal("Sheep", vm.AnimalType.AnimalName);
 			Assert.Equal("Strongyle", vm.SelectedParticleType.FullName);
@@ -207,31 +222,106 @@ namespace Enterprise.Tests.Part017
 		}
 
 		[Fact]
-		public void Completing_an_audit_sends_the_marked_up_sample_with_the_audit_and_action()
+		public void Choosing_a_particle_type_then_clicking_the_image_marks_and_counts_that_type()
+		{
+			api.On("api/markup/ReturnTechnicianSampleMarkupDetailsBySample", r => "[{\"Id\":4,\"SampleId\":77,\"StaffName\":\"Ann\",\"TimeSaved\":\"2026-03-01T10:00:00\"}]");
+			FecpakG2DataSync.Helpers.WebFactory.Staff = new StaffInformation { MarkupPerm = true };
+			var vm = Open();
+			var click = new List<double> { 800.6, 200.2 };
+
+			vm.SelectParticleTypeCommand.Execute(vm.ParticleTypes.Single(p => p.FullName == "Nematodirus"));
+			vm.TypeOneCommand.Execute(click);
+			Assert.Contains(vm.SampleMarkup, m => m.MarkupID == 0 && m.ParticleTypeID == 2 && m.X == 800 && m.Y == 200 && m.Active);
+			Assert.Equal(1, Count(vm, "Nematodirus"));
+			Assert.Equal(2, Count(vm, "Strongyle"));
+
+			// While a technician's mark-up is looked at, a click changes nothing until it is cleared.
+			vm.SelectedMarkupTechRecord = vm.MarkupTechRecords.Single();
+			vm.TypeOneCommand.Execute(click);
+			Assert.Equal(1, Count(vm, "Nematodirus"));
+			Assert.StartsWith("Points cannot be added or removed while reviewing technician changes.", vm.Messages.Single());
+			vm.ClearSelectedTechMarkupCommand.Execute();
+			vm.TypeOneCommand.Execute(click);
+			Assert.Equal(0, Count(vm, "Nematodirus"));
+
+			// Staff without mark-up permission only look.
+			FecpakG2DataSync.Helpers.WebFactory.Staff = new StaffInformation();
+			vm.TypeOneCommand.Execute(click);
+			Assert.Equal(0, Count(vm, "Nematodirus"));
+		}
+
+		[Fact]
+		public void Opening_the_sample_from_its_mark_up_is_for_the_markup_controller()
 		{
 			var vm = Open();
+			var opened = new List<int>();
+			vm.OpenSample += (s, e) => opened.Add(e.Id);
+
+			FecpakG2DataSync.Helpers.WebFactory.Staff = new StaffInformation { MarkupPerm = true };
+			vm.OpenSampleCommand.Execute();
+			Assert.Empty(opened);
+
+			FecpakG2DataSync.Helpers.WebFactory.Staff = new StaffInformation { MarkupControllerPerm = true };
+			vm.OpenSampleCommand.Execute();
+			Assert.Equal(new[] { SampleId }, opened);
+		}
+
+		[Fact]
+		public void Completing_sends_the_marked_up_sample_and_closes_the_window_on_the_completed_copy()
+		{
+			var vm = Open(review: true);
+			bool closed = false;
+			vm.Close += (s, e) => closed = true;
+			Click(vm, "Nematodirus", 800, 200);
+
+			vm.CompleteCommand.Execute();
+			// A second press while the first is on its way is turned away.
+			vm.CompleteCommand.Execute();
+			Assert.Equal(new[] { "Completing is progress. " + Environment.NewLine + "Please wait." }, vm.Messages);
+			UiThread.PumpUntil(() => closed, "the window was not closed after completing");
+
+			var sent = JsonConvert.DeserializeObject<SampleWithMarkup>(api.Requests.Single(r => r.Path == "api/markup/complete").Body);
+			Assert.Equal(SampleId, sent.Sample.SampleID);
+			Assert.False(sent.IsAudit);
+			Assert.Equal(4, sent.Markup.Count());
+			Assert.Contains(sent.Markup, m => m.MarkupID == 0 && m.ParticleTypeID == 2 && m.X == 800 && m.Y == 200 && m.Active);
+
+			Assert.False(vm.IsCompleting);
+			Assert.True(vm.IsComplete);
+			Assert.Equal("Sample markup saved and marked complete.", vm.Messages.Last());
+			Assert.False(vm.HasChanges());
+		}
+
+		[Fact]
+		public void Completing_an_audit_sends_the_marked_up_sample_and_when_results_were_sent_again_with_the_action_picked()
+		{
+			var vm = Open();
+			bool closed = false;
+			vm.Close += (s, e) => closed = true;
 			Click(vm, "Nematodirus", 800, 200);
 			SampleMarkupManager.CurrentAuditId = 9;
+			SampleMarkupManager.AuditAgentId = null;
 
-			// The reply is held: its handler tells the user through message boxes.
-			SynchronizationContext.SetSynchronizationContext(new HeldCompletions());
+			// No action picked: the audit stays open.
 			vm.CompleteAuditCommand.Execute();
-
-			var until = DateTime.UtcNow.AddSeconds(20);
-			LabApiStandIn.Request sent;
-			while ((sent = api.Requests.FirstOrDefault(r => r.Path == "api/markup/CompleteAuditMarkup")) == null && DateTime.UtcNow < until)
-				Thread.Sleep(20);
-			Assert.NotNull(sent);
-			Assert.Equal("POST", sent.Method);
 			Assert.True(vm.IsSaving);
+			UiThread.PumpUntil(() => !vm.IsSaving, "the audit got no answer");
+			Assert.Equal(new DateTime(2026, 3, 2), vm.Prompted.DateResultsSent);
+			Assert.False(closed);
 
-			var audit = JsonConvert.DeserializeObject<AuditSampleWithMarkup>(sent.Body);
-			Assert.Equal(9, audit.AuditId);
-			Assert.Equal(AuditAction.CheckSave, audit.AuditAction);
-			Assert.True(audit.SampleWithMarkup.IsAudit);
-			Assert.Equal(SampleId, audit.SampleWithMarkup.Sample.SampleID);
-			Assert.Equal(4, audit.SampleWithMarkup.Markup.Count());
-			Assert.Contains(audit.SampleWithMarkup.Markup, m => m.MarkupID == 0 && m.ParticleTypeID == 2 && m.X == 800 && m.Y == 200 && m.Active);
+			vm.Picked = AuditAction.SaveNotify;
+			vm.CompleteAuditCommand.Execute();
+			UiThread.PumpUntil(() => closed, "the window was not closed after the audit");
+
+			var sent = api.RequestsTo("api/markup/CompleteAuditMarkup").Select(r => JsonConvert.DeserializeObject<AuditSampleWithMarkup>(r.Body)).ToList();
+			Assert.Equal(new List<AuditAction> { AuditAction.CheckSave, AuditAction.CheckSave, AuditAction.SaveNotify }, sent.Select(a => a.AuditAction).ToList());
+			Assert.All(sent, a => Assert.Equal(9, a.AuditId));
+			var audit = sent.Last().SampleWithMarkup;
+			Assert.True(audit.IsAudit);
+			Assert.Equal(SampleId, audit.Sample.SampleID);
+			Assert.Equal(4, audit.Markup.Count());
+			Assert.Contains(audit.Markup, m => m.MarkupID == 0 && m.ParticleTypeID == 2 && m.X == 800 && m.Y == 200 && m.Active);
+			Assert.Contains("The sample will be put into the notify list to contact the client", vm.Messages.Single());
 		}
 
 		[Fact]
@@ -263,11 +353,14 @@ namespace Enterprise.Tests.Part017
 			var vm = Open();
 			Click(vm, "Nematodirus", 800, 200);
 
+			var records = vm.MarkupTechRecords;
+			var points = vm.MarkupTechPoints;
 			vm.SaveCommand.Execute();
 			// A second press while the first save is on its way is turned away.
 			vm.SaveCommand.Execute();
 			Assert.Equal(new[] { "Save in progress. " + Environment.NewLine + "Please wait." }, vm.Messages);
-			UiThread.PumpUntil(() => !vm.IsSaving, "the save got no answer");
+			// The saved sample's technician mark-ups are loaded again after the answer.
+			UiThread.PumpUntil(() => !vm.IsSaving && vm.MarkupTechRecords != records && vm.MarkupTechPoints != points, "the save got no answer");
 
 			var sent = JsonConvert.DeserializeObject<SampleWithMarkup>(api.Requests.Single(r => r.Path == "api/markup/save").Body);
 			Assert.Equal(SampleId, sent.Sample.SampleID);
