@@ -51,25 +51,3 @@ namespace Enterprise.Tests.Part017
 		}
 	}
 }
-
-namespace Enterprise.Tests.Part017
-{
-	/// <summary>
-	/// Holds what is posted to it and runs none of it: a web call started under it never gets its
-	/// completion run (there the view model shows WPF message boxes, which don't load under Mono).
-	/// </summary>
-	public sealed class HeldCompletions : System.Threading.SynchronizationContext
-	{
-		public int Posted;
-
-		public override void Post(System.Threading.SendOrPostCallback d, object state)
-		{
-			System.Threading.Interlocked.Increment(ref Posted);
-		}
-
-		public override System.Threading.SynchronizationContext CreateCopy()
-		{
-			return this;
-		}
-	}
-}
