@@ -1,10 +1,13 @@
 // Stand-in for the NSpring logging library (not served on NuGet): a small working file logger
-// with only the members ElbeRen.MessageHandler calls (CreateFileLogger, EventFormatter.Suffix,
-// IsBufferingEnabled, BufferSize, Open, IsOpen, Log, Flush, Close).
+// with only the members ElbeRen.MessageHandler and ElbeRen.IO.NorrotraLogger call
+// (CreateFileLogger, EventFormatter.Suffix, IsBufferingEnabled, BufferSize, Open, IsOpen, Log,
+// Flush, Close).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace NSpring.Logging
 {
@@ -14,8 +17,10 @@ namespace NSpring.Logging
         Info
     }
 
-    /// <summary>Formats an event from a pattern in which "{msg}" stands for the message. Suffix is
-    /// added after each event (the file logger ends each event's line itself).</summary>
+    /// <summary>Formats an event from a pattern in which "{ts}" stands for the event's local time
+    /// (yyyy-MM-dd HH:mm:ss.fff), "{z}" for its offset from UTC (+hh:mm) and "{msg}" for the
+    /// message. Suffix is added after each event (the file logger ends each event's line
+    /// itself).</summary>
     public class EventFormatter
     {
         public EventFormatter(string pattern)
@@ -28,9 +33,13 @@ namespace NSpring.Logging
 
         public string Suffix { get; set; }
 
-        public string Format(Level level, string message)
+        public string Format(Level level, DateTime time, string message)
         {
-            return Pattern.Replace("{msg}", message) + Suffix;
+            // One pass, so a message that holds "{ts}" is written as it is.
+            return Regex.Replace(Pattern, @"\{(ts|z|msg)\}", field =>
+                field.Value == "{ts}" ? time.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture)
+                : field.Value == "{z}" ? time.ToString("zzz")
+                : message) + Suffix;
         }
     }
 
@@ -85,7 +94,7 @@ namespace NSpring.Logging
             {
                 if (writer == null)
                     throw new InvalidOperationException("Logger is not open");
-                buffer.Add(EventFormatter.Format(level, message) + Environment.NewLine);
+                buffer.Add(EventFormatter.Format(level, DateTime.Now, message) + Environment.NewLine);
                 if (!IsBufferingEnabled || buffer.Count >= BufferSize)
                     WriteBuffer();
             }
