@@ -80,7 +80,10 @@ namespace Enterprise.Tests.Part015
 
                 NorrotraSerialPort device = new NorrotraSerialPort(deviceEnd);
                 device.OpenPort();
-                device.Write((byte[])Package(1, "1001").Packet2Data().ToArray(typeof(byte)));
+                // The first package's checksum byte is above 0x7F, which is not ASCII.
+                byte[] first = (byte[])Package(1, "ZX42").Packet2Data().ToArray(typeof(byte));
+                Assert.True(first[56] >= 0x80);
+                device.Write(first);
                 Thread.Sleep(400);
                 device.Write((byte[])Package(2, "1002").Packet2Data().ToArray(typeof(byte)));
                 for (int i = 0; i < 50; i++)
@@ -91,11 +94,15 @@ namespace Enterprise.Tests.Part015
                 reader.StopReading();
                 device.ClosePort();
 
-                Assert.Equal(new[] { "  1001", "  1002" }, received.Select(p => p.CowID).ToArray());
+                Assert.Equal(new[] { "  ZX42", "  1002" }, received.Select(p => p.CowID).ToArray());
                 Assert.Equal(new[] { 1, 2 }, received.Select(p => p.Bail).ToArray());
                 // The raw bytes are logged too.
                 string binaryLog = Directory.GetFiles(directory, "*_binaryLog.bin").Single();
                 Assert.Equal(2 * 59, new FileInfo(binaryLog).Length);
+                // Each line of the hex log starts with the time it was logged.
+                string[] hexLines = File.ReadAllLines(Directory.GetFiles(directory, "*_hexLog.txt").Single());
+                Assert.NotEmpty(hexLines);
+                Assert.All(hexLines, line => Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}[+-]\d\d:\d\d \(", line));
             }
             finally
             {

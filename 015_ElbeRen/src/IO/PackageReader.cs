@@ -268,16 +268,9 @@ namespace ElbeRen.IO
                         binaryBufferedWriter.Write(buf, 0, bytesToRead);
                         string bufferHexString = BitConverter.ToString(buf, 0, bytesToRead);
 
-                        // A byte is 1 byte in size, so this equals bytesToRead; e.g. 100 bytes
-                        // need a 100-byte native buffer.
-                        int portByteSize = System.Runtime.InteropServices.Marshal.SizeOf(buf[0]) * bytesToRead;
-                        IntPtr intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(portByteSize);
-
-                        System.Runtime.InteropServices.Marshal.Copy(buf, 0, intPtr, bytesToRead);
                         // Turns the bytes into text using the system ANSI code page for the
                         // readable log.
-                        string bufferString = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr, bytesToRead);
-                        System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
+                        string bufferString = System.Text.Encoding.Default.GetString(buf, 0, bytesToRead);
 
                         hexLogger.LogMessage(bufferHexString);
                         stringLogger.LogMessage(bufferString);

@@ -214,13 +214,7 @@ namespace ElbeRen.IO
 
                     string bufferHexString = BitConverter.ToString(buf, 0, bytesToRead);
 
-                    // A byte is 1 byte in size, so this is just bytesToRead.
-                    int portByteSize = System.Runtime.InteropServices.Marshal.SizeOf(buf[0]) * bytesToRead;
-                    IntPtr intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(portByteSize);
-
-                    System.Runtime.InteropServices.Marshal.Copy(buf, 0, intPtr, bytesToRead );
-                    string bufferString = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr, bytesToRead);
-                    System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
+                    string bufferString = System.Text.Encoding.Default.GetString(buf, 0, bytesToRead);
 
 					hexLogger.LogMessage(bufferHexString);
                     stringLogger.LogMessage(bufferString);
