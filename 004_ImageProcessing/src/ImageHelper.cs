@@ -115,7 +115,8 @@ namespace ImageProcessing
 
 		/// <summary>
 		/// A copy in the source's pixel format (8bpp keeps its palette). With deepCopy the pixel
-		/// data is copied row by row into a new bitmap that shares no memory with the source.
+		/// data is copied row by row into a clone of the source (which keeps its property items,
+		/// e.g. the file's EXIF), so the copy shares no pixel memory with the source.
 		/// </summary>
 		public static unsafe Bitmap Clone(Bitmap source, bool deepCopy)
 		{
@@ -128,7 +129,7 @@ namespace ImageProcessing
 			if (!deepCopy)
 				return source.Clone(new Rectangle(0, 0, width, height), format);
 
-			Bitmap destination = new Bitmap(width, height, format);
+			Bitmap destination = (Bitmap)source.Clone();
 			if ((format & PixelFormat.Indexed) == PixelFormat.Indexed)
 				destination.Palette = source.Palette;
 

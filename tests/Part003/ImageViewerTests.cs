@@ -103,6 +103,73 @@ namespace Enterprise.Tests.Part003
             }
         }
 
+        /// <summary>
+        /// A small JPEG whose EXIF block (APP1, little-endian TIFF with one IFD) holds Make and
+        /// Model.
+        /// </summary>
+        private static byte[] JpegWithExif(string make, string model)
+        {
+            byte[] makeValue = System.Text.Encoding.ASCII.GetBytes(make + "\0");
+            byte[] modelValue = System.Text.Encoding.ASCII.GetBytes(model + "\0");
+            var tiff = new List<byte> { 0x49, 0x49, 0x2A, 0, 8, 0, 0, 0, 2, 0 };
+            int valueOffset = 10 + 2 * 12 + 4;
+            foreach (var entry in new[] { Tuple.Create((ushort)0x010F, makeValue), Tuple.Create((ushort)0x0110, modelValue) })
+            {
+                tiff.AddRange(BitConverter.GetBytes(entry.Item1));
+                tiff.AddRange(BitConverter.GetBytes((ushort)2));
+                tiff.AddRange(BitConverter.GetBytes(entry.Item2.Length));
+                tiff.AddRange(BitConverter.GetBytes(valueOffset));
+                valueOffset += entry.Item2.Length;
+            }
+            tiff.AddRange(new byte[4]);
+            tiff.AddRange(makeValue);
+            tiff.AddRange(modelValue);
+
+            var stream = new System.IO.MemoryStream();
+            TestImage(32, 16).Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
+            byte[] jpeg = stream.ToArray();
+            int length = 2 + 6 + tiff.Count;
+            var file = new List<byte> { jpeg[0], jpeg[1], 0xFF, 0xE1, (byte)(length >> 8), (byte)length };
+            file.AddRange(System.Text.Encoding.ASCII.GetBytes("Exif\0\0"));
+            file.AddRange(tiff);
+            file.AddRange(jpeg.Skip(2));
+            return file.ToArray();
+        }
+
+        [Fact]
+        public void ShowExifListsTheTagsOfTheLoadedJpeg()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part003_" + Guid.NewGuid().ToString("N") + ".jpg");
+            System.IO.File.WriteAllBytes(path, JpegWithExif("TestMaker", "Model 7"));
+            try
+            {
+                using (var form = new ImbadaImageForm())
+                {
+                    form.Show();
+                    // As Load Image does with the chosen file.
+                    form.Image = new Bitmap(path);
+                    MenuStrip menu = form.Controls.OfType<MenuStrip>().First();
+                    FindItem(menu.Items, "Show Exif").PerformClick();
+                    TableViewForm table = Application.OpenForms.OfType<TableViewForm>().Single();
+                    try
+                    {
+                        Dictionary<string, object> rows = FindControl<DataGridView>(table).Rows.Cast<DataGridViewRow>()
+                            .ToDictionary(row => (string)row.Cells[0].Value, row => row.Cells[1].Value);
+                        Assert.Equal("TestMaker", rows["Make"]);
+                        Assert.Equal("Model 7", rows["Model"]);
+                    }
+                    finally
+                    {
+                        table.Close();
+                    }
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
         [Fact]
         public void ZoomFormAndParallelPanesOpenOnTwoImages()
         {
