@@ -139,7 +139,8 @@ namespace LanviZa.Simulator.Com
             while (continueReading)
             {
                 var data = SerialBufferSimulator.Instance.ReadLineIn();
-                // A null from an empty buffer is dropped here, so an idle poll starts no task.
+                // A null from an empty buffer is dropped by RecievedDataAsync; a line is answered
+                // on this thread before the next poll.
                 RecievedDataAsync(data);
             }
         }
@@ -234,8 +235,8 @@ namespace LanviZa.Simulator.Com
 
             switch (caCmd)
             {
-                // These letters are accepted but do nothing here, and unknown letters also fall
-                // through with no reply.
+                // 'w' saves the configuration; 'q', 'v' and 'x' are accepted but do nothing here,
+                // and unknown letters also fall through with no reply.
                 case 'w':
                     SetConfig(command.Substring(1));
                     break;
