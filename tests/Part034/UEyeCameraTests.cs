@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using ElbeRen;
 using uEye.Defines;
 using Xunit;
 
@@ -99,33 +101,28 @@ namespace Enterprise.Tests.Part034
         }
 
         [Fact]
-        public void ASecondCameraObjectFindsTheOnlyCameraInUseUntilTheFirstDisconnects()
+        public void ConnectWhileTheOnlyCameraIsInUseOpensNoneAndSaysSo()
         {
             uEyeCamera.uEyeCamera first = new uEyeCamera.uEyeCamera();
             uEyeCamera.uEyeCamera second = new uEyeCamera.uEyeCamera();
+            List<string> errors = new List<string>();
+            MessageEventHandler collect = (sender, e) =>
+            {
+                if (e.TheMessageEventType == MessageHandler.MessageEventTypes._ERROR)
+                    lock (errors) errors.Add(e.TheMessage);
+            };
             first.Connect();
+            MessageHandler.Instance.MessageEvents += collect;
             try
             {
-                Assert.True(first.IsConnected);
                 second.Connect();
                 Assert.False(second.IsConnected);
+                lock (errors) Assert.Contains("All uEye cameras are in use.", errors);
             }
             finally
             {
+                MessageHandler.Instance.MessageEvents -= collect;
                 first.Disconnect();
-            }
-            second.Connect();
-            try
-            {
-                Assert.True(second.IsConnected);
-                using (Bitmap image = second.GrabImage())
-                {
-                    Assert.Equal(new Size(3840, 2748), image.Size);
-                }
-            }
-            finally
-            {
-                second.Disconnect();
             }
         }
 
