@@ -1,9 +1,13 @@
 // Stand-in for the uEye camera .NET SDK: uEye.Camera, a plain simulated camera.
 // There is no device here. The camera draws each frame itself: its size follows the sensor
 // size, binning and sensor scaler; its grey levels follow exposure time and master gain, and the
-// pattern moves by one step per frame. Only the members the project's code calls are present.
+// pattern moves by one step per frame. While the Arduino stand-in (stubs/ArduinoSerialSimulator)
+// runs, the camera looks through the microscope's light path: the frame follows the illumination
+// LED, and the cassette, where it stands in the path, blocks the light but for its two round
+// wells. Only the members the project's code calls are present.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Globalization;
@@ -23,6 +27,19 @@ namespace uEye
         private static readonly Range<double> ExposureRange = new Range<double>(0.05, 1000.0, 0.05);
         private static readonly Range<double> ScalerRange = new Range<double>(1.0, 8.0, 0.5);
         private const int PixelClockMin = 5, PixelClockMax = 40, PixelClockInc = 1;
+
+        // The light path is published by the Arduino stand-in in this file (the variable, where set,
+        // names another): "process illumination travel", the travel being how far the cassette
+        // stepper has taken the cassette in since it was inserted, or "-" while there is none.
+        private const string LightPathVariable = "STANDIN_LIGHT_PATH";
+        // The field of view's height along the cassette's travel, in cassette stepper steps.
+        private const double FieldOfViewSteps = 210.0;
+        // The travel at which the cassette's front edge reaches the middle of the field of view.
+        private const int LightPathTravel = 600;
+        // The cassette behind its front edge: opaque over its length but for two round wells.
+        private const int CassetteLength = 3300;
+        private static readonly int[] WellCentres = { 1770, 3050 };
+        private const int WellRadius = 70;
 
         private readonly object sync = new object();
         private CameraInformation device;
@@ -177,6 +194,72 @@ namespace uEye
             return exposureMs / FullWhiteExposureMs * (1.0 + 3.0 * masterGain / 100.0);
         }
 
+        /// <summary>
+        /// Reads the light path the Arduino stand-in publishes: false while none is published or its
+        /// publisher has ended. The travel is null while no cassette is in the device.
+        /// </summary>
+        private static bool ReadLightPath(out int anIllumination, out int? aTravel)
+        {
+            anIllumination = 0;
+            aTravel = null;
+            string file = Environment.GetEnvironmentVariable(LightPathVariable) ?? Path.Combine(Path.GetTempPath(), "standin-light-path");
+            string[] fields;
+            try
+            {
+                fields = File.ReadAllText(file).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            int process, travel;
+            if (fields.Length != 3 || !int.TryParse(fields[0], out process) || !int.TryParse(fields[1], out anIllumination))
+            {
+                return false;
+            }
+            try
+            {
+                Process.GetProcessById(process).Dispose();
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+            if (int.TryParse(fields[2], out travel))
+            {
+                aTravel = travel;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The part of image row y that the light passes on the light path, as the pixels from
+        /// aLeft up to aRight: the whole row, none of it (aLeft == aRight) or a well's chord.
+        /// </summary>
+        private static void OpenSpan(int? aTravel, int y, int aWidth, int aHeight, out int aLeft, out int aRight)
+        {
+            aLeft = 0;
+            aRight = aWidth;
+            // Sensor rows above the middle see the cassette further behind its front edge (the
+            // camera sits upside down: the device turns its frames over).
+            double u = aTravel.GetValueOrDefault() - LightPathTravel + (aHeight / 2.0 - y - 0.5) * FieldOfViewSteps / aHeight;
+            if (!aTravel.HasValue || u < 0 || u > CassetteLength)
+            {
+                return;
+            }
+            aRight = 0;
+            foreach (int centre in WellCentres)
+            {
+                double d = u - centre;
+                if (Math.Abs(d) < WellRadius)
+                {
+                    double halfChord = Math.Sqrt(WellRadius * WellRadius - d * d) * aHeight / FieldOfViewSteps;
+                    aLeft = Math.Max(0, (int)Math.Round(aWidth / 2.0 - halfChord));
+                    aRight = Math.Min(aWidth, (int)Math.Round(aWidth / 2.0 + halfChord));
+                }
+            }
+        }
+
         /// <summary>Draws one frame into the active memory and raises EventFrame.</summary>
         private Status CaptureFrame()
         {
@@ -204,11 +287,16 @@ namespace uEye
                 }
 
                 // A diagonal grey ramp that moves by 16 levels per frame, scaled by the brightness.
-                double brightness = Brightness();
+                // Through the light path it is the lit sample, at half contrast and scaled by the
+                // illumination, and black where the cassette blocks the light.
+                int illumination;
+                int? travel;
+                bool lightPath = ReadLightPath(out illumination, out travel);
+                double brightness = Brightness() * (lightPath ? illumination / 255.0 : 1.0);
                 byte[] lut = new byte[256];
                 for (int v = 0; v < 256; v++)
                 {
-                    lut[v] = (byte)Math.Min(255.0, v * brightness);
+                    lut[v] = (byte)Math.Min(255.0, (lightPath ? (255 + v) / 2.0 : v) * brightness);
                 }
                 int bpp = mem.BytesPerPixel;
                 int shift = frameNumber * 16;
@@ -217,9 +305,14 @@ namespace uEye
                 for (int y = 0; y < mem.Height; y++)
                 {
                     int row = y * mem.Width * bpp;
+                    int left = 0, right = mem.Width;
+                    if (lightPath)
+                    {
+                        OpenSpan(travel, y, mem.Width, mem.Height, out left, out right);
+                    }
                     for (int x = 0; x < mem.Width; x++)
                     {
-                        byte value = lut[((x + y) * 255 / span + shift) & 0xFF];
+                        byte value = x >= left && x < right ? lut[((x + y) * 255 / span + shift) & 0xFF] : (byte)0;
                         int i = row + x * bpp;
                         if (bpp == 1)
                         {
