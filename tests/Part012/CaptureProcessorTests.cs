@@ -21,12 +21,12 @@ namespace Enterprise.Tests.Part012
 
         public CaptureProcessorTests()
         {
-            // The synchronised lookups a capture reads from the local store. Stand-in settings: no
-            // settle waits, and a well-search exposure at which the simulated camera's frame is
-            // dark, so the search sees the cassette come in.
+            // The synchronised lookups a capture reads from the local store, with the project's
+            // default well-search exposure. Stand-in settings: no settle waits.
             new SyncAnimalTypeLookup().AddRecord(new AnimalTypeLookup { AnimalTypeId = 1, AnimalName = "Sheep" });
             new SyncClientIcdParameters().AddRecord(new ClientIcdParameter { Id = 1, AnimalTypeId = 1, uEyeParameters = true,
-                ManualFocusHeights = "[200,250]", IlluminationValue = 100, CameraExposureValue = 9, UEyeWellSearchExposure = 0 });
+                ManualFocusHeights = "[200,250]", IlluminationValue = 100, CameraExposureValue = 9,
+                UEyeWellSearchExposure = LanviZa.MeldatroProperties.GetDefault().CameraUEyeMasterExposureWellSearchValue });
             // The submission form's label placeholders and grouped breed list are WPF's.
             ClientTestSubmissionViewModel1.WpfStep = step => { };
         }

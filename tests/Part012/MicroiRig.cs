@@ -12,8 +12,9 @@ namespace Enterprise.Tests.Part012
 {
     /// <summary>
     /// IxvoTra.API.LanviZa's stand-ins for 012's view models: the Arduino firmware simulator behind
-    /// a pseudo-terminal that MeldatroMicro finds as /dev/ttyUSB*, and the uEye camera stand-in;
-    /// the lab web API is stood in for on 127.0.0.1.
+    /// a pseudo-terminal that MeldatroMicro finds as /dev/ttyUSB*, and the uEye camera stand-in
+    /// (told where the cassette is through a light path file of the rig's own); the lab web API is
+    /// stood in for on 127.0.0.1.
     /// </summary>
     public abstract class MicroiRig : IDisposable
     {
@@ -23,6 +24,7 @@ namespace Enterprise.Tests.Part012
         // A serial device the API's port search lists under Mono (creating it needs root).
         private const string link = "/dev/ttyUSB012";
         private readonly string devicePath = Path.Combine(Path.GetTempPath(), "Part012-" + Guid.NewGuid().ToString("N"));
+        private readonly string lightPathBefore = Environment.GetEnvironmentVariable("STANDIN_LIGHT_PATH");
 
         protected MicroiRig()
         {
@@ -43,6 +45,7 @@ namespace Enterprise.Tests.Part012
             try
             {
                 WaitFor(() => File.Exists(link) && File.Exists(devicePath), 10, "the serial line");
+                Environment.SetEnvironmentVariable("STANDIN_LIGHT_PATH", devicePath + "-light");
                 bridge = new SerialSimulatorBridge(devicePath);
                 bridge.Start();
             }
@@ -62,6 +65,7 @@ namespace Enterprise.Tests.Part012
             // Killed outright, socat leaves its links behind.
             File.Delete(link);
             File.Delete(devicePath);
+            Environment.SetEnvironmentVariable("STANDIN_LIGHT_PATH", lightPathBefore);
             api.Dispose();
             try { Directory.Delete(devicePath + "-data", true); } catch { }
         }

@@ -69,27 +69,50 @@ namespace Enterprise.Tests.Part027
         }
 
         [Fact]
-        public void TakeMeasurementCapturesBothWellsStacksAndEjects()
+        public void TakeMeasurementCapturesBothWellsStacksAndEjectsTwiceInASession()
         {
-            int from = rig.Count;
-            rig.Api.TakeMeasurement();
-            int finished = rig.WaitFor(EventTypes.MeldatroCore, MeasurementTimeoutMs, from);
-            Assert.True(finished >= 0, "no end of measurement in: " + string.Join(", ", rig.Events.Skip(from)));
-            AssertInOrder(rig.Events, from,
-                EventTypes.CassetteResetToStart, EventTypes.DetectedCassette,
-                EventTypes.GoCameraCapture, EventTypes.CaptureImageCommandDone,
-                EventTypes.GoCameraCapture, EventTypes.CaptureImageCommandDone,
-                EventTypes.GoCassetteEject, EventTypes.EjectCassetteCommandDone, EventTypes.MeldatroCore);
-            int captured = rig.Events.IndexOf(EventTypes.CaptureImageCommandDone, from);
-            MeldatroData data = rig[captured].Data;
-            Assert.Equal(rig.Api.Properties.ManualFocusHeights.Count, data.Images.Count);
-            Assert.All(data.Images, image => Assert.NotNull(image.Image));
-            // The focus stack combines each well's images into one image, tagged with the well.
-            int stacked = rig.WaitFor(EventTypes.ImagesStacked, 60000, from);
-            Assert.True(stacked >= 0);
-            MeldatroImage stack = rig[stacked].Data.FocusStackedImage;
-            Assert.NotNull(stack.Image);
-            Assert.Equal(MeldatroConstants.CassetteStates.Well1, stack.CassetteState);
+            // The second measurement starts where the first left the camera and the cassette
+            // stepper, with the next cassette inserted when the device asks for it.
+            for (int measurement = 1; measurement <= 2; measurement++)
+            {
+                int from = rig.Count;
+                rig.Api.TakeMeasurement();
+                int finished = rig.WaitFor(EventTypes.MeldatroCore, MeasurementTimeoutMs, from);
+                Assert.True(finished >= 0, "no end of measurement " + measurement + " in: " + string.Join(", ", rig.Events.Skip(from)));
+                AssertInOrder(rig.Events, from,
+                    EventTypes.CassetteResetToStart, EventTypes.DetectedCassette,
+                    EventTypes.GoCameraCapture, EventTypes.CaptureImageCommandDone,
+                    EventTypes.GoCameraCapture, EventTypes.CaptureImageCommandDone,
+                    EventTypes.GoCassetteEject, EventTypes.EjectCassetteCommandDone, EventTypes.MeldatroCore);
+                int captured = from - 1;
+                for (int well = 1; well <= 2; well++)
+                {
+                    captured = rig.Events.IndexOf(EventTypes.CaptureImageCommandDone, captured + 1);
+                    MeldatroData data = rig[captured].Data;
+                    Assert.Equal(rig.Api.Properties.ManualFocusHeights.Count, data.Images.Count);
+                    // The well was found and centred: lit in the middle of each image, with the
+                    // cassette dark above and below it.
+                    Assert.All(data.Images, image =>
+                    {
+                        System.Drawing.Bitmap bitmap = image.Image;
+                        int middle = bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2).G;
+                        Assert.True(middle > bitmap.GetPixel(bitmap.Width / 2, 0).G && middle > bitmap.GetPixel(bitmap.Width / 2, bitmap.Height - 1).G,
+                            "measurement " + measurement + ", well " + well + ": no well in the middle of the image");
+                    });
+                }
+                // The focus stack combines each well's images into one image, tagged with the well
+                // (both stacks are in before the next measurement starts).
+                List<MeldatroConstants.CassetteStates> stackedWells = new List<MeldatroConstants.CassetteStates>();
+                for (int stacked = from - 1; stackedWells.Count < 2; )
+                {
+                    stacked = rig.WaitFor(EventTypes.ImagesStacked, 60000, stacked + 1);
+                    Assert.True(stacked >= 0, "measurement " + measurement + ": a well's images were not stacked");
+                    MeldatroImage stack = rig[stacked].Data.FocusStackedImage;
+                    Assert.NotNull(stack.Image);
+                    stackedWells.Add(stack.CassetteState);
+                }
+                Assert.Equal(new[] { MeldatroConstants.CassetteStates.Well1, MeldatroConstants.CassetteStates.Well2 }, stackedWells.OrderBy(w => w).ToArray());
+            }
         }
 
         [Fact]

@@ -17,7 +17,8 @@ namespace Enterprise.Tests.Part027
     /// simulator on one end of a pseudo-terminal pair whose other end is linked as
     /// /dev/ttyUSB027-&lt;id&gt; (a serial device the API's port search lists under Mono; creating
     /// it needs root), the camera is the uEye stand-in found through 001/006 with the
-    /// settings.xml 027 ships. The API is started and left ready to receive commands.
+    /// settings.xml 027 ships; the bridge tells the camera where the cassette is through a light
+    /// path file of the rig's own. The API is started and left ready to receive commands.
     /// </summary>
     public sealed class MeldatroRig : IDisposable
     {
@@ -27,6 +28,7 @@ namespace Enterprise.Tests.Part027
         private readonly Process socat;
         private readonly string deviceEnd;
         private readonly SerialSimulatorBridge bridge;
+        private readonly string lightPathBefore = Environment.GetEnvironmentVariable("STANDIN_LIGHT_PATH");
         private readonly object eventsLock = new object();
         private readonly List<MeldatroEventArgs> events = new List<MeldatroEventArgs>();
         private bool closed;
@@ -51,6 +53,7 @@ namespace Enterprise.Tests.Part027
                 {
                     Thread.Sleep(100);
                 }
+                Environment.SetEnvironmentVariable("STANDIN_LIGHT_PATH", deviceEnd + "-light");
                 bridge = new SerialSimulatorBridge(deviceEnd);
                 bridge.Start();
 
@@ -75,12 +78,10 @@ namespace Enterprise.Tests.Part027
         {
             Api = new IxvoTra.API.LanviZa();
             Api.TheMeldatroEventHandler += (sender, args) => { lock (eventsLock) { events.Add(args); Monitor.PulseAll(eventsLock); } };
-            // Stand-in settings: no settle waits, and a well-search exposure at which the
-            // simulated camera's frame is dark, so the search "sees" the cassette come in.
+            // Stand-in settings: no settle waits.
             MeldatroProperties properties = MeldatroProperties.GetDefault();
             properties.WaitTimeBeforeMeasuremntInitialSec = 0;
             properties.WaitTimeBeforeMeasuremntAfterMoveSec = 0;
-            properties.CameraUEyeMasterExposureWellSearchValue = 0;
             // A quarter of the simulated sensor's width keeps the image work short.
             properties.CameraUEyeHighResSizeScaler = 4;
             Api.Properties = properties;
@@ -189,6 +190,7 @@ namespace Enterprise.Tests.Part027
                     // Killed outright, socat leaves its links behind.
                     File.Delete(Device);
                     File.Delete(deviceEnd);
+                    Environment.SetEnvironmentVariable("STANDIN_LIGHT_PATH", lightPathBefore);
                 }
             }
         }
