@@ -446,7 +446,7 @@ namespace CannonDeviceLib
                 // The buffer size is the size of a pointer, so the capability is expected to fit
                 // in one pointer-sized value. When the call fails, 0 is returned, and every
                 // capability bit then reads as clear.
-                uint s = cdAPI.CDGetDevicePropertyData(m_hSource, cdConstants.cdDEVICE_PROPERTY_RELCTRLCAP, &BufferSize, PropertyData, 0);
+                uint s = cdAPI.CDGetDevicePropertyData(m_hSource, cdConstants.cdDEVICE_PROPERTY_RELCTRLCAP, &BufferSize, &PropertyData, 0);
                 if (s == cdError.CD_OK)
                 {
                     RelControlCap = (uint)PropertyData;
@@ -1210,7 +1210,7 @@ namespace CannonDeviceLib
                         imageAttributeList.Add(ImageType2String(CompQuality,ImageSize)); 
                     }
 
-                    s = cdAPI.CDEnumSupportedImageSizeRelease(hAttribute);
+                    s = cdAPI.CDEnumImageFormatAttributeRelease(hAttribute);
                     hAttribute = 0;
                     if (s == cdError.CD_OK)
                     {
@@ -1221,7 +1221,7 @@ namespace CannonDeviceLib
 
             if (hAttribute > 0)
             {
-                cdAPI.CDEnumSupportedImageSizeRelease(hAttribute);
+                cdAPI.CDEnumImageFormatAttributeRelease(hAttribute);
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.ERROR,
                 errorHandler(s));
@@ -1252,7 +1252,7 @@ namespace CannonDeviceLib
                         imageTypeTable.Add(ImageType2String(CompQuality,ImageSize), new ImageType(ImageSize,CompQuality)); 
                     }
 
-                    s = cdAPI.CDEnumSupportedImageSizeRelease(hAttribute);
+                    s = cdAPI.CDEnumImageFormatAttributeRelease(hAttribute);
                     hAttribute = 0;
                     if (s == cdError.CD_OK)
                     {
@@ -1263,7 +1263,7 @@ namespace CannonDeviceLib
 
             if (hAttribute > 0)
             {
-                cdAPI.CDEnumSupportedImageSizeRelease(hAttribute);
+                cdAPI.CDEnumImageFormatAttributeRelease(hAttribute);
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.ERROR,
                 errorHandler(s));
@@ -1309,8 +1309,13 @@ namespace CannonDeviceLib
         private bool SetImageType(DeviceParameter aParameter)
         {
             // The value must be a key produced by GetImageTypeMap. An unknown name yields null,
-            // and unboxing null into the struct throws.
-            ImageType aImageType = (ImageType)imageTypeTable[aParameter.ValueString];
+            // and is rejected.
+            object entry = imageTypeTable[aParameter.ValueString];
+            if (entry == null)
+            {
+                return false;
+            }
+            ImageType aImageType = (ImageType)entry;
             return SetImageType(aImageType.quality, aImageType.size);
         }
 
