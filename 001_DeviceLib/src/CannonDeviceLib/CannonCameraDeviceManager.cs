@@ -39,6 +39,8 @@ namespace CannonDeviceLib
 		{
 			uint err;
 			ArrayList docs = new ArrayList();
+			this.devices.Clear();
+			this.cameraList.Clear();
 
 			// This starts the SDK on every call, in addition to the start done in the constructor.
 			this.StartSDK();

@@ -15,11 +15,11 @@ namespace DeviceLib.SoftwareFileCamera
 	
 	
 		/// <summary>
-		/// Each call adds another new device to the shared list, so repeated calls return
-		/// duplicates.
+		/// Each call replaces the shared list's device with a new one.
 		/// </summary>
 		public override ArrayList GetDevices ()
 		{
+			cameraList.Clear ();
 			SoftwareFileCameraDevice lTempCamera = new SoftwareFileCameraDevice ("File camera");
 			lTempCamera.DeviceManagerName = this.managerName;
 			cameraList.Add (lTempCamera);
