@@ -50,8 +50,12 @@ namespace DeviceLib.SoftwareFileCamera
 		/// </summary>
 		public override void GrabImage (string aMessage)
 		{
-			// Wraps back to the first file so the simulated camera cycles endlessly; an empty
-			// folder still fails because index 0 does not exist.
+			// Wraps back to the first file so the simulated camera cycles endlessly; without any
+			// files nothing is grabbed.
+			if(imageFiles == null || imageFiles.Count == 0) {
+				MessageHandler.Instance.RaiseMessage (MessageHandler.MessageEventTypes.Error, "No input images available.");
+				return;
+			}
 			if(imageCounterPosition >= imageFiles.Count)
 				imageCounterPosition = 0;
 			currentBitmap = new Bitmap ((string) imageFiles [imageCounterPosition]);
