@@ -17,9 +17,9 @@ namespace DeviceLib.ZenriLix
       public ushort Code;
       public uint TransactionID;
       /// <summary>
-      /// Each element is marshalled as an unsigned 8-byte value even though the field type is uint.
+      /// Each element is marshalled as an unsigned 4-byte value, matching the field type uint.
       /// </summary>
-      [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1, ArraySubType = UnmanagedType.U8)]
+      [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1, ArraySubType = UnmanagedType.U4)]
       public uint[] Parameter;
     };
 
