@@ -720,8 +720,8 @@ namespace DeviceLib.ZenriLix
             p2.ValueString=GetCurrentShootingMode();
             p2.ValueNameList = GetSettingModesByte(prptpDevicePropCode.prPTP_DEV_PROP_EXPOSURE_MODE, prCameraPropShootingModes.prCAMERA_SHOOTING_MODES);
             // A parameter counts as having an automatic setting only when its list includes the
-            // name "auto". Both sides of this test are the same check.
-            if (p2.ValueNameList.Contains("auto") | p2.ValueNameList.Contains("auto"))
+            // name "auto"; a list that could not be read counts as none.
+            if (p2.ValueNameList != null && p2.ValueNameList.Contains("auto"))
             { p2.Auto = true; }
             else
             { p2.Auto = false; }
@@ -732,7 +732,7 @@ namespace DeviceLib.ZenriLix
             p3.Manual = true;
             p3.ValueString = GetCurrentImageSize();
             p3.ValueNameList = GetSettingModesByte(prptpDevicePropCode.prPTP_DEV_PROP_IMAGE_SIZE, prCameraPropImageSize.prCAMERA_IMAGE_SIZE);
-            if (p3.ValueNameList.Contains("auto") | p3.ValueNameList.Contains("auto"))
+            if (p3.ValueNameList != null && p3.ValueNameList.Contains("auto"))
             { p3.Auto = true; }
             else
             { p3.Auto = false; }
@@ -740,7 +740,7 @@ namespace DeviceLib.ZenriLix
 
             // Manual mode is chosen so that shutter time and aperture can be set freely. If "M" is
             // not offered, the camera keeps its current mode.
-            if (p2.ValueNameList.Contains("M"))
+            if (p2.ValueNameList != null && p2.ValueNameList.Contains("M"))
             {
                 p2.ValueString = "M";
                 setShootingMode(p2);
@@ -752,7 +752,7 @@ namespace DeviceLib.ZenriLix
             timeValuePar.Manual = true;
             timeValuePar.ValueString = GetCurrentTimeValue();
             timeValuePar.ValueNameList = GetSettingModesUInt16(prptpDevicePropCode.prPTP_DEV_PROP_TV, prCameraPropTimeValue.prCAMERA_TIME_VALUE);
-            if (timeValuePar.ValueNameList.Contains("auto") | timeValuePar.ValueNameList.Contains("auto"))
+            if (timeValuePar.ValueNameList != null && timeValuePar.ValueNameList.Contains("auto"))
             { timeValuePar.Auto = true; }
             else
             { timeValuePar.Auto = false; }
@@ -763,7 +763,7 @@ namespace DeviceLib.ZenriLix
             apertureValuePar.Manual = true;
             apertureValuePar.ValueString = GetCurrentApertureValue();
             apertureValuePar.ValueNameList = GetSettingModesUInt16(prptpDevicePropCode.prPTP_DEV_PROP_AV, prCameraPropApertureValue.prCAMERA_APERTURE_VALUE);
-            if (apertureValuePar.ValueNameList.Contains("auto") | apertureValuePar.ValueNameList.Contains("auto"))
+            if (apertureValuePar.ValueNameList != null && apertureValuePar.ValueNameList.Contains("auto"))
             { apertureValuePar.Auto = true; }
             else
             { apertureValuePar.Auto = false; }
@@ -774,7 +774,7 @@ namespace DeviceLib.ZenriLix
             p4.Manual = true;
             p4.ValueString = GetCurrentWB();
             p4.ValueNameList = GetSettingModesByte(prptpDevicePropCode.prPTP_DEV_PROP_WB_SETTING, prCameraPropWhiteBalance.prCAMERA_WB);
-            if (p4.ValueNameList.Contains("auto") | p4.ValueNameList.Contains("auto"))
+            if (p4.ValueNameList != null && p4.ValueNameList.Contains("auto"))
             { p4.Auto = true; }
             else
             { p4.Auto = false; }
@@ -785,7 +785,7 @@ namespace DeviceLib.ZenriLix
             p5.Manual = true;
             p5.ValueString = GetCurrentISO();
             p5.ValueNameList = GetSettingModesUInt16(prptpDevicePropCode.prPTP_DEV_PROP_ISO, prCameraPropISOSpeed.prCAMERA_ISO_SPEED);
-            if (p5.ValueNameList.Contains("auto") | p5.ValueNameList.Contains("auto"))
+            if (p5.ValueNameList != null && p5.ValueNameList.Contains("auto"))
             { p5.Auto = true; }
             else
             { p5.Auto = false; }
@@ -799,7 +799,7 @@ namespace DeviceLib.ZenriLix
 
             apertureValuePar.ValueString = GetCurrentApertureValue();
             apertureValuePar.ValueNameList = GetSettingModesUInt16(prptpDevicePropCode.prPTP_DEV_PROP_AV, prCameraPropApertureValue.prCAMERA_APERTURE_VALUE);
-            if (apertureValuePar.ValueNameList.Contains("auto") | apertureValuePar.ValueNameList.Contains("auto"))
+            if (apertureValuePar.ValueNameList != null && apertureValuePar.ValueNameList.Contains("auto"))
             { apertureValuePar.Auto = true; }
             else
             { apertureValuePar.Auto = false; }
@@ -809,7 +809,7 @@ namespace DeviceLib.ZenriLix
         {
             timeValuePar.ValueString = GetCurrentTimeValue();
             timeValuePar.ValueNameList = GetSettingModesUInt16(prptpDevicePropCode.prPTP_DEV_PROP_TV, prCameraPropTimeValue.prCAMERA_TIME_VALUE);
-            if (timeValuePar.ValueNameList.Contains("auto") | timeValuePar.ValueNameList.Contains("auto"))
+            if (timeValuePar.ValueNameList != null && timeValuePar.ValueNameList.Contains("auto"))
             { timeValuePar.Auto = true; }
             else
             { timeValuePar.Auto = false; }
