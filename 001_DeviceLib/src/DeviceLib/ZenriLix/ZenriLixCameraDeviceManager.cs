@@ -84,6 +84,7 @@ namespace DeviceLib.ZenriLix
 				return cameraList;
 			}
 			ElbeRen.MessageHandler.Instance.RaiseMessage(ElbeRen.MessageHandler.MessageEventTypes.CONFIG, "Found: " + _pDeviceInfo.NumList + " canonPSR devices.");
+			cameraList.Clear();
 			// Each entry becomes a device named by its model, tagged with this manager's name and
 			// added to the shared cameraList.
 			for(int a=0; a< _pDeviceInfo.NumList; a++)
@@ -94,8 +95,7 @@ namespace DeviceLib.ZenriLix
 				cameraList.Add(_device);
                 ElbeRen.MessageHandler.Instance.RaiseMessage(ElbeRen.MessageHandler.MessageEventTypes.DEVICE, "Found: " + _pDeviceInfo.DeviceInfo[a].ModelName);
 			}
-			// The warning is raised only when the list is still empty after this call, so devices
-			// from earlier calls suppress it.
+			// The warning is raised only when no device was found by this call.
 			if(cameraList.Count == 0)
 			{
                 ElbeRen.MessageHandler.Instance.RaiseMessage(ElbeRen.MessageHandler.MessageEventTypes.WARNING, "Found: no canonPSR device.");
