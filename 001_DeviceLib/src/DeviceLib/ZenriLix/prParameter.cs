@@ -128,7 +128,7 @@ namespace DeviceLib.ZenriLix
       // reachable in either direction.
       prCAMERA_APERTURE_VALUE_TEMP.Add((ushort)0x002B, "4.5 (1/3)");
       prCAMERA_APERTURE_VALUE_TEMP.Add((ushort)0x002C, "4.5");
-      prCAMERA_APERTURE_VALUE_TEMP.Add((ushort)0x002D, "5.6 (1/3)");
+      prCAMERA_APERTURE_VALUE_TEMP.Add((ushort)0x002D, "5.0");
       prCAMERA_APERTURE_VALUE_TEMP.Add((ushort)0x0030, "5.6");
       prCAMERA_APERTURE_VALUE_TEMP.Add((ushort)0x0033, "6.3");
       prCAMERA_APERTURE_VALUE_TEMP.Add((ushort)0x0034, "6.7");
