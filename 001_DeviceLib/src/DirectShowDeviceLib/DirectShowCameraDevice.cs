@@ -34,6 +34,7 @@ namespace DirectShowDeviceLib
 		private IFilterGraph2 m_graphBuilder = null;
 		private ArrayList mediaTypeList = new ArrayList();
 		private ArrayList videoFormatStringList = new ArrayList();
+		private ArrayList videoFormatCapsIndexList = new ArrayList();
 		ManualResetEvent m_PictureReady = null;
 		private IPin m_PinDev = null;
 		private IPin m_pinStill = null;
@@ -367,6 +368,7 @@ namespace DirectShowDeviceLib
 			}
 			
 			videoFormatStringList.Clear();
+			videoFormatCapsIndexList.Clear();
 			foreach (AMMediaType mT in mediaTypeList)
 			{
 				// Only VideoInfo formats get a display string, so list indices can differ from
@@ -375,6 +377,7 @@ namespace DirectShowDeviceLib
 				{
 					String s = mediaTypeToString(mT);
 					this.videoFormatStringList.Add(s);
+					this.videoFormatCapsIndexList.Add(mediaTypeList.IndexOf(mT));
 					if (mT.formatType == FormatType.VideoInfo2) // VideoInfo2
 					{
 						VideoInfoHeader2 myStr4 = (VideoInfoHeader2)Marshal.PtrToStructure(mT.formatPtr, typeof(VideoInfoHeader2));
@@ -622,10 +625,14 @@ namespace DirectShowDeviceLib
                     IMediaControl mediaCtrl = m_graphBuilder as IMediaControl;
 			        // IndexOf returns -1 for an unknown string.
 			        int index = videoFormatStringList.IndexOf(aParameter.ValueString);
+			        if (index < 0)
+			        {
+			            return false;
+			        }
                     // The graph is stopped before SetupGraph rebuilds it with the selected format.
                     int hr = mediaCtrl.StopWhenReady();
                     DsError.ThrowExceptionForHR(hr);
-					SetupGraph(capDevice, index);
+					SetupGraph(capDevice, (int)videoFormatCapsIndexList[index]);
                     break;
                 default:
 		            if (iamVideoControlPropertyNames.Contains(aParameter.ParameterName))
@@ -1149,6 +1156,7 @@ namespace DirectShowDeviceLib
 					m_ipBuffer = IntPtr.Zero;
 				}
 				catch (Exception) { m_ipBuffer = IntPtr.Zero; }
+				throw;
 			}
 			return m_ipBuffer;
 		}
