@@ -29,7 +29,7 @@ namespace FireWireDeviceLib
         /// </summary>
         /// <returns>-1 if id could not be read, id otherwise</returns>
         [DllImport(FW_DLL, EntryPoint = "w_GetUniqueID")]
-        [return: MarshalAs(UnmanagedType.AsAny)]
+        [return: MarshalAs(UnmanagedType.I4)]
         public static extern int w_GetUniqueID();
         #endregion
 
