@@ -28,6 +28,8 @@ namespace FireWireDeviceLib
         public const String FIREWIRE_PAR_WB_VIOLET_GAIN = "WB violet gain";
         // private variables --------------------------------------------------
         private ImageFormat.ImageType CurrentImageType;
+        // result code of the last prepareForImageCapture call, 0 on success
+        private int captureSetupResult;
         // ArrayList which holds all possible image types for this camera
         private ArrayList ImageTypeTable = new ArrayList();
         /// <summary>
@@ -60,18 +62,21 @@ namespace FireWireDeviceLib
                     // setup.
                     findValidImageTypes();
                     prepareForImageCapture();
-                    buildParameterList();
+                    result = captureSetupResult;
+                    if (result == 0)
+                    {
+                        buildParameterList();
 
 
-                    // Saved settings are applied only after the parameter table exists, since
-                    // SetParameter looks entries up in it.
-                    setParametersFromXMLfile();
-                    IsConnected = true;
-                    return;
+                        // Saved settings are applied only after the parameter table exists, since
+                        // SetParameter looks entries up in it.
+                        setParametersFromXMLfile();
+                        IsConnected = true;
+                        return;
+                    }
                 }
             }
-            // Reached for a failed select or init; a failure inside prepareForImageCapture is only
-            // logged there and still leaves IsConnected true.
+            // Reached for a failed select, init or capture setup.
             Console.WriteLine("Error connect: " + errorHandler((uint)result));
             IsConnected = false;
         }
@@ -102,6 +107,7 @@ namespace FireWireDeviceLib
             // Always starts with the first valid type; an empty ImageTypeTable throws
             // ArgumentOutOfRangeException here.
             CurrentImageType = ((ImageFormat.ImageType)ImageTypeTable[0]);
+            captureSetupResult = 0;
 
             int result = FireWireAPI.w_SetVideoFormat((ulong)CurrentImageType.IFormat);
             if (result != 0)
@@ -140,6 +146,7 @@ namespace FireWireDeviceLib
             // Reached only on failure; the partial message written above names the failing call,
             // and this line appends the decoded code.
             Console.WriteLine("Error prepareForImageCapture: " + errorHandler((uint)result));
+            captureSetupResult = result;
         }
         /// <summary>
         /// Codes missing from the table are shown as "(code) UNKNOWN CODE" instead of throwing.
@@ -521,7 +528,7 @@ namespace FireWireDeviceLib
             __ImageTypesParameter.Manual = true;
             __ImageTypesParameter.Auto = false;
             // Depends on prepareForImageCapture having set CurrentImageType first.
-            __ImageTypesParameter.ValueString = (String)ImageFormat.FORMAT_LIST.ReverseLookup(CurrentImageType);
+            __ImageTypesParameter.ValueString = (String)ImageFormat.FORMAT_LIST[CurrentImageType];
             __ImageTypesParameter.ValueNameList = new ArrayList();
    
             foreach (ImageFormat.ImageType temp in ImageTypeTable)
