@@ -44,6 +44,7 @@ namespace Lumenera
         private int udpRunningImageSize = 0;
         private Socket_Server udpServer;
         private ArrayList udpStreamingImageBuffer = new ArrayList();
+        private readonly object udpStreamingImageBufferLock = new object();
         private bool UDPStreamActive = false;
         protected bool usDateSubdir = true;
         private AutoResetEvent newImageEvent = null;
@@ -175,11 +176,11 @@ namespace Lumenera
 		}
 		private void stopBufferedSaveThread(){
 			MessageHandler.Instance.RaiseMessage (MessageHandler.MessageEventTypes.Info, "Buffered image saver thread stopping.");
-			saveFileEvent.Set ();
-			newImageEvent.Set ();
-			// The flag is cleared after the events are set; the thread may still finish one more
+			// The flag is cleared before the events are set; the thread may still finish one more
 			// pass over the buffer before it sees the flag and exits.
 			unwrappedAndSaveImagesOn  = false;
+			saveFileEvent.Set ();
+			newImageEvent.Set ();
 			saveImagesToFilesThread.Join ();
 			MessageHandler.Instance.RaiseMessage (MessageHandler.MessageEventTypes.Info, "Buffered image saver thread stopped.");
 		}
@@ -197,6 +198,7 @@ namespace Lumenera
 
 						// Newest-first mode keeps only the latest frame and discards the rest
 						// without counting them as dropped.
+						lock (udpStreamingImageBufferLock) {
 						if (newestImageFirst) {
 							imageData = (ArrayList)udpStreamingImageBuffer [udpStreamingImageBuffer.Count - 1];
 							udpStreamingImageBuffer.Clear ();
@@ -204,6 +206,7 @@ namespace Lumenera
 							imageData = (ArrayList)udpStreamingImageBuffer [0];
 							udpStreamingImageBuffer.RemoveAt(0);
 						} 
+						}
 						MemoryStream imageStream = new MemoryStream ();
 						// Element 0 of each image list is the timestamped path; the remaining
 						// elements are raw packets.
@@ -217,6 +220,7 @@ namespace Lumenera
 							statusTotalFileSizes += part.Length - 16;
 						}
 						if(createBitamp){
+							imageStream.Position = 0;
 							Bitmap tempBitMap = new Bitmap(imageStream);
 							if (currentBitmap != null) {
 								// Locks the previous bitmap object, so readers holding that same
@@ -238,6 +242,7 @@ namespace Lumenera
 									MessageHandler.Instance.ExceptionOccured("Error creating bitmap: ",error);
 								}
 							}
+							tempBitMap.Dispose ();
 							newImageEvent.Set ();
 						}
 
@@ -257,17 +262,21 @@ namespace Lumenera
 							// We have more than X images waiting to be saved, this means the disk
 							// drive can't keep up.
 							MessageHandler.Instance.RaiseMessage (MessageHandler.MessageEventTypes.Warning, "Image buffer overflow, deleting images )");
+							lock (udpStreamingImageBufferLock) {
 							int lHalfbuffer = udpStreamingImageBuffer.Count / 2;
 							udpStreamingImageBuffer.RemoveRange (0,lHalfbuffer);
-							statusTotalDroppedFramesCount += lHalfbuffer;
+							Interlocked.Add (ref statusTotalDroppedFramesCount, lHalfbuffer);
+							}
 						} 
 					} catch (Exception e) {
 						// If exception occurs, drop stream.
 						MessageHandler.Instance.RaiseMessage (MessageHandler.MessageEventTypes.Error, "Exception in the unwrappedAndSaveImagesThread: " + e.ToString ());
 						// Any failure in one frame discards the whole backlog and counts it as
 						// dropped.
-						statusTotalDroppedFramesCount += udpStreamingImageBuffer.Count;
+						lock (udpStreamingImageBufferLock) {
+						Interlocked.Add (ref statusTotalDroppedFramesCount, udpStreamingImageBuffer.Count);
 						udpStreamingImageBuffer = new ArrayList ();
+						}
 						MessageHandler.Instance.RaiseMessage (MessageHandler.MessageEventTypes.Warning, "Buffer has been erased and new buffer has been created.");
 					}
 				}
@@ -385,12 +394,15 @@ namespace Lumenera
                     {
                         // A copy is queued because the live list is cleared right after for the
                         // new image.
-                        udpStreamingImageBuffer.Add(udpImageStor.Clone());
+                        lock (udpStreamingImageBufferLock)
+                        {
+                            udpStreamingImageBuffer.Add(udpImageStor.Clone());
+                        }
 						saveFileEvent.Set ();
                     }
 					else if(udpImageNumber != 0){
 						MessageHandler.Instance.InvokeMessage (MessageHandler.MessageEventTypes.Warning, "UDP image data (" + udpImageNumber.ToString () + ") not correctly recived.");
-						statusTotalDroppedFramesCount ++;
+						Interlocked.Increment (ref statusTotalDroppedFramesCount);
 					}
 
 					// A gap in frame numbers adds the skipped frames to the drop count; going from
@@ -398,7 +410,7 @@ namespace Lumenera
 					if((udpImageNumber != 0) && (udpImageNumber != lThisUDPImageNumber-1)){
 						MessageHandler.Instance.InvokeMessage (MessageHandler.MessageEventTypes.Warning, "UDP image missed frame(s) (" + lThisUDPImageNumber.ToString () + ") number of frames:(" + (lThisUDPImageNumber-1-udpImageNumber).ToString () + ").");
 						if (lThisUDPImageNumber - udpImageNumber > 1) {
-							statusTotalDroppedFramesCount += lThisUDPImageNumber - udpImageNumber - 1;
+							Interlocked.Add (ref statusTotalDroppedFramesCount, lThisUDPImageNumber - udpImageNumber - 1);
 						}
 					}
                     udpImageSize = lThisUDPImageSize;
