@@ -44,6 +44,7 @@ namespace LumeneraEtherNetDeviceLib
         private uint udpImageSize = 1;
         private int udpPort = 7000;
         private ArrayList udpStreamingImageBuffer = new ArrayList();
+        private readonly object udpStreamingImageBufferLock = new object();
         private bool unwrappedAndSaveImagesOn = true;
 
         private string CameraIP;
@@ -283,13 +284,13 @@ namespace LumeneraEtherNetDeviceLib
         private void stopBufferedSaveThread()
         {
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.LOG, "Buffered image saver thread stopping.");
+            // The saver thread checks this flag only after it wakes and its queue is empty, so
+            // remaining queued frames are still written before Join returns.
+            unwrappedAndSaveImagesOn = false;
             // Both events are set so that threads blocked in WaitOne return. This includes
             // getCurrentBitmap callers.
             saveFileEvent.Set();
             newImageEvent.Set();
-            // The saver thread checks this flag only after it wakes and its queue is empty, so
-            // remaining queued frames are still written before Join returns.
-            unwrappedAndSaveImagesOn = false;
             saveImagesToFilesThread.Join();
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.LOG, "Buffered image saver thread stopped.");
         }
@@ -308,6 +309,7 @@ namespace LumeneraEtherNetDeviceLib
                     try
                     {
                         ArrayList imageFile;
+                        lock (udpStreamingImageBufferLock)
                         if (newestImageFirst)
                         {
                             // In newest-first mode only the last queued frame is processed and all
@@ -368,6 +370,7 @@ namespace LumeneraEtherNetDeviceLib
                                     MessageHandler.Instance.ExceptionOccured("Error creating bitmap: ", e);
                                 }
                             }
+                            image.Dispose();
                             // This signals getCurrentBitmap that a new frame is available. The
                             // event is auto-reset, so only one waiter is released per frame.
                             newImageEvent.Set();
@@ -388,6 +391,7 @@ namespace LumeneraEtherNetDeviceLib
                         // When more frames are queued than streaminImageBufferSize, the oldest
                         // half is discarded. For example, 101 queued frames with a limit of 100
                         // drops 50 and counts them as dropped.
+                        lock (udpStreamingImageBufferLock)
                         if (udpStreamingImageBuffer.Count > streaminImageBufferSize)
                         {
 
@@ -396,7 +400,7 @@ namespace LumeneraEtherNetDeviceLib
 
                             int deletedFrames = udpStreamingImageBuffer.Count / 2;
                             udpStreamingImageBuffer.RemoveRange(0, deletedFrames);
-                            statusTotalDroppedFramesCount += deletedFrames;
+                            Interlocked.Add(ref statusTotalDroppedFramesCount, deletedFrames);
                         }
                     }
                     catch (Exception e)
@@ -404,8 +408,11 @@ namespace LumeneraEtherNetDeviceLib
                         MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.ERROR, "Exception in the unwrappedAndSaveImagesThread: " + e.ToString());
                         // After any failure while rebuilding or saving a frame, all frames still
                         // queued are counted as dropped and a fresh buffer replaces the old one.
-                        statusTotalDroppedFramesCount += udpStreamingImageBuffer.Count;
-                        udpStreamingImageBuffer = new ArrayList();
+                        lock (udpStreamingImageBufferLock)
+                        {
+                            Interlocked.Add(ref statusTotalDroppedFramesCount, udpStreamingImageBuffer.Count);
+                            udpStreamingImageBuffer = new ArrayList();
+                        }
                         MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING, "Buffer has been erased and new buffer has been created.");
                     }
                 }
@@ -539,6 +546,7 @@ namespace LumeneraEtherNetDeviceLib
                     if (udpRunningImageSize == (long)udpImageSize)
                     {
                         // save image
+                        lock (udpStreamingImageBufferLock)
                         udpStreamingImageBuffer.Add((ArrayList)udpImageStor.Clone());
                         // The list is cloned because udpImageStor is cleared and reused for the
                         // next frame just below. The saver thread owns the clone and consumes it,
@@ -549,7 +557,7 @@ namespace LumeneraEtherNetDeviceLib
                     {
                         MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING, "UDP image data (" + udpImageNumber.ToString() + ") not correctly recived.");
                         //do image dropped counting
-                        statusTotalDroppedFramesCount++;
+                        Interlocked.Increment(ref statusTotalDroppedFramesCount);
                     }
 
 
@@ -560,7 +568,7 @@ namespace LumeneraEtherNetDeviceLib
                         //do image dropped counting
                         if ((imageFrameID - udpImageNumber) > 1)    //check for missed frames, if same reading twice
                         {
-                            statusTotalDroppedFramesCount += ((imageFrameID - udpImageNumber) - 1);
+                            Interlocked.Add(ref statusTotalDroppedFramesCount, (long)((imageFrameID - udpImageNumber) - 1));
                         }
                     }
 
