@@ -52,12 +52,12 @@ namespace GuiTools.Consols
 
         void AddTextNow(string text)
         {
-            // When fewer than 1000 characters of room remain, the oldest 100 lines are dropped
+            // When fewer than 1000 characters of room remain, the oldest 100 lines (or all, if fewer) are dropped
             // first. For example, at 499,100 characters with a limit of 500,000, the trim runs.
             if ((richTextBox1.TextLength + 1000) > richTextBox1.MaxLength)
             {
                 List<string> list = new List<string>(richTextBox1.Lines);
-                list.RemoveRange(0, 100);
+                list.RemoveRange(0, System.Math.Min(100, list.Count));
                 richTextBox1.Lines = list.ToArray();
             }
 
@@ -99,13 +99,15 @@ namespace GuiTools.Consols
 
         /// <summary>
         /// Runs on every close request, including a user close that the handler above turns into a
-        /// hide. After such a hide the form no longer receives messages or label updates.
+        /// hide. After such a hide the form keeps receiving messages and label updates.
         /// </summary>
         protected override void OnFormClosing(System.Windows.Forms.FormClosingEventArgs e)
         {
+            base.OnFormClosing(e);
+            if (e.Cancel)
+                return;
             closing = true;
             MessageHandler.Instance.MessageEvents -= InstanceMessageEvents;
-            base.OnFormClosing(e);
         }
         #endregion
     }
