@@ -293,12 +293,18 @@ namespace GuiTools.Consols
 
             public override void Write(string message)
             {
-                _console.Append(message);
+                if (_console.InvokeRequired)
+                    _console.BeginInvoke(new AddListItem(_console.Append), new object[] { message });
+                else
+                    _console.Append(message);
             }
 
             public override void WriteLine(string message)
             {
-                _console.AppendLine(message);
+                if (_console.InvokeRequired)
+                    _console.BeginInvoke(new AddListItem(_console.AppendLine), new object[] { message });
+                else
+                    _console.AppendLine(message);
             }
         }
     }
