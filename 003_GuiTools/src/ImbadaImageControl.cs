@@ -742,10 +742,31 @@ namespace GuiTools
             }
 
             // The rectangle is in image pixels because the points were converted with
-            // invScalePoint. Bitmap.Clone throws if the rectangle extends past the image.
-            Bitmap cropedImage = image.Clone(new Rectangle(pointA, new Size(pointB.X - pointA.X, pointB.Y - pointA.Y)),
-                                             image.PixelFormat);
+            // invScalePoint. Bitmap.Clone throws if the rectangle extends past the image, so the
+            // rectangle is limited to the image first.
+            var cropRectangle = Rectangle.Intersect(new Rectangle(pointA, new Size(pointB.X - pointA.X, pointB.Y - pointA.Y)),
+                                                    new Rectangle(0, 0, image.Width, image.Height));
+            if (cropRectangle.Width <= 0 || cropRectangle.Height <= 0)
+            {
+                return;
+            }
+            Bitmap cropedImage = image.Clone(cropRectangle, image.PixelFormat);
             OpenImageInNewForm(cropedImage, false);
+        }
+
+        private Point ToRenderPoint(Point location)
+        {
+            using (var inverse = transformationMatrix.Clone())
+            {
+                if (!inverse.IsInvertible)
+                {
+                    return location;
+                }
+                inverse.Invert();
+                var points = new[] { new PointF(location.X, location.Y) };
+                inverse.TransformPoints(points);
+                return Point.Round(points[0]);
+            }
         }
 
         private bool OverImage(Point location)
@@ -1036,7 +1057,7 @@ namespace GuiTools
             {
                 if (mouseButtons == MouseButtons.Left)
                 {
-                    var aOverlayObj = OverOverlayObject(imageCurrentLocation);
+                    var aOverlayObj = OverOverlayObject(ToRenderPoint(imageCurrentLocation));
                     if (aOverlayObj != null)
                     {
                         mouseDownOverObjCallBack(imageCurrentLocation, aOverlayObj);
@@ -1058,7 +1079,7 @@ namespace GuiTools
                 }
             }
 
-            var imageCurrentLocation = e.Location;
+            var imageCurrentLocation = ToRenderPoint(e.Location);
 
             // Each press fills the next slot in imagePoints. When the count reaches
             // numberOfPointsToSelect, the callback receives the array and further presses are
@@ -1312,6 +1333,7 @@ namespace GuiTools
                     }
                     else if (mouseButtons == MouseButtons.Right)
                     {
+                        selectedOverlayObj = null;
                         InteractiveObjectSelectFinished();
                     }
 
@@ -1329,7 +1351,7 @@ namespace GuiTools
                 {
                     if (mouseLocationCallbackList != null)
                     {
-                        var imageCurrentLocation = scaleTrans.invScalePoint(e.Location);
+                        var imageCurrentLocation = scaleTrans.invScalePoint(ToRenderPoint(e.Location));
 
                         // Outside the image the callbacks get an empty pixel so displays can clear
                         // themselves.
@@ -1367,12 +1389,12 @@ namespace GuiTools
                     break;
 
                 case MouseModes.SelectArea:
-                    mouseCurrentPoint = e.Location;
+                    mouseCurrentPoint = ToRenderPoint(e.Location);
                     Refresh();
                     break;
 
                 case MouseModes.DrawOverlayObject:
-                    mouseCurrentPoint = e.Location;
+                    mouseCurrentPoint = ToRenderPoint(e.Location);
                     Refresh();
                     break;
 
@@ -1381,31 +1403,31 @@ namespace GuiTools
                     {
                         // The object's location follows the cursor in image coordinates while it
                         // is being moved.
-                        selectedOverlayObj.Location = scaleTrans.invScalePointF(e.Location);
+                        selectedOverlayObj.Location = scaleTrans.invScalePointF(ToRenderPoint(e.Location));
                         Refresh();
                     }
                     break;
                 case MouseModes.EditOverlayObject:
-                    mouseCurrentPoint = e.Location;
+                    mouseCurrentPoint = ToRenderPoint(e.Location);
                     if (overlayObjToBeEditingPoint)
                     {
                         Refresh();
                     }
                     break;
                 // Holding the left button while moving deletes the first object under the cursor
-                // on each move event. Unlike click deletion, the IsDeletable flag is not checked
-                // here.
+                // on each move event. As in click deletion, objects not marked deletable are
+                // skipped.
                 case MouseModes.DeleteOverlayObjectContinous:
 
                     if (e.Button == MouseButtons.Left)
                     {
-                        var imagePointF = scaleTrans.invScalePointF(e.Location);
+                        var imagePointF = scaleTrans.invScalePointF(ToRenderPoint(e.Location));
                         OverlayObj aOverlayObj = null;
                         lock (overlayObjectListLock)
                         {
                             foreach (OverlayObj overlayObj in OverlayObjectList)
                             {
-                                if (overlayObj.IsOnOverlayObject(imagePointF, scaleTrans))
+                                if (overlayObj.IsDeletable && overlayObj.IsOnOverlayObject(imagePointF, scaleTrans))
                                 {
                                     aOverlayObj = overlayObj;
                                     // The loop breaks right after Remove for the same reason as in
