@@ -178,12 +178,13 @@ namespace GuiTools
                 if (processingThread.CurrentJpgImage != null
                     && processingThread.CurrentJpgImage.TimeMilli > 0)
                 {
-                    // The milliseconds are rendered as a TimeSpan string and reparsed as a
-                    // DateTime to give a time of day; for example 3723004 ms becomes 01:02:03.004.
+                    // The milliseconds are converted to a TimeSpan and formatted as a time of
+                    // day; for example 3723004 ms becomes 01:02:03.004.
                     // Values of 24 hours or more render with a day part.
-                    SetDateTimeText(DateTime.Parse(TimeSpan.
-                        FromMilliseconds(
-                            processingThread.CurrentJpgImage.TimeMilli).ToString()).
+                    TimeSpan frameTime = TimeSpan.FromMilliseconds(
+                            processingThread.CurrentJpgImage.TimeMilli);
+                    SetDateTimeText((frameTime.Days > 0 ? frameTime.Days + "." : "") +
+                        new DateTime(frameTime.Ticks % TimeSpan.TicksPerDay).
                         ToString(STATUS_BAR_TIME_FORMAT));
                 }
             }
