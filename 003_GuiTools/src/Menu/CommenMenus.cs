@@ -335,12 +335,13 @@ namespace GuiTools.Menu
 
         /// <summary>
         /// The image is always encoded as JPEG, whatever extension the user types. If the owner has
-        /// no image, Save throws NullReferenceException after the dialog closes.
+        /// no image, nothing is saved.
         /// </summary>
         public static void SaveImage(object sender, EventArgs e)
         {
             IImageOwner owner = getImageOwner(sender);
             Bitmap image = owner.Image;
+            if (image == null) return;
             SaveFileDialog odg = new SaveFileDialog();
 
             odg.FileName = "*.jpg";
@@ -1095,7 +1096,7 @@ namespace GuiTools.Menu
             {
 
                 imageControlContainer = aImageListOwner.ImbadaDisplayImageList[imageControlKeys];
-                norrotraMenuItem = new NorrotraMenuItem(imageControlContainer.DisplayName, new EventHandler(ActivateImageContainer), owner);
+                norrotraMenuItem = new NorrotraMenuItem(imageControlContainer.DisplayName, new EventHandler(ActivateImageContainer), aImageListOwner);
                 norrotraMenuItem.Tag = imageControlKeys;
                 norrotraContextMenu.Add(norrotraMenuItem);
             }
