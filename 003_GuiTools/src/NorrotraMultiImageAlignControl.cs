@@ -175,10 +175,10 @@ namespace GuiTools
             if (activeOverlayObjImage != null)
             {
                 PointF tempLocation = activeOverlayObjImage.Location;
-                // Only the overlay location changes here; multiImage is updated only on a left
-                // mouse up.
+                // The overlay location changes and multiImage receives the rounded offset.
                 PointF newLocation = new PointF(tempLocation.X + (float)deltaX, tempLocation.Y + deltaY);
                 activeOverlayObjImage.Location = newLocation;
+                multiImage.UpdateOffset(activeImageIndex, Point.Round(newLocation));
 
                 pictureBoxNorrotra.UpdateScale();
             }
@@ -191,7 +191,7 @@ namespace GuiTools
 
         /// <summary>
         /// After a removal the last image in the list becomes active. With no images left,
-        /// SetActiveImage ignores index -1 and the removed object stays referenced as active.
+        /// SetActiveImage ignores index -1 and no image is active.
         /// </summary>
         public void RemoveActiveImage()
         {
@@ -200,6 +200,7 @@ namespace GuiTools
                 overlayImages.Remove(activeOverlayObjImage);
                 pictureBoxNorrotra.OverlayObjectList.Remove(activeOverlayObjImage);
                 multiImage.RemoveImage(activeOverlayObjImage.TheBitmap);
+                activeOverlayObjImage = null;
             }
             
             SetActiveImage(overlayImages.Count - 1);
