@@ -83,7 +83,9 @@ namespace GuiTools.OverlayObjects
             {
                 // Hit test against the filled disc: any point closer to the centre than the radius
                 // selects the circle.
-                return Geometry2D.IsCloserThan(aPointF, circleCenter, circleDiameter * 0.5f);
+                if (scaled)
+                    return Geometry2D.IsCloserThan(aPointF, circleCenter, circleDiameter * 0.5f);
+                return Geometry2D.IsCloserThan(aScaleTrans.scalePointF(aPointF), aScaleTrans.scalePointF(circleCenter), circleDiameter * 0.5f);
             }
             else
             {
