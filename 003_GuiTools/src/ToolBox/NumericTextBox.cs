@@ -218,7 +218,7 @@ namespace GuiTools.ToolBox {
 			// insert new key into current text according to the cursor position:
 			string tmpStr;
 			int currentCursorPos = this.SelectionStart;
-			tmpStr = this.Text.Insert(currentCursorPos, newKey.ToString());
+			tmpStr = this.Text.Remove(currentCursorPos, this.SelectionLength).Insert(currentCursorPos, newKey.ToString());
 			string fullStr = "";
 			int digitCountInt = 0;
 			// split tmpstr with decimal separator, get a string array
@@ -253,7 +253,7 @@ namespace GuiTools.ToolBox {
 					continue;
 				}
 				// when allow separater, every groupSize digits add a group separater:
-				if (this.allowSeparator & digitCountInt > 0) {
+				if (this.allowSeparator & digitCountInt > 0 & char.IsDigit(reCharString[i])) {
 					// Only the first group size is used; with a size of 3, seven digits become
 					// 1,234,567.
 					if (digitCountInt % this.groupSize[0] == 0) {
@@ -291,9 +291,9 @@ namespace GuiTools.ToolBox {
 			}
 			// write into textbox:
 			this.Text = fullStr;
-			// The caret moves one past the insert point and is clamped to the text length, since
-			// added or removed separators change the length.
-			this.SelectionStart = Math.Min(currentCursorPos + 1, this.Text.Length);
+			// The caret keeps its distance from the end of the text, since added or removed
+			// separators change the length.
+			this.SelectionStart = Math.Max(0, this.Text.Length - (tmpStr.Length - currentCursorPos - 1));
 		}
 	}
 }
