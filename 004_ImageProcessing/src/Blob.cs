@@ -380,7 +380,7 @@ namespace ImageProcessing
 			{
 				for (x = 0; x < supportWidth; x++)
 				{
-					if (Geometry2D.PointInPolygon(new Vector2D(x, y), poly))
+					if (Geometry2D.PointInPolygon(new Vector2D(x + supportRect.X, y + supportRect.Y), poly))
 					{
 						*blobPtr = 255;
 					}
@@ -417,7 +417,7 @@ namespace ImageProcessing
 				{
 					foreach (Vector2D[] poly in polys)
 					{
-						if (Geometry2D.PointInPolygon(new Vector2D(x, y), poly))
+						if (Geometry2D.PointInPolygon(new Vector2D(x + supportRect.X, y + supportRect.Y), poly))
 						{
 							*blobPtr = 255;
 							// A pixel is set as soon as any polygon contains it, so the mask is
