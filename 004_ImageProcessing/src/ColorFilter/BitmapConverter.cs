@@ -29,7 +29,7 @@ namespace ImageProcessing.ColorFilter
 				Bitmap tempSrcImage;
 				tempSrcImage = new Bitmap( srcImage.Width, srcImage.Height, PixelFormat.Format24bppRgb );
 				Graphics g = Graphics.FromImage( tempSrcImage );
-				g.DrawImage( srcImage, new Point( 0, 0 ) );
+				g.DrawImage( srcImage, new Rectangle( 0, 0, srcImage.Width, srcImage.Height ) );
 				g.Dispose();
 				return tempSrcImage;
 			}
@@ -44,7 +44,7 @@ namespace ImageProcessing.ColorFilter
 		{
 			// Saving as GIF yields an 8bpp indexed image. The grayscale palette then maps each
 			// index to a gray level by position, not by the color it held.
-			using ( MemoryStream stream = new MemoryStream() )
+			MemoryStream stream = new MemoryStream();
 			{
 				oldbmp.Save( stream, ImageFormat.Gif );
 				stream.Position = 0;
