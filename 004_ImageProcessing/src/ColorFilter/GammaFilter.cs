@@ -11,7 +11,7 @@ namespace ImageProcessing.ColorFilter
     {
         #region localVariables
 
-        private float gamma;
+        private float gamma = 1.0f;
 			
 		#endregion
 
