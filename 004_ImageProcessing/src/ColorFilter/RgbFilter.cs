@@ -174,11 +174,10 @@ namespace ImageProcessing.ColorFilter
                                         dst[*dst_Index] = srcB_lut[src[*src_Index + 2] + (src[*src_Index + 1] << 8) + (src[*src_Index] << 16)];
 
                                         src_Index = (int*)((long)src_Index + 4);
-                                        // The destination index pointer moves twelve bytes, three
-                                        // ints, per pixel while the source moves one int, so
-                                        // MaskIndex needs three times as many entries as
-                                        // MaskIndexRGB.
-                                        dst_Index = (int*)((long)dst_Index + 12);
+                                        // The destination index pointer moves four bytes, one
+                                        // int, per pixel like the source, so MaskIndex needs as
+                                        // many entries as MaskIndexRGB.
+                                        dst_Index = (int*)((long)dst_Index + 4);
                                     }
                                 }
                             }
