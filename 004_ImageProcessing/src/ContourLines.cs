@@ -379,8 +379,8 @@ namespace ImageProcessing
 		private Vector2D GetNewContourPoint(byte z0,byte z1,Vector2D pos0,Vector2D pos1)
 		{
 			// Linear interpolation, for example z0=10, z1=30 and level 15 gives 0.25 along the
-			// edge. With z0 equal to z1 equal to the level this is 0/0 and yields NaN.
-			float part = ((contourLevel-z0)/(z1-z0));
+			// edge. With z0 equal to z1 equal to the level the edge is flat and pos0 is used.
+			float part = z1 == z0 ? 0f : ((contourLevel-z0)/(z1-z0));
 			Vector2D result = pos0 + (pos1-pos0)*part;	
 			return result;
 		}
