@@ -237,7 +237,7 @@ namespace ImageProcessing.Displacement
 																					 ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
             // Scan lines
-            int srcScanLine = bmDataDest.Stride;
+            int srcScanLine = bmDataSrc.Stride;
             IntPtr sourceImagePtr = bmDataDest.Scan0;
             IntPtr filterImagePtr = bmDataSrc.Scan0;
 
@@ -264,7 +264,7 @@ namespace ImageProcessing.Displacement
                             int dy = offset[x, y].Y;
 
                             // ensure we are not sampling from outside the image
-							if ((dy >= 0) && (dy < height) && (dx >= 0) && (dx < width))
+							if ((dy >= 0) && (dy < bSrc.Height) && (dx >= 0) && (dx < bSrc.Width))
                             {
 								pSourceImageBitmap[0] = pFilterBitmap[dy * srcScanLine + dx * 3];
 								pSourceImageBitmap[1] = pFilterBitmap[dy * srcScanLine + dx * 3 + 1];
@@ -388,8 +388,8 @@ namespace ImageProcessing.Displacement
 
             // Scan lines
             int srcScanLine = bmData.Stride;
-            IntPtr sourceImagePtr = bmData.Scan0;
-            IntPtr filterImagePtr = tempData.Scan0;
+            IntPtr sourceImagePtr = tempData.Scan0;
+            IntPtr filterImagePtr = bmData.Scan0;
 
 			unsafe 
             {
@@ -418,8 +418,7 @@ namespace ImageProcessing.Displacement
 								((x + dx) >= 0) && ((x + dx) < width))
                             {
 								
-								// Writes go to b and reads come from the clone. The copy slots
-								// shown read like the reverse, and the real roles come from the
+								// Writes go to the clone and reads come from b, as set by the
 								// Scan0 assignments above.
 								pSourceImageBitmap[0] = pFilterBitmap[(y + dy)* srcScanLine + (x + dx) * 3];
 								pSourceImageBitmap[1] = pFilterBitmap[(y + dy) * srcScanLine + (x + dx) * 3 + 1];

@@ -190,7 +190,7 @@ namespace ImageProcessing.Displacement
             System.Drawing.Imaging.BitmapData bmData = bRes.LockBits(new System.Drawing.Rectangle(0, 0, bRes.Width, bRes.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             System.Drawing.Imaging.BitmapData bmSrc = bSrc.LockBits(new System.Drawing.Rectangle(0, 0, bSrc.Width, bSrc.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
-            int scanline = bmData.Stride;
+            int scanline = bmSrc.Stride;
             System.IntPtr Scan0 = bmData.Scan0;
             System.IntPtr SrcScan0 = bmSrc.Scan0;
             unsafe
@@ -213,10 +213,9 @@ namespace ImageProcessing.Displacement
                             xOffset = offset[x, y].X;
                             yOffset = offset[x, y].Y;
 
-                            // Bounds are checked against the destination size, not the source. The
-                            // source pointer arithmetic relies on the source being at least as
-                            // large.
-                            if (yOffset >= 0 && yOffset < nHeight && xOffset >= 0 && xOffset < nWidth)
+                            // Bounds are checked against the source size, so only source pixels
+                            // are read.
+                            if (yOffset >= 0 && yOffset < bSrc.Height && xOffset >= 0 && xOffset < bSrc.Width)
                             {
                                 p[0] = pSrc[yOffset * scanline + xOffset * 3];
                                 p[1] = pSrc[yOffset * scanline + xOffset * 3 + 1];
