@@ -274,9 +274,9 @@ namespace ImageProcessing.Displacement
 				thetaInv = (((a * theta + b) * theta + c) * theta + d) * theta;
 			}
 
-			// At the exact lens centre theta2 is 0, so this gives 0/0 = NaN and the returned point
-			// is NaN.
-			scale = theta / theta2;
+			// At the exact lens centre theta2 is 0, so the scale is taken as 1 and the returned
+			// point stays at the centre.
+			scale = (theta2 == 0.0) ? 1.0 : theta / theta2;
 
 			retPoint = new PointF((float) (newPoint.X * scale), (float) (newPoint.Y * scale)); 
 
