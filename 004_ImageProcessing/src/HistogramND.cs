@@ -85,7 +85,7 @@ namespace ImageProcessing
         factors[i] = numberOfBins[i] / widths[i];
 
         if (i != 0)
-          dimFactors[i] = numberOfBins[i] * dimFactors[i - 1];
+          dimFactors[i] = numberOfBins[i - 1] * dimFactors[i - 1];
       }
 
       histogramBins = new int[totalNumberOfBins];
@@ -111,6 +111,7 @@ namespace ImageProcessing
       {
         histogramBins[i] = 0;
       }
+      numberOfSamples = 0;
     }
 
     /// <summary>
@@ -178,9 +179,10 @@ namespace ImageProcessing
       {
         // Each bin becomes the average of the two normalised bins scaled back to the combined
         // sample count; truncation to int means the new numberOfSamples may be slightly below the
-        // sum of both counts. An empty histogram on either side divides by zero.
-        double pdfIndex = (double)histogramBins[i] / (double)oldNumberOfSamples;
-        double pdfAddIndex = (double)aHistToAdd.HistogramBins[i] / (double)aHistToAdd.NumberOfSamples;
+        // sum of both counts. An empty histogram on either side is ignored.
+        double pdfIndex = oldNumberOfSamples == 0 ? 0 : (double)histogramBins[i] / (double)oldNumberOfSamples;
+        double pdfAddIndex = aHistToAdd.NumberOfSamples == 0 ? pdfIndex : (double)aHistToAdd.HistogramBins[i] / (double)aHistToAdd.NumberOfSamples;
+        if (oldNumberOfSamples == 0) pdfIndex = pdfAddIndex;
 
         histogramBins[i] = (int)(((pdfIndex+pdfAddIndex)/2) * (oldNumberOfSamples+aHistToAdd.NumberOfSamples));
         numberOfSamples += histogramBins[i];
@@ -300,8 +302,8 @@ namespace ImageProcessing
       {
         for (int y = 0; y < aHist.numberOfBins[1]; y++)
         {
-          // Because sub2ind reverses the subscript, x indexes the last dimension here.
-          int col = aHist.GetValue(new int[] { x, y });
+          // Because sub2ind reverses the subscript, y is given first so x indexes the first dimension.
+          int col = aHist.GetValue(new int[] { y, x });
 
           if (col > 255)
           {
@@ -317,14 +319,14 @@ namespace ImageProcessing
 
     public static System.Drawing.Bitmap hist3DtoBitamp(HistogramND aHist, int slice )
     {
-      // The bitmap size uses the first two dimensions' bin counts, while the subscript { x, y,
-      // slice } is applied in reversed order, with slice going to the first dimension.
+      // The bitmap size uses the first two dimensions' bin counts, while the subscript { slice, y,
+      // x } is applied in reversed order, with slice going to the last dimension.
       Bitmap out2DMap = new Bitmap(aHist.numberOfBins[0], aHist.numberOfBins[1], System.Drawing.Imaging.PixelFormat.Format32bppRgb);
       for (int x = 0; x < aHist.numberOfBins[0]; x++)
       {
         for (int y = 0; y < aHist.numberOfBins[1]; y++)
         {
-          int col = aHist.GetValue(new int[] { x, y, slice });
+          int col = aHist.GetValue(new int[] { slice, y, x });
 
           if (col > 255)
           {
@@ -380,7 +382,7 @@ namespace ImageProcessing
             meanVal += histogramBins[sub2ind(tmpIdx)];
             nmrOfNeighbors++;
           }
-          if (tmpIdxVal <=numberOfBins[j]-2)
+          if (tmpIdxVal <=numberOfBins[numberOfDimensions - 1 - j]-2)
           {
             int[] tmpIdx = (int[])idx.Clone();
             tmpIdx[j] = tmpIdxVal + 1;
