@@ -592,6 +592,7 @@ namespace ImageProcessing
                 {
                     this.SetupImageLoadingAndProcessingThread();
                 }
+                imageLoadingOn = true;
                 imageLoadingAndProcessingThread.Start();
             }
         }
@@ -676,7 +677,7 @@ namespace ImageProcessing
                 }
                 catch (ArgumentException ex) //throws argument as jpg picture is corrupt.
                 {
-                    ElbeRen.MessageHandler.Instance.ExceptionOccured("Skipping corrupt image: " + currentJpgImage.FullPath, ex);
+                    ElbeRen.MessageHandler.Instance.ExceptionOccured("Skipping corrupt image: " + (currentJpgImage != null ? currentJpgImage.FullPath : "live image"), ex);
                 }
                 counter++;
                 // The counter keeps running while pauseAfterCount is off.
