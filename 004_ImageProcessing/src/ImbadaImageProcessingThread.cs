@@ -443,6 +443,7 @@ namespace ImageProcessing
     if (imageLoadingAndProcessingThread.ThreadState == System.Threading.ThreadState.Stopped)
     {
       this.setupImageLoadingAndProcessingThread();
+      imageLoadingOn = true;
     }
 
     imageLoadingAndProcessingThread.Start();
