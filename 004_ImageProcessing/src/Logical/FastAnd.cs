@@ -84,6 +84,8 @@ namespace ImageProcessing.Logical
             // create new image
             Bitmap dstImg = (pixfmtOut == PixelFormat.Format8bppIndexed) ? new Bitmap(width, height, PixelFormat.Format8bppIndexed) :
                 new Bitmap(width, height, pixfmtOut);
+            if (pixfmtOut == PixelFormat.Format8bppIndexed)
+                dstImg.Palette = srcImg.Palette;
 
             // lock destination bitmap data
             BitmapData dstData = ((Bitmap)dstImg).LockBits(new Rectangle(0, 0, width, height),
@@ -119,10 +121,11 @@ namespace ImageProcessing.Logical
                         int* sptr = p;
                         for (int i = 0; i < maskIndex.Length; i++)
                         {
-                            // Offsets are used directly on all three buffers, so they assume the
-                            // same stride for source, destination and overlay.
-                            dst[*sptr] = (src[*sptr] < (overlay[*sptr])) ?
-                                src[*sptr] : (overlay[*sptr]);
+                            // Offsets are used directly on source and destination; the overlay
+                            // keeps its own stride, so its offset is moved to the same pixel.
+                            int o = (*sptr / srcStride) * maskOverlayStride + *sptr % srcStride;
+                            dst[*sptr] = (src[*sptr] < (overlay[o])) ?
+                                src[*sptr] : (overlay[o]);
                             sptr += 1;
                         }
                     }
@@ -160,12 +163,13 @@ namespace ImageProcessing.Logical
                         {
                             // 24bppRgb stores bytes as blue, green, red, so +2 is red and +0 is
                             // blue.
-                            dst[*pointer + 2] = (src[*pointer + 2] < (overlay[*pointer + 2])) ?
-                                src[*pointer + 2] : (overlay[*pointer + 2]);
-                            dst[*pointer + 1] = (src[*pointer + 1] < (overlay[*pointer + 1])) ?
-                                src[*pointer + 1] : (overlay[*pointer + 1]);
-                            dst[*pointer] = (src[*pointer] < (overlay[*pointer])) ?
-                                src[*pointer] : (overlay[*pointer]);
+                            int o = (*pointer / srcStride) * maskOverlayStride + *pointer % srcStride;
+                            dst[*pointer + 2] = (src[*pointer + 2] < (overlay[o + 2])) ?
+                                src[*pointer + 2] : (overlay[o + 2]);
+                            dst[*pointer + 1] = (src[*pointer + 1] < (overlay[o + 1])) ?
+                                src[*pointer + 1] : (overlay[o + 1]);
+                            dst[*pointer] = (src[*pointer] < (overlay[o])) ?
+                                src[*pointer] : (overlay[o]);
                             pointer += 1;
                         }
                     }
