@@ -90,6 +90,13 @@ namespace ImageProcessing.Logical
             // pixels are written.
             Bitmap tmpImg = (tmpformat == PixelFormat.Format8bppIndexed) ?
                 new Bitmap(width, height, PixelFormat.Format8bppIndexed) : new Bitmap(width, height, tmpformat);
+            if (tmpformat == PixelFormat.Format8bppIndexed)
+            {
+                ColorPalette pal = tmpImg.Palette;
+                for (int i = 0; i < 256; i++)
+                    pal.Entries[i] = Color.FromArgb(i, i, i);
+                tmpImg.Palette = pal;
+            }
             
             // lock destination bitmap data
             BitmapData tmpData = tmpImg.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, tmpformat);
@@ -125,7 +132,8 @@ namespace ImageProcessing.Logical
                         {                      
                             // Entries are used as raw offsets with no row arithmetic, so callers
                             // must already include the stride: y * stride + x.
-                            tmpP[*ptrMaskIndex] = (srcP[*ptrMaskIndex] > overlayP[*ptrMaskIndex]) ? srcP[*ptrMaskIndex] : overlayP[*ptrMaskIndex];
+                            int o = (*ptrMaskIndex / srcData.Stride) * overlayData.Stride + *ptrMaskIndex % srcData.Stride;
+                            tmpP[*ptrMaskIndex] = (srcP[*ptrMaskIndex] > overlayP[o]) ? srcP[*ptrMaskIndex] : overlayP[o];
                             ptrMaskIndex++;
                         }
                   }
@@ -164,9 +172,10 @@ namespace ImageProcessing.Logical
                         {
                           // GDI+ stores 24bpp pixels as blue, green, red, so +2 is red, +1 is
                           // green and +0 is blue.
-                          tmpP[*ptrMaskIndexRGB1 + 2] = (srcP[*ptrMaskIndexRGB1 + 2] > overlayP[*ptrMaskIndexRGB1 + 2]) ? srcP[*ptrMaskIndexRGB1 + 2] : overlayP[*ptrMaskIndexRGB1 + 2];
-                          tmpP[*ptrMaskIndexRGB1 + 1] = (srcP[*ptrMaskIndexRGB1 + 1] > overlayP[*ptrMaskIndexRGB1 + 1]) ? srcP[*ptrMaskIndexRGB1 + 1] : overlayP[*ptrMaskIndexRGB1 + 1];
-                          tmpP[*ptrMaskIndexRGB1] = (srcP[*ptrMaskIndexRGB1] > overlayP[*ptrMaskIndexRGB1]) ? srcP[*ptrMaskIndexRGB1] : overlayP[*ptrMaskIndexRGB1];
+                          int o = (*ptrMaskIndexRGB1 / srcData.Stride) * overlayData.Stride + *ptrMaskIndexRGB1 % srcData.Stride;
+                          tmpP[*ptrMaskIndexRGB1 + 2] = (srcP[*ptrMaskIndexRGB1 + 2] > overlayP[o + 2]) ? srcP[*ptrMaskIndexRGB1 + 2] : overlayP[o + 2];
+                          tmpP[*ptrMaskIndexRGB1 + 1] = (srcP[*ptrMaskIndexRGB1 + 1] > overlayP[o + 1]) ? srcP[*ptrMaskIndexRGB1 + 1] : overlayP[o + 1];
+                          tmpP[*ptrMaskIndexRGB1] = (srcP[*ptrMaskIndexRGB1] > overlayP[o]) ? srcP[*ptrMaskIndexRGB1] : overlayP[o];
                           ptrMaskIndexRGB1++;
                         }
                     }
