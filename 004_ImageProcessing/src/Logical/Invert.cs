@@ -48,6 +48,8 @@ namespace ImageProcessing.Logical
             // create output bitmap
             
             Bitmap outputImage = (outputPixelFormat == PixelFormat.Format8bppIndexed) ? new Bitmap(width, height, PixelFormat.Format8bppIndexed) : new Bitmap(width, height, outputPixelFormat);
+            if (outputPixelFormat == PixelFormat.Format8bppIndexed)
+                outputImage.Palette = srcImg.Palette;
 
             // lock destination bitmap data
             BitmapData outputData = outputImage.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, outputPixelFormat);
