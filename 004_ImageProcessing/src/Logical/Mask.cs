@@ -74,8 +74,7 @@ namespace ImageProcessing.Logical {
             // layouts reach the pixel loops below.
             PixelFormat format = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb);
             PixelFormat outFormat = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb);
-            // The mask gets the same rule; a 24bpp mask matches neither branch, so the output
-            // stays all black.
+            // The mask gets the same rule, so it is read either as 8bpp indexed or as 24bpp RGB.
             PixelFormat maskFormat = (this.maskImage.PixelFormat == PixelFormat.Format8bppIndexed ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb);
 
             // The source, output and mask are all locked with the source size, so the mask must be
@@ -213,6 +212,42 @@ namespace ImageProcessing.Logical {
                             pOut += nOffset;
                             pMask += nOffset2;
                         }
+                    }
+                // Case 3: Source = 8bpp, mask = 24bpp
+                } else if (format == PixelFormat.Format8bppIndexed && maskFormat == PixelFormat.Format24bppRgb) {
+                    for (int y = 0; y < h; y++) {
+                        for (int x = 0; x < w; x++) {
+                            if (pMask[0] > 0 || pMask[1] > 0 || pMask[2] > 0) {
+                                *pOut = *(pSrc);
+                            }
+
+                            ++pSrc;
+                            ++pOut;
+                            pMask += 3;
+                        }
+
+                        pSrc += nOffset;
+                        pOut += nOffset;
+                        pMask += nOffset2;
+                    }
+                // Case 4: Source = 24bpp, mask = 24bpp
+                } else {
+                    for (int y = 0; y < h; y++) {
+                        for (int x = 0; x < w; x++) {
+                            if (pMask[0] > 0 || pMask[1] > 0 || pMask[2] > 0) {
+                                *(pOut + 2) = *(pSrc + 2);
+                                *(pOut + 1) = *(pSrc + 1);
+                                *(pOut) = *(pSrc);
+                            }
+
+                            pSrc += 3;
+                            pOut += 3;
+                            pMask += 3;
+                        }
+
+                        pSrc += nOffset;
+                        pOut += nOffset;
+                        pMask += nOffset2;
                     }
                 }
             }
