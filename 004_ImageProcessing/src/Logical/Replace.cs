@@ -49,12 +49,16 @@ namespace ImageProcessing.Logical
             // or LockBits throws.
             PixelFormat maskPixelFormat = (overlayImage.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
 
+            ColorPalette srcPalette = srcImg.Palette;
+
             // lock source bitmap data
             BitmapData srcData = srcImg.LockBits(new Rectangle(0, 0, width, height),
                 ImageLockMode.ReadOnly, pixelFormat);
             // create output bitmap
 
             Bitmap outputImage = (outputPixelFormat == PixelFormat.Format8bppIndexed) ? new Bitmap(width, height, PixelFormat.Format8bppIndexed) : new Bitmap(width, height, outputPixelFormat);
+            if (outputPixelFormat == PixelFormat.Format8bppIndexed)
+                outputImage.Palette = srcPalette;
 
             // lock destination bitmap data
             BitmapData outputData = outputImage.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, outputPixelFormat);
