@@ -106,9 +106,9 @@ namespace ImageProcessing {
 
             // Clear all the values so they can be checked during the checking of the mask pixels
             int minx = w - 1;
-            int maxx = 0;
+            int maxx = -1;
             int miny = h - 1;
-            int maxy = 0;
+            int maxy = -1;
 
             // Copy the mask to check the values
             BitmapData maskBmp = mask.LockBits(new System.Drawing.Rectangle(0, 0, w, h), System.Drawing.Imaging.ImageLockMode.ReadOnly, PixelFormat.Format8bppIndexed);
@@ -147,7 +147,7 @@ namespace ImageProcessing {
             mask.UnlockBits(maskBmp);
 
             // Return the rectangle created with all this values
-            result = new Rectangle(minx, miny, maxx - minx, maxy - miny);
+            result = maxx < minx ? Rectangle.Empty : new Rectangle(minx, miny, maxx - minx + 1, maxy - miny + 1);
             return result;
         }
     }
