@@ -64,6 +64,8 @@ namespace ImageProcessing.Mathematical
             // create output bitmap
 
             Bitmap outputImage = (outputPixelFormat == PixelFormat.Format8bppIndexed) ? new Bitmap(width, height, PixelFormat.Format8bppIndexed) : new Bitmap(width, height, outputPixelFormat);
+            if (outputPixelFormat == PixelFormat.Format8bppIndexed)
+                ImageHelper.SetGrayscalePalette(outputImage);
 
             // lock destination bitmap data
             BitmapData outputData = outputImage.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, outputPixelFormat);
@@ -95,7 +97,8 @@ namespace ImageProcessing.Mathematical
                                 // Subtracting the smaller value from the larger keeps the result
                                 // between 0 and 255 without wrapping. For example, 30 and 200 give
                                 // 170.
-                                pOutput[*pmask] = (pSrc[*pmask] < pOther[*pmask]) ? (byte)(pOther[*pmask] - pSrc[*pmask]) : (byte)(pSrc[*pmask] - pOther[*pmask]);
+                                int o = (*pmask / srcStride) * otherStride + *pmask % srcStride;
+                                pOutput[*pmask] = (pSrc[*pmask] < pOther[o]) ? (byte)(pOther[o] - pSrc[*pmask]) : (byte)(pSrc[*pmask] - pOther[o]);
                                 pmask++;
                             }
                         }
@@ -127,9 +130,10 @@ namespace ImageProcessing.Mathematical
                             int* pmask = fpArray;
                             for (int i = 0; i < maskIndexRGB.Length; i++)
                             {                                           
-                                pOutput[(*pmask + 2)] = (pSrc[(*pmask + 2)] < pOther[(*pmask + 2)]) ? (byte)(pOther[(*pmask + 2)] - pSrc[(*pmask + 2)]) : (byte)(pSrc[(*pmask + 2)] - pOther[(*pmask + 2)]); //R
-                                pOutput[(*pmask + 1)] = (pSrc[(*pmask + 1)] < pOther[(*pmask + 1)]) ? (byte)(pOther[(*pmask + 1)] - pSrc[(*pmask + 1)]) : (byte)(pSrc[(*pmask + 1)] - pOther[(*pmask + 1)]); //G
-                                pOutput[(*pmask)] = (pSrc[(*pmask)] < pOther[(*pmask)]) ? (byte)(pOther[(*pmask)] - pSrc[(*pmask)]) : (byte)(pSrc[(*pmask)] - pOther[(*pmask)]); //B
+                                int o = (*pmask / srcStride) * otherStride + *pmask % srcStride;
+                                pOutput[(*pmask + 2)] = (pSrc[(*pmask + 2)] < pOther[(o + 2)]) ? (byte)(pOther[(o + 2)] - pSrc[(*pmask + 2)]) : (byte)(pSrc[(*pmask + 2)] - pOther[(o + 2)]); //R
+                                pOutput[(*pmask + 1)] = (pSrc[(*pmask + 1)] < pOther[(o + 1)]) ? (byte)(pOther[(o + 1)] - pSrc[(*pmask + 1)]) : (byte)(pSrc[(*pmask + 1)] - pOther[(o + 1)]); //G
+                                pOutput[(*pmask)] = (pSrc[(*pmask)] < pOther[o]) ? (byte)(pOther[o] - pSrc[(*pmask)]) : (byte)(pSrc[(*pmask)] - pOther[o]); //B
                                 pmask++;
                             }
                         }
