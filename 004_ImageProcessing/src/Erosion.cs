@@ -45,6 +45,7 @@ namespace ImageProcessing
             int srcH = srcImg.Height;
             BitmapData srcData = srcImg.LockBits(new Rectangle(0,0,srcW,srcH),ImageLockMode.ReadOnly,PixelFormat.Format8bppIndexed);
             Bitmap dstImg = new Bitmap(srcW,srcH,PixelFormat.Format8bppIndexed);
+            ImageHelper.SetGrayscalePalette(dstImg);
             BitmapData dstData = dstImg.LockBits(new Rectangle(0,0,srcW,srcH),ImageLockMode.ReadWrite,PixelFormat.Format8bppIndexed);
             // Stride comes from the destination; both bitmaps are the same size and 8bpp.
             int srcStride = dstData.Stride;

@@ -47,6 +47,7 @@ namespace ImageProcessing.ColorFilter
             BitmapData srcData = srcImg.LockBits(new Rectangle(0, 0, w, h),
                 ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
             Bitmap dstImg = new Bitmap(w, h, PixelFormat.Format8bppIndexed);
+            ImageHelper.SetGrayscalePalette(dstImg);
             BitmapData dstData = dstImg.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadWrite, PixelFormat.Format8bppIndexed);
             // Padding bytes at the end of each source row, skipped after every row of pixels.
             int dstOffset = srcData.Stride - w * 3;//4-byte alignment

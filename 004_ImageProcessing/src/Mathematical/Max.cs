@@ -100,11 +100,12 @@ namespace ImageProcessing.Mathematical
                 new Rectangle(0, 0, width, height), 
                 ImageLockMode.ReadOnly, srcPixelFormat);
 
-            // A new 8-bit indexed bitmap carries the default palette, not a grayscale ramp, so its
-            // bytes are levels only if the caller treats them that way.
+            // A new 8-bit indexed bitmap carries the default palette, so a grayscale ramp is set.
             Bitmap dstImg = (dstPixelFormat == PixelFormat.Format8bppIndexed) ?
                 new Bitmap(width, height, PixelFormat.Format8bppIndexed) :
                 new Bitmap(width, height, dstPixelFormat);           
+            if (dstPixelFormat == PixelFormat.Format8bppIndexed)
+                ImageHelper.SetGrayscalePalette(dstImg);
 
             BitmapData dstData = dstImg.LockBits(
                 new Rectangle(0, 0, width, height),
@@ -224,9 +225,10 @@ namespace ImageProcessing.Mathematical
 
                             for (int j = 0; j < maskIndex.Length; j++)
                             {
-                                // The offset is used in both bitmaps, so the other image must
-                                // share the source's stride as well.
-                                dst[*indexes] = (src[*indexes] > otherSrc[*indexes]) ? src[*indexes] : otherSrc[*indexes];
+                                // The other image keeps its own stride, so its offset is moved
+                                // to the same pixel.
+                                int o = (*indexes / srcStride) * otherSrcStride + *indexes % srcStride;
+                                dst[*indexes] = (src[*indexes] > otherSrc[o]) ? src[*indexes] : otherSrc[o];
 
                                 indexes += 4 / 4;
                             }
@@ -256,9 +258,10 @@ namespace ImageProcessing.Mathematical
 
                             for (int j = 0; j < maskIndexRGB.Length; j++)
                             {
-                                dst[*indexesRGB + 2] = (src[*indexesRGB + 2] > otherSrc[*indexesRGB + 2]) ? src[*indexesRGB + 2] : otherSrc[*indexesRGB + 2];
-                                dst[*indexesRGB + 1] = (src[*indexesRGB + 1] > otherSrc[*indexesRGB + 1]) ? src[*indexesRGB + 1] : otherSrc[*indexesRGB + 1];
-                                dst[*indexesRGB] = (src[*indexesRGB] > otherSrc[*indexesRGB]) ? src[*indexesRGB] : otherSrc[*indexesRGB];
+                                int o = (*indexesRGB / srcStride) * otherSrcStride + *indexesRGB % srcStride;
+                                dst[*indexesRGB + 2] = (src[*indexesRGB + 2] > otherSrc[o + 2]) ? src[*indexesRGB + 2] : otherSrc[o + 2];
+                                dst[*indexesRGB + 1] = (src[*indexesRGB + 1] > otherSrc[o + 1]) ? src[*indexesRGB + 1] : otherSrc[o + 1];
+                                dst[*indexesRGB] = (src[*indexesRGB] > otherSrc[o]) ? src[*indexesRGB] : otherSrc[o];
 
                                 indexesRGB += 4 / 4;
                             }

@@ -88,6 +88,14 @@ namespace ImageProcessing.Mathematical
                 new Bitmap(width, height, PixelFormat.Format8bppIndexed) :
                 new Bitmap(width, height, dstPixelFormat);
 
+            if (dstPixelFormat == PixelFormat.Format8bppIndexed)
+            {
+                ColorPalette palette = dstImg.Palette;
+                for (int i = 0; i < 256; i++)
+                    palette.Entries[i] = Color.FromArgb(i, i, i);
+                dstImg.Palette = palette;
+            }
+
             BitmapData dstData = dstImg.LockBits(
                 new Rectangle(0, 0, width, height),
                 ImageLockMode.ReadWrite, dstPixelFormat);
@@ -204,9 +212,10 @@ namespace ImageProcessing.Mathematical
 
                             for (int j = 0; j < maskIndex.Length; j++)
                             {
-                                // The offset also indexes the other image, which must therefore
-                                // share the source's stride.
-                                dst[*indexes] = (src[*indexes] < otherSrc[*indexes]) ? src[*indexes] : otherSrc[*indexes];
+                                // The other image keeps its own stride, so its offset is moved
+                                // to the same pixel.
+                                int o = (*indexes / srcStride) * otherSrcStride + *indexes % srcStride;
+                                dst[*indexes] = (src[*indexes] < otherSrc[o]) ? src[*indexes] : otherSrc[o];
 
                                 indexes += 4 / 4;
                             }
@@ -236,9 +245,10 @@ namespace ImageProcessing.Mathematical
 
                             for (int j = 0; j < maskIndexRGB.Length; j++)
                             {
-                                dst[*indexesRGB + 2] = (src[*indexesRGB + 2] < otherSrc[*indexesRGB + 2]) ? src[*indexesRGB + 2] : otherSrc[*indexesRGB + 2];
-                                dst[*indexesRGB + 1] = (src[*indexesRGB + 1] < otherSrc[*indexesRGB + 1]) ? src[*indexesRGB + 1] : otherSrc[*indexesRGB + 1];
-                                dst[*indexesRGB] = (src[*indexesRGB] < otherSrc[*indexesRGB]) ? src[*indexesRGB] : otherSrc[*indexesRGB];
+                                int o = (*indexesRGB / srcStride) * otherSrcStride + *indexesRGB % srcStride;
+                                dst[*indexesRGB + 2] = (src[*indexesRGB + 2] < otherSrc[o + 2]) ? src[*indexesRGB + 2] : otherSrc[o + 2];
+                                dst[*indexesRGB + 1] = (src[*indexesRGB + 1] < otherSrc[o + 1]) ? src[*indexesRGB + 1] : otherSrc[o + 1];
+                                dst[*indexesRGB] = (src[*indexesRGB] < otherSrc[o]) ? src[*indexesRGB] : otherSrc[o];
 
                                 indexesRGB += 4 / 4;
                             }
