@@ -80,9 +80,9 @@ namespace ImageProcessing.Other
             }//end of shrinking loop
 
 
-            // Pixels still left after the last shrink are added with their own values.
+            // Pixels still left after the last shrink are added, capped at maxDistance.
             maxUnion.OtherImage = currentImg;
-            currentImg = maxUnion.Apply(currentImg_dup);
+            currentImg = maxUnion.Apply(new ImageProcessing.Mathematical.Min((byte)maxDistance).Apply(currentImg_dup));
 
             ImageHelper.SetGrayscalePalette(currentImg);
 
