@@ -138,7 +138,7 @@ namespace ImageProcessing.PointPatternMatching
       MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Message1, "Found " + linksFiltered2.Count + " matches.");
 
       // recompute stats
-      linkStats = new LinkStats(linksFiltered1);
+      linkStats = new LinkStats(linksFiltered2);
 
       MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Message1, "Mean shift: " + linkStats.MeanShift.X.ToString("G5")
         + " , " + linkStats.MeanShift.Y.ToString("G5") + " and std: " + linkStats.StdShift.X.ToString("G5")
