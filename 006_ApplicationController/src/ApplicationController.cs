@@ -123,6 +123,7 @@ namespace ApplicationController
                     *scratch1ptr = *cameraptr;
                     scratch1ptr += 3;
                     cameraptr += 3;
+                    if ((i + 1) % camera.Width == 0) { scratch1ptr += QW; cameraptr += QW; }
                 }
 
                 MessageHandler.Instance.RaiseMessage(ElbeRen.MessageHandler.MessageEventTypes.Verbose, "Image processing array ");
@@ -130,12 +131,14 @@ namespace ApplicationController
                 //filling the red scratch image with the green component
                 for (int i = 0; i < camera.Width * camera.Height * 3; i += 3)
                 {
-                    scratch4ptr[i + 1] = cameraptr[i + 1];
+                    int p = i + i / (camera.Width * 3) * QW;
+                    scratch4ptr[p + 1] = cameraptr[p + 1];
                 }
                 //filling the red scratch image with the blue component
                 for (int i = 0; i < camera.Width * camera.Height * 3; i += 3)
                 {
-                    scratch4ptr[i] = cameraptr[i + 2];
+                    int p = i + i / (camera.Width * 3) * QW;
+                    scratch4ptr[p] = cameraptr[p + 2];
                 }
                 
                 MessageHandler.Instance.RaiseMessage(ElbeRen.MessageHandler.MessageEventTypes.Verbose, "Image processing GBR ");
@@ -144,9 +147,10 @@ namespace ApplicationController
                 // above with the camera's red.
                 for (int i = 0; i < camera.Width * camera.Height * 3; i += 3)
                 {
-                    scratch0ptr[i + 2] = cameraptr[i + 1];
-                    scratch0ptr[i + 1] = cameraptr[i];
-                    scratch4ptr[i + 1] = cameraptr[i + 2];
+                    int p = i + i / (camera.Width * 3) * QW;
+                    scratch0ptr[p + 2] = cameraptr[p + 1];
+                    scratch0ptr[p + 1] = cameraptr[p];
+                    scratch4ptr[p + 1] = cameraptr[p + 2];
                 }
 
                 MessageHandler.Instance.RaiseMessage(ElbeRen.MessageHandler.MessageEventTypes.Verbose, "Image processing HSL ");
@@ -174,6 +178,7 @@ namespace ApplicationController
 
                         scratch3ptr += 3;
                         cameraptr += 3;
+                        if ((i + 1) % camera.Width == 0) { scratch3ptr += QW; cameraptr += QW; }
                     }
 
 
@@ -326,11 +331,15 @@ namespace ApplicationController
 		/// </summary>
 		private void UnlockImages()
 		{
-			// Unlocks table images only; device images locked in LockImages are left locked by
-			// this method.
+			// Unlocks table images and the device images locked in LockImages.
 			lock(parentController.ImageTable.SyncRoot)
 			{
 				foreach (Image temp in parentController.ImageTable.Values)
+				{
+					BitmapData data =(BitmapData) imageDataList[temp.Name];
+					temp.BitmapImage.UnlockBits(data);
+				}
+				foreach (Image temp in parentController.DeviceImageTable.Values)
 				{
 					BitmapData data =(BitmapData) imageDataList[temp.Name];
 					temp.BitmapImage.UnlockBits(data);
