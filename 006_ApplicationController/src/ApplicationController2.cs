@@ -144,8 +144,12 @@ namespace ApplicationController
 						// call a routine to perform the applications processing
 						DoSomeProcessing();
 					}
-					catch(Exception)
+					catch(Exception ex)
 					{
+						ApplicationControllerEventArgs errorArg = new ApplicationControllerEventArgs();
+						errorArg.EventType = "Error";
+						errorArg.EventName = "Processing failed: " + ex.Message;
+						FireApplicationEvent(errorArg);
 					}
 					finally
 					{
