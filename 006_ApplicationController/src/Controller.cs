@@ -492,8 +492,12 @@ namespace ApplicationController
             // Store the image in the hashtable
             if (e.EventName == CameraDeviceEventArgs.CameraEventNames.grabImage)
             {
-                ((Image)this.deviceImageTable[this.activeCameraName]).BitmapImage = (System.Drawing.Bitmap) e.EventData;
-                ((Image)this.deviceImageTable[this.activeCameraName]).FireImageChanged();
+                Image anImage = (Image)this.deviceImageTable[this.activeCameraName];
+                if (anImage != null)
+                {
+                    anImage.BitmapImage = (System.Drawing.Bitmap) e.EventData;
+                    anImage.FireImageChanged();
+                }
             }
             // Let the application know we've got a new image.
             if (this.isApplication && this.application.Active)
