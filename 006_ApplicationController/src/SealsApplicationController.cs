@@ -119,9 +119,8 @@ namespace ApplicationController
         private void applicationControllerEventHappened(object sender, ApplicationControllerEventArgs e)
         {
             
-            // ParentController must be assigned before the first trigger event, because this line
-            // reads it.
-            if (e.EventName == "Trigger received" && parentController.ActiveCameraName != null)
+            // Triggers that arrive before ParentController is assigned are ignored.
+            if (e.EventName == "Trigger received" && parentController != null && parentController.ActiveCameraName != null)
             {
                 
                 parentController.GrabImage(parentController.ActiveCameraName);
@@ -200,8 +199,8 @@ namespace ApplicationController
             scratch4 = (BitmapData)imageDataList[(STANDART_IMAGE_NAME + 4.ToString())];
             camera = (BitmapData)imageDataList[activeCameraName];
             // Bytes added at the end of each row to reach the stride. For example, width 101 gives
-            // 303 pixel bytes; a stride of 304 leaves a padding of 1. Only the row-by-row loop
-            // near the end uses it.
+            // 303 pixel bytes; a stride of 304 leaves a padding of 1. The loops below use it to
+            // skip to the next row.
             int padding = camera.Stride - (camera.Width * 3);
 
             // Get the address of the first line.
@@ -213,7 +212,7 @@ namespace ApplicationController
             byte* scratch = (byte*)scratch4.Scan0.ToPointer();
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing blue ");
             byte* imageData = (byte*)camera.Scan0.ToPointer();
-            // This walks Width*Height pixels as one run and ignores row padding. It copies each
+            // This walks Width*Height pixels and skips the row padding after each row. It copies each
             // blue byte (24bpp pixels are stored B,G,R) into the first byte of a scratch1 pixel.
             // The other two bytes of each scratch1 pixel are not written.
             for (int i = 0; i < (camera.Width * camera.Height); i++)
@@ -221,6 +220,7 @@ namespace ApplicationController
                 *scratchGREEN = *imageData;
                 scratchGREEN += 3;
                 imageData += 3;
+                if ((i + 1) % camera.Width == 0) { scratchGREEN += padding; imageData += padding; }
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing array ");
             imageData = (byte*)camera.Scan0.ToPointer();
@@ -228,12 +228,14 @@ namespace ApplicationController
             // of scratch4.
             for (int i = 0; i < (camera.Width * camera.Height) * 3; i = i + 3)
             {
-                scratch[i + 1] = imageData[i + 1];
+                int j = i + (i / (camera.Width * 3)) * padding;
+                scratch[j + 1] = imageData[j + 1];
             }
             // This puts the red byte into the first byte of scratch4.
             for (int i = 0; i < (camera.Width * camera.Height) * 3; i = i + 3)
             {
-                scratch[i] = imageData[i + 2];
+                int j = i + (i / (camera.Width * 3)) * padding;
+                scratch[j] = imageData[j + 2];
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing GBR ");
             imageData = (byte*)camera.Scan0.ToPointer();
@@ -242,9 +244,10 @@ namespace ApplicationController
             // what scratch4 holds.
             for (int i = 0; i < (camera.Width * camera.Height) * 3; i = i + 3)
             {
-                scratchRED[i + 2] = imageData[i + 1];
-                scratchRED[i + 1] = imageData[i];
-                scratch[i + 1] = imageData[i + 2];
+                int j = i + (i / (camera.Width * 3)) * padding;
+                scratchRED[j + 2] = imageData[j + 1];
+                scratchRED[j + 1] = imageData[j];
+                scratch[j + 1] = imageData[j + 2];
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing HSL ");
             imageData = (byte*)camera.Scan0.ToPointer();
@@ -268,11 +271,12 @@ namespace ApplicationController
                 *scratchBLUE2 = L;
                 scratchBLUE2 += 3;
                 imageData += 3;
+                if ((i + 1) % camera.Width == 0) { scratchBLUE2 += padding; imageData += padding; }
 
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing Red ");
             imageData = (byte*)camera.Scan0.ToPointer();
-            // Unlike the loops above, this one steps row by row and skips the padding after each
+            // This one steps row by row and skips the padding after each
             // row. Only byte 2 (red) of each scratch2 pixel is written.
             for (int y = 0; y < camera.Height; y++)
             {
