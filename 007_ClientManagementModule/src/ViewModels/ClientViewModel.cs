@@ -85,7 +85,7 @@ namespace ClientManagementModule.ViewModels
 			Representitives = new ObservableCollection<RepresentitiveItemViewModel>();
 			// Representitives is changed from Task.Run lambdas, off the UI thread, so WPF needs
 			// this lock to sync the bound view.
-			BindingOperations.EnableCollectionSynchronization(Representitives, new object());
+			BindingOperations.EnableCollectionSynchronization(Representitives, representitivesLock);
 			var collectionviewRep = (CollectionView)CollectionViewSource.GetDefaultView(Representitives);
 			// Representatives are grouped by company name. Companies with no representatives still
 			// need an entry (a placeholder with null Data) so their group appears.
@@ -108,6 +108,8 @@ namespace ClientManagementModule.ViewModels
 		public TreeViewCompaniesBuilder TreeBuilder { get; private set; }
 
 		List<ChangeLogItem> Representitives_Changes = new List<ChangeLogItem>();
+
+		private readonly object representitivesLock = new object();
 
 		public ObservableCollection<RepresentitiveItemViewModel> Representitives
 		{
@@ -381,10 +383,12 @@ namespace ClientManagementModule.ViewModels
 			// threads and change Representitives.
 			window.SelectContacts(() => SelectedContacts(id), contactId => Task.Run(() =>
 			{
-				AddContact(contactId, id);
+				lock (representitivesLock)
+					AddContact(contactId, id);
 			}), (int contactId) => Task.Run(() =>
 			{
-				RemoveContact(contactId, id);
+				lock (representitivesLock)
+					RemoveContact(contactId, id);
 			}), (int pageNumber, int pageSize) => LoadedContacts(id, pageNumber, pageSize), () =>
 			{
 				RepresentitiveSelectionDialog(id);
@@ -404,24 +408,28 @@ namespace ClientManagementModule.ViewModels
 			Func<Task<IEnumerable<Representitive>>> returnCurrentItems = () => Task.Run(() => representitvesService.ReturnRepresentitivesByCompany(companyId));
 			Func<int, Task> addItem = contactId => Task.Run(() =>
 			{
-				if (!Representitives.Where(representitive => representitive.Data.ContactId == contactId).Any())
-				{
-					Representitives.Add(new RepresentitiveItemViewModel(new Representitive()
+				lock (representitivesLock)
+					if (!Representitives.Where(representitive => representitive.Data.ContactId == contactId).Any())
 					{
-						Id = -1,
-						ContactId = contactId,
-						CompanyId = companyId,
-						Active = true,
-					}));
-				}
+						Representitives.Add(new RepresentitiveItemViewModel(new Representitive()
+						{
+							Id = -1,
+							ContactId = contactId,
+							CompanyId = companyId,
+							Active = true,
+						}));
+					}
 			});
 			Func<int, Task> removedItem = contactId => Task.Run(() =>
 			{
-				var representitivesToRemove = Representitives.Where(representitive => representitive.Data.ContactId == contactId);
-				if (representitivesToRemove.Any())
+				lock (representitivesLock)
 				{
-					foreach (var rep in representitivesToRemove)
-						Representitives.Remove(rep);
+					var representitivesToRemove = Representitives.Where(representitive => representitive.Data.ContactId == contactId).ToList();
+					if (representitivesToRemove.Any())
+					{
+						foreach (var rep in representitivesToRemove)
+							Representitives.Remove(rep);
+					}
 				}
 			});
 
@@ -450,24 +458,27 @@ namespace ClientManagementModule.ViewModels
 		private async void AddNullRepresentitiveForCompany()
 		{
 			var companies = await companyService.ReturnCompanies();
-			foreach (var company in companies)
+			lock (representitivesLock)
 			{
-				var companyReps = Representitives.Where(rep => rep.Company != null && rep.Company.Id == company.Id);
-				if (!companyReps.Any())
+				foreach (var company in companies)
 				{
-					Representitives.Add(new RepresentitiveItemViewModel(null, company));
-				}
-				// This query is deferred, so it is evaluated again after the Add above and sees
-				// any placeholder just added. Only placeholders (entries with null Data) count
-				// here.
-				var nullReps = companyReps.Where(rep => rep.Data == null);
-				// Keeps only the first placeholder for each company. With three placeholders the
-				// loop removes index 2 and then index 1, and index 0 stays.
-				if (nullReps.Count() > 1)
-				{
-					for (var x = nullReps.Count() - 1; x > 0; x--)
+					var companyReps = Representitives.Where(rep => rep.Company != null && rep.Company.Id == company.Id);
+					if (!companyReps.Any())
 					{
-						Representitives.Remove(nullReps.ElementAt(x));
+						Representitives.Add(new RepresentitiveItemViewModel(null, company));
+					}
+					// This query is deferred, so it is evaluated again after the Add above and sees
+					// any placeholder just added. Only placeholders (entries with null Data) count
+					// here.
+					var nullReps = companyReps.Where(rep => rep.Data == null);
+					// Keeps only the first placeholder for each company. With three placeholders the
+					// loop removes index 2 and then index 1, and index 0 stays.
+					if (nullReps.Count() > 1)
+					{
+						for (var x = nullReps.Count() - 1; x > 0; x--)
+						{
+							Representitives.Remove(nullReps.ElementAt(x));
+						}
 					}
 				}
 			}
