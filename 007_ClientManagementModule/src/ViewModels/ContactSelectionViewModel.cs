@@ -29,8 +29,8 @@ namespace ClientManagementModule.ViewModels
         private Func<int, Task> AddContactAction;
         private Func<int, Task> RemoveContactAction;
         /// <summary>
-        /// When set, it replaces the service-backed paging. It receives page number then page size
-        /// and does not update HasMorePages.
+        /// When set, it replaces the service-backed paging. It receives page number then page size,
+        /// and a full page of results is taken to mean more pages may follow.
         /// </summary>
         private Func<int, int, Task<IEnumerable<Contact>>> LoadContactsFunction;
         private Action EditAction;
@@ -78,8 +78,8 @@ namespace ClientManagementModule.ViewModels
         public RelayCommand NextCommand { get; set; }
         private async void NextCommandExecute()
         {
-            // HasMorePages is set only by ReturnData, so with a custom load function it keeps
-            // whatever value it last had.
+            // HasMorePages is set by ReturnData, or from the page size when a custom load function
+            // is used.
             if (HasMorePages)
             {
                 PageNumber++;
@@ -127,7 +127,10 @@ namespace ClientManagementModule.ViewModels
         {
             IEnumerable<Contact> contacts;
             if (LoadContactsFunction != null)
-                contacts = await LoadContactsFunction(PageNumber, PageSize);
+            {
+                contacts = (await LoadContactsFunction(PageNumber, PageSize)).ToList();
+                HasMorePages = contacts.Count() >= PageSize;
+            }
             else
                 contacts = await ReturnData();
 
