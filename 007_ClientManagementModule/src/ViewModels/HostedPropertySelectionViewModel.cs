@@ -163,7 +163,7 @@ namespace ClientManagementModule.ViewModels
 
         /// <summary>
         /// Matches the names against the loaded DataList. Names not on the list are dropped, and
-        /// SingleOrDefault throws when two loaded items share a name.
+        /// the first loaded item is used when two loaded items share a name.
         /// </summary>
         protected void LoadSelectedItems()
         {
@@ -174,8 +174,8 @@ namespace ClientManagementModule.ViewModels
                 foreach (string item in OutputItems)
                 {
                     // DataList must already be populated. Names passed in before the client's
-                    // properties load match nothing.
-                    var value = DataList.Where(data => data.Data.PropertyName == item).SingleOrDefault();
+                    // properties load are matched again once they load.
+                    var value = DataList.Where(data => data.Data.PropertyName == item).FirstOrDefault();
 
                     if (value != null)
                     {
@@ -193,6 +193,7 @@ namespace ClientManagementModule.ViewModels
         {
             this.clientId = clientId;
             await LoadDataAsync();
+            LoadSelectedItems();
         }
 
         /// <summary>
