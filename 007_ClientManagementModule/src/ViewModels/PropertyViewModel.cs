@@ -57,17 +57,23 @@ namespace ClientManagementModule.ViewModels
         #endregion
 
         #region "Client Contact"
+        private PropertyExtensionItemViewModel contactsLoadItem;
         private async void LoadPropertyContacts(PropertyExtensionItemViewModel itemVM)
         {
+            this.contactsLoadItem = itemVM;
             if (itemVM == null)
             {
                 this.PropertyContacts = null;
                 return;
             }
 
-            // Contacts are reloaded for each selection change; a slower earlier load can finish
-            // after a later one and overwrite PropertyContacts.
+            // Contacts are reloaded for each selection change; a load that finishes after a later
+            // selection is discarded.
             var data = await this.PropertyContactService.ReturnPropertyContacts(itemVM.Data.Id);
+            if (this.contactsLoadItem != itemVM)
+            {
+                return;
+            }
             this.PropertyContacts = new ObservableCollection<PropertyContactItemViewModel>(data.Select(v => new PropertyContactItemViewModel(v)));
 
             // Load the Client Data
@@ -174,12 +180,12 @@ namespace ClientManagementModule.ViewModels
         protected async override Task<Property> DoSaveItem(Property data)
         {
             var result = await this.PropertyExtensionService.SaveChanges(data);
-            // The property is saved first so data.Id can be stamped on each changed link before
-            // the link is saved.
+            // The property is saved first so its saved Id can be stamped on each changed link
+            // before the link is saved.
             var changes = this.PropertyContacts.Where((v) => v.HasChanges);
             foreach (var item in changes)
             {
-                item.Data.PropertyId = data.Id;
+                item.Data.PropertyId = result.Id;
                 var propData = await PropertyContactService.SaveChanges(item.Data);
                 // Replaces each link's data with what the service returned, such as the stored Id
                 // of a new link.
@@ -202,8 +208,8 @@ namespace ClientManagementModule.ViewModels
         protected override Property ReturnNewData()
         {
             var data = new Property();
-            // With an empty DataList, Id and ClientId keep their defaults, so ClientId is not set
-            // on the first new property.
+            // With an empty DataList, Id keeps its default.
+            data.ClientId = this.clientId;
             if(this.DataList.Any())
             {
                 // New properties get unsaved Ids below every current one and never above -1; with
@@ -234,14 +240,6 @@ namespace ClientManagementModule.ViewModels
         {
             bool hasErrors = false;
 
-            // The Country is valid if 
-            // 1. The Country has not been selected
-            // 2. The Country has been selected and is valid
-            if (this.SelectedItem != null && this.SelectedItem.Data.CountryId != default(int) && !Countries.Any(v => v.Id == this.SelectedItem.Data.CountryId))
-            {
-                this.SelectedItem.Data.AddError(() => this.SelectedItem.Data.CountryId, "A valid country must be selected");
-            }
-
 
             var primaryPropertyData = new List<PropertyExtensionItemViewModel>();
 
@@ -267,6 +265,16 @@ namespace ClientManagementModule.ViewModels
                     item.RefreshData();
                     hasErrors = true;
                 }
+            }
+
+            // The Country is valid if 
+            // 1. The Country has not been selected
+            // 2. The Country has been selected and is valid
+            if (this.SelectedItem != null && this.SelectedItem.Data.CountryId != default(int) && !Countries.Any(v => v.Id == this.SelectedItem.Data.CountryId))
+            {
+                this.SelectedItem.Data.AddError(() => this.SelectedItem.Data.CountryId, "A valid country must be selected");
+                this.SelectedItem.RefreshData();
+                hasErrors = true;
             }
 
             var primaryPropertyContactData = new List<PropertyContactItemViewModel>();
@@ -323,13 +331,15 @@ namespace ClientManagementModule.ViewModels
 
         protected override void ResetOthers()
         {
-            // Only links with HasChanges are undone; newly added links and removed Ids are left as
-            // they are.
+            // Links with HasChanges are undone, pending removals are dropped and the links are
+            // reloaded for the selected property.
             var changes = this.PropertyContacts.Where((v) => v.HasChanges);
             foreach (var item in changes)
             {
                 item.UndoChanges();
             }
+            this.RemovedPropertyContactIds.Clear();
+            LoadPropertyContacts(this.SelectedItem);
         }
         #endregion
 
