@@ -7,16 +7,16 @@ using ClientManagementModule.Shared.Models.Clients;
 namespace ClientManagementModule.MockClientService.Clients
 {
     /// <summary>
-    /// Base class for the selection lists. The static list is shared by this class and every
-    /// subclass, so the most recently constructed service decides what all instances return.
+    /// Base class for the selection lists. Each instance holds its own list, so every
+    /// subclass returns the items it set up itself.
     /// </summary>
     public class ClientItemSelectionService: IClientSelectionService
     {
-        protected static List<ItemSelectionItem> dataStore;
+        protected List<ItemSelectionItem> dataStore;
 
         public ClientItemSelectionService()
         {
-            // Constructing a base instance clears the shared list. A subclass constructor runs
+            // Each instance starts with an empty list. A subclass constructor runs
             // after this and replaces the list.
             dataStore = new List<ItemSelectionItem>();
         }

@@ -5,8 +5,7 @@ using ClientManagementModule.Shared.Models.Clients;
 namespace ClientManagementModule.MockClientService.Clients
 {
     /// <summary>
-    /// Replaces the shared selection list with products, so any other selection service instance
-    /// will also see products until another one is constructed.
+    /// Fills this instance's selection list with products.
     /// </summary>
     public class ClientProductSelectionService : ClientItemSelectionService
     {

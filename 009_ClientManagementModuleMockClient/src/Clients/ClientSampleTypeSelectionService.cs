@@ -5,15 +5,13 @@ using ClientManagementModule.Shared.Models.Clients;
 namespace ClientManagementModule.MockClientService.Clients
 {
     /// <summary>
-    /// Replaces the shared selection list with sample types, which then also affects the product
-    /// and service type services that use the same static list.
+    /// Fills this instance's selection list with sample types.
     /// </summary>
     public class ClientSampleTypeSelectionService : ClientItemSelectionService
     {
         public ClientSampleTypeSelectionService()
         {
-            // Ids run from 1 to 4, and only the first item starts active. Constructing this
-            // service discards any list set up by another subclass.
+            // Ids run from 1 to 4, and only the first item starts active.
             dataStore = new List<ItemSelectionItem>
                                                         {
                                                             new ItemSelectionItem

@@ -14,8 +14,7 @@ namespace ClientManagementModule.MockClientService.Clients
         /// </summary>
         public ClientServiceTypeSelectionService()
         {
-            // Replaces the shared list; whichever selection service was constructed last decides
-            // what ReturnsClientSelectionItems returns for every instance, including this one.
+            // Replaces this instance's list with the service types.
             dataStore = new List<ItemSelectionItem>
                                                         {
                                                               new ItemSelectionItem
