@@ -292,7 +292,7 @@ namespace FecpakG2DataSync.Helpers
             wc.DownloadStringCompleted += ForgotPassword_wcStaff_DownloadStringCompleted;
             // The continuation travels as the user token and is cast back in the completion
             // handler.
-            wc.DownloadStringAsync( BuildUri( "api/accountapi/ForgotPasswordStaff/?staffUsername=" + username ), continuation );
+            wc.DownloadStringAsync( BuildUri( "api/accountapi/ForgotPasswordStaff/?staffUsername=" + Uri.EscapeDataString( username ) ), continuation );
         }
         /// <summary>
         /// Detaches itself before disposing so the client holds no handler; the callback gets false
@@ -319,7 +319,7 @@ namespace FecpakG2DataSync.Helpers
         {
             WebClient wc = ReturnWebClient();
             wc.DownloadStringCompleted += ForgotPassword_wcClient_DownloadStringCompleted;
-            wc.DownloadStringAsync( BuildUri( "api/accountapi/ForgotPasswordClient/?clientemail=" + email ), continuation );
+            wc.DownloadStringAsync( BuildUri( "api/accountapi/ForgotPasswordClient/?clientemail=" + Uri.EscapeDataString( email ) ), continuation );
         }
         static void ForgotPassword_wcClient_DownloadStringCompleted( object sender, DownloadStringCompletedEventArgs e )
         {
@@ -342,7 +342,7 @@ namespace FecpakG2DataSync.Helpers
         {
             WebClient wc = ReturnWebClient();
             wc.DownloadStringCompleted += ForgotPassword_wcRep_DownloadStringCompleted;
-            wc.DownloadStringAsync( BuildUri( "api/accountapi/ForgotPasswordRep/?repusername=" + email ), continuation );
+            wc.DownloadStringAsync( BuildUri( "api/accountapi/ForgotPasswordRep/?repusername=" + Uri.EscapeDataString( email ) ), continuation );
         }
         static void ForgotPassword_wcRep_DownloadStringCompleted( object sender, DownloadStringCompletedEventArgs e )
         {
