@@ -14,9 +14,9 @@ namespace FecpakG2DataSync.Mappings
             Map(x => x.WellPosition);
             References(x => x.FocusStackedImage);
             References(x => x.Status);
-            // Inverse means the image side owns the foreign key; All cascades saves and deletes to
+            // The collection side owns the foreign key; All cascades saves and deletes to
             // the images.
-            HasMany(x => x.Images).Cascade.All().Inverse();
+            HasMany(x => x.Images).Cascade.All();
             Map(x => x.SampleId);
         }
     }
