@@ -188,7 +188,16 @@ namespace FecpakG2DataSync.Shared
                 connection.CookieContainer.Add(new Uri(WebFactory.UrlBase), new Cookie("TGID", WebFactory.TGID));
 
                 // This blocks until the hub connection has started.
-                connection.Start().Wait();
+                try
+                {
+                    connection.Start().Wait();
+                }
+                catch
+                {
+                    connection = null;
+                    myHub = null;
+                    throw;
+                }
             }
         }
 
@@ -196,6 +205,10 @@ namespace FecpakG2DataSync.Shared
         {
             // Entries are keyed by product, end-user flag and agent; keys missing from the latest
             // list are dropped before the rest are added or updated.
+            if (e.Error != null || e.Cancelled)
+            {
+                return;
+            }
             var counts = JsonConvert.DeserializeObject<List<ProductSampleReadyForMarkupCount>>(e.Result);
 
             foreach (var notifyItem in SamplesReadyNotifications.Where(v =>
@@ -234,16 +247,24 @@ namespace FecpakG2DataSync.Shared
                 notifcation.SampleCount = sampleCount.SamplesCount;
 
                 // An entry with zero samples is taken off the screen but kept in the dictionary,
-                // so a later count reuses it; it will not be added back to the visible list.
+                // so a later count reuses it and adds it back to the visible list.
                 if (notifcation.SampleCount == 0)
                 {
                     Notifications.Remove(notifcation);
+                }
+                else if (!Notifications.Contains(notifcation))
+                {
+                    Notifications.Add(notifcation);
                 }
             }
         }
 
         private void wcRejected_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                return;
+            }
             var count = JsonConvert.DeserializeObject<int>(e.Result);
             // A notice exists only while the count is above zero; it is removed at zero and made
             // again when the count rises.
@@ -266,6 +287,10 @@ namespace FecpakG2DataSync.Shared
 
         private void wcReferred_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                return;
+            }
             var count = JsonConvert.DeserializeObject<int>(e.Result);
             if (ReferredNotification != null && count == 0)
             {
@@ -298,6 +323,8 @@ namespace FecpakG2DataSync.Shared
             // Tracked notices are cleared and polling stops even if there was no connection.
             SamplesReadyNotifications.Clear();
             Notifications.Clear();
+            RejectedNotification = null;
+            ReferredNotification = null;
             srmDelay.StopDelay();
         }
     }
