@@ -105,7 +105,16 @@ namespace FecpakG2DataSync.Shared
                 connection.CookieContainer = new CookieContainer();
                 connection.CookieContainer.Add(new Uri(WebFactory.UrlBase), new Cookie("TGID", WebFactory.TGID));
 
-                connection.Start().Wait();
+                try
+                {
+                    connection.Start().Wait();
+                }
+                catch
+                {
+                    myHub = null;
+                    connection = null;
+                    throw;
+                }
             }
         }
 
