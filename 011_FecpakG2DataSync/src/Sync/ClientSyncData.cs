@@ -812,7 +812,7 @@ namespace FecpakG2DataSync.Sync
                         images.Remove(capture.FocusStackedImage);
                     }
 
-                    foreach (var image in capture.Images)
+                    foreach (var image in capture.Images.ToList())
                     {
                         images.Remove(image);
                     }
