@@ -26,9 +26,9 @@ namespace FecpakG2DataSync.Sync
 				// updated.
 				using (var context = Helper.CreateLabLiteContext())
 				{
-					// The filter is on ClientId, not Id, so the minimum is taken only over
-					// companies whose client is also local.
-					var clientCompanies = ReturnClientCompanies(context).Where(v => v.ClientId < 0);
+					// The filter is on Id, so the minimum is taken over every locally created
+					// company, whatever its client.
+					var clientCompanies = ReturnClientCompanies(context).Where(v => v.Id < 0);
 					// Temporary ids start below -10. With no local records, or with a minimum of
 					// -5, the new id is -11; with a minimum of -14 it is -15.
 					var minId = -10;
@@ -89,7 +89,7 @@ namespace FecpakG2DataSync.Sync
 				{
 					// This reads through a separate call rather than the open context, so the
 					// lookup and the insert do not share a context.
-					var clientCompanyReps = ReturnAllClientCompanyRepresentatives().Where(v => v.ClientId < 0);
+					var clientCompanyReps = ReturnAllClientCompanyRepresentatives().Where(v => v.Id < 0);
 					var minId = -10;
 
 					if (clientCompanyReps.Any())
@@ -383,9 +383,9 @@ namespace FecpakG2DataSync.Sync
 					return data;
 				}
 
-				// The filter is on LabId but the minimum is taken over SampleId, so only samples
-				// of local submissions set the floor for the next id.
-				var samples = ReturnSamples(context).Where(v => v.LabId < 0);
+				// The filter and the minimum are both on SampleId, so every locally created
+				// sample sets the floor for the next id.
+				var samples = ReturnSamples(context).Where(v => v.SampleId < 0);
 				var minId = -10;
 
 				if (samples.Any())
