@@ -43,8 +43,9 @@ namespace FecpakG2DataSync.Sync
         public IEnumerable<SampleType> ReturnSampleTypesBySubmissionExclFecFscSplit(int labId)
         {
             // Keeps only sample types not flagged for splitting into FEC and FSC. The null result
-            // for an unknown labId is passed to Where here.
-            return ReturnSampleTypesBySubmission(labId).Where(v => v.SplitToFecFsc == false);
+            // for an unknown labId becomes an empty sequence here.
+            return (ReturnSampleTypesBySubmission(labId) ?? Enumerable.Empty<SampleType>())
+                .Where(v => v.SplitToFecFsc == false);
         }
 
         public SampleType ReturnSampleType(int id)
