@@ -177,7 +177,7 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
                 var samples = SharedSyncData.Instance.ReturnSamples(c).Where(s => s.AllPhotosAdded && s.LabId > 0 && s.SampleId <= 0);
                 var count = samples.Count();
                 var ctr = 1;
-                foreach (var s in samples)
+                foreach (var s in samples.ToList())
                 {
                     RaiseSubStep(count, ctr++);
                     // The photo flag and time are cleared only for the request body and restored
