@@ -86,7 +86,7 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
                 // Only samples with at least two rows are uploaded. A sample with a single row
                 // stays local until its second row arrives.
                 var sampleGroups = dataList
-                    .Where(v => !missingRantIds.Contains(v.SampleId.Value))
+                    .Where(v => v.SampleId.HasValue && !missingRantIds.Contains(v.SampleId.Value))
                     .OrderBy(v => v.KeyId)
                         .GroupBy(v => v.SampleId)
                         .Where(g => g.Count() >= 2);
@@ -195,10 +195,9 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
                                     var toCTS = data.FocusStackedImage.CaptureTime;
                                     if (toCTS.HasValue)
                                     {
-                                        // "hh" is the 12-hour clock and there is no AM/PM marker,
-                                        // so morning and afternoon times with the same hour look
-                                        // identical.
-                                        captureTime = toCTS.Value.ToString("yyyy-MM-dd hh:mm");
+                                        // "HH" is the 24-hour clock, so morning and afternoon
+                                        // times stay distinct.
+                                        captureTime = toCTS.Value.ToString("yyyy-MM-dd HH:mm");
                                     }
 
                                     // Images without dimensions go up in one request. Images with
@@ -333,7 +332,7 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
                                     var toCTS = image.CaptureTime;
                                     if (toCTS.HasValue)
                                     {
-                                        captureTime = toCTS.Value.ToString("yyyy-MM-dd hh:mm");
+                                        captureTime = toCTS.Value.ToString("yyyy-MM-dd HH:mm");
                                     }
 
                                     var success = false;
