@@ -66,7 +66,7 @@ namespace FecpakG2DataSync.Sync.SyncClasses
 
                 //GroupMeldatro Data by submissionsampleid to match images. IsTemp samples have no WorkOrderTestSample as a valid SampleId didn't exist on the server when they were created
                 //those are left in the local database to be updated later.
-                var groups = totalData.Where(v => !samples.Contains(v.SampleId.Value)).GroupBy(v => v.SampleId).Where(g => g.Count() == 2);
+                var groups = totalData.Where(v => v.SampleId.HasValue && !samples.Contains(v.SampleId.Value)).GroupBy(v => v.SampleId).Where(g => g.Count() == 2);
                 // Progress counts two per sample, but completed goes up by one per sample, so the
                 // bar ends at half.
                 int total = groups.Count() * 2;
@@ -158,9 +158,9 @@ namespace FecpakG2DataSync.Sync.SyncClasses
                                         string formatCaptureTime = null;
                                         if (v.FocusStackedImage.CaptureTime != null)
                                         {
-                                            // The hh format is a 12-hour clock with no AM/PM, so
-                                            // 14:05 and 02:05 give the same string.
-                                            formatCaptureTime = v.FocusStackedImage.CaptureTime.Value.ToString("yyyy-MM-dd hh:mm");
+                                            // The HH format is a 24-hour clock, so 14:05 and 02:05
+                                            // give different strings.
+                                            formatCaptureTime = v.FocusStackedImage.CaptureTime.Value.ToString("yyyy-MM-dd HH:mm");
                                         }
 
                                         // Images with no width or height use the older
@@ -284,21 +284,20 @@ namespace FecpakG2DataSync.Sync.SyncClasses
                                 }
                                 else
                                 {
-                                    // The per-image branch runs once for each entry in Images, but
-                                    // every pass sends the focus-stacked image with its checksum,
-                                    // not the entry itself.
+                                    // The per-image branch runs once for each entry in Images, and
+                                    // every pass sends that entry with its checksum.
                                     int count = 0;
                                     foreach (MeldatroImage image in v.Images)
                                     {
                                         var c = WebFactory.ReturnWebClient();
                                         c.Headers["Content-Type"] = "image/jpeg";
 
-                                        string checksumSampleImage = ChecksumHelper.CreateChecksum(v.FocusStackedImage.ImageBytes);
+                                        string checksumSampleImage = ChecksumHelper.CreateChecksum(image.ImageBytes);
                                         
                                         string formatCaptureTime = null;
-                                        if (v.FocusStackedImage.CaptureTime != null)
+                                        if (image.CaptureTime != null)
                                         {
-                                            formatCaptureTime = v.FocusStackedImage.CaptureTime.Value.ToString("yyyy-MM-dd hh:mm");
+                                            formatCaptureTime = image.CaptureTime.Value.ToString("yyyy-MM-dd HH:mm");
                                         }
 
                                         bool uploaded = false;
@@ -311,10 +310,10 @@ namespace FecpakG2DataSync.Sync.SyncClasses
                                                 WebFactory.BuildUri(
                                                     "api/sample/UploadMicroIPhoto/?sampleId={0}&wellPosition={1}&illuminationIntensity={2}&cameraStepperPosition={3}&cassetteStepperPosition={4}&localChecksum={5}&clientId={6}&staffId={7}&captureTime={8}",
                                                     v.SampleId,
-                                                    wellPosition, v.FocusStackedImage.IlluminationIntensity, v.FocusStackedImage.CameraStepperPosition,
-                                                    v.FocusStackedImage.CassetteStepperPosition, checksumSampleImage, v.FocusStackedImage.ClientId, v.FocusStackedImage.StaffId,
+                                                    wellPosition, image.IlluminationIntensity, image.CameraStepperPosition,
+                                                    image.CassetteStepperPosition, checksumSampleImage, image.ClientId, image.StaffId,
                                                     formatCaptureTime), "POST",
-                                                v.FocusStackedImage.ImageBytes);
+                                                image.ImageBytes);
                                             uploaded = JsonConvert.DeserializeObject<bool>(System.Text.Encoding.ASCII.GetString(result));
                                         }
 
