@@ -541,26 +541,34 @@ namespace ImageCaptureLibrary.ViewModels
 
                 if (syncTask != null)
                 {
-                    // This continuation has no dispatcher hop, so the property setters, MessageBox
-                    // and RefreshClientAnimalTypes run on whatever thread completes the download
-                    // task.
+                    // The download task may complete on any thread, so the property setters,
+                    // MessageBox and RefreshClientAnimalTypes are marshalled to the application
+                    // dispatcher.
                     syncTask.ContinueWith((ta) =>
                     {
-                        IsSyncing = false;
-
-                        if (ta.IsFaulted)
+                        Action act = () =>
                         {
-                            RalreTra.ErrorLogger.ErrorLogHelper.LogError(ta.Exception, false, "Error Syncing");
-                            MessageBox.Show("Error Synchronizing data, please try again later.");
-                        }
-                        else
+                            IsSyncing = false;
+
+                            if (ta.IsFaulted)
+                            {
+                                RalreTra.ErrorLogger.ErrorLogHelper.LogError(ta.Exception, false, "Error Syncing");
+                                MessageBox.Show("Error Synchronizing data, please try again later.");
+                            }
+                            else
+                            {
+                                CaptureVm.RefreshClientAnimalTypes();
+                            }
+
+                            RefreshSyncStats();
+
+                            UpdateShowContinue();
+                        };
+
+                        if (Application.Current != null)
                         {
-                            CaptureVm.RefreshClientAnimalTypes();
+                            Application.Current.Dispatcher.BeginInvoke(act);
                         }
-
-                        RefreshSyncStats();
-
-                        UpdateShowContinue();
                     });
                 }
             }
@@ -630,8 +638,9 @@ namespace ImageCaptureLibrary.ViewModels
             {
                 if (CaptureVm.IsCapturing)
                 {
-                    // Subscribed each time this path runs, so repeated attempts during one capture
-                    // add the handler again; UnhookEvents removes only one subscription.
+                    // Any earlier subscription is removed first, so repeated attempts during one
+                    // capture leave a single handler; UnhookEvents removes it.
+                    CaptureVm.CleanClose -= CaptureVm_CleanClose;
                     CaptureVm.CleanClose += CaptureVm_CleanClose;
                     CaptureVm.Closing();
                     return false;
@@ -1015,8 +1024,12 @@ namespace ImageCaptureLibrary.ViewModels
                     });
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                IsSyncing = false;
+                ComputerPower.AllowSleep();
+                RalreTra.ErrorLogger.ErrorLogHelper.LogError(ex, false, "Error Syncing");
+                MessageBox.Show("Error Synchronizing data, please try again later.");
             }
         }
     }
