@@ -329,14 +329,14 @@ namespace ImageCaptureLibrary.ViewModels
         {
             // A MobId of -1 marks the "new mob" entry, which has no stored id for an individual to
             // point to yet.
-            return !String.IsNullOrWhiteSpace(NewIndividualName) && SelectedMob != null && SelectedMob.MobId != -1;
+            return !String.IsNullOrWhiteSpace(NewIndividualName) && SelectedMob != null && SelectedMob.MobId.HasValue && SelectedMob.MobId != -1;
         }
 
         private void AddIndividualCommandExecute()
         {
             if (AddIndividualCommandCanExecute())
                 AddIndividual();
-            else if (SelectedMob == null)
+            else if (SelectedMob == null || !SelectedMob.MobId.HasValue)
                 MessageBox.Show("Please select a Mob to add an Individual to.");
             else if (SelectedMob.MobId == -1)
                 MessageBox.Show("Please finish adding a new Mob before adding an Individual.");
@@ -950,6 +950,12 @@ namespace ImageCaptureLibrary.ViewModels
                 if (!object.Equals(value, SelectedIndividual))
                 {
                     selectedIndividual = value;
+
+                    if (value != null)
+                        TestSubmission.IndividualID = value.IndividualId;
+                    else
+                        TestSubmission.IndividualID = null;
+
                     RaisePropertyChanged(() => SelectedIndividual);
                     RaisePropertyChanged(() => ShowNewIndividual);
 
