@@ -205,6 +205,11 @@ namespace ImageCaptureLibrary.ViewModels
         {
             // Status is only created in SetupApi, so this expects a calibrate or details run to
             // have happened first.
+            if (Status == null)
+            {
+                MessageBox.Show("Please gather the MICRO-I details before saving", "MICRO-I Details Required");
+                return;
+            }
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += SaveDetails_wc_UploadStringCompleted;
             // The ID entered by the user is copied onto Status before serializing, so the saved
@@ -220,6 +225,12 @@ namespace ImageCaptureLibrary.ViewModels
             {
                 // Detach so the finished client no longer holds a reference to this view model.
                 webclient.UploadStringCompleted -= SaveDetails_wc_UploadStringCompleted;
+            }
+            if (e.Error != null)
+            {
+                ObvoTia.Helpers.WebErrorHelper.ProcessWebError(e.Error);
+                MessageBox.Show("MICRO-I Details could not be saved", "MICRO-I Details Not Saved");
+                return;
             }
             MessageBox.Show("MICRO-I Details Saved", "MICRO-I Details Saved");
         }
@@ -252,6 +263,10 @@ namespace ImageCaptureLibrary.ViewModels
         /// </summary>
         private void Calibrate()
         {
+            if (theApi != null || IsClosingApi)
+            {
+                return;
+            }
             Message = "Calibrating the MICRO-I";
             // Both actions are set before SetupApi so they are in place when the new session
             // raises READY or CLOSE_FINISHED.
@@ -284,6 +299,10 @@ namespace ImageCaptureLibrary.ViewModels
             {
                 wc.DownloadStringCompleted -= CalibrationSettings_DownloadStringCompleted;
                 wc = null;
+            }
+            if (theApi == null)
+            {
+                return;
             }
             if (e.Error == null)
             {
@@ -378,6 +397,10 @@ namespace ImageCaptureLibrary.ViewModels
         /// </summary>
         private void GatherDeviceDetails()
         {
+            if (theApi != null || IsClosingApi)
+            {
+                return;
+            }
             Message = "Gathering MICRO-I Details";
             ActionOnReady = GatherDeviceDetailsComplete;
             CloseAPIFinishedAction = CloseApiComplete;
