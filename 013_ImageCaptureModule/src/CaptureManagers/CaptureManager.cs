@@ -229,7 +229,7 @@ namespace ImageCaptureModule.CaptureManagers
 
             // This string is used only in the container request, while the local store keeps the
             // full DateTime.
-            string captureTimeString = captureTime.ToString("yyyy-MM-dd hh:mm");
+            string captureTimeString = captureTime.ToString("yyyy-MM-dd HH:mm");
 
             if (WebFactory.Staff != null)
                 staffId = WebFactory.Staff.StaffId;
@@ -321,7 +321,7 @@ namespace ImageCaptureModule.CaptureManagers
                     using (var stream = new MemoryStream())
                     {
                         image.Save(stream, ImageFormat.Jpeg);
-                        imageBytes = stream.GetBuffer();
+                        imageBytes = stream.ToArray();
                     }
                 }
 
