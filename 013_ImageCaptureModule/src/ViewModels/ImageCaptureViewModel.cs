@@ -316,7 +316,7 @@ namespace ImageCaptureModule.ViewModels
                     DeviceStatus = status;
                     // The host returns null when no settings are found. That ends this attempt and
                     // clears both busy flags.
-                    CaptureParameters parameters = await requestSettingsAction?.Invoke(status);
+                    CaptureParameters parameters = requestSettingsAction != null ? await requestSettingsAction(status) : null;
 
                     if (parameters == null)
                     {
@@ -557,7 +557,10 @@ namespace ImageCaptureModule.ViewModels
             {
                 Message = string.Format("Storing Images");
 
-                await CaptureCompleteAction?.Invoke();
+                if (CaptureCompleteAction != null)
+                {
+                    await CaptureCompleteAction();
+                }
 
                 Message = string.Format("Images Stored");
                 Message = string.Format("Capture Completed");
