@@ -215,6 +215,7 @@ namespace ImbadaConsole
 
 			writeToConsole("Please enter a number:");				
 			stringInput = readFromConsole();
+			if (quit) return;
 			// Empty input cancels without a message; any other non-number is reported as invalid.
 			if (stringInput.Length==0) return;
 			try 
@@ -240,6 +241,7 @@ namespace ImbadaConsole
 			uint numberInput=0;
 			ArrayList deviceList = imbadaController.GetDeviceList();
 			stringInput = readFromConsole();
+			if (quit) return;
 			try
 			{
 				numberInput = uint.Parse(stringInput);
@@ -293,6 +295,7 @@ namespace ImbadaConsole
                     + ", auto: " + parameter.StatusAutoManual.ToString()
                     + "): ");
                 stringInput = readFromConsole();
+                if (quit) return;
                 if (stringInput.Length == 0)
                     return;
                 // "auto"/"manual" are matched before number parsing, and they switch only the
@@ -353,6 +356,7 @@ namespace ImbadaConsole
 					writeToConsole("Enter new path for (" + parameter.ParameterName + "):");
 					writeToConsole("(current value: " + parameter.ValuePath +")");
 					stringInput = readFromConsole();
+					if (quit) return;
 					// A path is set without an empty-input shortcut, so an empty line is handed to
 					// checkParameterValue like any other.
 					if (parameter.checkParameterValue (stringInput))
@@ -369,6 +373,7 @@ namespace ImbadaConsole
 					DisplayPropList(parameter.ValueNameList);
 					writeToConsole("(current value: " + parameter.ValueString +")");
 					stringInput = readFromConsole();
+					if (quit) return;
 					try
 					{
 						optionIndex = uint.Parse(stringInput);
@@ -511,6 +516,7 @@ namespace ImbadaConsole
 			while (!quit)
 			{				
 				string command = readFromConsole();
+				if (quit) break;
 				ExecuteCommand(command);
             }
 
