@@ -168,6 +168,9 @@ namespace ElbeRen
 			this.readout=aParameter.Readout;
 			this.valuePath=aParameter.ValuePath;
 			this.isPathParameter=aParameter.IsPathParameter;
+			this.units=aParameter.Units;
+			this.isIP=aParameter.IsIp;
+			this.valueIP=aParameter.ValueIp;
 		}
 		#region NumericalType
 
@@ -356,7 +359,7 @@ namespace ElbeRen
 			{
 				try
 				{
-					IPAddress.Parse(this.valueIP);
+					IPAddress.Parse(newValueName);
 				}
 				catch(Exception)
 				{
