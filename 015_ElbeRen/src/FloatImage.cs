@@ -342,11 +342,11 @@ public unsafe class FloatImage : IFloatImage
         {
             newDstImage = new Bitmap(imageWidth, imageHeight, PixelFormat.Format8bppIndexed);
 
-            // The bitmap is locked ReadOnly, yet its buffer is written through the pointer. The
+            // The bitmap is locked WriteOnly and its buffer is written through the pointer. The
             // stride offset is skipped so that the padding bytes are not written over.
             BitmapData dstData = newDstImage.LockBits(
                 new Rectangle(0, 0, imageWidth, imageHeight),
-                ImageLockMode.ReadOnly,
+                ImageLockMode.WriteOnly,
                 PixelFormat.Format8bppIndexed);
 
             int strideDst = dstData.Stride;
@@ -391,7 +391,7 @@ public unsafe class FloatImage : IFloatImage
 
             BitmapData dstData = newDstImage.LockBits(
                 new Rectangle(0, 0, imageWidth, imageHeight),
-                ImageLockMode.ReadOnly,
+                ImageLockMode.WriteOnly,
                 PixelFormat.Format8bppIndexed);
 
             int strideDst = dstData.Stride;
