@@ -206,7 +206,7 @@ namespace ElbeRen.IO
 					}
 					// BytesToRead said these bytes were waiting, so the Read should not have to
 					// wait for its 1000 ms timeout.
-					comPort.Read(buf, 0, bytesToRead);
+					bytesToRead = comPort.Read(buf, 0, bytesToRead);
 				
 					/********* Data Log ***************/
 					binaryBufferedWriter.Write(buf, 0, bytesToRead);
