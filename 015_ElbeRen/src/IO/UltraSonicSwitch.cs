@@ -120,6 +120,7 @@ namespace ElbeRen.IO
                     Thread.Sleep(sleepTime);
                     int b = 0;
                     bufferSize = 0;
+                    triggered = false;
                     // Drains everything pending, in chunks of at most 1024. With 1500 bytes it
                     // reads 1024, then 476, and only the last chunk remains in theBuffer.
                     while ((b = serialPort.BytesToRead )> 0)
@@ -130,12 +131,16 @@ namespace ElbeRen.IO
                             bufferSize = 1024;
                         }
                         serialPort.Read(theBuffer, 0, bufferSize);
+                        for (int i = 0; i < bufferSize; i++)
+                        {
+                            if (theBuffer[i] == 'T') { triggered = true; }
+                        }
                     }
                     if (bufferSize > 0)
                     {
-                        // Only the final byte of the last chunk is checked, so a 'T' earlier in
-                        // the data raises nothing.
-                        if (theBuffer[bufferSize - 1] == 'T')
+                        // Every byte of every chunk is checked; any 'T' in the drained data
+                        // raises the event once.
+                        if (triggered)
                         {
                             SensorEventArgs sensorEventArgs = new SensorEventArgs();
                             sensorEventArgs.EventMessage = "meassurement taken";
