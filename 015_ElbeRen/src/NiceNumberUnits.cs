@@ -14,7 +14,7 @@ namespace ElbeRen
         {
             string[] units = { "B", "KB", "MB", "GB", "TB", "PB", "EB", "ZB", "YB" };
             int i = 0;
-            while ((int)(numberOfBytes / 1024f) > 0)
+            while (numberOfBytes >= 1024f)
             {
                 numberOfBytes = numberOfBytes / 1024f;
                 i++;
@@ -140,6 +140,11 @@ namespace ElbeRen
         public static string ConvertNumberToText(int num)
         {
             int numberLength = num.ToString().Length;
+
+            if (num >= 1000000000)
+            {
+                return ConvertNumberToText(num / 10000000) + " Crore" + (num % 10000000 == 0 ? "" : " " + ConvertNumberToText(num % 10000000).Trim());
+            }
 
             // A single digit maps straight to its word, including "Zero" for 0.
             if (numberLength == 1)
