@@ -97,25 +97,33 @@ namespace ElbeRen
             {
                 this.bufferEmpty.WaitOne();
 
-                if (this.objectBuffer.Count == 0)
+                lock (this.objectBufferLock)
                 {
-                    // Reset only when empty, so the next loop blocks until an add sets the event
-                    // again.
-                    this.bufferEmpty.Reset();
+                    if (this.objectBuffer.Count == 0)
+                    {
+                        // Reset only when empty, so the next loop blocks until an add sets the event
+                        // again.
+                        this.bufferEmpty.Reset();
+                    }
                 }
 
                 if ((processObject != null) && (objectBuffer.Count > 0))
                 {
                     // should not be needed (but just to be sure) lock thiswhile processing, then no need to lock when adding
+                    object current;
                     lock (this.objectLock)
                     {
-                        processObject.Invoke(this.objectBuffer[0]);
+                        current = this.objectBuffer[0];
+                        processObject.Invoke(current);
                     }
                     lock (this.objectBufferLock)
                     {
                         // The item is removed after processing, so BufferCount includes the item
                         // being processed.
-                        this.objectBuffer.RemoveAt(0);
+                        if (this.objectBuffer.Count > 0 && this.objectBuffer[0] == current)
+                        {
+                            this.objectBuffer.RemoveAt(0);
+                        }
                     }
                 }
                 this.pauseResume.WaitOne();
