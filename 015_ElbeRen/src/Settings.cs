@@ -525,6 +525,7 @@ namespace ElbeRen
 		      catch (Exception e)
 		      {
 		          Console.WriteLine("Validation error loading: {0}", aFileName);
+		          throw;
 		      }
 		      finally
 		      {
