@@ -518,7 +518,18 @@ namespace ImageProcessing
                 {
                     //to find out the global prefix we assume everything up to and including the first underscore is the global prefix.
                     string globalCamPrefix = filename.Substring(0, filename.IndexOf("_") + 1);
-                    fileNameList = GetAllCameraImages(fileNames, globalCamPrefix);
+                    try
+                    {
+                        fileNameList = GetAllCameraImages(fileNames, globalCamPrefix);
+                    }
+                    catch (ArgumentOutOfRangeException e)
+                    {
+                        ElbeRen.MessageHandler.Instance.ExceptionOccured("Error, no camera time stamp in: " + filename, e);
+                    }
+                    catch (FormatException e)
+                    {
+                        ElbeRen.MessageHandler.Instance.ExceptionOccured("Error, no camera time stamp in: " + filename, e);
+                    }
                 }
             }
             return fileNameList;

@@ -190,7 +190,18 @@ namespace LordaTec
                     { 
                         int firstUnderScorePos = fileName.IndexOf("_") + 1;
                         string cameraString = fileName.Substring(0, firstUnderScorePos);
-                        tempSortedList = GetAllCameraImages(aFileNames, cameraString);
+                        try
+                        {
+                            tempSortedList = GetAllCameraImages(aFileNames, cameraString);
+                        }
+                        catch (ArgumentOutOfRangeException e)
+                        {
+                            MessageHandler.Instance.ExceptionOccured("Error, no camera time stamp in: " + fileName, e);
+                        }
+                        catch (FormatException e)
+                        {
+                            MessageHandler.Instance.ExceptionOccured("Error, no camera time stamp in: " + fileName, e);
+                        }
                     }
                 }
             }
