@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Drawing.Imaging;
 using Interfaces;
 
 namespace LordaTec
@@ -53,12 +54,13 @@ namespace LordaTec
             // A null input yields null, so callers can pass through a failed load unchanged.
             if (anImage != null)
             {
-                // The padded copy keeps the source pixel format; the border pixels are never drawn
+                // The padded copy keeps the source pixel format, except that indexed formats become
+                // 32bpp ARGB because they cannot be drawn on; the border pixels are never drawn
                 // and keep the new bitmap's initial contents.
                 Bitmap tempBitmap = new Bitmap(
                     (anImage.Width + leftPixelPadding + rightPixelPadding),
                     (anImage.Height + topPixelPadding + bottomPixelPadding),
-                    anImage.PixelFormat);
+                    (anImage.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : anImage.PixelFormat);
                 Graphics imageGraphics = Graphics.FromImage(tempBitmap);
                 // Drawing at the left and top padding offsets leaves the right and bottom padding
                 // as the remaining border. Example: a 640x480 image with 10 px on each side gives

@@ -34,9 +34,9 @@ namespace ImageProcessing.ColorFilter
         {
             int w = srcImg.Width;
             int h = srcImg.Height;
-            // The result keeps the source pixel format; Graphics.FromImage throws for indexed
-            // formats, so 8bpp indexed input fails here.
-            Bitmap dstImg = new Bitmap(w, h, srcImg.PixelFormat);
+            // The result keeps the source pixel format, except that indexed formats become 32bpp
+            // ARGB because Graphics.FromImage cannot draw on them.
+            Bitmap dstImg = new Bitmap(w, h, (srcImg.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : srcImg.PixelFormat);
             using (ImageAttributes imgAtt = new ImageAttributes())
             {
                 imgAtt.SetGamma(aGamma);
