@@ -16,7 +16,9 @@ public class DpiAgnosticImage : Image
         var scale = GetDpiScale(this);
         // Dividing by the device scale undoes screen scaling, e.g. 300 pixels at 150% becomes 200
         // units, which render as 300 physical pixels.
-        size = new Size(size.Width / scale.Width, size.Height / scale.Height);
+        if (bitmap != null) {
+            size = new Size(size.Width / scale.Width, size.Height / scale.Height);
+        }
         if (UseLayoutRounding) {
             size.Width = Math.Round(size.Width);
             size.Height = Math.Round(size.Height);
@@ -32,9 +34,12 @@ public class DpiAgnosticImage : Image
 
     public static Size GetDpiScale(Visual visual)
     {
-        // FromVisual returns null while the control is not in a shown window, so this must run
-        // only after it is connected.
+        // FromVisual returns null while the control is not in a shown window; a scale of 1 is
+        // used until it is connected.
         var presentationSource = PresentationSource.FromVisual(visual);
+        if (presentationSource == null || presentationSource.CompositionTarget == null) {
+            return new Size(1.0, 1.0);
+        }
         return new Size(
             presentationSource.CompositionTarget.TransformToDevice.M11,
             presentationSource.CompositionTarget.TransformToDevice.M22
