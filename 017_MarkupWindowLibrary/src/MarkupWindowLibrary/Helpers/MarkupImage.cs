@@ -149,6 +149,8 @@ namespace MarkupWindowLibrary.Helpers
 
             if (img != null)
                 img.Source = null;
+            else
+                img = new Image();
 
             // A null PhotoId leaves the image blank and starts no download.
             if (!PhotoId.HasValue)
@@ -264,20 +266,29 @@ namespace MarkupWindowLibrary.Helpers
                             fs.Write(bytes, 0, bytes.Length);
                         }
 
-                        BitmapImage bmp = new BitmapImage();
-                        bmp.BeginInit();
-                        // OnLoad reads the whole file during EndInit, so the file can be deleted
-                        // right after.
-                        bmp.CacheOption = BitmapCacheOption.OnLoad;
-                        bmp.UriSource = new Uri(tempFile, UriKind.Absolute);
-                        bmp.EndInit();
-                        // Freezing makes the bitmap read-only and usable across threads.
-                        bmp.Freeze();
+                        try
+                        {
+                            BitmapImage bmp = new BitmapImage();
+                            bmp.BeginInit();
+                            // OnLoad reads the whole file during EndInit, so the file can be deleted
+                            // right after.
+                            bmp.CacheOption = BitmapCacheOption.OnLoad;
+                            bmp.UriSource = new Uri(tempFile, UriKind.Absolute);
+                            bmp.EndInit();
+                            // Freezing makes the bitmap read-only and usable across threads.
+                            bmp.Freeze();
 
-                        img.Source = bmp;
-
-                        if (System.IO.File.Exists(tempFile))
-                            System.IO.File.Delete(tempFile);
+                            img.Source = bmp;
+                        }
+                        catch (Exception)
+                        {
+                            // bytes could not be decoded as an image; leave the image blank
+                        }
+                        finally
+                        {
+                            if (System.IO.File.Exists(tempFile))
+                                System.IO.File.Delete(tempFile);
+                        }
                     }
                 }
 
