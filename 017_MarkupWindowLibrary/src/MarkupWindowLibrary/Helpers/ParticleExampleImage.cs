@@ -143,6 +143,9 @@ namespace MarkupWindowLibrary.Helpers
             if (!PhotoId.HasValue)
                 return;
 
+            if (img == null)
+                img = new Image();
+
             wcLoadPhoto = WebFactory.ReturnWebClient() as WebClient;
 
             wcLoadPhoto.DownloadDataCompleted += wc_DownloadDataCompleted;
@@ -234,19 +237,28 @@ namespace MarkupWindowLibrary.Helpers
                             fs.Write(bytes, 0, bytes.Length);
                         }
 
-                        BitmapImage bmp = new BitmapImage();
-                        bmp.BeginInit();
-                        // OnLoad reads the whole file during EndInit, so the file can be deleted
-                        // right after.
-                        bmp.CacheOption = BitmapCacheOption.OnLoad;
-                        bmp.UriSource = new Uri(tempFile, UriKind.Absolute);
-                        bmp.EndInit();
-                        bmp.Freeze();
+                        try
+                        {
+                            BitmapImage bmp = new BitmapImage();
+                            bmp.BeginInit();
+                            // OnLoad reads the whole file during EndInit, so the file can be deleted
+                            // right after.
+                            bmp.CacheOption = BitmapCacheOption.OnLoad;
+                            bmp.UriSource = new Uri(tempFile, UriKind.Absolute);
+                            bmp.EndInit();
+                            bmp.Freeze();
 
-                        img.Source = bmp;
-
-                        if (System.IO.File.Exists(tempFile))
-                            System.IO.File.Delete(tempFile);
+                            img.Source = bmp;
+                        }
+                        catch (Exception)
+                        {
+                            // bytes could not be decoded as an image; leave the image blank
+                        }
+                        finally
+                        {
+                            if (System.IO.File.Exists(tempFile))
+                                System.IO.File.Delete(tempFile);
+                        }
                     }
                 }
 
