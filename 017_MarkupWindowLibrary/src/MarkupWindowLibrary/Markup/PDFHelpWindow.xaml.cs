@@ -70,7 +70,20 @@ namespace MarkupWindowLibrary.Markup
             if (!alreadyDownloaded(filePath))
             {
                 var wc = WebFactory.ReturnWebClient();
-                wc.DownloadFile($"{pdfURI}{filename}", filePath);
+                try
+                {
+                    wc.DownloadFile($"{pdfURI}{filename}", filePath);
+                }
+                catch (System.Net.WebException ex)
+                {
+                    MessageBox.Show(this, ex.Message, this.Title);
+                    return;
+                }
+                catch (IOException ex)
+                {
+                    MessageBox.Show(this, ex.Message, this.Title);
+                    return;
+                }
             }
 
             pdfviewer1.Load(filePath);
