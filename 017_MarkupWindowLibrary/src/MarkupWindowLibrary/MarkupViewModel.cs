@@ -75,6 +75,8 @@ namespace MarkupWindowLibrary
 		private ObservableCollection<SampleMarkup> _OrigSampleMarkup;
 		private ObservableCollection<SampleMarkup> _SampleMarkup;
 		private ObservableCollection<MasterSampleMarkup> _CorrectMarkup;
+		private List<MasterSampleMarkup> _FullCorrectMarkup;
+		private bool correctMarkupPending;
 		private AnimalType _AnimalType;
 		private bool _ShowMarkupTrainingResults;
 		string scoreMessage;
@@ -1484,9 +1486,8 @@ namespace MarkupWindowLibrary
 				// has no setter and bindings keep the original instance.
 				_SampleMarkup.Clear();
 
-				// A null deserialization result would throw here, before the null check further
-				// down.
-				foreach (var m in markup)
+				// A null deserialization result leaves the collection empty.
+				foreach (var m in markup ?? Enumerable.Empty<SampleMarkup>())
 					_SampleMarkup.Add(m);
 
 				SetParticleCounts();
@@ -1504,7 +1505,10 @@ namespace MarkupWindowLibrary
 				// the results can be compared.
 				if (IsTraineeReview)
 				{
-					LoadCorrectMarkup();
+					if (TrainingParentSample != null)
+						LoadCorrectMarkup();
+					else
+						correctMarkupPending = true;
 				}
 			}
 			else
@@ -1535,6 +1539,7 @@ namespace MarkupWindowLibrary
 			// Trainee test samples go through scoring instead of the lab save.
 			if (!IsLabMarkup && !IsMasterSample) //trainee review set
 			{
+				IsSaving = true;
 				trainingsave();
 			}
 			else
@@ -1720,6 +1725,8 @@ namespace MarkupWindowLibrary
 		{
 			// GenerateTrainingMarkup must run before calculateScore, because it strips the matched
 			// points out of CorrectMarkup and the score message reads what remains.
+			if (_FullCorrectMarkup != null)
+				CorrectMarkup = new ObservableCollection<MasterSampleMarkup>(_FullCorrectMarkup);
 			var marks = GenerateTrainingMarkup();
 			SetSampleCoccidiaAndTapeworm();
 			TraineeSample.Score = calculateScore(marks);
@@ -1740,6 +1747,8 @@ namespace MarkupWindowLibrary
 			// while the results are shown.
 			ShowMarkupTrainingResults = true; //Show Marking Results
 
+			if (_FullCorrectMarkup != null)
+				CorrectMarkup = new ObservableCollection<MasterSampleMarkup>(_FullCorrectMarkup);
 			var marks = GenerateTrainingMarkup();
 			SetSampleCoccidiaAndTapeworm();
 			TraineeSample.Score = calculateScore(marks);
@@ -2764,8 +2773,9 @@ namespace MarkupWindowLibrary
 
 				LoadSamplePhotos();
 				LoadParticleTypes();
-				if (!IsReview)
+				if (!IsReview || correctMarkupPending)
 				{
+					correctMarkupPending = false;
 					LoadCorrectMarkup();
 				}
 				LoadAnimalType();
@@ -2795,7 +2805,10 @@ namespace MarkupWindowLibrary
 			{
 				var markup = JsonConvert.DeserializeObject<IEnumerable<MasterSampleMarkup>>(e.Result);
 				if (markup != null)
+				{
+					_FullCorrectMarkup = markup.ToList();
 					CorrectMarkup = new ObservableCollection<MasterSampleMarkup>(markup);
+				}
 				if (IsTraineeReview)
 				{
 					ShowMarkupTrainingResults = true; //Show Marking Results
