@@ -49,7 +49,7 @@ namespace MarkupWindowLibrary.Video
                 MedPlay.Clock.Controller.Pause();
 
             var ts = MedPlay.Clock.CurrentTime.Value.Add(TimeSpan.FromSeconds(30));
-            if (ts > MedPlay.Clock.NaturalDuration.TimeSpan)
+            if (MedPlay.Clock.NaturalDuration.HasTimeSpan && ts > MedPlay.Clock.NaturalDuration.TimeSpan)
                 ts = MedPlay.Clock.NaturalDuration.TimeSpan;
             MedPlay.Clock.Controller.SeekAlignedToLastTick(ts, TimeSeekOrigin.BeginTime);
             if (IsPlaying)
