@@ -634,9 +634,8 @@ namespace LanviZa
                         using (MemoryStream outMs = new MemoryStream())
                         {
                             image.Save(outMs, ImageFormat.Jpeg);
-                            // GetBuffer returns the whole internal buffer, which can be longer
-                            // than the JPEG data written to it.
-                            imageData = outMs.GetBuffer();
+                            // ToArray returns only the JPEG data written to the stream.
+                            imageData = outMs.ToArray();
                         }
                     }
                 }
@@ -950,7 +949,7 @@ namespace LanviZa
                         {
                             Task.Delay(TimeSpan.FromSeconds(sleepTime), this.cancelToken.Token).Wait();
                         }
-                        catch (TaskCanceledException)
+                        catch (AggregateException)
                         {
                         }
                     }
@@ -1337,6 +1336,7 @@ namespace LanviZa
             if (this.cancelToken != null && this.cancelToken.IsCancellationRequested)
             {
                 MessageLog.Instance.LogMessage(this.GetType(), MessageType.Warning, $"LanviZa.GotoWhiteout cancelled", nameof(FindLightBlob));
+                tmpImage.Dispose();
                 return null;
             }
 
@@ -1344,21 +1344,26 @@ namespace LanviZa
             // Two shrink passes are applied. Taking one away lets small noise blobs survive and
             // can change whether black or white is detected.
             Bitmap b = FloatImage.GreaterThanThresholdImage(im, intenThres);
-            b = this.shrink.Apply(b);
-            b = this.shrink.Apply(b);
+            b = this.ApplyShrink(b);
+            b = this.ApplyShrink(b);
 
             if (this.cancelToken != null && this.cancelToken.IsCancellationRequested)
             {
                 MessageLog.Instance.LogMessage(this.GetType(), MessageType.Warning, $"LanviZa.GotoWhiteout cancelled", nameof(FindLightBlob));
+                b.Dispose();
+                tmpImage.Dispose();
                 return null;
             }
 
             BlobImage bimage = new BlobImage((Bitmap)b.Clone(), tmpImage);
+            b.Dispose();
             largestBlob = bimage.GetLargestBlob();
+            bimage.BlobsImage.Dispose();
 
             if (this.cancelToken != null && this.cancelToken.IsCancellationRequested)
             {
                 MessageLog.Instance.LogMessage(this.GetType(), MessageType.Warning, $"LanviZa.GotoWhiteout cancelled", nameof(FindLightBlob));
+                tmpImage.Dispose();
                 return null;
             }
 
@@ -1375,7 +1380,23 @@ namespace LanviZa
                 }
             }
 
+            if (!ReferenceEquals(tmpImage, tempImage))
+            {
+                tmpImage.Dispose();
+            }
+
             return largestBlob;
+        }
+
+        private Bitmap ApplyShrink(Bitmap source)
+        {
+            Bitmap result = this.shrink.Apply(source);
+            if (!ReferenceEquals(result, source))
+            {
+                source.Dispose();
+            }
+
+            return result;
         }
 
         #region  WellFocus
