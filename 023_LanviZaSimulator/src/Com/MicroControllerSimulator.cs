@@ -32,6 +32,7 @@ namespace LanviZa.Simulator.Com
 
         private long _LstepsToGo;
         private bool _EmergencyStop;
+        private int emergencyStopCount;
 
         #endregion L-DRIVE
 
@@ -311,11 +312,13 @@ namespace LanviZa.Simulator.Com
 
                     break;
 
-                // The flag is cleared by whichever motion loop sees it first, so one 'e' stops at
-                // most one running move; if no move is running it stays set and aborts the next
-                // move at its first step.
+                // Each 'e' stops every running move; if no move is running the flag stays set and
+                // aborts the next move at its first step.
                 case 'e':
+                    // The flag is set before the count moves, so a running move that sees the new
+                    // count and clears the flag leaves it cleared.
                     EmergencyStop = true;
+                    Interlocked.Increment(ref emergencyStopCount);
                     break;
 
                 case 'p':
@@ -620,6 +623,7 @@ namespace LanviZa.Simulator.Com
         /// </summary>
         private void GoMotorS()
         {
+            int stopCount = EmergencyStop ? -1 : Volatile.Read(ref emergencyStopCount);
             Task.Factory.StartNew(() =>
             {
                 SleepMotorS(false);
@@ -641,7 +645,7 @@ namespace LanviZa.Simulator.Com
                 // during a move changes where the move ends.
                 for (long i = 0; i < SstepsToGo; i++)
                 {
-                    if (!Spause && !EmergencyStop)
+                    if (!Spause && Volatile.Read(ref emergencyStopCount) == stopCount)
                     {
                         Sposition += forwards ? 1 : -1;
 
@@ -650,7 +654,7 @@ namespace LanviZa.Simulator.Com
                     }
                     else
                     {
-                        if (EmergencyStop)
+                        if (Volatile.Read(ref emergencyStopCount) != stopCount)
                         {
                             EmergencyStop = false;
                             println("Emergency Stop");
@@ -682,6 +686,7 @@ namespace LanviZa.Simulator.Com
         /// </summary>
         private void GoMotorL()
         {
+            int stopCount = EmergencyStop ? -1 : Volatile.Read(ref emergencyStopCount);
             Task.Factory.StartNew(() =>
             {
                 SleepMotorL(false);
@@ -713,7 +718,7 @@ namespace LanviZa.Simulator.Com
                 {
                     for (long i = 0; i < LstepsToGo; i++)
                     {
-                        if (!Lpause && !EmergencyStop)
+                        if (!Lpause && Volatile.Read(ref emergencyStopCount) == stopCount)
                         {
                             LoffsetFromHome += forwards ? 1 : -1;
                             // Offsets are clamped at 0, so overshooting home sets LAtHome and
@@ -744,7 +749,7 @@ namespace LanviZa.Simulator.Com
                         }
                         else
                         {
-                            if (EmergencyStop)
+                            if (Volatile.Read(ref emergencyStopCount) != stopCount)
                             {
                                 EmergencyStop = false;
                                 println("Emergency Stop");
