@@ -243,12 +243,8 @@ namespace LanviZa.Simulator.ViewModels
                     TimerCallback tcb = s =>
                         {
                             // Blocks the timer thread until the capture finishes.
-                            var imgData = CaptureImage(cancelToken).Result;
-
-                            if (StreamImageCaptured != null)
-                            {
-                                StreamImageCaptured(this, new CameraImageEventArgs(imgData));
-                            }
+                            // CaptureImage raises StreamImageCaptured itself.
+                            CaptureImage(cancelToken).Wait();
                         };
 
                     // First frame after one second, then one every second.
