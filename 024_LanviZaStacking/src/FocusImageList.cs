@@ -300,13 +300,13 @@ namespace LanviZa.Stacking
                             //distance between pixel and center
                             int distance = (int)((float)Math.Sqrt((y1 - x)*(y1 - x) + xp) * aSubSampleFactor);
 
+                            index = maxBinIndex;
                             for (int j = 0;
                                 j < aFocusimage.ParentList.RadiusDeltaArray.Length;
                                 j++)
                             {
                                 // First ring whose outer radius reaches the distance; when none
-                                // does, index keeps its value from the previous pixel rather than
-                                // being reset.
+                                // does, index stays at the outermost bin.
                                 if (aFocusimage.ParentList.RadiusDeltaArray[j] >= distance)
                                 {
                                     index = j;
@@ -380,6 +380,7 @@ namespace LanviZa.Stacking
                 {
                     MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                         "FocusImageList.AddCenterMark cancelled", "AddCenterMark");
+                    aBitmap.UnlockBits(data);
                     return;
                 }
 
@@ -389,6 +390,7 @@ namespace LanviZa.Stacking
                     {
                         MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                             "FocusImageList.AddCenterMark cancelled", "AddCenterMark");
+                        aBitmap.UnlockBits(data);
                         return;
                     }
 
@@ -445,6 +447,20 @@ namespace LanviZa.Stacking
             }
 
             return r;
+        }
+
+        private static void ReleaseAssemblyBitmaps(Bitmap aStacked, BitmapData aStackedData,
+            FocusImageList aFocusimages, BitmapData[] aSourceData)
+        {
+            aStacked.UnlockBits(aStackedData);
+            aStacked.Dispose();
+            for (int i = 0; i < aSourceData.Length; i++)
+            {
+                if (aSourceData[i] != null)
+                {
+                    aFocusimages.Images[i].Image.UnlockBits(aSourceData[i]);
+                }
+            }
         }
 
         /// <summary>
@@ -601,6 +617,7 @@ namespace LanviZa.Stacking
             {
                 MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                     "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                 return;
             }
             //lock all the source images for reading
@@ -610,6 +627,7 @@ namespace LanviZa.Stacking
                 {
                     MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                         "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                    ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                     return;
                 }
 
@@ -641,6 +659,7 @@ namespace LanviZa.Stacking
                     {
                         MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                             "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                        ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                         return;
                     }
 
@@ -652,10 +671,12 @@ namespace LanviZa.Stacking
                         {
                             MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                                 "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                            ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                             return;
                         }
 
                         float dc = (float) Math.Sqrt(((px - x)*(px - x)) + (pc));
+                        index = aFocusimages.RadiusDeltaArray.Length - 1;
 
                         for (int j = 0;
                             j < aFocusimages.RadiusDeltaArray.Length;
@@ -665,6 +686,7 @@ namespace LanviZa.Stacking
                             {
                                 MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                                     "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                                ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                                 return;
                             }
 
@@ -693,6 +715,7 @@ namespace LanviZa.Stacking
                             {
                                 MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                                     "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                                ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                                 return;
                             }
 
@@ -710,6 +733,7 @@ namespace LanviZa.Stacking
                         {
                             MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                                 "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                            ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                             return;
                         }
 
@@ -730,6 +754,7 @@ namespace LanviZa.Stacking
                     {
                         MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                             "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                        ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                         return;
                     }
 
@@ -748,6 +773,7 @@ namespace LanviZa.Stacking
                         {
                             MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                                 "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                            ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                             return;
                         }
 
@@ -773,10 +799,12 @@ namespace LanviZa.Stacking
                             {
                                 MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                                     "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                                ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                                 return;
                             }
 
                             float dc = (float)Math.Sqrt(((px - x) * (px - x)) + (pc));
+                            index = aFocusimages.RadiusDeltaArray.Length - 1;
 
                             for (int j = 0; j < aFocusimages.RadiusDeltaArray.Length; j++)
                             {
@@ -784,6 +812,7 @@ namespace LanviZa.Stacking
                                 {
                                     MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                                         "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                                    ReleaseAssemblyBitmaps(stackedImage, dstData, aFocusimages, BitmapDataArray);
                                     return;
                                 }
 
@@ -838,6 +867,11 @@ namespace LanviZa.Stacking
                 {
                     MessageLog.Instance.LogMessage(typeof (FocusImageList), MessageType.Trace,
                         "FocusImageList.AssembleFocusImage cancelled", "AssembleFocusImage");
+                    for (; j < count; ++j)
+                    {
+                        aFocusimages.Images[j].Image.UnlockBits(BitmapDataArray[j]);
+                    }
+                    stackedImage.Dispose();
                     return;
                 }
                 aFocusimages.Images[j].Image.UnlockBits(BitmapDataArray[j]);
