@@ -35,6 +35,7 @@ namespace LanviZa.Stacking
 		/// One FFTW convolver reused by every convolution in DoStacking.
 		/// </summary>
 		private global::Interfaces.IConv tempIconv = new FFTWSharp.Fftw();
+		private readonly object stackingSyncLock = new object();
 
 		private FocusRingStack()
 		{
@@ -88,7 +89,11 @@ namespace LanviZa.Stacking
 				}
 
 				// The search window size only matters for BrightSpot. BlackRing ignores it.
-				Bitmap tempBitmap = DoStack(new Size(1000, 600), false, CenterSearchTypes.BlackRing, imagesFolder, cassetteNumber, wellNumber, cancelToken);
+				Bitmap tempBitmap;
+				lock (stackingSyncLock)
+				{
+					tempBitmap = DoStack(new Size(1000, 600), false, CenterSearchTypes.BlackRing, imagesFolder, cassetteNumber, wellNumber, cancelToken);
+				}
 				if (tempBitmap == null)
 				{
 					return false;
