@@ -153,6 +153,7 @@ namespace LanviZa.UICamera
                         if (statusRet != Status.Success)
                         {
                             MessageLog.Instance.LogMessage(this.GetType(), MessageType.Fatal, $"Error Loadings settings from file: {iniFile}  -  {statusRet.ToString("G")}", System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                            camera.Exit();
                             return null;
                         }
                     }
@@ -173,6 +174,7 @@ namespace LanviZa.UICamera
                     if (statusRet != Status.Success)
                     {
                         MessageLog.Instance.LogMessage(this.GetType(), MessageType.Fatal, $"Camera information load failed", System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        camera.Exit();
                         return null;
                     }
 
@@ -243,6 +245,7 @@ namespace LanviZa.UICamera
                     if (statusRet != Status.Success)
                     {
                         MessageLog.Instance.LogMessage(this.GetType(), MessageType.Fatal, $"Allocate Memory failed", System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        camera.Exit();
                         return null;
                     }
 
@@ -786,6 +789,7 @@ namespace LanviZa.UICamera
                         if (cancelToken != null && cancelToken.IsCancellationRequested)
                         {
                             MessageLog.Instance.LogMessage(this.GetType(), MessageType.Info, $"Camera.RunAutoExposure cancelled", System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                            UeyeCamera.AutoFeatures.Software.Shutter.SetEnable(ActivateMode.Disable);
                             return 0d;
                         }
 
@@ -939,10 +943,10 @@ namespace LanviZa.UICamera
                         using (MemoryStream stream = new MemoryStream())
                         {
                             bitmap.Save(stream, ImageFormat.Jpeg);
-                            // GetBuffer hands back the stream's whole internal array rather than a
-                            // trimmed copy, so callers get the JPEG bytes as the stream held them
-                            // when saving ended.
-                            result = stream.GetBuffer();
+                            // ToArray hands back a trimmed copy of the stream's contents, so
+                            // callers get the JPEG bytes as the stream held them when saving
+                            // ended.
+                            result = stream.ToArray();
                         }
 
                     }
