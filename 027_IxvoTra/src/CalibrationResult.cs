@@ -82,9 +82,9 @@ namespace IxvoTra
 					isFalling = true;
 				}
 			}
-			// A list that only falls never records a minimum, so the last and smallest entry is
-			// used.
-			if (minimasList.Count == 0) {
+			// A minimum still falling at the end of the list is never recorded in the loop, so it
+			// is added here.
+			if (!isFalling) {
 				minimasList.Add(smallestMin);
 				minimasIndexList.Add(smallestMinIndex);
 			}
