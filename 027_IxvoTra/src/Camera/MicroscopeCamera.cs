@@ -1375,10 +1375,10 @@ namespace IxvoTra.Camera
         }
 
         /// <summary>
-        /// The branch is chosen once, from cameraType at the moment the thread starts. Init starts
+        /// The branch is chosen from cameraType at the moment the thread starts. Init starts
         /// the thread right after queuing Setup, before any Connect has run, so cameraType is
-        /// normally still Undefined here. Connecting a uEye camera later does not switch the
-        /// running loop to the GrabImageConfirm branch.
+        /// normally still Undefined here. When a uEye camera is connected later, the generic loop
+        /// hands its pending request over and the worker re-enters on the GrabImageConfirm branch.
         /// </summary>
         private void CameraThreadWorker()
         {
@@ -1440,10 +1440,21 @@ namespace IxvoTra.Camera
                     {
                         if (cameraThreadRunning)
                         {
+                            if (cameraType == CameraTypes.UEyeUi149xLeC)
+                            {
+                                // Keep the pending request for the uEye loop.
+                                cameraGrabImageWait.Set();
+                                break;
+                            }
                             GrabImage(imageGrabMessage);
                             imageGrabMessage = defaultImageGrabMessage;
                         }
                     }
+                }
+                if (cameraThreadRunning)
+                {
+                    CameraThreadWorker();
+                    return;
                 }
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MessageData,
