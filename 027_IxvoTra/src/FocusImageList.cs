@@ -259,6 +259,7 @@ namespace IxvoTra
                                 // RadiusDeltaArray is in full-resolution pixels and not on the
                                 // subsampled grid.
                                 int dst = (int)((float)Math.Sqrt((center_x - col) * (center_x - col) + fbin) * aSubSampleFactor);
+                                br = br_maxind;
                                 for (int i = 0;i<aFocusimage.ParentList.RadiusDeltaArray.Length;i++ )
                                 {
                                     // The rings are searched in order; this relies on
@@ -590,6 +591,7 @@ namespace IxvoTra
                         }
                         else
                         {
+                            trackCircleInd = aFocusimages.RadiusDeltaArray.Length - 1;
                             for (int i = 0; i < aFocusimages.RadiusDeltaArray.Length; i++)
                             {
                                 if (aFocusimages.RadiusDeltaArray[i] >= radius)
@@ -689,6 +691,7 @@ namespace IxvoTra
                             }
                             else
                             {
+                                trackCircleInd = aFocusimages.RadiusDeltaArray.Length - 1;
                                 for (int i = 0; i < aFocusimages.RadiusDeltaArray.Length; i++)
                                 {
                                     if (aFocusimages.RadiusDeltaArray[i] >= radius)
