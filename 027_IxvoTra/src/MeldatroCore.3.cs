@@ -550,6 +550,7 @@ namespace IxvoTra
             }
 
             this.abortMacroCommand = false;
+            bool wasExecutingApiCommand = this.executingApiCommand;
             this.executingApiCommand = true;
             // Only the 149x camera starts a timed image series. On Version1 or Unknown hardware
             // nothing is started here.
@@ -560,6 +561,7 @@ namespace IxvoTra
                     case MicroscopeCamera.CameraTypes.UEyeUi1480LeC:
                     case MicroscopeCamera.CameraTypes.UEyeUi1225LeCSighting:
                         {
+                            this.executingApiCommand = wasExecutingApiCommand;
                             break;
                         }
 
@@ -577,6 +579,10 @@ namespace IxvoTra
                             break;
                         }
                 }
+            }
+            else
+            {
+                this.executingApiCommand = wasExecutingApiCommand;
             }
         }
 
