@@ -694,7 +694,8 @@ namespace IxvoTra
                 SleepCassette(true);
                 CaptureImagesAtInterval(interval, accumulationCaptureCount);
 
-                UeyeGoToWell2(oldExposureRange);
+                if (UeyeGoToWell2(oldExposureRange))
+                { return; }
 
                 if (abortMacroCommand)
                 {
@@ -702,7 +703,8 @@ namespace IxvoTra
                     return;
                 }
 
-                UeyeGoToWell1(false);
+                if (UeyeGoToWell1(false))
+                { return; }
                 if (abortMacroCommand)
                 {
                     TakeMeasurementAborted();
