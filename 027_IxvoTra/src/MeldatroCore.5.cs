@@ -636,8 +636,11 @@ namespace IxvoTra
             theCalibrationResults = dfRes;
             // Calibration counts as failed unless every stage found its centre. CameraRes2 stays
             // null when the coarse pass found no blob.
-            if (!(theCalibrationResults.Well1Res.CenterFound &&
+            if (!(theCalibrationResults.Well1Res != null &&
+                theCalibrationResults.Well1Res.CenterFound &&
+                theCalibrationResults.Well2Res != null &&
                 theCalibrationResults.Well2Res.CenterFound &&
+                theCalibrationResults.CameraRes1 != null &&
                 theCalibrationResults.CameraRes1.CenterFound &&
                 theCalibrationResults.CameraRes2 != null &&
                 theCalibrationResults.CameraRes2.CenterFound))
@@ -652,8 +655,8 @@ namespace IxvoTra
 
         /// <summary>
         /// Same as V1, but the cassette is found by the dark-then-bright search instead of fixed
-        /// well step positions. Only the camera results decide success. An early abort returns
-        /// without resetting the calibrating flags or raising the finished event.
+        /// well step positions. Only the camera results decide success. An early abort turns the
+        /// LED off, stops streaming and clears the calibrating flags, without raising the finished event.
         /// </summary>
         private void CalibrateSystemHardwareV2Command()
         {
@@ -669,7 +672,7 @@ namespace IxvoTra
             MacroCommandWait(2000);
             MacroCommandCameraStartStreaming(); 
             CalibrateNewCameraExposure();
-            if (abortMacroCommand) { return; }
+            if (abortMacroCommand) { CalibrationAborted(); return; }
             TheMicroscopeCamera.SetValueParameter(-1, "Exposure");
             MacroCommandWait(2000);
 
@@ -679,7 +682,7 @@ namespace IxvoTra
             SetCassetteZeroLoctaion();
             TheCassette.State = MeldatroConstants.CassetteStates.EjectionTray;
             MacroCommandCameraHome();
-            if (abortMacroCommand) { return; }
+            if (abortMacroCommand) { CalibrationAborted(); return; }
 
             TheCassette.State = MeldatroConstants.CassetteStates.WaitForCassetteAndGoToWellCenter;
             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.UserInsertCassette));
@@ -691,15 +694,15 @@ namespace IxvoTra
             {
                 abortMacroCommand = true;
             }
-            if (abortMacroCommand) { return; }
+            if (abortMacroCommand) { CalibrationAborted(); return; }
             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.CassetteDetected));
             GoToWhiteOut(.92156863f, 10000);
-            if (abortMacroCommand) { return; }
+            if (abortMacroCommand) { CalibrationAborted(); return; }
             GoToWellCenter(
                 .92156863f,
                 (int)CassetteStepper.CurrentAbsoluteMicroPosition,
                 (int)(CassetteStepper.CurrentAbsoluteMicroPosition + 300));
-            if (abortMacroCommand) { return; }
+            if (abortMacroCommand) { CalibrationAborted(); return; }
             TheCassette.State = MeldatroConstants.CassetteStates.Well1;
   
             MacroCommandCameraChangeMediaType(MicroscopeCamera.CameraResolutions.High);
@@ -761,6 +764,14 @@ namespace IxvoTra
             Calibrating = false;
             executingApiCommand = false;
             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandCalibrateSystem) { Properties = this.Properties });
+        }
+
+        private void CalibrationAborted()
+        {
+            MacroCommandIlluminationLed(0);
+            MacroCommandCameraStopStreaming();
+            Calibrating = false;
+            executingApiCommand = false;
         }
 
         #endregion Calibration Macro Commands
