@@ -601,7 +601,7 @@ namespace IxvoTra
                 CalibrationResult calb1 = CameraCalibrate(100, .882352941f, 300, 2000);
                 MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 1 for Camera: " + calb1);
                 dfRes.CameraRes1 = calb1;
-                if (calb1.BlobList.Count > 0)
+                if (calb1.CenterFound)
                 {
                     calb1.CenterFound = true;
                     int[] calibStartEnd = calb1.GetStartEnd();
@@ -609,7 +609,7 @@ namespace IxvoTra
                     MacroCommandWait(2000);
                     MacroCommandCameraHome();
                     CalibrationResult calb4 = CameraCalibrate(10, .803921569f, calibStartEnd[0], calibStartEnd[1]);
-                    if (calb4.BlobList.Count > 0)
+                    if (calb4.CenterFound)
                     {
                         // The first entry of the sorted list is taken as the camera centre.
                         calb4.CenterPos = calb4.GetSortedList()[0].Steps;
@@ -722,7 +722,7 @@ namespace IxvoTra
             CalibrationResult calb1 = CameraCalibrate(100, .882352941f, 200, 1200);
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 1 for Camera: " + calb1);
             dfRes.CameraRes1 = calb1;
-            if (calb1.BlobList.Count > 0)
+            if (calb1.CenterFound)
             {
                 calb1.CenterFound = true;
                 int[] calibStartEnd = calb1.GetStartEnd();
@@ -730,7 +730,7 @@ namespace IxvoTra
                 MacroCommandWait(2000);
                 MacroCommandCameraHome();
                 CalibrationResult calb4 = CameraCalibrate(10, .803921569f, calibStartEnd[0], calibStartEnd[1]);
-                if (calb4.BlobList.Count > 0)
+                if (calb4.CenterFound)
                 {
                     calb4.CenterPos = calb4.GetSortedList()[0].Steps;
                     calb4.CenterFound = true;

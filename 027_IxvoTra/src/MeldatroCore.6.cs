@@ -40,10 +40,10 @@ namespace IxvoTra
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Info, "Exposure low high range and value: " + exposureRange);
 
             // Det första vi måste göra är att identifiera var kassettens botten är. 
-            if (UeyeFindCassette(ueyeCameraDevice, out exposureRange)) return;
+            if (UeyeFindCassette(ueyeCameraDevice, out exposureRange)) { EndCalibrateSystemEarly(calibrationResults); return; }
 
             // vi tänker på botten som noll så vi kör dit
-            if (UeyeGoToWell1()) return;
+            if (UeyeGoToWell1()) { EndCalibrateSystemEarly(calibrationResults); return; }
 
             MacroCommandCameraChangeMediaType(MicroscopeCamera.CameraResolutions.High);
 
@@ -104,7 +104,7 @@ namespace IxvoTra
             calibrationResults.CameraRes1 = result;
 
             //Om vi har blobbar som vi kan minimera ner så fortsätter vi
-            if (result.BlobList.Count > 0)
+            if (result.CenterFound)
             {
                 result.CenterFound = true;
 
@@ -136,7 +136,7 @@ namespace IxvoTra
 
                 CalibrationResult result2 = CameraCalibrate(searchIncrement, (float)(7.5 / 8.5), calibrationSearchStartIn, calibrationSearchEndIn);
 
-                if (result2.BlobList.Count > 0)
+                if (result2.CenterFound)
                 {
                     // The first entry of the sorted blob list is taken as the focus position. The
                     // ranking is whatever GetSortedList defines.
@@ -179,11 +179,20 @@ namespace IxvoTra
                 theCalibrationResults.Failed = true;
             }
 
-            // Both flags are cleared only on the normal path. The early returns after
-            // UeyeFindCassette or UeyeGoToWell1 leave Calibrating and executingApiCommand set.
+            // Both flags are cleared here on the normal path. The early returns after
+            // UeyeFindCassette or UeyeGoToWell1 clear them in EndCalibrateSystemEarly.
             this.Calibrating = false;
             this.executingApiCommand = false;
 
+            OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandCalibrateSystem) { Properties = this.Properties });
+        }
+        private void EndCalibrateSystemEarly(CalibartionResults calibrationResults)
+        {
+            MacroCommandCameraStopStreaming();
+            calibrationResults.Failed = true;
+            theCalibrationResults = calibrationResults;
+            this.Calibrating = false;
+            this.executingApiCommand = false;
             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandCalibrateSystem) { Properties = this.Properties });
         }
         private CalibrationResult CameraCalibrate(long aDeltaSearchSteps, float intensityThreshHold, int aStart = 300, int anEnd = 2000)
@@ -228,6 +237,7 @@ namespace IxvoTra
 
                 if (blob != null)
                 {
+                    calibrationResult.CenterFound = true;
                     Vector2D centroid = new Vector2D((float)blob.GetBlobProperty(Blob.BlobProperties.CentroidX), (float)blob.GetBlobProperty(Blob.BlobProperties.CentroidY));
 
                     MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Info, "Blob centroid: " + centroid.ToString(true));
