@@ -172,6 +172,7 @@ namespace IxvoTra
             long tempCameraDrivePosiion = this.TheCameraDrive.CurrentAbsoluteMicroPosition;
             int tempIlluminationIntensity = this.illuminationLedvalue;
             Vector2D? tempCentroid = this.lastCentroid;
+            var tempBoundingBox = this.lastCaptureBoundingBox;
             string tempBuild = this.BuildNumber;
             MeldatroStatus tempInfo = this.CurrentInfo.ToMeldatroStatus();
             string tempPath1 = IxvoTra.Camera.MicroscopeImage.WellSavePath;
@@ -195,7 +196,7 @@ namespace IxvoTra
                             // FocusStack uses.
                             if (Properties.OffsetIsFromHome)
                             {
-                                focusStackEngineStackThread.Doit(new Size(1000, 600), false, IxvoTra.FocusStack.CenterSearchTypes.BlackRing, tempCentroid, 5, 250, this.lastCaptureBoundingBox, false, Properties.OffsetIsFromHome);
+                                focusStackEngineStackThread.Doit(new Size(1000, 600), false, IxvoTra.FocusStack.CenterSearchTypes.BlackRing, tempCentroid, 5, 250, tempBoundingBox, false, Properties.OffsetIsFromHome);
                             }
                             else
                             {
