@@ -97,6 +97,11 @@ namespace IxvoTra.UserControls
 
                 // The status labels are polled every 100 ms instead of updated from core events.
                 // This gives about ten refreshes a second while the control exists.
+                if (refreshTimer != null)
+                {
+                    refreshTimer.Stop();
+                    refreshTimer.Dispose();
+                }
                 refreshTimer = new System.Windows.Forms.Timer { Interval = RefreshIntervalMs };
                 refreshTimer.Tick += new System.EventHandler(this.RefreshTimerTick);
                 refreshTimer.Start();
@@ -321,6 +326,16 @@ namespace IxvoTra.UserControls
                     c.Enabled = !b;
                 }
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && refreshTimer != null)
+            {
+                refreshTimer.Stop();
+                refreshTimer.Dispose();
+            }
+            base.Dispose(disposing);
         }
         #endregion Methods 
     }

@@ -161,6 +161,10 @@ namespace IxvoTra.UserControls {
 
         // A Windows Forms timer ticks on the UI thread, so UpdateFields can set control text
         // directly. 50 ms gives 20 refreshes a second.
+        if (refreshTimer != null) {
+          refreshTimer.Stop();
+          refreshTimer.Dispose();
+        }
         refreshTimer = new Timer { Interval = RefreshIntervalMs };
         refreshTimer.Tick += RefreshTimerTick;
         refreshTimer.Start();
@@ -303,6 +307,10 @@ namespace IxvoTra.UserControls {
     }
 
     protected override void Dispose(bool disposing) {
+      if (disposing && refreshTimer != null) {
+        refreshTimer.Stop();
+        refreshTimer.Dispose();
+      }
       if (disposing && components != null) {
         components.Dispose();
       }
