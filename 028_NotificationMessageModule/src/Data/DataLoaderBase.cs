@@ -164,7 +164,19 @@ namespace NotificationMessageModule.Data
 
                             if (response != null)
                             {
-                                result = JsonConvert.DeserializeObject<T>(json);
+                                try
+                                {
+                                    result = JsonConvert.DeserializeObject<T>(json);
+                                }
+                                catch (JsonException)
+                                {
+                                    if (action.ErrorAction != null)
+                                    {
+                                        action.ErrorAction.Invoke();
+                                    }
+
+                                    return;
+                                }
                             }
 
                             // The callback runs only when a body was returned; a null body calls
