@@ -291,7 +291,7 @@ namespace NotificationMessageModule.ViewModels
                 LoadRecipients();
             }
 
-            List<NotificationMessageRecipientView> notificationMessageRecipientViews = this.Recipients.ToList();
+            List<NotificationMessageRecipientView> notificationMessageRecipientViews = (this.Recipients ?? new ObservableCollection<NotificationMessageRecipientView>()).ToList();
 
            List<NotificationMessageRecipient> notificationMessageRecipients = new List<NotificationMessageRecipient>();
 
@@ -318,8 +318,8 @@ namespace NotificationMessageModule.ViewModels
                 {
                     foreach (var notificationMessage in notificationMessageRecipientViews)
                     {
-                        // Matching is exact string equality on the untrimmed entry.
-                        if (email == notificationMessage.Email)
+                        // Matching is exact string equality on the trimmed entry.
+                        if (email.Trim() == notificationMessage.Email)
                         {
                             // Only typed-in addresses, with neither ClientId nor StaffId, count as
                             // duplicates. The same address already attached to a client or staff
