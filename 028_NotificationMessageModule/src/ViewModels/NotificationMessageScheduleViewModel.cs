@@ -189,13 +189,10 @@ namespace NotificationMessageModule.ViewModels
             }
             else
             {
-                // The save and the reload are both asynchronous and start independently, so the
-                // reload may finish before the save does.
-                SaveCommandExecute();
-                LoadSchedules();
-                // Set after the calls have started; LoadSchedulesComplete only sees it when the
-                // load finishes later.
+                // Set before the save starts; the reload only begins once the save has completed,
+                // so LoadSchedulesComplete sees the saved schedule and the flag.
                 SaveAutoNewSchedule = true;
+                SaveSchedule(LoadSchedules);
             }
         }
         #endregion
@@ -360,7 +357,10 @@ namespace NotificationMessageModule.ViewModels
                 }
                 else
                 {
-                    SelectedSchedule = Schedules.First();
+                    var current = SelectedSchedule;
+                    SelectedSchedule = (current != null && current.Data.Id != 0
+                        ? Schedules.FirstOrDefault(s => s.Data.Id == current.Data.Id)
+                        : null) ?? Schedules.First();
                 }
             }
         }
@@ -369,7 +369,18 @@ namespace NotificationMessageModule.ViewModels
         /// </summary>
         private void SaveSchedule(Action continueWith)
         {
-            Action<NotificationMessageSchedule> scheduleSaved = schedule => { SaveScheduleComplete(schedule, continueWith); };
+            var saving = SelectedSchedule;
+            Action<NotificationMessageSchedule> scheduleSaved = schedule =>
+            {
+                if (saving == SelectedSchedule)
+                    SaveScheduleComplete(schedule, continueWith);
+                else
+                {
+                    saving.UpdateData(schedule);
+                    if (continueWith != null)
+                        continueWith();
+                }
+            };
             if (SelectedSchedule != null)
             {
                 NotificationMessageScheduleLoader.SaveNotificationMessageSchedule(SelectedSchedule.Data, scheduleSaved);
