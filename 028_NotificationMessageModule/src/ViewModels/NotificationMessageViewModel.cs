@@ -61,6 +61,11 @@ namespace NotificationMessageModule.ViewModels
         }
         private void SaveCommandExecute()
         {
+            if (Message == null)
+            {
+                MessageBox.Show("Please wait for the Message details to load.");
+                return;
+            }
             SaveMessage(null);
         }
         public RelayCommand MessageScheduleCommand
