@@ -164,8 +164,10 @@ namespace NotificationMessageModule.ViewModels
                 {
                     _ShowClientNotifications = value;
                     RaisePropertyChanged(() => ShowClientNotifications);
-                    // Only the message list reloads here. The agent list is fetched with the flag
-                    // value in effect when LoadStartupData runs.
+                    // The agent list reloads for the new mode; the message list is cleared until an
+                    // agent from the new list is selected.
+                    SelectedAgent = null;
+                    LoadAgents();
                     loadDataDelay.RestartDelay();
                 }
             }
