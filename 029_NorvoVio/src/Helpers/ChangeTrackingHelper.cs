@@ -52,7 +52,8 @@ namespace NorvoVio.Helpers
             Type originalType = original.GetType();
             IList originalTypeList = original as IList;
             IList editableTypeList = current as IList;
-            // Lists are compared first by count, then item by item in order with these same rules.
+            // Lists are compared first by count, then item by item in order: string and primitive
+            // items by value, other items with these same rules.
             if (originalTypeList != null && editableTypeList != null)
             {
                 if (originalTypeList.Count != editableTypeList.Count)
@@ -64,6 +65,14 @@ namespace NorvoVio.Helpers
                 {
                     object originalListObjectItem = originalTypeList[i];
                     object editableListObjectItem = editableTypeList[i];
+                    if (originalListObjectItem != null && editableListObjectItem != null && (originalListObjectItem is string || originalListObjectItem.GetType().IsPrimitive))
+                    {
+                        if (!originalListObjectItem.Equals(editableListObjectItem))
+                        {
+                            return true;
+                        }
+                        continue;
+                    }
                     if (HasChanges<object>(originalListObjectItem, editableListObjectItem))
                     {
                         return true;

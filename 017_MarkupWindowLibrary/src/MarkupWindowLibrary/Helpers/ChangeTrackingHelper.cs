@@ -81,6 +81,15 @@ namespace MarkupWindowLibrary.Helpers
                     var originalListValue = originalList[i];
                     var currentListValue = currentList[i];
 
+                    // Strings and primitives have no properties to compare, so they are compared
+                    // by value.
+                    if (originalListValue != null && currentListValue != null && (originalListValue is string || originalListValue.GetType().IsPrimitive))
+                    {
+                        if (!originalListValue.Equals(currentListValue))
+                            return true;
+                        continue;
+                    }
+
                     if (HasChanges(originalListValue, currentListValue))
                         return true;
                 }

@@ -58,6 +58,16 @@ namespace ObvoTia.Helpers
                 }
                 for (int i = 0; i < originalList.Count; i++)
                 {
+                    // Strings and primitives have no properties to compare, so they are compared
+                    // by value.
+                    if (originalList[i] != null && currentList[i] != null && (originalList[i] is string || originalList[i].GetType().IsPrimitive))
+                    {
+                        if (!originalList[i].Equals(currentList[i]))
+                        {
+                            return true;
+                        }
+                        continue;
+                    }
                     if (HasChanges<object>(originalList[i], currentList[i]))
                     {
                         return true;
