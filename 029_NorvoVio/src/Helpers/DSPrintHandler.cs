@@ -40,7 +40,7 @@ namespace NorvoVio.Helpers
 
         public void Print()
         {
-            if (labelData == null)
+            if (labelData == null || labelData.Count == 0)
             {
                 return;
             }
