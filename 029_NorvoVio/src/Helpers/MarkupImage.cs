@@ -30,8 +30,9 @@ namespace NorvoVio.Helpers
             : base()
         {
             // Unloading disposes the control. This removes the image element and detaches the
-            // download handlers, so a later load on this instance shows nothing.
+            // download handlers; a later load rebuilds the image element and downloads again.
             this.Unloaded += MarkupImage_Unloaded;
+            this.Loaded += MarkupImage_Loaded;
 
             img = new Image();
             img.Stretch = System.Windows.Media.Stretch.None;
@@ -82,6 +83,17 @@ namespace NorvoVio.Helpers
         private void MarkupImage_Unloaded(object sender, RoutedEventArgs e)
         {
             Dispose();
+        }
+
+        private void MarkupImage_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (img != null)
+                return;
+            img = new Image();
+            img.Stretch = System.Windows.Media.Stretch.None;
+            this.Children.Add(img);
+            this.Unloaded += MarkupImage_Unloaded;
+            ReloadPhoto();
         }
 
         #endregion
@@ -233,24 +245,33 @@ namespace NorvoVio.Helpers
                                 stream.Write(imgBytes, 0, imgBytes.Length);
                             }
 
-                            //load image back using a Uri
-                            //MemoryStream attached to an Image object doesnt seem to work
-                            BitmapImage ret = new BitmapImage();
-                            ret.BeginInit();
-                            // OnLoad reads the whole file during EndInit. The bitmap no longer
-                            // needs the file, which allows the delete below and the Freeze.
-                            ret.CacheOption = BitmapCacheOption.OnLoad;
-                            ret.UriSource = new Uri(imgPath, UriKind.Absolute);
-                            ret.EndInit();
-                            // A frozen bitmap cannot be changed and can be used from other
-                            // threads.
-                            ret.Freeze();
-                            img.Source = ret;
-
-                            //delete file
-                            if (File.Exists(imgPath))
+                            try
                             {
-                                File.Delete(imgPath);
+                                //load image back using a Uri
+                                //MemoryStream attached to an Image object doesnt seem to work
+                                BitmapImage ret = new BitmapImage();
+                                ret.BeginInit();
+                                // OnLoad reads the whole file during EndInit. The bitmap no longer
+                                // needs the file, which allows the delete below and the Freeze.
+                                ret.CacheOption = BitmapCacheOption.OnLoad;
+                                ret.UriSource = new Uri(imgPath, UriKind.Absolute);
+                                ret.EndInit();
+                                // A frozen bitmap cannot be changed and can be used from other
+                                // threads.
+                                ret.Freeze();
+                                img.Source = ret;
+                            }
+                            catch (Exception)
+                            {
+                                // bytes could not be decoded as an image; leave the image blank
+                            }
+                            finally
+                            {
+                                //delete file
+                                if (File.Exists(imgPath))
+                                {
+                                    File.Delete(imgPath);
+                                }
                             }
                         }
                     }
