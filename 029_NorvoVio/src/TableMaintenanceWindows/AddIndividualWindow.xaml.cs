@@ -64,6 +64,7 @@ namespace NorvoVio.TableMaintenanceWindows
         {
             vm = new IndividualViewModel(Mob);
             vm.IndividualAdded += new EventHandler(vm_IndividualAdded);
+            this.Closing += new System.ComponentModel.CancelEventHandler(AddIndividualWindow_Loading);
             vm.LoadNewIndividual();
             this.DataContext = vm;
         }
