@@ -157,8 +157,10 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 var item = JsonConvert.DeserializeObject<AnimalType>(e.Result);
-                // On success the edited item is replaced by the one the service returns.
+                // On success the edited item is replaced by the one the service returns, and a
+                // separate copy of it becomes the baseline for change tracking.
                 AnimalType = item;
+                OrigAnimalType = JsonConvert.DeserializeObject<AnimalType>(e.Result);
             }
             else
             {
@@ -167,9 +169,9 @@ namespace NorvoVio.ViewModels
             
             wc.Dispose();
             _closeSave = false;
-            // The event fires whenever the current AnimalType has no validation errors, on both
-            // the success and the error path.
-            if (((ValvaRex.Validation.BaseValidate)AnimalType).HasErrors == false)
+            // The event fires after a successful upload when the current AnimalType has no
+            // validation errors.
+            if (e.Error == null && ((ValvaRex.Validation.BaseValidate)AnimalType).HasErrors == false)
                 if (AnimalTypeAdded != null)
                     AnimalTypeAdded(this, EventArgs.Empty);
         }
