@@ -175,9 +175,10 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 Country country = JsonConvert.DeserializeObject<Country>(e.Result);
-                // The server's returned country replaces the edited one, so later change checks
-                // compare against it.
+                // The server's returned country replaces the edited one, and a separate copy of it
+                // becomes the baseline that later change checks compare against.
                 Country = country;
+                OrigCountry = JsonConvert.DeserializeObject<Country>(e.Result);
             }
             else
             {
@@ -188,7 +189,7 @@ namespace NorvoVio.ViewModels
             // This resets after every round trip, whether it succeeded or failed.
             _closeSave = false;
 
-            if (!this.Country.HasErrors && CountryAdded != null)
+            if (e.Error == null && !this.Country.HasErrors && CountryAdded != null)
                 CountryAdded(this, EventArgs.Empty);
         }
 

@@ -482,8 +482,8 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
             }
             wc.Dispose();
-            // Runs after both the success and the error branch.
-            if (!Country.HasErrors)
+            // Runs after both the success and the error branch; the event only for a success.
+            if (e.Error == null && !Country.HasErrors)
                 if (CountryAdded != null)
                 {
                     CountryAdded(this, EventArgs.Empty);

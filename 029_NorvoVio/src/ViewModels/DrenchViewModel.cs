@@ -529,9 +529,8 @@ namespace NorvoVio.ViewModels
             }
             wc.Dispose();
 
-            // This runs after both branches. After a web error Drench is still the object that was
-            // posted, so its own HasErrors decides.
-            if (Drench.HasErrors == false)
+            // This runs after both branches; the event is raised only when the upload succeeded.
+            if (e.Error == null && Drench.HasErrors == false)
             {
                 if (DrenchAdded != null)
                     DrenchAdded(this, EventArgs.Empty);

@@ -700,8 +700,9 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
             }
             wc.Dispose();
-            // ICDRecordAdded is raised only when the returned record reports no errors.
-            if (!ICDRecord.HasErrors)
+            // ICDRecordAdded is raised only when the upload succeeded and the returned record
+            // reports no errors.
+            if (e.Error == null && !ICDRecord.HasErrors)
             {
                 if (ICDRecordAdded != null)
                 {

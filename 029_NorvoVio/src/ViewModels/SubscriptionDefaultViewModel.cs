@@ -474,7 +474,7 @@ namespace NorvoVio.ViewModels
             }
             wc.Dispose();
 
-            if (!SubscriptionDefault.HasErrors)
+            if (e.Error == null && !SubscriptionDefault.HasErrors)
             if (SubscriptionDefaultAdded != null)
                 SubscriptionDefaultAdded(this, EventArgs.Empty);
         }
