@@ -217,7 +217,7 @@ namespace NorvoVio.ViewModels
                 DrenchSmartDrench drenchSmartDrench = JsonConvert.DeserializeObject<DrenchSmartDrench>(e.Result);
 
                 // On success the server's copy replaces the edited drench. On failure the edited
-                // drench stays, and the HasErrors check below reads it.
+                // drench stays and the added event is not raised.
                 DrenchSmartDrench = drenchSmartDrench;
             }
             else
@@ -227,7 +227,7 @@ namespace NorvoVio.ViewModels
 
             addStore_wc.Dispose();
 
-            if (!this.DrenchSmartDrench.HasErrors && DrenchSmartDrenchAdded != null)
+            if (e.Error == null && !this.DrenchSmartDrench.HasErrors && DrenchSmartDrenchAdded != null)
                 DrenchSmartDrenchAdded(this, EventArgs.Empty);
         }
 
