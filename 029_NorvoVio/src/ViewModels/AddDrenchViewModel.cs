@@ -140,9 +140,9 @@ namespace NorvoVio.ViewModels
             }
             sendingWC.Dispose();
 
-            // After a web error Drench is still the local object, so the event depends on that
-            // object's HasErrors.
-            if (!Drench.HasErrors)
+            // After a web error Drench is still the local object, so the event is raised only when
+            // the service answered and the returned drench has no errors.
+            if (e.Error == null && !Drench.HasErrors)
             {
                 if (DrenchAdded != null)
                 {
