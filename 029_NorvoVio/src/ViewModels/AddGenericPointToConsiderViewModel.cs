@@ -140,9 +140,9 @@ namespace NorvoVio.ViewModels
             }
             sendingWC.Dispose();
 
-            // After a web error the note is still the local object, so the event depends on that
-            // object's HasErrors.
-            if (!GenericPointToConsider.HasErrors)
+            // After a web error the event is not raised; otherwise it depends on the returned
+            // note's HasErrors.
+            if (e.Error == null && !GenericPointToConsider.HasErrors)
             {
                 if (GenericPointToConsiderAdded != null)
                 {
