@@ -171,6 +171,8 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 ICDRecord newICDRecord = Newtonsoft.Json.JsonConvert.DeserializeObject<ICDRecord>(e.Result);
+                // A separate copy of the stored record becomes the baseline for change tracking.
+                OrigICDRecord = Newtonsoft.Json.JsonConvert.DeserializeObject<ICDRecord>(e.Result);
                 // The service's copy replaces the edited record, so values filled in by the
                 // service are shown.
                 ICDRecord = newICDRecord; 
@@ -183,9 +185,8 @@ namespace NorvoVio.ViewModels
 
             _closeSave = false;
 
-            // After a web error ICDRecord is still the local object, so the event depends on that
-            // object's HasErrors.
-            if (!ICDRecord.HasErrors)
+            // The event is raised only when the upload succeeded and the stored record has no errors.
+            if (e.Error == null && !ICDRecord.HasErrors)
             {
                 if (ICDRecordAdded != null)
                 {
