@@ -56,7 +56,7 @@ namespace NorvoVio.ViewModels
             this.sampleId = sampleId;
             this.allPhotosAdded = allPhotosAdded;
             this.SetupCommands();
-            // SamplePhotos stays null until this first load completes. The ready and close
+            // SamplePhotos stays null until this first load or an upload completes. The ready and close
             // commands treat null as "no photos".
             this.LoadSamplePhotos();
         }
@@ -430,6 +430,8 @@ namespace NorvoVio.ViewModels
                 // The response body is the stored Photo as UTF-8 JSON. It is appended to the list
                 // instead of reloading the whole list.
                 var result = JsonConvert.DeserializeObject<Photo>(new UTF8Encoding().GetString(e.Result));
+                if (this.SamplePhotos == null)
+                    this.SamplePhotos = new ObservableCollection<Photo>();
                 this.SamplePhotos.Add(result);
           
             }
@@ -521,7 +523,7 @@ namespace NorvoVio.ViewModels
 
             wc.Dispose();
             // Cleared on success and failure. On failure SamplePhotos keeps its previous value,
-            // which is null after a failed first load.
+            // which is null after a failed first load unless an upload has completed.
             loadingPhotos = false;
 
         }
