@@ -182,9 +182,10 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 var result = JsonConvert.DeserializeObject<SubscriptionDefault>(e.Result);
-                // On success the server's copy replaces the working copy. OrigSubscriptionDefault
-                // is not updated, so later change checks still compare against the blank baseline.
+                // On success the server's copy replaces the working copy, and a separate copy of it
+                // becomes the baseline for later change checks.
                 this.SubscriptionDefault = result;
+                this.OrigSubscriptionDefault = JsonConvert.DeserializeObject<SubscriptionDefault>(e.Result);
             }
             else
             {
@@ -192,9 +193,9 @@ namespace NorvoVio.ViewModels
             }
             wc.Dispose();
             this._closeSave = false;
-            // After an error the working copy is kept, and its own HasErrors decides whether the
-            // event fires.
-            if (!this.SubscriptionDefault.HasErrors && this.SubscriptionDefaultAdded != null)
+            // After an error the working copy is kept and the event does not fire; otherwise its
+            // own HasErrors decides whether the event fires.
+            if (e.Error == null && !this.SubscriptionDefault.HasErrors && this.SubscriptionDefaultAdded != null)
             {
                 this.SubscriptionDefaultAdded(this, EventArgs.Empty);
             }

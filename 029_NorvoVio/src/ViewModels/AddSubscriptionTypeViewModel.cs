@@ -246,6 +246,8 @@ namespace NorvoVio.ViewModels
                 // On success the view now holds the server's copy, and that copy is what HasErrors
                 // is checked on below.
                 SubscriptionType = _SubscriptionType;
+                // A separate copy of the stored type becomes the baseline for change tracking.
+                OrigSubscriptionType = JsonConvert.DeserializeObject<NorvoVio.Models.SubscriptionType>(e.Result);
             }
             else
             {
@@ -257,8 +259,8 @@ namespace NorvoVio.ViewModels
             _closeSave = false;
 
 
-            // After a web error, this check runs on the local object that was sent.
-            if (!SubscriptionType.HasErrors && SubscriptionTypeAdded != null)
+            // The event is raised only when the upload succeeded.
+            if (e.Error == null && !SubscriptionType.HasErrors && SubscriptionTypeAdded != null)
             {
                 SubscriptionTypeAdded(this, EventArgs.Empty);
             }
