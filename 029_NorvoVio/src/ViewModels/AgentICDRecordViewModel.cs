@@ -277,8 +277,9 @@ namespace NorvoVio.ViewModels
             ShowMessageOverlay = true;
 
             WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            loadICDWebClient = wc;
             wc.DownloadStringCompleted += icdRecords_wc_DownloadStringCompleted;
-            wc.DownloadStringAsync(WebFactory.BuildUri("api/ICD/ICDRecordsNotLinkedByAgentID/?AgentID=" + AgentID.ToString() + "&searchstring=" + SearchString));
+            wc.DownloadStringAsync(WebFactory.BuildUri("api/ICD/ICDRecordsNotLinkedByAgentID/?AgentID=" + AgentID.ToString() + "&searchstring=" + Uri.EscapeDataString(SearchString ?? "")));
         }
 
         /// <summary>
@@ -288,13 +289,13 @@ namespace NorvoVio.ViewModels
         {
             WebClient wc = (WebClient)sender;
             wc.DownloadStringCompleted -= icdRecords_wc_DownloadStringCompleted;
+            if (e.Cancelled)
+            {
+                wc.Dispose();
+                return;
+            }
             if (e.Error == null)
             {
-                if (e.Cancelled)
-                {
-                    wc.Dispose();
-                    return;
-                }
 
                 if (e.Error == null)
                 {
@@ -462,7 +463,7 @@ namespace NorvoVio.ViewModels
                 {
                     // Appended at the end, so it is the last stop for Next until a new search
                     // reloads the list.
-                    ICDRecords.Add(AgentICDRecord);
+                    if (ICDRecords != null) ICDRecords.Add(AgentICDRecord);
                     var removeV = AgentICDRecords.Where(v => v.ICDRecordId == AgentICDRecord.ICDRecordId);
                     if (removeV.Any())
                     {

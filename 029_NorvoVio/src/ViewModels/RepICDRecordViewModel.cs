@@ -295,7 +295,7 @@ namespace NorvoVio.ViewModels {
           // The server returns the record now unlinked. It moves back to the match list, and the
           // linked copy is found by ICDRecordId rather than by reference. Only the first match is
           // removed.
-          ICDRecords.Add(RepICDRecord);
+          if (ICDRecords != null) ICDRecords.Add(RepICDRecord);
           var items = RepICDRecords.Where(v => v.ICDRecordId == RepICDRecord.ICDRecordId);
           if (items.Any()) {
             RepICDRecords.Remove(items.First());
@@ -354,6 +354,7 @@ namespace NorvoVio.ViewModels {
       ShowMessageOverlay = true;
 
       var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+      loadICDWebClient = wc;
       wc.DownloadStringCompleted += IcdRecords_wc_DownloadStringCompleted;
 
       wc.DownloadStringAsync(
