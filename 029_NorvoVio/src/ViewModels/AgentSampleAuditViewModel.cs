@@ -319,7 +319,7 @@ namespace NorvoVio.ViewModels
         #region Dispose
         protected override void DoDispose(bool disposing)
         {
-
+            SampleMarkupManager.AuditClosed -= SampleMarkupManager_AuditClosed;
         }
         #endregion
     }
