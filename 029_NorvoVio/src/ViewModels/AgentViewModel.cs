@@ -261,7 +261,7 @@ namespace NorvoVio.ViewModels
 
                 var countryId = Agent.CountryID;
 
-                if (Countries.Any())
+                if (Countries != null && Countries.Any())
                 {
                     if (countryId > 0)
                     {
@@ -279,9 +279,10 @@ namespace NorvoVio.ViewModels
                         SelectedCountry = Countries.First();
                     }
                 }
-                else
+                else if (Countries != null)
                 {
-                    // -1 marks that no country list was available when the agent loaded.
+                    // -1 marks that the loaded country list was empty. Before the list arrives the
+                    // agent keeps its CountryID.
                     Agent.CountryID = -1;
                     return;
                 }
@@ -514,6 +515,8 @@ namespace NorvoVio.ViewModels
 
             if (result == System.Windows.MessageBoxResult.Yes)
                 SaveAgent();
+            else
+                _closeSave = false;
 
             return false;
         }
