@@ -229,6 +229,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
+                hasChanges = true;
                 WebErrorHelper.ProcessWebError(e.Error);
             }
             return;
@@ -303,6 +304,11 @@ namespace NorvoVio.ViewModels
         {
             var wc = (WebClient)sender;
             wc.DownloadStringCompleted -= wc_Animals_DownloadStringCompleted;
+            if (e.Error != null)
+            {
+                WebErrorHelper.ProcessWebError(e.Error);
+                return;
+            }
             AnimalTypes =
                 JsonConvert.DeserializeObject<AnimalTypeCollection>(e.Result);
             if (AnimalTypes.Any())
@@ -334,6 +340,11 @@ namespace NorvoVio.ViewModels
         {
             var wc = (WebClient)sender;
             wc.DownloadStringCompleted -= wc_DrenchAnimalsDownloadStringCompleted;
+            if (e.Error != null)
+            {
+                WebErrorHelper.ProcessWebError(e.Error);
+                return;
+            }
             DrenchAnimalTypes =
                 JsonConvert.DeserializeObject<AnimalTypeCollection>(e.Result);
             foreach (var item in DrenchAnimalTypes)
