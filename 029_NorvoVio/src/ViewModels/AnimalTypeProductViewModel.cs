@@ -123,6 +123,11 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void LoadProducts()
         {
+            if (SelectedAnimalType == null)
+            {
+                Products = null;
+                return;
+            }
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += products_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(
@@ -130,7 +135,7 @@ namespace NorvoVio.ViewModels
                     "api/lookupmaintenance/returnProductsNotLinkedByAT/" +
                     "?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() +
                     "&AgentID=" + AgentID.ToString()
-                 ));
+                 ), SelectedAnimalType);
         }
 
         private void products_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -139,8 +144,9 @@ namespace NorvoVio.ViewModels
             wc.DownloadStringCompleted -= products_wc_DownloadStringCompleted;
             if (e.Error == null)
             {
-                Products =
-                    JsonConvert.DeserializeObject<ProductCollection>(e.Result);
+                if (Equals(e.UserState, SelectedAnimalType))
+                    Products =
+                        JsonConvert.DeserializeObject<ProductCollection>(e.Result);
             } else {
                 WebErrorHelper.ProcessWebError(e.Error);
              }
@@ -166,7 +172,7 @@ namespace NorvoVio.ViewModels
                      "api/lookupmaintenance/returnProductsByAT/" +
                      "?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() +
                      "&AgentID=" + AgentID.ToString()
-         ));
+         ), SelectedAnimalType);
         }
 
         private void AnimalTypeProducts_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -175,7 +181,8 @@ namespace NorvoVio.ViewModels
             wc.DownloadStringCompleted -= AnimalTypeProducts_wc_DownloadStringCompleted;
             if (e.Error == null)
             {
-                AnimalTypeProducts = JsonConvert.DeserializeObject<ProductCollection>(e.Result);
+                if (Equals(e.UserState, SelectedAnimalType))
+                    AnimalTypeProducts = JsonConvert.DeserializeObject<ProductCollection>(e.Result);
             } else {
                 WebErrorHelper.ProcessWebError(e.Error);
             }
@@ -358,7 +365,7 @@ namespace NorvoVio.ViewModels
                     "?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() +
                     "&productID=" + SelectedAnimalTypeProduct.ProductID.ToString() +
                     "&AgentID=" + AgentID.ToString()                
-                ));
+                ), SelectedAnimalType);
         }
 
         /// <summary>
@@ -375,7 +382,7 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 Product AnimalTypeProduct = JsonConvert.DeserializeObject<Product>(e.Result);
-                if (AnimalTypeProduct != null)
+                if (AnimalTypeProduct != null && Equals(e.UserState, SelectedAnimalType))
                 {
                     Products.Add(AnimalTypeProduct);
                     // Matched by ProductID rather than by reference, because the reply is
@@ -413,7 +420,7 @@ namespace NorvoVio.ViewModels
                 "?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() +
                 "&productID=" + SelectedProduct.ProductID.ToString() +
                  "&AgentID=" + AgentID.ToString()                
-            ));
+            ), SelectedAnimalType);
         }
 
         /// <summary>
@@ -430,7 +437,7 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 Product AnimalTypeProduct = JsonConvert.DeserializeObject<Product>(e.Result);
-                if (AnimalTypeProduct != null)
+                if (AnimalTypeProduct != null && Equals(e.UserState, SelectedAnimalType))
                 {
                     AnimalTypeProducts.Add(AnimalTypeProduct);
                     var x = from v in Products
