@@ -187,7 +187,7 @@ namespace NorvoVio.ViewModels
 
 		private bool AssociateParticleTypeCommandCanExecute()
 		{
-			return SelectedUnlinkedParticleType != null && SelectedAnimalType != null;
+			return SelectedUnlinkedParticleType != null && SelectedAnimalType != null && SelectedLinkedSampleType != null;
 		}
 
 		private void AssociateParticleTypeCommandExecute()
@@ -238,7 +238,7 @@ namespace NorvoVio.ViewModels
 			var wc = (WebClient)WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(SampleTypes_wc_DownloadStringCompleted);
 			// The IDs are Int32 values, so they are placed in the query string as plain digits.
-			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnSampleTypesNotLinkedByAT/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()));
+			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnSampleTypesNotLinkedByAT/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedAnimalType);
 		}
 
 		void SampleTypes_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -247,7 +247,8 @@ namespace NorvoVio.ViewModels
 			wc.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(SampleTypes_wc_DownloadStringCompleted);
 			if (e.Error == null)
 			{
-				NotLinkedSampleTypes = JsonConvert.DeserializeObject<SampleTypeCollection>(e.Result);
+				if (Equals(e.UserState, SelectedAnimalType))
+					NotLinkedSampleTypes = JsonConvert.DeserializeObject<SampleTypeCollection>(e.Result);
 			}
 			else
 			{
@@ -264,7 +265,7 @@ namespace NorvoVio.ViewModels
 			}
 			var wc = (WebClient)WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(AnimalTypeSampleTypes_wc_DownloadStringCompleted);
-			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnSampleTypesByAnimalTypeID/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()));
+			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnSampleTypesByAnimalTypeID/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedAnimalType);
 		}
 
 		void AnimalTypeSampleTypes_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -273,7 +274,8 @@ namespace NorvoVio.ViewModels
 			wc.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(AnimalTypeSampleTypes_wc_DownloadStringCompleted);
 			if (e.Error == null)
 			{
-				LinkedSampleTypes = JsonConvert.DeserializeObject<SampleTypeCollection>(e.Result);
+				if (Equals(e.UserState, SelectedAnimalType))
+					LinkedSampleTypes = JsonConvert.DeserializeObject<SampleTypeCollection>(e.Result);
 			}
 			else
 			{
@@ -287,7 +289,7 @@ namespace NorvoVio.ViewModels
 		{
 			var wc = (WebClient)WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(ParticleTypes_wc_DownloadStringCompleted);
-			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnParticleTypesNotLinkedByATST/?SampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&animalTypeId=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString())); 
+			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnParticleTypesNotLinkedByATST/?SampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&animalTypeId=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedLinkedSampleType); 
 		}
 
 		void ParticleTypes_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -296,7 +298,8 @@ namespace NorvoVio.ViewModels
 			wc.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(ParticleTypes_wc_DownloadStringCompleted);
 			if (e.Error == null)
 			{
-				NotLinkedParticleTypes = JsonConvert.DeserializeObject<ParticleTypeCollection>(e.Result);
+				if (Equals(e.UserState, SelectedLinkedSampleType))
+					NotLinkedParticleTypes = JsonConvert.DeserializeObject<ParticleTypeCollection>(e.Result);
 			}
 			else
 			{
@@ -315,7 +318,7 @@ namespace NorvoVio.ViewModels
 			}
 			var wc = (WebClient)WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(SampleTypeParticleTypes_wc_DownloadStringCompleted);
-			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnParticleTypesByATST/?sampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&animalTypeId=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()));
+			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnParticleTypesByATST/?sampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&animalTypeId=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedLinkedSampleType);
 		}
 
 		void SampleTypeParticleTypes_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -324,7 +327,8 @@ namespace NorvoVio.ViewModels
 			wc.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(SampleTypeParticleTypes_wc_DownloadStringCompleted);
 			if (e.Error == null)
 			{
-				LinkedParticleTypes = JsonConvert.DeserializeObject<ParticleTypeCollection>(e.Result);
+				if (Equals(e.UserState, SelectedLinkedSampleType))
+					LinkedParticleTypes = JsonConvert.DeserializeObject<ParticleTypeCollection>(e.Result);
 			}
 			else
 			{
@@ -528,7 +532,7 @@ namespace NorvoVio.ViewModels
 			IsUpdating = true;
 			var wc = (WebClient)WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(DissociateAnimalTypeSampleType_wc_DownloadStringCompleted);
-			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/removeAnimalTypeSampleType/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&SampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&AgentID=" + AgentID.ToString()));
+			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/removeAnimalTypeSampleType/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&SampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedAnimalType);
 		}
 
 		void DissociateAnimalTypeSampleType_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -543,7 +547,7 @@ namespace NorvoVio.ViewModels
 				SampleType UnlinkedSampleType = JsonConvert.DeserializeObject<SampleType>(e.Result);
 				// The server replies with the sample type it unlinked. A null reply leaves both
 				// lists untouched.
-				if (UnlinkedSampleType != null)
+				if (UnlinkedSampleType != null && Equals(e.UserState, SelectedAnimalType))
 				{
 					// Both sample type lists must already be loaded when this runs, which holds
 					// once an animal type has been selected and its loads have returned.
@@ -578,7 +582,7 @@ namespace NorvoVio.ViewModels
 			IsUpdating = true;
 			var wc = (WebClient)WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(addAnimalTypeSampleType_wc_DownloadStringCompleted);
-			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addAnimalTypeSampleType/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&SampleTypeID=" + SelectedUnlinkedSampleType.SampleTypeID.ToString() + "&AgentID=" + AgentID.ToString()));
+			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addAnimalTypeSampleType/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&SampleTypeID=" + SelectedUnlinkedSampleType.SampleTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedAnimalType);
 		}
 
 		void addAnimalTypeSampleType_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -589,7 +593,7 @@ namespace NorvoVio.ViewModels
 			if (e.Error == null)
 			{
 				SampleType AnimalTypeSampleType = JsonConvert.DeserializeObject<SampleType>(e.Result);
-				if (AnimalTypeSampleType != null)
+				if (AnimalTypeSampleType != null && Equals(e.UserState, SelectedAnimalType))
 				{
 					
 					// The new link is added to the linked list first, and the same ID is then
@@ -623,7 +627,7 @@ namespace NorvoVio.ViewModels
 			IsUpdating = true;
 			var wc = (WebClient)WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(RemoveSampleTypeParticleType_wc_DownloadStringCompleted);
-			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/removeAnimalTypeSampleTypeParticleType/?animalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&SampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&ParticleTypeID=" + SelectedLinkedParticleType.ParticleTypeID.ToString() + "&AgentID=" + AgentID.ToString()));
+			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/removeAnimalTypeSampleTypeParticleType/?animalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&SampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&ParticleTypeID=" + SelectedLinkedParticleType.ParticleTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedLinkedSampleType);
 		}
 
 		void RemoveSampleTypeParticleType_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -634,7 +638,7 @@ namespace NorvoVio.ViewModels
 			if (e.Error == null)
 			{
 				ParticleType removedParticleType = JsonConvert.DeserializeObject<ParticleType>(e.Result);
-				if (removedParticleType != null)
+				if (removedParticleType != null && Equals(e.UserState, SelectedLinkedSampleType))
 				{
 					// The server returns the removed particle type. It is moved from the linked
 					// list to the not-linked list, matched by ParticleTypeID.
@@ -667,7 +671,7 @@ namespace NorvoVio.ViewModels
 			IsUpdating = true;
 			var wc = (WebClient)WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(addSampleTypeParticleType_wc_DownloadStringCompleted);
-			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addAnimalTypeSampleTypeParticleType/?animalTypeId=" + SelectedAnimalType.AnimalTypeID.ToString() + "&sampleTypeId=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&ParticleTypeID=" + SelectedUnlinkedParticleType.ParticleTypeID.ToString() + "&AgentID=" + AgentID.ToString()));
+			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addAnimalTypeSampleTypeParticleType/?animalTypeId=" + SelectedAnimalType.AnimalTypeID.ToString() + "&sampleTypeId=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&ParticleTypeID=" + SelectedUnlinkedParticleType.ParticleTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedLinkedSampleType);
 		}
 
 		void addSampleTypeParticleType_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -678,7 +682,7 @@ namespace NorvoVio.ViewModels
 			if (e.Error == null)
 			{
 				ParticleType LinkedParticleType = JsonConvert.DeserializeObject<ParticleType>(e.Result);
-				if (LinkedParticleType != null)
+				if (LinkedParticleType != null && Equals(e.UserState, SelectedLinkedSampleType))
 				{
 					// The returned particle type is added to the linked list, and then the entry
 					// with its ParticleTypeID is removed from the not-linked list.
