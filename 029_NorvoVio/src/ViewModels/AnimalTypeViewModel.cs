@@ -96,9 +96,6 @@ namespace NorvoVio.ViewModels
                 return false;
             }
 
-            // This marks the save that may follow as coming from a close request.
-            _closeSave = true;
-
             if (this.HasChanges())
             {
                 MessageBoxResult result = RalreTra.Controls.SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
@@ -109,6 +106,9 @@ namespace NorvoVio.ViewModels
                 }
                 else if (result == MessageBoxResult.Yes)
                 {
+                    // This marks the save that follows as coming from a close request.
+                    _closeSave = true;
+
                     // An ID of zero or below means the record has not been stored on the server
                     // yet, so it is added rather than updated.
                     if (AnimalType.AnimalTypeID <= 0)
@@ -416,6 +416,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
+            IsSaving = true;
             WebClient wc = (WebClient)WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(animalType_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateAnimalType/"), JsonConvert.SerializeObject(AnimalType));
@@ -513,9 +514,12 @@ namespace NorvoVio.ViewModels
                 AnimalType newAnimalType = JsonConvert.DeserializeObject<AnimalType>(e.Result);
                 AnimalType = newAnimalType;
 
-                if (AnimalTypes != null && AnimalTypes.Any())
+                if (AnimalTypes != null && AnimalType != null && !AnimalType.HasErrors)
                 {
-                    SelectedAnimalType = AnimalTypes.Last();
+                    OrigAnimalType = JsonConvert.DeserializeObject<AnimalType>(e.Result);
+                    AnimalType newAnimalSelection = JsonConvert.DeserializeObject<AnimalType>(e.Result);
+                    AnimalTypes.Add(newAnimalSelection);
+                    SelectedAnimalType = newAnimalSelection;
                 }
             }
             else
@@ -524,7 +528,7 @@ namespace NorvoVio.ViewModels
             }
             wc.Dispose();
 
-            if (!AnimalType.HasErrors)
+            if (e.Error == null && !AnimalType.HasErrors)
             {
                 if (AnimalTypeAdded != null)
                 {
