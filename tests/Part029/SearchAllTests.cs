@@ -63,7 +63,7 @@ namespace Enterprise.Tests.Part029
             // The reply is applied on a pool thread here (on the UI thread in the program), so a
             // tab is picked only once the whole reply is in and the screen asks for one.
             WaitFor(() => Get("AllResultIds") != null && Equals(Get("Message"), "Select Result Type to Search"));
-            Assert.Contains("searchString=@L120", api.Next().PathAndQuery);
+            Assert.Contains("searchString=@L120", Uri.UnescapeDataString(api.Next().PathAndQuery));
 
             Set("SelectedTabName", "TestSubmission");
             WaitFor(() => Get("SelectedRecord") != null);

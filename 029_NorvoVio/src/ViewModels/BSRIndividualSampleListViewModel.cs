@@ -110,8 +110,8 @@ namespace NorvoVio.ViewModels
 
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += bsrIndividualSamples_wc_DownloadStringCompleted;
-            // The individual name is appended to the query string as given.
-            wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/BsrIndividualSamples/?individualname=" + IndividualName));
+            // The individual name is URL-encoded and appended to the query string.
+            wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/BsrIndividualSamples/?individualname=" + WebUtility.UrlEncode(IndividualName)));
 
         }
 

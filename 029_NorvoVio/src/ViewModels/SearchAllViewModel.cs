@@ -330,7 +330,7 @@ namespace NorvoVio.ViewModels
             // download cannot start another.
             LoadAllResultsWebClient = WebFactory.ReturnWebClient();
             LoadAllResultsWebClient.DownloadStringCompleted += LoadAllResultsWebClient_DownloadStringCompleted;
-            LoadAllResultsWebClient.DownloadStringAsync(WebFactory.BuildUri("api/lookup/supersearch/?searchString=" + SearchString));
+            LoadAllResultsWebClient.DownloadStringAsync(WebFactory.BuildUri("api/lookup/supersearch/?searchString=" + Uri.EscapeDataString(SearchString ?? "")));
         }
 
         /// <summary>
