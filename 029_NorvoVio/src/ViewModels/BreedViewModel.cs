@@ -118,7 +118,7 @@ namespace NorvoVio.ViewModels
                 // The reply is sorted by SortOrder to match the display order. First throws unless
                 // the reply contains the breed that is currently open.
                 var completedBreed = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Breed>>(e.Result).OrderBy(v => v.SortOrder).ToList();
-                OrigBreed = completedBreed.First(v => v.BreedID == Breed.BreedID);
+                OrigBreed = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Breed>>(e.Result).First(v => v.BreedID == Breed.BreedID);
                 Breed = completedBreed.First(v => v.BreedID == Breed.BreedID);
                 SelectedBreed = completedBreed.First(v => v.BreedID == Breed.BreedID);
                 Breeds = completedBreed;
@@ -219,12 +219,11 @@ namespace NorvoVio.ViewModels
         #endregion LATERSORT
         #region METHOD
         /// <summary>
-        /// Requires Breeds to hold at least one item, because First throws on an empty list and
-        /// Breeds.First() fails on null.
+        /// Returns false unless Breeds is loaded and holds the selected breed.
         /// </summary>
         private bool EarlierSortCommandCanExecute()
         {
-            return !Object.Equals(Breeds.First(), SelectedBreed);
+            return Breeds != null && Breeds.Contains(SelectedBreed) && !Object.Equals(Breeds.First(), SelectedBreed);
         }
         public void EarlierSortCommandExecute()
         {
@@ -246,7 +245,7 @@ namespace NorvoVio.ViewModels
         }
         private bool LaterSortCommandCanExecute()
         {
-            return !Object.Equals(Breeds.Last(), SelectedBreed);
+            return Breeds != null && Breeds.Contains(SelectedBreed) && !Object.Equals(Breeds.Last(), SelectedBreed);
         }
         public void LaterSortCommandExecute()
         {
@@ -402,10 +401,6 @@ namespace NorvoVio.ViewModels
                 else
                     return false;
             }
-            // Marks this save as part of closing. Breed_wc_uploadStringCompleted then raises
-            // CloseView only after a successful update. The flag is cleared at the end of every
-            // completion, whatever the outcome.
-            _closeSave = true;
             if (!HasChanges())
             {
                 return true;
@@ -418,6 +413,10 @@ namespace NorvoVio.ViewModels
             }
             else if (result1 == MessageBoxResult.Yes)
             {
+                // Marks this save as part of closing. The update and add completions then raise
+                // CloseView only after a successful save. The flag is cleared at the end of every
+                // completion, whatever the outcome.
+                _closeSave = true;
                 // A BreedID of zero or less means the breed was never stored, so it is added
                 // rather than updated.
                 if (Breed.BreedID <= 0)
@@ -917,11 +916,16 @@ namespace NorvoVio.ViewModels
                 {
                     BreedAdded(this, new EventArgs());
                 }
+                if (!Breed.HasErrors && _closeSave)
+                {
+                    CloseView(this, new EventArgs());
+                }
             }
             else
             {
                 WebErrorHelper.ProcessWebError(e.Error);
             }
+            _closeSave = false;
             wc.Dispose();
         }
         public event EventHandler BreedAdded;
