@@ -126,6 +126,10 @@ namespace NorvoVio.ViewModels
             {
                 UpdateChemical();      
             }
+            else
+            {
+                _closeSave = false;
+            }
 
             return false;
         }
@@ -408,7 +412,8 @@ namespace NorvoVio.ViewModels
 
         private void UpdateChemical()
         {
-
+            if (IsSaving) return;
+            IsSaving = true;
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Chemical_wc_uploadStringCompleted;
             // The whole Chemical is sent, and whatever the service returns becomes the new state.
@@ -436,6 +441,12 @@ namespace NorvoVio.ViewModels
                         // record, so HasChanges is false after a good save.
                         OrigChemical = JsonConvert.DeserializeObject<Chemical>(e.Result);
                         MessageBox.Show("Chemical Updated");
+                        if (this.newChemicalselection != null)
+                        {
+                            _selectedChemical = this.newChemicalselection;
+                            RaisePropertyChanged(() => SelectedChemical);
+                            LoadChemical();
+                        }
                         if (this._closeSave == true)
                         {
                             CloseView(this, new EventArgs());
@@ -456,6 +467,7 @@ namespace NorvoVio.ViewModels
                 ReselectChemical();
             }
             this._closeSave = false;
+            this.newChemicalselection = null;
             wc.Dispose();
             // The list reloads after every upload, successful or not, which clears Chemical and
             // OrigChemical again.
