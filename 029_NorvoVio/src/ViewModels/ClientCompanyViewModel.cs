@@ -112,7 +112,7 @@ namespace NorvoVio.ViewModels
 
             WebClient companyServiceTypes_wc = (WebClient)WebFactory.ReturnWebClient();
             companyServiceTypes_wc.DownloadStringCompleted += companyServiceTypes_wc_DownloadStringCompleted;
-            companyServiceTypes_wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveServiceTypesByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()));
+            companyServiceTypes_wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveServiceTypesByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()), SelectedCompany);
         }
         private void companyServiceTypes_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
@@ -121,7 +121,11 @@ namespace NorvoVio.ViewModels
             // on both success and error.
             webClient.DownloadStringCompleted -= companyServiceTypes_wc_DownloadStringCompleted;
 
-            if (e.Error == null)
+            if (!Equals(e.UserState, SelectedCompany))
+            {
+                // A reply for a company that is no longer selected is ignored.
+            }
+            else if (e.Error == null)
             {
                 // Read before CompanyServiceTypes is replaced, since that setter raises a change
                 // notification before the preselection below.
