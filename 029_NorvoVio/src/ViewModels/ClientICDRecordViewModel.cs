@@ -220,7 +220,7 @@ namespace NorvoVio.ViewModels
             // Only the latest client is kept here, so the next search can cancel it.
             loadICDWebClient = wc;
             wc.DownloadStringCompleted += icdRecords_wc_DownloadStringCompleted;
-            wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/ICD/ICDRecordsNotLinkedByClientId/?ClientID=" + ClientId.ToString() + "&searchstring=" + SearchString));
+            wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/ICD/ICDRecordsNotLinkedByClientId/?ClientID=" + ClientId.ToString() + "&searchstring=" + Uri.EscapeDataString(SearchString ?? "")));
 
         }
         private void icdRecords_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -391,7 +391,7 @@ namespace NorvoVio.ViewModels
                 {
                     // The record goes at the end of the matches, even if it does not fit the
                     // current search string. It comes last in Next order.
-                    ICDRecords.Add(ClientICDRecord);
+                    if (ICDRecords != null) ICDRecords.Add(ClientICDRecord);
                     // Match by ICDRecordId, not by reference, because the deserialized record is a
                     // separate instance. Only the first match is removed.
                     var remove = ClientICDRecords.Where(v => (v.ICDRecordId == ClientICDRecord.ICDRecordId));
