@@ -1398,12 +1398,11 @@ namespace NorvoVio.ViewModels
         /// </summary>
         void CheckClientErrors()
         {
-            // The list of companies must be non-null here. A null rep list is sent as an empty
-            // list.
+            // A null company list or rep list is sent as an empty list.
             var web = WebFactory.ReturnWebClient();
             ClientDetail clientDetail = new ClientDetail();
             clientDetail.Client = this.Client;
-            clientDetail.ClientCompanies = ClientCompanyList.Select(v => v.ClientCompany).ToList();
+            clientDetail.ClientCompanies = this.ClientCompanyList != null ? ClientCompanyList.Select(v => v.ClientCompany).ToList() : new List<ClientCompany>();
             if (this.ClientCompanyRepList != null)
             {
                 clientDetail.ClientCompanyReps = ClientCompanyRepList.Select(v => v.ClientCompanyRep).ToList();
