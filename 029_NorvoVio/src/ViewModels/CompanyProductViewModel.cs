@@ -178,7 +178,7 @@ namespace NorvoVio.ViewModels
 
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += products_wc_DownloadStringCompleted;
-            wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnProductsNotLinkedByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()));
+            wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnProductsNotLinkedByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()), SelectedCompany);
         }
 
         private void products_wc_DownloadStringCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
@@ -192,7 +192,10 @@ namespace NorvoVio.ViewModels
             // null.
             if (e.Error == null)
             {
-                Products = JsonConvert.DeserializeObject<ProductCollection>(e.Result);
+                if (Equals(e.UserState, SelectedCompany))
+                {
+                    Products = JsonConvert.DeserializeObject<ProductCollection>(e.Result);
+                }
             }
             else
             {
@@ -215,7 +218,7 @@ namespace NorvoVio.ViewModels
 
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += companyProducts_wc_DownloadStringCompleted;
-            wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveProductsByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()));
+            wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveProductsByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()), SelectedCompany);
         }
 
         private void companyProducts_wc_DownloadStringCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
@@ -225,7 +228,10 @@ namespace NorvoVio.ViewModels
 
             if (e.Error == null)
             {
-                CompanyProducts = JsonConvert.DeserializeObject<ProductCollection>(e.Result);
+                if (Equals(e.UserState, SelectedCompany))
+                {
+                    CompanyProducts = JsonConvert.DeserializeObject<ProductCollection>(e.Result);
+                }
             }
             else
             {
@@ -446,7 +452,7 @@ namespace NorvoVio.ViewModels
 
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RemoveCompanyProduct_wc_DownloadStringCompleted;
-            wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/RemoveCompanyProduct/?companyID=" + SelectedCompany.CompanyID.ToString() + "&productID=" + SelectedCompanyProduct.ProductID.ToString() + "&AgentID=" + AgentID.ToString()));
+            wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/RemoveCompanyProduct/?companyID=" + SelectedCompany.CompanyID.ToString() + "&productID=" + SelectedCompanyProduct.ProductID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedCompany);
         }
 
         private void RemoveCompanyProduct_wc_DownloadStringCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
@@ -462,7 +468,7 @@ namespace NorvoVio.ViewModels
                 // A successful reply carries the product that was unlinked. It moves from the
                 // linked list back to the unlinked list. An empty reply changes neither list.
                 var company = JsonConvert.DeserializeObject<Product>(e.Result);
-                if (company != null)
+                if (company != null && Equals(e.UserState, SelectedCompany))
                 {
                     Products.Add(company);
 
@@ -497,7 +503,7 @@ namespace NorvoVio.ViewModels
 
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addCompanyProduct_wc_DownloadStringCompleted;
-            wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addCompanyProduct/?companyID=" + SelectedCompany.CompanyID.ToString() + "&productID=" + SelectedProduct.ProductID.ToString() + "&AgentID=" + AgentID.ToString()));
+            wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addCompanyProduct/?companyID=" + SelectedCompany.CompanyID.ToString() + "&productID=" + SelectedProduct.ProductID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedCompany);
         }
 
         private void addCompanyProduct_wc_DownloadStringCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
@@ -513,7 +519,7 @@ namespace NorvoVio.ViewModels
                 // A successful reply carries the newly linked product. It moves from the unlinked
                 // list to the linked list. An empty reply changes neither list.
                 var company = JsonConvert.DeserializeObject<Product>(e.Result);
-                if (company != null)
+                if (company != null && Equals(e.UserState, SelectedCompany))
                 {
                     CompanyProducts.Add(company);
 
