@@ -227,9 +227,9 @@ namespace NorvoVio.ViewModels
 
                 return false;
             }
-            // Set before the prompt and even when no prompt follows. It is cleared at the end of
-            // the next update completion.
-            _closeSave = true;
+            // Cleared here and set only when an update is started below. It is cleared again at
+            // the end of the next update completion.
+            _closeSave = false;
             if (HasChanges() == false)
                 return true;
 
@@ -295,6 +295,7 @@ namespace NorvoVio.ViewModels
                         }
                         else
                         {
+                            _closeSave = true;
                             UpdateCompanyServiceTypeEmail();
                         }
                     }
@@ -811,7 +812,10 @@ namespace NorvoVio.ViewModels
 
                             NorvoVio.Models.CompanyServiceTypeEmail newItem = Newtonsoft.Json.JsonConvert.DeserializeObject<NorvoVio.Models.CompanyServiceTypeEmail>(e.Result);
                             CompanyServiceTypeEmails.Insert(indx, newItem);
-                            SelectedCompanyServiceTypeEmail = newItem;
+                            if (newCompanyServiceTypeEmailSelection == null)
+                                SelectedCompanyServiceTypeEmail = newItem;
+                            else
+                                _SelectedCompanyServiceTypeEmail = newItem;
                             // The direct field write and notification make the control show
                             // newItem whichever branch the setter took.
                             _SelectedCompanyServiceTypeEmail = SelectedCompanyServiceTypeEmail;
@@ -897,7 +901,7 @@ namespace NorvoVio.ViewModels
 
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri(
                 "api/lookupmaintenance/AddCompanyServiceTypeEmail/?CompanyId="+SelectedCompany.CompanyID.ToString()+"&serviceTypeID="+SelectedCompanyServiceType.ServiceTypeID.ToString()+
-                "&email="+NewCompanyServiceTypeEmail.Email+"&AgentID="+AgentID.ToString()));
+                "&email="+Uri.EscapeDataString(NewCompanyServiceTypeEmail.Email ?? string.Empty)+"&AgentID="+AgentID.ToString()));
         }
 
 
@@ -913,10 +917,10 @@ namespace NorvoVio.ViewModels
                 // Records the added address and restarts the counter. This suppresses the prompt
                 // in the SelectedCompanyServiceTypeEmail setter for the selection changes that
                 // follow.
-                checkEmailToAdd = result.Email;
+                checkEmailToAdd = result != null ? result.Email : string.Empty;
                 checkEmailCount = 0;
                 bool duplicateItem = false;
-                string email = result.Email;
+                string email = result != null ? result.Email : null;
                 if (!String.IsNullOrEmpty(email))
                 {
                     // The list has not been reloaded yet, so it holds the addresses from before
