@@ -132,6 +132,22 @@ namespace Enterprise.Tests.Part007
             Assert.Contains("\"PropertyName\":\"Hill Top\"", api.Requests[api.Lines.IndexOf(saves[0])].Body);
         }
 
+        [Fact]
+        public void A_client_s_first_property_is_made_for_that_client()
+        {
+            api.On("api/CountryService/ReturnCountries", "[{\"Id\":1,\"Name\":\"New Zealand\"}]");
+            api.On("api/PropertyService/ReturnClientPropertyExtensions/", "[]");
+            api.On("api/PropertyContactService/ReturnPropertyContacts/", "[]");
+
+            var vm = locator.PropertyViewModel;
+            vm.LoadPropertiesForClient(7);
+            WaitFor(() => vm.DataList != null, "the client's properties");
+
+            vm.NewCommand.Execute();
+            WaitFor(() => vm.DataList.Count == 1 && vm.SelectedItem == vm.DataList[0], "the new property");
+            Assert.Equal(7, vm.SelectedItem.Data.ClientId);
+        }
+
         /// <summary>
         /// The edit window's view model over the lab web API services, as the locator builds it, with
         /// the contact selection window stood in for by picking contacts (and no WPF binding lock).

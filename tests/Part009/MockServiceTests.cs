@@ -70,6 +70,16 @@ namespace Enterprise.Tests.Part009
         }
 
         [Fact]
+        public async Task Each_selection_service_lists_its_own_items()
+        {
+            IClientSelectionService products = new ClientProductSelectionService();
+            IClientSelectionService sampleTypes = new ClientSampleTypeSelectionService();
+
+            Assert.Equal(new[] { "Basic", "Hosted" }, (await products.ReturnsClientSelectionItems()).Select(i => i.Text));
+            Assert.DoesNotContain("Basic", (await sampleTypes.ReturnsClientSelectionItems()).Select(i => i.Text));
+        }
+
+        [Fact]
         public async Task Subscriptions_are_listed_by_client_and_by_subscription()
         {
             IClientSubscriptionService clientSubscriptions = new ClientSubscriptionService();

@@ -98,6 +98,19 @@ namespace Enterprise.Tests.Part011
         }
 
         [Fact]
+        public void LinksAddedOfflineForAServerClient_EachGetANewNegativeId()
+        {
+            using (new Part011Env())
+            {
+                var shared = SharedSyncData.Instance;
+                Assert.Equal(-11, shared.AddClientCompany(new ClientCompany { ClientId = 500, CompanyId = 20 }).Id);
+                Assert.Equal(-12, shared.AddClientCompany(new ClientCompany { ClientId = 500, CompanyId = 21 }).Id);
+                Assert.Equal(-11, shared.AddClientCompanyRep(new ClientCompanyRepresentative { ClientId = 500, CompanyId = 20, RepId = 1 }).Id);
+                Assert.Equal(-12, shared.AddClientCompanyRep(new ClientCompanyRepresentative { ClientId = 500, CompanyId = 21, RepId = 1 }).Id);
+            }
+        }
+
+        [Fact]
         public void ReturnProducts_KeepsProductsOfTheAnimalTypeSoldByTheClientsCompany_InSortOrder()
         {
             using (new Part011Env())

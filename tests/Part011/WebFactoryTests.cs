@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using DalbeNia.Web.Models;
 using FecpakG2DataSync.Helpers;
@@ -46,6 +47,26 @@ namespace Enterprise.Tests.Part011
 
                 WebFactory.ReturnWebClient().DownloadString(WebFactory.BuildUri("api/ClientDataSync/Drench"));
                 Assert.Equal("R-token-1", env.Api.RequestsTo("/api/ClientDataSync/Drench")[0].Headers["TGID"]);
+            }
+        }
+
+        [Fact]
+        public void ForgotPassword_SendsTheEmailEscaped_SoAPlusSignIsNotReadAsASpace()
+        {
+            using (var env = new Part011Env())
+            {
+                env.Api.On("GET /api/accountapi/ForgotPasswordClient", "true");
+                Tuple<bool, Exception> result = null;
+                using (var done = new ManualResetEventSlim())
+                {
+                    WebFactory.ForgotPasswordClient("ann+lab@example.org", (sent, error) => { result = Tuple.Create(sent, error); done.Set(); });
+                    Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+                }
+
+                Assert.True(result.Item1);
+                var request = env.Api.RequestsTo("/api/accountapi/ForgotPasswordClient").Single();
+                Assert.Equal("ann+lab@example.org", request.Query("clientemail"));
+                Assert.DoesNotContain("+", request.PathAndQuery);
             }
         }
 
