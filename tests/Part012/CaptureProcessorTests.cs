@@ -62,6 +62,27 @@ namespace Enterprise.Tests.Part012
             Assert.True(vm.ShowSubmissionForm);
         }
 
+        [Fact]
+        public void The_individual_picked_on_the_submission_form_is_stored_and_restored_with_it()
+        {
+            var mob = new MobLookup { MobName = "Hill mob" };
+            ClientSyncData.Instance.AddMob(mob);
+            var ewe = new IndividualLookup { IndividualName = "Ewe 7", MobId = mob.MobId };
+            ClientSyncData.Instance.AddIndividual(ewe);
+
+            var form = new ClientTestSubmissionViewModel1();
+            form.NewTestSubmission(1);
+            form.SelectedMob = form.Mobs.Single(m => m.MobId == mob.MobId);
+            form.SelectedIndividual = form.Individuals.Single(i => i.IndividualId == ewe.IndividualId);
+            form.TestSubmission.DateSampleCollected = DateTime.Today;
+            // Stored as the form's save stores it.
+            Assert.False(ClientSyncData.Instance.AddTestSubmission(form.TestSubmission).HasErrors);
+
+            var reloaded = new ClientTestSubmissionViewModel1();
+            reloaded.LoadSubmission(form.TestSubmission.SubmissionSampleId);
+            Assert.Equal(ewe.IndividualId, reloaded.SelectedIndividual.IndividualId);
+        }
+
         /// <summary>The capture processor with its close prompt answered Yes.</summary>
         private class ClosingCaptureProcessor : CaptureProcessorViewModel
         {

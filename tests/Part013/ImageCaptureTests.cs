@@ -1,11 +1,16 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DalbeNia.Web.Models;
 using FecpakG2DataSync.Helpers;
+using ImageCaptureModule.CaptureManagers;
 using ImageCaptureModule.ViewModels;
 using ImageCaptureModule.ViewModels.DeviceSetup;
+using LanviZa.Resources.Events;
 using LanviZa.Resources.Parameters;
 using LanviZa.Resources.Status;
 using RalreTra.MessageBoxControl.ViewModels;
@@ -107,6 +112,51 @@ namespace Enterprise.Tests.Part013
             capture.ReadyToClose += (s, e) => closed.Set();
             await capture.Shutdown();
             Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
+        }
+
+        [Fact(Timeout = 300000)]
+        public async Task A_capture_started_without_a_settings_callback_stops_and_says_so()
+        {
+            // As the view model locator builds it: no sample id and no callbacks.
+            var capture = new ViewModelLocator().ImageCaptureViewModel;
+            capture.StartCaptureCommand.Execute();
+
+            WaitFor(() => capture.Message != null && capture.Message.StartsWith("Settings could not be loaded"), 60, "the start-up");
+            Assert.False(capture.IsCapturing);
+
+            var closed = new ManualResetEventSlim();
+            capture.ReadyToClose += (s, e) => closed.Set();
+            await capture.Shutdown();
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
+        }
+
+        [Fact(Timeout = 300000)]
+        public async Task An_afternoon_capture_is_uploaded_with_its_afternoon_capture_time()
+        {
+            WebFactory.Staff = new StaffInformation { StaffId = 5 };
+            api.On("api/Sample/UploadCaptureStatus/", "");
+            api.On("api/sample/UploadMicroIPhotoCreateContainer/", "77");
+            api.On("api/sample/UploadMicroIPhotoPart", "true");
+            api.On("api/sample/CombineMicroIPhotoParts", "");
+            api.On("api/Sample/UploadCompleteV2/", "");
+            string folder = Path.Combine(Path.GetTempPath(), "Part013-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                using (var stack = new Bitmap(16, 16))
+                {
+                    stack.Save(Path.Combine(folder, "images FocusStacked.jpg"), ImageFormat.Jpeg);
+                }
+                var status = new LanviZaStatus(new MicroControllerStatus("S!MU1A70R", 1850, 25, "2.1", true, false, false, false, false, false, false, 100), null);
+
+                Assert.True(await CaptureManager.Instance.StoreImages(42, new DateTime(2026, 3, 4, 15, 30, 0), status, new[] { new ImagePathEventArgs(folder, 1, 1) }, null));
+                var container = api.Requests.Single(r => r.PathAndQuery.StartsWith("api/sample/UploadMicroIPhotoCreateContainer/"));
+                Assert.Equal("2026-03-04 15:30", container.Query("captureTime"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]

@@ -132,6 +132,19 @@ namespace Enterprise.Tests.Part027
         }
 
         [Fact]
+        public void CalibrationSearchRangeSurroundsTheSmallestMinimumEvenAtTheEndOfTheSweep()
+        {
+            // Areas fall to 5, rise, then fall below it to 2 at the last image.
+            var sweep = new CalibrationResult();
+            int[] areas = { 9, 5, 7, 3, 2 };
+            for (int i = 0; i < areas.Length; i++)
+            {
+                sweep.BlobList.Add(new BlobStatsSteps(null) { Area = areas[i], Steps = 100 * (i + 1) });
+            }
+            Assert.Equal(new[] { 400, 500 }, sweep.GetStartEndUeye());
+        }
+
+        [Fact]
         public void HotPixelImageIsCapturedSavedAndLoaded()
         {
             File.Delete("hotPixelImage.png");
