@@ -889,7 +889,7 @@ namespace NorvoVio.ViewModels
             var wc = (WebClient)WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += wc_cliSamples_DownloadStringCompleted;
-            wc.DownloadStringAsync(WebFactory.BuildUri("api/ClientStatistics/returnGeneralClientSamplesAndCountByDateRange/?fromDate=" + searchFrom.ToString("yyyy-MM-dd hh:mm", System.Globalization.CultureInfo.InvariantCulture) + "&toDate=" + searchTo.ToString("yyyy-MM-dd hh:mm", System.Globalization.CultureInfo.InvariantCulture)));
+            wc.DownloadStringAsync(WebFactory.BuildUri("api/ClientStatistics/returnGeneralClientSamplesAndCountByDateRange/?fromDate=" + searchFrom.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "&toDate=" + searchTo.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture)));
         }
 
 

@@ -696,7 +696,7 @@ namespace NorvoVio.ViewModels
             wc.DownloadStringCompleted += wc_cliSamples_DownloadStringCompleted;
             // Dates are formatted with the invariant culture, so the query string does not depend
             // on the user's regional settings.
-            wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/StaffReport/returnGeneralStaffSamplesByDateRange/?fromDate=" + fromdate.ToString("yyyy-MM-dd hh:mm", CultureInfo.InvariantCulture) + "&toDate=" + todate.ToString("yyyy-MM-dd hh:mm", CultureInfo.InvariantCulture)));
+            wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/StaffReport/returnGeneralStaffSamplesByDateRange/?fromDate=" + fromdate.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) + "&toDate=" + todate.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)));
         }
 
         private void wc_cliSamples_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
