@@ -132,6 +132,25 @@ namespace Enterprise.Tests.Part001
         }
 
         [Fact]
+        public void FileCameraWithAnEmptyFolderIsListedOnceAndGrabsNothing()
+        {
+            SoftwareFileCameraDeviceManager manager = new SoftwareFileCameraDeviceManager("files");
+            manager.GetDevices();
+            ArrayList devices = manager.GetDevices();
+            Assert.Single(devices);
+
+            SoftwareFileCameraDevice fileCamera = (SoftwareFileCameraDevice)devices[0];
+            List<CameraDeviceEventArgs> events = new List<CameraDeviceEventArgs>();
+            fileCamera.CameraEvent += (sender, e) => { if (e.EventData is Bitmap) events.Add(e); };
+            fileCamera.Connect();
+            Assert.True(fileCamera.IsConnected);
+
+            fileCamera.GrabImage();
+
+            Assert.Empty(events);
+        }
+
+        [Fact]
         public void UEyeManagerOpensTheCameraAndAnExposureChangeReachesItsFrames()
         {
             UEyeCameraDevice camera = (UEyeCameraDevice)new UEyeCameraDeviceManager(DeviceManager.DEVICE_MANAGER_UEYE).GetDevices().Cast<object>().Single();

@@ -92,5 +92,32 @@ namespace Enterprise.Tests.Part014
             Assert.Contains("9 : quit", output);
             Assert.False(console.ImbadaController.isCameraConnected(ControllerTests.FileCamera));
         }
+
+        [Fact]
+        public void StoppingWhileACommandIsAwaitedDoesNotRunThePreviousCommandAgain()
+        {
+            string imageDir = Path.Combine(directory, "images");
+            Directory.CreateDirectory(imageDir);
+            ControllerTests.FileCameraSettings(directory, imageDir, false);
+
+            ImbadaConsole.ImbadaConsole console = new ImbadaConsole.ImbadaConsole();
+            List<string> output = new List<string>();
+            int reads = 0;
+            // The host answers the first read with "help" and stops the console at the second.
+            console.ConsoleEvent += (sender, e) =>
+            {
+                if (e.EventType == "WriteLine")
+                    lock (output) output.Add(e.EventMessage);
+                else if (e.EventType == "ReadLine" && ++reads == 1)
+                    console.FireConsoleEvent(new Interfaces.ConsoleEventArgs { EventType = "ReadLineReturn", EventMessage = "help" });
+                else if (e.EventType == "ReadLine")
+                    console.stopConsole();
+            };
+            Thread thread = new Thread(console.startConsole);
+            thread.Start();
+            Assert.True(thread.Join(20000), "console did not stop");
+
+            Assert.Single(output.FindAll(l => l == "You whish  :P"));
+        }
     }
 }

@@ -72,5 +72,29 @@ namespace Enterprise.Tests.Part016
             Bitmap first = source.getImage();
             Assert.Equal(new Size(11 + 1 + 2, 8 + 3 + 4), first.Size);
         }
+
+        [Fact]
+        public void IndexedPngIsPadded()
+        {
+            using (Bitmap b = new Bitmap(11, 8, PixelFormat.Format8bppIndexed))
+                b.Save(Path.Combine(folder, "a.png"), ImageFormat.Png);
+            FileImageSource source = new FileImageSource { UseCameraFormatedFileNames = false, ImageFileExtension = FileImageSource.imageFileExtensionPng, Padding = true };
+            source.SetSourcePath(Path.Combine(folder, "a.png"));
+            source.setPadding(1, 2, 3, 4);
+            source.setIndex(0);
+
+            Assert.Equal(new Size(11 + 1 + 2, 8 + 3 + 4), source.getImage().Size);
+        }
+
+        [Fact]
+        public void JpgsWithAnUnderscoreButNoTimeStampGiveAnEmptyList()
+        {
+            Write("my_photo.jpg", 10, ImageFormat.Jpeg);
+
+            FileImageSource source = new FileImageSource();
+            source.SetSourcePath(Path.Combine(folder, "my_photo.jpg"));
+
+            Assert.Equal(0, source.TotalFrameCount);
+        }
     }
 }
