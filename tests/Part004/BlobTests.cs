@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using ElbeRen.Geometry;
 using ImageProcessing;
 using Xunit;
 
@@ -105,6 +106,20 @@ namespace Enterprise.Tests.Part004
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void GetMaskCoversPolygonsAwayFromTheOrigin()
+        {
+            // A 10x10 square at (20, 30): the mask's support starts at (19, 29).
+            Vector2D[] square = { new Vector2D(20, 30), new Vector2D(30, 30), new Vector2D(30, 40), new Vector2D(20, 40) };
+            Blob single = Blob.GetMask(square);
+            Assert.Equal(new Point(19, 29), single.BoundingBox.Location);
+            Assert.Equal(255, TestImages.Get(single.BlobMask, 6, 6));
+            Assert.Equal(0, TestImages.Get(single.BlobMask, 0, 0));
+
+            Blob union = Blob.GetMask(new System.Collections.Generic.List<Vector2D[]> { square });
+            Assert.Equal(255, TestImages.Get(union.BlobMask, 6, 6));
         }
     }
 }

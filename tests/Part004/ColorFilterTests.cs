@@ -69,5 +69,12 @@ namespace Enterprise.Tests.Part004
             Color low = TestImages.GetRgb(BrightnessContrastGammaFilter.ApplyStatic(gray, 1f, 0.5f, 1f), 1, 1);
             Assert.InRange(low.G, 62, 66);
         }
+
+        [Fact]
+        public void GammaFilterWithItsDefaultGammaKeepsTheLevels()
+        {
+            Bitmap gray = TestImages.Rgb(4, 4, (x, y) => Color.FromArgb(128, 128, 128));
+            Assert.Equal(128, TestImages.GetRgb(new GammaFilter().Apply(gray), 1, 1).R);
+        }
     }
 }

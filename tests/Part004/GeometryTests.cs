@@ -94,5 +94,39 @@ namespace Enterprise.Tests.Part004
             Assert.Equal(shift.X * Math.Cos(angle) + shift.Y * Math.Sin(angle), matching.LinkStats.MeanShift.X, 1);
             Assert.Equal(-shift.X * Math.Sin(angle) + shift.Y * Math.Cos(angle), matching.LinkStats.MeanShift.Y, 1);
         }
+
+        [Fact]
+        public void OffsetFiltersReadTheSourceAndReturnTheResult()
+        {
+            // A 30x30 source with one white pixel at (12, 7), copied into a 10x10 destination
+            // shifted by (10, 5): the pixel lands on (2, 2).
+            Bitmap source = TestImages.Rgb(30, 30, (x, y) => x == 12 && y == 7 ? Color.White : Color.Black);
+            Point[,] shifted = new Point[10, 10];
+            for (int x = 0; x < 10; x++)
+                for (int y = 0; y < 10; y++)
+                    shifted[x, y] = new Point(x + 10, y + 5);
+            Bitmap lens = new LensDistortionFilter { DestWidth = 10, DestHeight = 10 }.OffsetFilterAbs(source, shifted);
+            Assert.Equal(255, TestImages.GetRgb(lens, 2, 2).R);
+            Bitmap projective = new ProjectiveDistortionFilter { DestWidth = 10, DestHeight = 10 }.OffsetFilterAbs(source, shifted);
+            Assert.Equal(255, TestImages.GetRgb(projective, 2, 2).R);
+
+            // Relative offsets: every pixel reads one to its right, so the white pixel moves left.
+            Point[,] right = new Point[30, 30];
+            for (int x = 0; x < 30; x++)
+                for (int y = 0; y < 30; y++)
+                    right[x, y] = new Point(1, 0);
+            Bitmap moved = LensDistortionFilter.OffsetFilter(source, right);
+            Assert.Equal(255, TestImages.GetRgb(moved, 11, 7).R);
+            Assert.Equal(0, TestImages.GetRgb(moved, 12, 7).R);
+            Assert.Equal(255, TestImages.GetRgb(source, 12, 7).R);
+        }
+
+        [Fact]
+        public void InvRadialKeepsTheLensCentre()
+        {
+            LensModel model = new LensModel { ImageSize = new SizeF(40, 40), C = 0.2 };
+            PointF centre = model.InvRadial(new PointF(20, 20));
+            Assert.Equal(new PointF(20, 20), centre);
+        }
     }
 }

@@ -73,5 +73,44 @@ namespace Enterprise.Tests.Part004
                 Assert.InRange(r, 7.0, 9.5);
             }
         }
+
+        [Fact]
+        public void DistanceTransformCapsTheInsideAtMaxDistance()
+        {
+            Bitmap square = TestImages.Square(15, 15, new Rectangle(3, 3, 9, 9));
+            Bitmap distance = new DistanceTransformSlow { MaxDistance = 3 }.Apply(square);
+            Assert.Equal(1, TestImages.Get(distance, 3, 3));
+            Assert.Equal(3, TestImages.Get(distance, 7, 7));
+        }
+
+        [Fact]
+        public void HistogramNDWithUnequalBinCounts()
+        {
+            // 4 bins on the first axis, 2 on the second; one sample in bin (3, 0).
+            HistogramND hist = new HistogramND(new double[] { 0, 0 }, new double[] { 4, 2 }, new[] { 4, 2 });
+            hist.addValue(new double[] { 3.5, 0.5 });
+            Bitmap map = HistogramND.hist2DtoBitamp(hist);
+            Assert.Equal(1, map.GetPixel(3, 0).R);
+            Assert.Equal(0, map.GetPixel(0, 1).R);
+
+            hist.smoothHistogram();
+            Assert.Equal(1, hist.HistogramBins[3]);
+
+            hist.reset();
+            Assert.Equal(0, hist.NumberOfSamples);
+            HistogramND other = new HistogramND(new double[] { 0, 0 }, new double[] { 4, 2 }, new[] { 4, 2 });
+            other.addValue(new double[] { 0.5, 1.5 });
+            other.addValue(new double[] { 0.5, 1.5 });
+            hist.addNormalisedHistogram(other);
+            Assert.Equal(2, hist.HistogramBins[4]);
+            Assert.Equal(2, hist.NumberOfSamples);
+        }
+
+        [Fact]
+        public void MinSupportOfAMaskCoversItsLastColumnAndRow()
+        {
+            Assert.Equal(new Rectangle(2, 1, 3, 2), MaskHelper.GetMinsupport(TestImages.Square(8, 6, new Rectangle(2, 1, 3, 2))));
+            Assert.Equal(Rectangle.Empty, MaskHelper.GetMinsupport(TestImages.Gray(8, 6, (x, y) => 0)));
+        }
     }
 }

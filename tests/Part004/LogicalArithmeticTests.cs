@@ -78,5 +78,42 @@ namespace Enterprise.Tests.Part004
             Assert.Equal(200, TestImages.Get(max, 0, 0));
             Assert.Equal(100, TestImages.Get(max, 9, 0));
         }
+
+        [Fact]
+        public void MaskTakesAColourMask()
+        {
+            Bitmap mask = TestImages.Rgb(10, 6, (x, y) => y < 3 ? Color.White : Color.Black);
+            Bitmap masked = new Mask(mask).Apply(A());
+            Assert.Equal(200, TestImages.Get(masked, 1, 1));
+            Assert.Equal(0, TestImages.Get(masked, 1, 4));
+            Bitmap colour = new Mask(mask).Apply(TestImages.Rgb(10, 6, (x, y) => Color.FromArgb(10, 20, 30)));
+            Assert.Equal(Color.FromArgb(10, 20, 30), TestImages.GetRgb(colour, 4, 1));
+            Assert.Equal(Color.FromArgb(0, 0, 0), TestImages.GetRgb(colour, 4, 4));
+        }
+
+        [Fact]
+        public void MaskedFiltersReadAWiderOtherImageAtTheSamePixel()
+        {
+            // Only pixel (1, 3) is listed; the other image is 20 wide, so its rows are longer.
+            int[] index = ImageProcessing.MaskHelper.GetMaskIndex(TestImages.Square(10, 6, new Rectangle(1, 3, 1, 1)), System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+            Bitmap wide = TestImages.Gray(20, 6, (x, y) => y < 3 ? (byte)100 : (byte)0);
+            Bitmap diff = new Difference(wide) { MaskIndex = index }.Apply(A());
+            Assert.Equal(200, TestImages.Get(diff, 1, 3));
+            Assert.Equal(0, TestImages.Get(new FastAnd(wide) { MaskIndex = index }.Apply(A()), 1, 3));
+            Assert.Equal(0, TestImages.Get(new Min(wide) { MaskIndex = index }.Apply(A()), 1, 3));
+        }
+
+        [Fact]
+        public void GrayResultsGetAGrayPalette()
+        {
+            Bitmap[] results =
+            {
+                new FastAnd(B()).Apply(A()), new FastOr(B()).Apply(A()), new Invert().Apply(A()),
+                new Replace(B(), Color.White).Apply(A()), new Min((byte)120).Apply(A()),
+                new Max(B()).Apply(A()), new Difference(B()).Apply(A()),
+            };
+            foreach (Bitmap result in results)
+                Assert.Equal(Color.FromArgb(100, 100, 100).ToArgb(), result.Palette.Entries[100].ToArgb());
+        }
     }
 }

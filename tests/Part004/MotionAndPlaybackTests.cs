@@ -79,5 +79,43 @@ namespace Enterprise.Tests.Part004
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void PlayersPlayAgainAfterAFinishedRun()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ipt_" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                foreach (string stamp in new[] { "10_00_00_500", "10_00_01_000" })
+                    using (Bitmap frame = TestImages.Rgb(16, 16, (x, y) => Color.Gray))
+                        frame.Save(Path.Combine(folder, "cam_" + stamp + ".jpg"), ImageFormat.Jpeg);
+                LordaTec.FileImageSource source = new LordaTec.FileImageSource();
+                source.SetSourcePath(Path.Combine(folder, "any.jpg"));
+
+                ImageProcessingThread player = new ImageProcessingThread { ImageSource = source };
+                ImbadaImageProcessingThread imbada = new ImbadaImageProcessingThread { ImageSource = source };
+                foreach (IImageProcessingThread p in new IImageProcessingThread[] { player, imbada })
+                {
+                    int frames = 0;
+                    AutoResetEvent finished = new AutoResetEvent(false);
+                    p.setProcessFrameDelegate((image, info) => Interlocked.Increment(ref frames));
+                    p.setAllProcessingFinished((image, info) => finished.Set());
+                    for (int run = 1; run <= 2; run++)
+                    {
+                        p.play();
+                        p.startLoadingAndProcessing();
+                        Assert.True(finished.WaitOne(20000), "run " + run + " did not finish");
+                        Assert.Equal(2 * run, frames);
+                        // The finished run's thread ends just after the callback.
+                        Thread.Sleep(500);
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
