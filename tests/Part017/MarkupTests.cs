@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using DalbeNia.Web.Models;
 using MarkupWindowLibrary;
 using MarkupWindowLibrary.Markup;
@@ -82,6 +83,8 @@ namespace Enterprise.Tests.Part017
 			public AuditCompleteResponse Prompted;
 
 			public Markup(bool isReview, bool isAudit) : base(SampleId, isReview, isAudit) { }
+
+			public Markup(CyneRex.Models.TrainingSample trainee) : base(trainee, true) { }
 
 			protected override void ShowMessage(string message, string caption) { Messages.Add(message); }
 
@@ -442,6 +445,44 @@ namespace Enterprise.Tests.Part017
 			Assert.True(trainee.Closed);
 
 			Assert.Empty(api.Requests);
+		}
+
+		[Fact]
+		public void A_trainees_review_scores_against_all_the_tutors_marks_however_often_it_is_saved_or_recalculated()
+		{
+			// The trainee marked two Strongyle eggs near the tutor's and one Nematodirus the tutor
+			// did not: 2 correct less 1 wrong scores 1.
+			api.On("api/markuptraining/parentsample", r => "{\"MasterID\":9,\"BatchID\":2,\"OriginalSampleID\":77}");
+			api.On("api/markuptraining/batch", r => "{\"BatchID\":2,\"BatchName\":\"Autumn\"}");
+			api.On("api/markuptraining/samplephotos", r => "[]");
+			api.On("api/markuptraining/SampleAvailableParticleTypes", r => "[{\"ParticleTypeID\":1,\"FullName\":\"Strongyle\",\"MarkSize\":20},"
+				+ "{\"ParticleTypeID\":2,\"FullName\":\"Nematodirus\",\"MarkSize\":20}]");
+			api.On("api/markuptraining/traineemarkup", r => "[{\"SampleID\":77,\"ParticleTypeID\":1,\"X\":100,\"Y\":100,\"Active\":true},"
+				+ "{\"SampleID\":77,\"ParticleTypeID\":1,\"X\":300,\"Y\":300,\"Active\":true},{\"SampleID\":77,\"ParticleTypeID\":2,\"X\":900,\"Y\":900,\"Active\":true}]");
+			api.On("api/markuptraining/tutorsamplemarkup", r => "[{\"ParticleTypeID\":1,\"X\":110,\"Y\":105},{\"ParticleTypeID\":1,\"X\":290,\"Y\":310}]");
+			var scores = new List<int>();
+			Func<LabApiStandIn.Request, string> upload = r =>
+			{
+				lock (scores) scores.Add((int)Newtonsoft.Json.Linq.JObject.Parse(r.Body)["Sample"]["Score"]);
+				return r.Body;
+			};
+			api.On("api/markuptraining/trainingmarkupsave", upload);
+			api.On("api/markuptraining/TrainingMarkupRecalcuate", upload);
+			UiThread.Start();
+			var vm = new Markup(new CyneRex.Models.TrainingSample { TrainingSampleID = 31, ParentID = 9, BatchID = 2 });
+			GC.SuppressFinalize(vm);
+			UiThread.PumpUntil(() => vm.ShowMarkupTrainingResults && vm.SampleMarkup.Count == 3 && vm.ParticleTypes != null, "the review did not load");
+
+			// A second click while the first save is under way is turned away. The scores are
+			// worked out before each upload starts; the replies are not awaited, as their handler
+			// shows a message box (WPF), which does not load under Mono.
+			vm.SaveCommand.Execute();
+			vm.SaveCommand.Execute();
+			Assert.Equal(new[] { "Save in progress. " + Environment.NewLine + "Please wait." }, vm.Messages);
+			vm.RecalculateResultCommand.Execute();
+			vm.RecalculateResultCommand.Execute();
+			Assert.True(SpinWait.SpinUntil(() => { lock (scores) return scores.Count == 3; }, 20000), "the scores were not uploaded");
+			Assert.Equal(new[] { 1, 1, 1 }, scores);
 		}
 
 		[Fact]

@@ -244,6 +244,33 @@ namespace Enterprise.Tests.Part028
 			Assert.Equal(new[] { "farm@mail.example", "vet@lab.example" }, vm.Recipients.Select(x => x.Email));
 		}
 
+		[Fact]
+		public void A_typed_address_already_listed_is_turned_away_when_typed_after_a_space()
+		{
+			recipients.Add(new NotificationMessageRecipient { Id = 50, ScheduleId = 40, Email = "farm@mail.example" });
+			UiThread.Start();
+			var vm = new Recipients { ScheduleId = 40 };
+			UiThread.PumpUntil(() => vm.Recipients != null && vm.Recipients.Count == 1, "the recipients were not listed");
+
+			vm.TxtRecipients = "vet@mail.example; farm@mail.example";
+			vm.AddNewEmailRecipientsCommand.Execute();
+			UiThread.PumpUntil(() => vm.Recipients.Count > 1, "the new address was not added");
+
+			Assert.Single(vm.Messages);
+			Assert.Equal(new[] { "farm@mail.example", "vet@mail.example" }, recipients.Select(x => x.Email));
+		}
+
+		[Fact]
+		public void A_reply_that_is_not_json_goes_to_the_error_callback()
+		{
+			api.On("api/NotificationMessage/NotificationMessage/*", "<html>Service unavailable</html>");
+			UiThread.Start();
+			bool failed = false, loaded = false;
+			NotificationMessageLoader.LoadNotificationMessage(1, m => loaded = true, () => failed = true);
+			UiThread.PumpUntil(() => failed, "the error callback did not run");
+			Assert.False(loaded);
+		}
+
 		private class Recipients : NotificationMessageRecipientsViewModel
 		{
 			public readonly List<string> Messages = new List<string>();
