@@ -220,6 +220,123 @@ namespace Enterprise.Tests.Part003
             }
         }
 
+        [Fact]
+        public void CropReachingPastTheImageOpensTheCoveredPart()
+        {
+            using (var form = new ImbadaImageForm())
+            {
+                form.Show();
+                form.Image = TestImage(200, 100);
+                var control = (ImbadaImageControl)form.ActiveImbadaImageControl;
+
+                // The second corner lies beyond the image's lower right corner.
+                typeof(ImbadaImageControl).GetMethod("CropImageAndOpenNew", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(control, new object[] { new[] { new PointF(150, 50), new PointF(260, 120) } });
+
+                ImbadaImageForm cropForm = Application.OpenForms.OfType<ImbadaImageForm>().Single(f => f != form);
+                try
+                {
+                    Assert.Equal(new Size(50, 50), cropForm.Image.Size);
+                }
+                finally
+                {
+                    cropForm.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void LineDrawnOnAFlippedViewEndsWhereTheClicksAreShown()
+        {
+            using (var form = new ImbadaImageForm())
+            {
+                form.Show();
+                form.Image = TestImage(200, 100);
+                var control = (ImbadaImageControl)form.ActiveImbadaImageControl;
+                control.FlipUpDownOn = true;
+                control.UpdateScale();
+
+                MenuStrip menu = form.Controls.OfType<MenuStrip>().First();
+                FindItem(menu.Items, "Draw line").PerformClick();
+                MouseDown(control, 10, 20);
+                MouseDown(control, 60, 40);
+
+                // The view shows image row y at height - y, so a click maps back the same way.
+                float height = (float)(100 * control.ScaleTrans.Scale);
+                OverlayObjLine line = control.OverlayObjectList.OfType<OverlayObjLine>().Single();
+                Assert.Equal(control.ScaleTrans.invScalePointF(Point.Round(new PointF(10, height - 20))), line.StartPoint);
+                Assert.Equal(control.ScaleTrans.invScalePointF(Point.Round(new PointF(60, height - 40))), line.EndPoint);
+            }
+        }
+
+        [Fact]
+        public void MovedActiveImageKeepsItsOffsetAndRemovedImagesStopMoving()
+        {
+            using (var align = new NorrotraMultiImageAlignControl())
+            {
+                align.AddImage(TestImage(30, 20), Point.Empty);
+                align.AddImage(TestImage(20, 10), Point.Empty);
+
+                align.MoveActiveImage(7, 3);
+                Assert.Equal(new Point(7, 3), align.GetMultiImage().OffsetList[1]);
+
+                align.RemoveActiveImage();
+                align.RemoveActiveImage();
+                Assert.Null(align.ActiveImage());
+                align.MoveActiveImage(1, 1);
+                Assert.Empty(align.GetMultiImage().OffsetList);
+            }
+        }
+
+        [Fact]
+        public void NumericTextBoxReplacesTheSelectionAndKeepsTheCaretAfterTheTypedDigit()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            try
+            {
+                using (var box = new GuiTools.ToolBox.NumericTextBox { AllowSeparator = true })
+                {
+                    MethodInfo keyPress = typeof(TextBox).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic);
+                    box.Text = "123";
+                    box.SelectionStart = 3;
+                    keyPress.Invoke(box, new object[] { new KeyPressEventArgs('4') });
+                    Assert.Equal("1,234", box.Text);
+                    Assert.Equal(5, box.SelectionStart);
+
+                    box.Select(2, 3);
+                    keyPress.Invoke(box, new object[] { new KeyPressEventArgs('9') });
+                    Assert.Equal("19", box.Text);
+                }
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void MessageFormKeepsLoggingAfterTheUserHidesItAndWhenFewLongLinesFillIt()
+        {
+            using (var form = new GuiTools.Consols.ImbadaMinMessageForm())
+            {
+                RichTextBox box = FindControl<RichTextBox>(form);
+                form.Show();
+                // A user close only hides the form.
+                form.Close();
+                Assert.False(form.IsDisposed);
+                ElbeRen.MessageHandler.Instance.RaiseMessage(ElbeRen.MessageHandler.MessageEventTypes.Info, "after hide");
+                Application.DoEvents();
+                Assert.Contains("after hide", box.Text);
+
+                // One long line leaves less than 1000 characters of room.
+                box.MaxLength = 3000;
+                form.AddText(new string('x', 2500));
+                form.AddText("next");
+                Assert.Contains("next", box.Text);
+            }
+        }
+
         internal static T FindControl<T>(Control parent) where T : Control
         {
             foreach (Control c in parent.Controls)

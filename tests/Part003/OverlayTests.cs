@@ -141,6 +141,17 @@ namespace Enterprise.Tests.Part003
             Assert.Equal(100f, Math.Abs(line.EndPoint.X - line.StartPoint.X), 2);
         }
 
+        [Fact]
+        public void UnscaledCircleIsHitWithinItsDrawnScreenRadius()
+        {
+            // Diameter 10 in screen pixels at a zoom of 2: the drawn circle covers 2.5 image
+            // pixels around the centre.
+            var circle = new OverlayObjCircle(new PointF(50, 50), 10f) { IsSelectable = true };
+            var zoom = new OverlayObjTransform { Scale = 2 };
+            Assert.True(circle.IsOnOverlayObject(new PointF(52, 50), zoom));
+            Assert.False(circle.IsOnOverlayObject(new PointF(54, 50), zoom));
+        }
+
         private static double Distance(PointF a, PointF b)
         {
             return Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));

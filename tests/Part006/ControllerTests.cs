@@ -167,5 +167,58 @@ namespace Enterprise.Tests.Part006
                 File.Delete(portFile);
             }
         }
+
+        [Fact]
+        public void WorkerConvertsEveryRowOfAFrameWhoseRowsArePadded()
+        {
+            // 33 pixels of 3 bytes give 99 bytes, padded to a stride of 100.
+            string paddedDir = Path.Combine(directory, "padded");
+            Directory.CreateDirectory(paddedDir);
+            using (Bitmap b = new Bitmap(33, 24, PixelFormat.Format24bppRgb))
+            {
+                using (Graphics g = Graphics.FromImage(b))
+                    g.Clear(Color.FromArgb(200, 0, 0));
+                b.Save(Path.Combine(paddedDir, "a.jpg"), ImageFormat.Jpeg);
+            }
+            string switchEnd = Path.Combine(directory, "switch");
+            string portFile = Path.GetFullPath("serialPortForUltraSonicSwitch.xml");
+            Process socat = Process.Start(new ProcessStartInfo("socat",
+                "pty,raw,echo=0,link=" + switchEnd + " pty,raw,echo=0,link=" + Path.Combine(directory, "sensor")) { UseShellExecute = false });
+            ApplicationController.Controller controller = null;
+            try
+            {
+                for (int i = 0; i < 50 && !File.Exists(switchEnd); i++)
+                    Thread.Sleep(100);
+                ElbeRen.IO.NorrotraSerializer.SaveToFile(portFile,
+                    new ElbeRen.IO.NorrotraSerialPort(switchEnd, 4800, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One));
+
+                FileCameraSettings(directory, paddedDir, true);
+                controller = new ApplicationController.Controller();
+                controller.setSoftCamDir(paddedDir);
+                controller.ConnectDevice(FileCamera);
+
+                Image luminance = (Image)controller.ImageTable["scratch3"];
+                ManualResetEvent converted = new ManualResetEvent(false);
+                luminance.imageEvent += (sender, e) => converted.Set();
+                controller.GrabImage(FileCamera);
+                Assert.True(converted.WaitOne(10000), "no frame was processed");
+
+                // The last pixel of the last row is converted like the rest.
+                Bitmap grey = luminance.BitmapImage;
+                Assert.Equal(new Size(33, 24), grey.Size);
+                Color c = grey.GetPixel(32, 23);
+                Assert.InRange(c.R, 90, 110);
+                Assert.Equal(c.R, c.G);
+                Assert.Equal(c.R, c.B);
+            }
+            finally
+            {
+                if (controller != null)
+                    controller.CleanUpDevices();
+                if (!socat.HasExited)
+                    socat.Kill();
+                File.Delete(portFile);
+            }
+        }
     }
 }
