@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using ElbeRen;
 using ElbeRen.ColorSpace;
 using ElbeRen.Geometry;
 using ElbeRen.MathsAndStats;
@@ -93,6 +94,13 @@ namespace Enterprise.Tests.Part015
             Vector2 expected = transform.ForwardTransformation(new Point(50, 50));
             Assert.Equal(expected.X, centre.X, 6);
             Assert.Equal(expected.Y, centre.Y, 6);
+        }
+
+        [Fact]
+        public void NiceNumberUnitsNamesTebibytesAndTenDigitNumbers()
+        {
+            Assert.Equal(string.Format("{0:0.00} TB", 2f), NiceNumberUnits.BytesToNiceBytesString(2f * 1024 * 1024 * 1024 * 1024));
+            Assert.StartsWith(" One Hundred Twenty Three Crore Fourty Five Lakhs", NiceNumberUnits.ConvertNumberToText(1234567890));
         }
 
         [Fact]

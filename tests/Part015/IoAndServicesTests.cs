@@ -112,6 +112,43 @@ namespace Enterprise.Tests.Part015
         }
 
         [Fact]
+        public void UltraSonicSwitchRaisesItsEventForATriggerFollowedByOtherBytes()
+        {
+            string directory = ElbeRenState.NewTempDirectory();
+            string switchEnd = Path.Combine(directory, "switch");
+            string sensorEnd = Path.Combine(directory, "sensor");
+            // The switch reads its port settings from this file in the working directory.
+            string portFile = Path.GetFullPath("serialPortForUltraSonicSwitch.xml");
+            Process socat = Process.Start(new ProcessStartInfo("socat",
+                "pty,raw,echo=0,link=" + switchEnd + " pty,raw,echo=0,link=" + sensorEnd) { UseShellExecute = false });
+            try
+            {
+                for (int i = 0; i < 50 && !(File.Exists(switchEnd) && File.Exists(sensorEnd)); i++)
+                    Thread.Sleep(100);
+                NorrotraSerializer.SaveToFile(portFile,
+                    new NorrotraSerialPort(switchEnd, 4800, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One));
+
+                UltraSonicSwitch ultraSonicSwitch = new UltraSonicSwitch();
+                ManualResetEvent triggered = new ManualResetEvent(false);
+                ultraSonicSwitch.registerForSensorEvent((sender, e) => triggered.Set());
+                ultraSonicSwitch.StartMeassureing();
+                NorrotraSerialPort sensor = new NorrotraSerialPort(sensorEnd, 4800, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One);
+                sensor.OpenPort();
+                sensor.Write(new byte[] { (byte)'T', (byte)'\r', (byte)'\n' });
+                bool raised = triggered.WaitOne(3000);
+                sensor.ClosePort();
+                ultraSonicSwitch.StopMeassureing();
+                Assert.True(raised);
+            }
+            finally
+            {
+                if (!socat.HasExited)
+                    socat.Kill();
+                File.Delete(portFile);
+            }
+        }
+
+        [Fact]
         public void SamplePackageFindsAFrameThatFollowsStraightOn()
         {
             ArrayList data = new ArrayList();
@@ -235,6 +272,40 @@ namespace Enterprise.Tests.Part015
                 buffer.Stop();
             }
             Assert.Equal(new object[] { "home", "tip", "grab" }, processed.ToArray());
+        }
+
+        [Fact]
+        public void ObjectBufferProcessesAnObjectAddedAfterAClearDuringProcessing()
+        {
+            ObjectBuffer buffer = new ObjectBuffer("commands");
+            List<object> processed = new List<object>();
+            ManualResetEvent started = new ManualResetEvent(false);
+            ManualResetEvent release = new ManualResetEvent(false);
+            buffer.SetProcessObjectCallBack(o =>
+            {
+                lock (processed) processed.Add(o);
+                if ("home".Equals(o))
+                {
+                    started.Set();
+                    release.WaitOne(5000);
+                }
+            });
+            buffer.Start();
+            try
+            {
+                buffer.Add("home");
+                Assert.True(started.WaitOne(5000));
+                buffer.Clear();
+                buffer.Add("grab");
+                release.Set();
+                for (int i = 0; i < 50 && processed.Count < 2; i++)
+                    Thread.Sleep(50);
+            }
+            finally
+            {
+                buffer.Stop();
+            }
+            Assert.Equal(new object[] { "home", "grab" }, processed.ToArray());
         }
     }
 }

@@ -132,5 +132,23 @@ namespace Enterprise.Tests.Part024
                 }
             }
         }
+
+        [Fact]
+        public void MeasureFocusRingFromHome_CountsPixelsBeyondTheLastRingInTheOutermostRing()
+        {
+            using (var list = new FocusImageList())
+            {
+                list.AddFocusImage(new Bitmap(100, 100, PixelFormat.Format24bppRgb), new ElbeRen.Geometry.Vector2D(50, 50));
+                FocusImage image = list.Images[0];
+                var focus = new ElbeRen.FloatImage(100, 100, 1);
+                focus.SetValue(1f);
+
+                // Rings 2 pixels wide, the last ending at radius 24; the corners lie beyond it.
+                FocusImageList.MeasureFocusRingFromHome(focus, image, false, 1, new Rectangle(0, 0, 40, 40), null);
+
+                // The innermost ring holds only the 25 pixels within radius 2 of the centre.
+                Assert.Equal(25f, image.RingPointCount[0]);
+            }
+        }
     }
 }
