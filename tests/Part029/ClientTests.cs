@@ -206,6 +206,29 @@ namespace Enterprise.Tests.Part029
         }
 
         [Fact]
+        public void Next_on_an_opened_client_checks_it_before_its_companies_have_arrived()
+        {
+            AnswerLookups(4);
+            api.On("api/client/client/501", r => "{\"ClientID\":501,\"Firstname\":\"Ann\",\"Active\":true,\"AgentID\":4,\"CountryID\":1}");
+            api.On("api/client/clientcompanies", r => { Thread.Sleep(500); return "[]"; });
+            api.On("api/client/clientcompanyReps", r => "[]");
+            api.On("api/client/ClientProperties", r => "[]");
+            api.On("api/client/checkClientErrors", r => r.Body);
+
+            Part017.UiThread.Start();
+            var vm = new ClientScreen();
+            vm.EditClient(501);
+            Part017.UiThread.PumpUntil(() => vm.Client != null, "the client did not load");
+            vm.NextCommand.Execute();
+
+            Assert.Contains("\"ClientCompanies\":[]", Sent(api, "api/client/checkClientErrors").Body);
+            Assert.Equal(1, vm.SelectedTabIndex);
+            var checkedList = vm.ClientCompanyList;
+            Part017.UiThread.PumpUntil(() => vm.ClientCompanyList != checkedList && vm.ClientPropertyList != null
+                && vm.StaffSearch != null && vm.Companies != null && vm.Countries != null, "the client's lists did not load");
+        }
+
+        [Fact]
         public void An_inactive_client_is_activated_only_with_client_maintenance_through_the_editor()
         {
             bool active = false;

@@ -223,5 +223,17 @@ namespace Enterprise.Tests.Part029
             Assert.False(vm.HasChanges());
             Assert.Equal("Decision Support Saved", vm.Shown.Last());
         }
+
+        [Fact]
+        public void The_samples_of_an_individual_are_listed_for_a_name_holding_an_ampersand()
+        {
+            api.On("api/sample/BsrIndividualSamples", r => r.PathAndQuery.Contains("individualname=Ann+%26+Bob")
+                ? "[{\"SampleID\":1,\"IndividualName\":\"Ann & Bob\"},{\"SampleID\":2,\"IndividualName\":\"Ann & Bob\"}]" : "[]");
+
+            var vm = new BSRIndividualSampleListViewModel("Ann & Bob");
+            ClientTests.WaitFor(() => vm.Samples != null);
+
+            Assert.Equal(new[] { 1, 2 }, vm.Samples.Select(s => s.SampleID));
+        }
     }
 }

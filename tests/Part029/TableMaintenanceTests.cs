@@ -219,5 +219,23 @@ namespace Enterprise.Tests.Part029
             Assert.Same(vm.MobEventTypes[2], vm.SelectedMobEventType);
             Assert.False(vm.AskedToSave);
         }
+
+        [Fact]
+        public void Product_links_per_animal_type_are_emptied_when_the_animal_type_is_cleared()
+        {
+            api.On("api/lookupmaintenance/returnActiveAnimalTypes", r => "[{\"AnimalTypeID\":1}]");
+            api.On("api/lookupmaintenance/returnProductsNotLinkedByAT", r => "[{\"ProductID\":5}]");
+            api.On("api/lookupmaintenance/returnProductsByAT", r => "[{\"ProductID\":7}]");
+
+            var vm = new AnimalTypeProductViewModel(7);
+            WaitFor(() => vm.AnimalTypes != null);
+            vm.SelectedAnimalType = vm.AnimalTypes.Single();
+            WaitFor(() => vm.Products != null && vm.AnimalTypeProducts != null);
+            Assert.Contains("AnimalTypeID=1&AgentID=7", Sent(api, "returnProductsNotLinkedByAT").PathAndQuery);
+
+            vm.SelectedAnimalType = null;
+            Assert.Null(vm.Products);
+            Assert.Null(vm.AnimalTypeProducts);
+        }
     }
 }
