@@ -180,9 +180,10 @@ namespace Enterprise.Tests.Part029
 
             vm.ICDRecord.Comments = "field unit";
             Assert.True(vm.HasChanges());
+            var logs = vm.MicroiLogs;
             vm.UpdateCommand.Execute();
-            // The saved record replaces the listed one, which is picked and loaded again.
-            WaitFor(() => vm.Message != null && api.RequestsTo("api/ICD/ICDRecord").Count == 2 && vm.ICDRecord.Comments == "field unit" && !vm.HasChanges());
+            // The saved record replaces the listed one, which is picked and loaded again with its logs.
+            WaitFor(() => vm.Message != null && api.RequestsTo("api/ICD/ICDRecord").Count == 2 && vm.ICDRecord.Comments == "field unit" && !vm.HasChanges() && vm.MicroiLogs != logs);
 
             var sent = Sent(api, "api/ICD/UpdateICDRecord").Body;
             Assert.Contains("\"ICDRecordId\":2", sent);
