@@ -91,12 +91,7 @@ namespace ImageProcessing.Logical
             Bitmap tmpImg = (tmpformat == PixelFormat.Format8bppIndexed) ?
                 new Bitmap(width, height, PixelFormat.Format8bppIndexed) : new Bitmap(width, height, tmpformat);
             if (tmpformat == PixelFormat.Format8bppIndexed)
-            {
-                ColorPalette pal = tmpImg.Palette;
-                for (int i = 0; i < 256; i++)
-                    pal.Entries[i] = Color.FromArgb(i, i, i);
-                tmpImg.Palette = pal;
-            }
+                ImageHelper.SetGrayscalePalette(tmpImg);
             
             // lock destination bitmap data
             BitmapData tmpData = tmpImg.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, tmpformat);

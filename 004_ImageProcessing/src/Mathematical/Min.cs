@@ -89,12 +89,7 @@ namespace ImageProcessing.Mathematical
                 new Bitmap(width, height, dstPixelFormat);
 
             if (dstPixelFormat == PixelFormat.Format8bppIndexed)
-            {
-                ColorPalette palette = dstImg.Palette;
-                for (int i = 0; i < 256; i++)
-                    palette.Entries[i] = Color.FromArgb(i, i, i);
-                dstImg.Palette = palette;
-            }
+                ImageHelper.SetGrayscalePalette(dstImg);
 
             BitmapData dstData = dstImg.LockBits(
                 new Rectangle(0, 0, width, height),
