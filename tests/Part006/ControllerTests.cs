@@ -117,8 +117,12 @@ namespace Enterprise.Tests.Part006
             }
         }
 
-        [Fact]
-        public void TriggerOnTheSerialPortGrabsAFrameThatTheWorkerConvertsToHsl()
+        /// <summary>
+        /// Runs the body on a controller started as an application on the file camera over the
+        /// frames, its ultrasonic switch on one end of a socat pty pair; the body gets the
+        /// controller and the other (sensor) end.
+        /// </summary>
+        private void WithSwitchedController(string frames, Action<ApplicationController.Controller, string> body)
         {
             string switchEnd = Path.Combine(directory, "switch");
             string sensorEnd = Path.Combine(directory, "sensor");
@@ -134,10 +138,27 @@ namespace Enterprise.Tests.Part006
                 ElbeRen.IO.NorrotraSerializer.SaveToFile(portFile,
                     new ElbeRen.IO.NorrotraSerialPort(switchEnd, 4800, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One));
 
-                FileCameraSettings(directory, imageDir, true);
+                FileCameraSettings(directory, frames, true);
                 controller = new ApplicationController.Controller();
-                controller.setSoftCamDir(imageDir);
+                controller.setSoftCamDir(frames);
                 controller.ConnectDevice(FileCamera);
+                body(controller, sensorEnd);
+            }
+            finally
+            {
+                if (controller != null)
+                    controller.CleanUpDevices();
+                if (!socat.HasExited)
+                    socat.Kill();
+                File.Delete(portFile);
+            }
+        }
+
+        [Fact]
+        public void TriggerOnTheSerialPortGrabsAFrameThatTheWorkerConvertsToHsl()
+        {
+            WithSwitchedController(imageDir, (controller, sensorEnd) =>
+            {
                 Assert.True(controller.isCameraConnected(FileCamera));
 
                 Image luminance = (Image)controller.ImageTable["scratch3"];
@@ -157,15 +178,7 @@ namespace Enterprise.Tests.Part006
                 Assert.InRange(c.R, 90, 110);
                 Assert.Equal(c.R, c.G);
                 Assert.Equal(c.R, c.B);
-            }
-            finally
-            {
-                if (controller != null)
-                    controller.CleanUpDevices();
-                if (!socat.HasExited)
-                    socat.Kill();
-                File.Delete(portFile);
-            }
+            });
         }
 
         [Fact]
@@ -180,23 +193,8 @@ namespace Enterprise.Tests.Part006
                     g.Clear(Color.FromArgb(200, 0, 0));
                 b.Save(Path.Combine(paddedDir, "a.jpg"), ImageFormat.Jpeg);
             }
-            string switchEnd = Path.Combine(directory, "switch");
-            string portFile = Path.GetFullPath("serialPortForUltraSonicSwitch.xml");
-            Process socat = Process.Start(new ProcessStartInfo("socat",
-                "pty,raw,echo=0,link=" + switchEnd + " pty,raw,echo=0,link=" + Path.Combine(directory, "sensor")) { UseShellExecute = false });
-            ApplicationController.Controller controller = null;
-            try
+            WithSwitchedController(paddedDir, (controller, sensorEnd) =>
             {
-                for (int i = 0; i < 50 && !File.Exists(switchEnd); i++)
-                    Thread.Sleep(100);
-                ElbeRen.IO.NorrotraSerializer.SaveToFile(portFile,
-                    new ElbeRen.IO.NorrotraSerialPort(switchEnd, 4800, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One));
-
-                FileCameraSettings(directory, paddedDir, true);
-                controller = new ApplicationController.Controller();
-                controller.setSoftCamDir(paddedDir);
-                controller.ConnectDevice(FileCamera);
-
                 Image luminance = (Image)controller.ImageTable["scratch3"];
                 ManualResetEvent converted = new ManualResetEvent(false);
                 luminance.imageEvent += (sender, e) => converted.Set();
@@ -210,15 +208,7 @@ namespace Enterprise.Tests.Part006
                 Assert.InRange(c.R, 90, 110);
                 Assert.Equal(c.R, c.G);
                 Assert.Equal(c.R, c.B);
-            }
-            finally
-            {
-                if (controller != null)
-                    controller.CleanUpDevices();
-                if (!socat.HasExited)
-                    socat.Kill();
-                File.Delete(portFile);
-            }
+            });
         }
     }
 }
