@@ -112,8 +112,12 @@ namespace NorvoVio.ViewModels
             {
                 // Only a company with an ID above zero is sent as an update.
                 if (Company.CompanyID > 0)
+                {
                     UpdateCompany();
+                    return false;
+                }
             }
+            _closeSave = false;
             return false;
         }
 
@@ -424,10 +428,13 @@ namespace NorvoVio.ViewModels
                         // The snapshot was refreshed just above, so this assignment goes through
                         // the setter without a prompt when no difference is seen. The setter then
                         // reloads the record.
-                        SelectedCompany = newCompany;
-                        // Applies the switch the user asked for before choosing Yes.
-                        if (newCompanieselection != null)
+                        if (newCompanieselection == null)
+                            SelectedCompany = newCompany;
+                        else
                         {
+                            // Applies the switch the user asked for before choosing Yes; only the
+                            // target record is reloaded.
+                            _selectedCompany = newCompany;
                             SelectedCompany = newCompanieselection;
                             newCompanieselection = null;
                         }
@@ -453,8 +460,10 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
                 ReselectCompany();
             }
-            // Cleared on every outcome so a later plain save does not close the view.
+            // Cleared on every outcome so a later plain save does not close the view or apply a
+            // stale selection.
             _closeSave = false;
+            newCompanieselection = null;
             wc.Dispose();
         }
 
