@@ -68,9 +68,10 @@ namespace NorvoVio.ViewModels
                 {
                     _SelectedAgent = value;
                     RaisePropertyChanged(() => SelectedAgent);
-                    // Clearing the product forces a fresh product choice, and that choice reloads
-                    // animal types for the new agent and product pair.
+                    // Clearing the product and animal types forces a fresh product choice, and that
+                    // choice reloads animal types for the new agent and product pair.
                     SelectedProduct = null;
+                    AnimalTypes = null;
                 }
             }
         }
@@ -95,9 +96,9 @@ namespace NorvoVio.ViewModels
             {
                 _SelectedProduct = value;
                 RaisePropertyChanged(() => SelectedProduct);
-                // LoadAnimalTypes reads SelectedAgent.AgentID, so an agent must be chosen before a
-                // product.
-                if (value != null)
+                // LoadAnimalTypes reads SelectedAgent.AgentID, so animal types load only once an
+                // agent has been chosen.
+                if (value != null && SelectedAgent != null)
                 {
                     LoadAnimalTypes();
                 }
@@ -276,10 +277,15 @@ namespace NorvoVio.ViewModels
         }
         private void SaveDecisionSupportComplete(DefaultDecisionSupport result, Action continueWith) 
         {
-            OrigDecisionSupport = ChangeTrackingHelper.Clone(result);
-            // Assigning the field skips the setter, so no save prompt fires for the record just
-            // saved.
-            _DecisionSupport = result;
+            // Only the record still on screen takes the saved copy; a record loaded meanwhile keeps
+            // its own data and baseline.
+            if (DecisionSupport == null || (result.ProductId == DecisionSupport.ProductId && result.AgentId == DecisionSupport.AgentId && result.AnimalTypeId == DecisionSupport.AnimalTypeId))
+            {
+                OrigDecisionSupport = ChangeTrackingHelper.Clone(result);
+                // Assigning the field skips the setter, so no save prompt fires for the record just
+                // saved.
+                _DecisionSupport = result;
+            }
             CanMakeChanges = true;
             MessageBox.Show("Changes Saved");
             // Closing passes DoClose here, so the screen closes only after the save has completed.
