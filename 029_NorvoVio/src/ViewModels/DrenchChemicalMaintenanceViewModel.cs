@@ -229,7 +229,10 @@ namespace NorvoVio.ViewModels
                 return;
             }
             else
+            {
+                hasChanged = true;
                 WebErrorHelper.ProcessWebError(e.Error);
+            }
         }
 
         public RelayCommand EditChemicalsCommand
