@@ -132,7 +132,8 @@ namespace NorvoVio.ViewModels
                 return false;
             }
 
-            // Tells the update completion handler to raise CloseView once the save finishes.
+            // Tells the update and add completion handlers to raise CloseView once the save
+            // finishes.
             _closeSave = true;
 
             if (HasChanges() == false)
@@ -159,9 +160,13 @@ namespace NorvoVio.ViewModels
                     UpdateDrenchSmartDrench();
                 }
             }
+            else
+            {
+                _closeSave = false;
+            }
 
             // Returning false keeps the view open for Cancel and while a save runs. After a
-            // successful update, the close comes from CloseView instead.
+            // successful save, the close comes from CloseView instead.
             return false;
         }
 
@@ -528,15 +533,25 @@ namespace NorvoVio.ViewModels
                         // The saved record replaces the old list entry at the same position. For
                         // example, an entry at index 3 is removed and a fresh copy is inserted at
                         // index 3, so list order is kept.
-                        int index = DrenchSmartDrenches.IndexOf(SelectedDrenchSmartDrench);
-                        DrenchSmartDrenches.RemoveAt(index);
+                        int index = DrenchSmartDrenches.IndexOf(DrenchSmartDrenches.FirstOrDefault(d => d.DrenchSmartDrenchID == DrenchSmartDrench.DrenchSmartDrenchID));
+                        if (index >= 0)
+                        {
+                            DrenchSmartDrenches.RemoveAt(index);
+                        }
+                        else
+                        {
+                            index = DrenchSmartDrenches.Count;
+                        }
 
                         var newDrench = JsonConvert.DeserializeObject<DrenchSmartDrench>(e.Result);
                         DrenchSmartDrenches.Insert(index, newDrench);
-                        SelectedDrenchSmartDrench = newDrench;
                         // A pending switch chosen from the save prompt wins over reselecting the
-                        // just-saved record.
-                        if (newDrenchSmartDrencheselection != null)
+                        // just-saved record, so only one record load is started.
+                        if (newDrenchSmartDrencheselection == null)
+                        {
+                            SelectedDrenchSmartDrench = newDrench;
+                        }
+                        else
                         {
                             SelectedDrenchSmartDrench = newDrenchSmartDrencheselection;
                             newDrenchSmartDrencheselection = null;
@@ -562,6 +577,7 @@ namespace NorvoVio.ViewModels
                 ReselectDrenchSmartDrench();
             }
             _closeSave = false;
+            newDrenchSmartDrencheselection = null;
             wc.Dispose();
         }
 
@@ -591,11 +607,16 @@ namespace NorvoVio.ViewModels
                 DrenchSmartDrench DrenchSmartDrench = JsonConvert.DeserializeObject<DrenchSmartDrench>(e.Result);
                 this.DrenchSmartDrench = DrenchSmartDrench;
                 OrigDrenchSmartDrench = JsonConvert.DeserializeObject<DrenchSmartDrench>(e.Result);
+                if (_closeSave && DrenchSmartDrench != null && !DrenchSmartDrench.HasErrors)
+                {
+                    CloseView(this, EventArgs.Empty);
+                }
             }
             else
             {
                 WebErrorHelper.ProcessWebError(e.Error);
             }
+            _closeSave = false;
             wc.Dispose();
         }
 
