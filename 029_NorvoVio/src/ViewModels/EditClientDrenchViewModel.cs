@@ -75,6 +75,8 @@ namespace NorvoVio.ViewModels
             // The drench always exists on the server here, so Yes only ever updates.
             if (Result == MessageBoxResult.Yes)
                 UpdateDrench();
+            else
+                _closeSave = false;
 
             
 
@@ -229,7 +231,6 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 Drench d = JsonConvert.DeserializeObject<Drench>(e.Result);
-                MessageBox.Show("Drench Updated");
                 // The reply replaces Drench even when it carries errors. OrigDrench follows only
                 // on success, so unsaved edits remain counted.
                 Drench = d;
@@ -237,13 +238,13 @@ namespace NorvoVio.ViewModels
                 {
                     if (d.HasErrors == false)
                     {
+                        MessageBox.Show("Drench Updated");
                         OrigDrench = Newtonsoft.Json.JsonConvert.DeserializeObject<Drench>(e.Result);
                         d = OrigDrench;
                         
                     }
-                    // Any non-null reply closes the view, with or without errors, and whether the
-                    // save came from CloseSave or UpdateCommand; _closeSave is not read here.
-                    if (CloseView != null)
+                    // Only an error-free reply to a save started from CloseSave closes the view.
+                    if (d.HasErrors == false && _closeSave && CloseView != null)
                     {
                         CloseView(this, EventArgs.Empty);
                     }
