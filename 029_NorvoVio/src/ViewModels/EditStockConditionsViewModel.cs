@@ -171,6 +171,8 @@ namespace NorvoVio.ViewModels
                 return false;
 
             }
+            SelectedStockCondition.ConditionCode = origCode;
+            SelectedStockCondition.ConditionName = origName;
             return true;
         }
         #region  Save
