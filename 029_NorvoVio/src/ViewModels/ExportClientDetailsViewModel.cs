@@ -171,8 +171,14 @@ namespace NorvoVio.ViewModels
                     // xlsx, 2 is csv.
                     if (saveFileDialog1.FilterIndex == 1)
                     {
-                        ExportDataXlsx(saveFileDialog1.FileName);
-                        IsExporting = false;
+                        try
+                        {
+                            ExportDataXlsx(saveFileDialog1.FileName);
+                        }
+                        finally
+                        {
+                            IsExporting = false;
+                        }
                         // Opens the saved file with whatever program the system associates with
                         // its extension.
                         Process.Start(saveFileDialog1.FileName);
