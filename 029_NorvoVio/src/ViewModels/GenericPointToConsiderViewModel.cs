@@ -159,11 +159,6 @@ namespace NorvoVio.ViewModels
                 return false;
             }
 
-            // Set before any check, and cleared in the update completion handler once that save
-            // finishes.
-            _closeSave = true;
-
-
             //Continue close the window and has no change.
             if (HasChanges() == false)
             {
@@ -188,6 +183,8 @@ namespace NorvoVio.ViewModels
                 }
                 else
                 {
+                    // Set only for this update; its completion handler clears it.
+                    _closeSave = true;
                     UpdateGenericPointToConsider();
                 }
             }
@@ -247,10 +244,6 @@ namespace NorvoVio.ViewModels
 
         private void LoadGenericPointsToConsider()
         {
-            // After this the original and the edited object are the same instance until a point is
-            // loaded again.
-            OrigGenericPointToConsider = this.GenericPointToConsider;
-
             WebClient wc;
             wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_GenericPointsToConsiders_DownloadStringCompleted;
@@ -565,26 +558,34 @@ namespace NorvoVio.ViewModels
 
 
                         // Swaps the list entry at the same position for a fresh copy of the saved
-                        // point. This relies on the selected item being in the list: IndexOf
-                        // returns -1 otherwise, and RemoveAt throws.
-                        int indx = GenericPointsToConsider.IndexOf(SelectedGenericPointToConsider);
-                        GenericPointsToConsider.RemoveAt(indx);
+                        // point. The entry is found by its ID; if it is missing, the copy is added
+                        // at the end.
+                        int indx = GenericPointsToConsider.IndexOf(GenericPointsToConsider.FirstOrDefault(p => p.GenericPointToConsiderID == returnObject.GenericPointToConsiderID));
+                        if (indx < 0)
+                        {
+                            indx = GenericPointsToConsider.Count;
+                        }
+                        else
+                        {
+                            GenericPointsToConsider.RemoveAt(indx);
+                        }
 
                         GenericPointToConsider newGenericPointsToConsider = JsonConvert.DeserializeObject<GenericPointToConsider>(e.Result);
 
                         GenericPointsToConsider.Insert(indx, newGenericPointsToConsider);
-                        // Setting null first means the next assignment takes the no-prompt branch
-                        // of the setter, which reloads the saved point.
-                        SelectedGenericPointToConsider = null;
-                        SelectedGenericPointToConsider = newGenericPointsToConsider;
-
-
-                        // Applies the pick made in the save prompt, only after the saved point has
-                        // been reselected.
+                        // Applies the pick made in the save prompt, if any; otherwise the saved
+                        // point is reselected. Only one load is started.
                         if (newGenericPointsToConsiderselection != null)
                         {
                             SelectedGenericPointToConsider = newGenericPointsToConsiderselection;
                             newGenericPointsToConsiderselection = null;
+                        }
+                        else
+                        {
+                            // Setting null first means the next assignment takes the no-prompt branch
+                            // of the setter, which reloads the saved point.
+                            SelectedGenericPointToConsider = null;
+                            SelectedGenericPointToConsider = newGenericPointsToConsider;
                         }
 
                         // The view closes only after a successful update that CloseSave asked for.
@@ -613,6 +614,7 @@ namespace NorvoVio.ViewModels
             }
             // Cleared on every outcome so a later ordinary save does not close the view.
             _closeSave = false;
+            newGenericPointsToConsiderselection = null;
             client.Dispose();
         }
 
@@ -652,7 +654,7 @@ namespace NorvoVio.ViewModels
                 GenericPointToConsider returnObject = JsonConvert.DeserializeObject<GenericPointToConsider>(e.Result);
 
                 GenericPointToConsider = returnObject;
-                OrigGenericPointToConsider = returnObject;
+                OrigGenericPointToConsider = JsonConvert.DeserializeObject<GenericPointToConsider>(e.Result);
             }
             else
             {
