@@ -95,8 +95,6 @@ namespace NorvoVio.ViewModels
                 MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
                 return false;
             }
-            // Set before the prompt so a save started from here is treated as a close request.
-            _closeSave = true;
             if (HasChanges())
             {
                 MessageBoxResult result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
@@ -106,7 +104,9 @@ namespace NorvoVio.ViewModels
                 }
                 if (result == MessageBoxResult.Yes)
                 {
-
+                    // Set only for this save, so that a save started from here is treated as a
+                    // close request.
+                    _closeSave = true;
                     UpdateICDParameters();
                 }
                 return false;
@@ -656,7 +656,6 @@ namespace NorvoVio.ViewModels
             {
                 ICDParameter iCDParameters = JsonConvert.DeserializeObject<ICDParameter>(e.Result);
                 MessageBox.Show("ICDParameters Updated");
-                _closeSave = true;
                 ICDParameters = iCDParameters;
                 if (iCDParameters != null)
                 {
@@ -668,6 +667,10 @@ namespace NorvoVio.ViewModels
                         // Deserialized again rather than assigned, so the baseline is a separate
                         // instance from the one the screen edits.
                         OrigICDParameters = JsonConvert.DeserializeObject<ICDParameter>(e.Result);
+                        OriginalStaffLiveManualFocusHeights = new ObservableCollection<IntegerValue>(iCDParameters.StaffLiveManualFocusHeightsIntegerValueList());
+                        OriginalClientLiveManualFocusHeights = new ObservableCollection<IntegerValue>(iCDParameters.ClientLiveManualFocusHeightsIntegerValueList());
+                        OriginalStaffTestManualFocusHeights = new ObservableCollection<IntegerValue>(iCDParameters.StaffTestManualFocusHeightsIntegerValueList());
+                        OriginalClientTestManualFocusHeights = new ObservableCollection<IntegerValue>(iCDParameters.ClientTestManualFocusHeightsIntegerValueList());
 
                         if (_closeSave)
                         {
