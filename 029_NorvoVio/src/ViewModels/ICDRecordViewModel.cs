@@ -185,6 +185,7 @@ namespace NorvoVio.ViewModels
                 return false;
             }
             
+            _closeSave = false;
             return false;
         }
 
@@ -606,18 +607,21 @@ namespace NorvoVio.ViewModels
                         // OrigICDRecord must be set before SelectedICDRecord is assigned below.
                         // Otherwise the setter would still see changes and prompt again.
                         OrigICDRecord = JsonConvert.DeserializeObject<ICDRecord>(e.Result);
-                        int origLoc = ICDRecords.IndexOf(SelectedICDRecord);
-                        ICDRecords.RemoveAt(origLoc);
+                        int origLoc = ICDRecords.IndexOf(ICDRecords.FirstOrDefault(r => r.ICDRecordId == rec.ICDRecordId));
+                        if (origLoc >= 0)
+                        {
+                            ICDRecords.RemoveAt(origLoc);
+                        }
 
                         ICDRecord updateRec = JsonConvert.DeserializeObject<ICDRecord>(e.Result);
                         // The updated record goes back at its old index so list order is kept.
-                        ICDRecords.Insert(origLoc, updateRec);
-                        SelectedICDRecord = updateRec;
-                        if (newICDRecordSelection != null)
+                        if (origLoc >= 0)
                         {
-                            SelectedICDRecord = newICDRecordSelection;
-                            newICDRecordSelection = null;
+                            ICDRecords.Insert(origLoc, updateRec);
                         }
+                        // A pick parked by the save prompt is taken instead of the saved record,
+                        // so only one record is loaded.
+                        SelectedICDRecord = newICDRecordSelection ?? updateRec;
                         if (_closeSave)
                         {
                             CloseView(this, EventArgs.Empty);
@@ -639,6 +643,7 @@ namespace NorvoVio.ViewModels
             // The flag is cleared after every completion, success or failure, so a later ordinary
             // save does not close the view.
             _closeSave = false;
+            newICDRecordSelection = null;
 
             wc.Dispose();
             IsSaving = false;
@@ -708,7 +713,12 @@ namespace NorvoVio.ViewModels
                 {
                     ICDRecordAdded(this, EventArgs.Empty);
                 }
+                if (_closeSave && e.Error == null)
+                {
+                    CloseView(this, EventArgs.Empty);
+                }
             }
+            _closeSave = false;
         }
         #region addEvent
         public event EventHandler ICDRecordAdded;
