@@ -377,9 +377,9 @@ namespace NorvoVio.ViewModels
                     this.IsExporting = true;
 
                     SaveFileDialog sfile = new SaveFileDialog();
-                    // The default name is the client name followed by both bounds as two-digit
+                    // The default name is the client name, once loaded, followed by both bounds as two-digit
                     // day, abbreviated month and two-digit year, formatted in the current culture.
-                    sfile.FileName = Client.ClientName + " " + DateFrom.ToString("ddMMMyy") + " - " + DateTo.ToString("ddMMMyy");
+                    sfile.FileName = (Client != null ? Client.ClientName + " " : "") + DateFrom.ToString("ddMMMyy") + " - " + DateTo.ToString("ddMMMyy");
                     sfile.Filter = "Excel documents (.xlsx)|*.Xlsx";
 
                     if (sfile.ShowDialog() == true)
@@ -387,8 +387,14 @@ namespace NorvoVio.ViewModels
                         // FilterIndex is 1-based; 1 is the only filter offered, the xlsx one.
                         if (sfile.FilterIndex == 1)
                         {
-                            ExportDataXlsx(sfile.FileName);
-                            this.IsExporting = false;
+                            try
+                            {
+                                ExportDataXlsx(sfile.FileName);
+                            }
+                            finally
+                            {
+                                this.IsExporting = false;
+                            }
                             // Process.Start opens the saved file with the program associated with
                             // .xlsx; the flag is cleared before this so the screen is usable
                             // again.
@@ -547,7 +553,7 @@ namespace NorvoVio.ViewModels
                      tReportHeaders = new List<string>( new string[] 
                             {   tRecieved,
                                 tSampleCompleted, tSubCompleted,
-                                s.MobName.ToString(), s.IndividualName.ToString(), s.AnimalName.ToString(),
+                                s.MobName.ToString(), s.IndividualName ?? "", s.AnimalName.ToString(),
                                 s.SampleTypeName.ToString(),s.SampleID.ToString(), s.LabID.ToString(), silNumber});
 
                     // Each cell holds the sample's count for that type, "0" when the sample uses
@@ -602,7 +608,7 @@ namespace NorvoVio.ViewModels
                         tReportHeaders.Add(s.SPG.ToString());
                     }
 
-                    tReportHeaders.Add(s.Comments.ToString());
+                    tReportHeaders.Add(s.Comments ?? "");
 
                     Row newRow = CreateNewRow(rowCount,tReportHeaders.ToArray());
                     sheetData.AppendChild(newRow);
@@ -638,9 +644,9 @@ namespace NorvoVio.ViewModels
             var newRow = new Row() { RowIndex = (uint) rowIndex };
             for (int i = 0; i < data.Length; i++)
             {
-                // The column letter is 'A' plus the cell's index, so index 0 gives "A" and index 9
-                // gives "J"; with the row number appended this yields references such as "J2".
-                string cc = ((char) (65 + i)).ToString();
+                // The column letters follow the spreadsheet sequence, so index 0 gives "A", index 9
+                // gives "J" and index 26 gives "AA"; with the row number appended this yields references such as "J2".
+                string cc = ColumnLetters(i);
                 // Inline strings keep the text inside each cell, so the workbook needs no shared
                 // string table part.
                 var newCell = new Cell(new InlineString(new Text(data[i]))) { DataType = CellValues.InlineString, CellReference = cc + rowIndex.ToString() };
@@ -652,6 +658,16 @@ namespace NorvoVio.ViewModels
             
 
             return newRow;
+        }
+
+        private static string ColumnLetters(int index)
+        {
+            string name = "";
+            for (int n = index + 1; n > 0; n = (n - 1) / 26)
+            {
+                name = (char)('A' + (n - 1) % 26) + name;
+            }
+            return name;
         }
 
         /// <summary>
@@ -1144,7 +1160,14 @@ namespace NorvoVio.ViewModels
                     this.RaisePropertyChanged(() => this.SearchSamplesRejected);
                     this.RaisePropertyChanged(() => this.SearchSamplesTotal);
                     this.RaisePropertyChanged(() => this.EpgSpgToggle);
-                    LoadEPGGraphData();
+                    if (this.EpgSpgToggle == false)
+                    {
+                        LoadEPGGraphData();
+                    }
+                    else
+                    {
+                        LoadSPGGraphData();
+                    }
                     LoadMobGraphData();
                 }
             }
@@ -1344,7 +1367,7 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 var deserializeData = JsonConvert.DeserializeObject<ClientReportSampleCountResult>(e.Result);
-                // Setting Samples refreshes the totals and reloads the EPG and mob charts.
+                // Setting Samples refreshes the totals and reloads the selected EPG or SPG chart and the mob chart.
                 // SampleCounts is assigned afterwards and raises no notification; only the export
                 // reads it.
                 this.Samples = deserializeData.ReportData;
