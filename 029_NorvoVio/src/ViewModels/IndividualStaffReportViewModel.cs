@@ -152,10 +152,12 @@ namespace NorvoVio.ViewModels
                 {
                     IsExporting = true;
 
+                    try
+                    {
                     SaveFileDialog saveDialog = new SaveFileDialog();
                     // Gives a name such as "StaffName 05Mar24 - 12Mar24". The month abbreviation
                     // follows the current culture.
-                    saveDialog.FileName = Staff.StaffName + " " + DateFrom.ToString("ddMMMyy") + " - " + DateTo.ToString("ddMMMyy");
+                    saveDialog.FileName = (Staff != null ? Staff.StaffName : "") + " " + DateFrom.ToString("ddMMMyy") + " - " + DateTo.ToString("ddMMMyy");
                     saveDialog.Filter = "Excel documents (.xlsx)|*.Xlsx|Comma Seperated Values (.csv)|*.csv";
 
                     bool? dialogResult = saveDialog.ShowDialog();
@@ -186,6 +188,11 @@ namespace NorvoVio.ViewModels
                         }
                     }
                     else
+                    {
+                        IsExporting = false;
+                    }
+                    }
+                    finally
                     {
                         IsExporting = false;
                     }
@@ -240,11 +247,11 @@ namespace NorvoVio.ViewModels
                 // data rows.
                 foreach (var s in Samples)
                 {
-                    // Completed and TimeTaken are read through .Value and every field goes through
-                    // ToString, so each sample needs all of them set. "hh:mm tt" is 12-hour time,
+                    // Completed and TimeTaken are read through .Value, so each sample needs both
+                    // set; a missing text field gives an empty cell. "hh:mm tt" is 12-hour time,
                     // e.g. 02:05 PM.
                     string[] newData = new string[] { s.StaffID.ToString(), s.Completed.ToString(), s.Completed.Value.ToString("hh:mm tt"),
-                        s.SampleID.ToString(), s.AnimalName.ToString(), s.MobName.ToString(), s.IndividualName.ToString(), s.ProductName.ToString(), new RalreTra.Converters.SecondsToMinSecConverter().Convert(s.TimeTaken.Value).ToString(),s.Comments.ToString()};
+                        s.SampleID.ToString(), s.AnimalName + "", s.MobName + "", s.IndividualName + "", s.ProductName + "", new RalreTra.Converters.SecondsToMinSecConverter().Convert(s.TimeTaken.Value).ToString(), s.Comments + ""};
 
                     newRow = CreateNewRow(rowNum, newData);
 
@@ -667,6 +674,10 @@ namespace NorvoVio.ViewModels
             if (IsSearching)
             {
                 MessageBox.Show("Search in progress. " + Environment.NewLine + "Please wait.");
+            }
+            else if (Staff == null)
+            {
+                MessageBox.Show("Staff details are not loaded.");
             }
             else
             {
