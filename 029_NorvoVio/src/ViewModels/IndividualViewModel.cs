@@ -141,9 +141,6 @@ namespace NorvoVio.ViewModels
                 return false;
             }
 
-            //Sets the global close save window variable to true. 
-            //If this is set and an update is executed the view model will  invoke the close windows event.
-            _closeSave = true;
             if (!HasChanges())
             {
                 return true;
@@ -157,6 +154,9 @@ namespace NorvoVio.ViewModels
             }
             if (messageBoxResult == MessageBoxResult.Yes)
             {
+                //Sets the global close save window variable to true. 
+                //If this is set and the save succeeds the view model will  invoke the close windows event.
+                _closeSave = true;
                 // An IndividualID of zero or less means the record has never been stored, so it is
                 // added rather than updated.
                 if (Individual.IndividualID <= 0)
@@ -634,14 +634,25 @@ namespace NorvoVio.ViewModels
                         OrigIndividual = JsonConvert.DeserializeObject<Individual>(e.Result);
                         MessageBox.Show("Individual Updated");
 
-                        // The list entry is replaced at the same index with its own freshly
-                        // deserialized copy. The list, Individual and OrigIndividual therefore
-                        // never share an instance.
-                        int index = Individuals.IndexOf(SelectedIndividual);
-                        Individuals.RemoveAt(index);
+                        // The list entry, found by ID, is replaced at the same index with its own
+                        // freshly deserialized copy; an individual added here is not in the list
+                        // yet, so its copy goes at the end. The list, Individual and
+                        // OrigIndividual therefore never share an instance.
+                        int index = Individuals.IndexOf(Individuals.FirstOrDefault(i => i.IndividualID == ind.IndividualID));
                         Individual tmp = JsonConvert.DeserializeObject<Individual>(e.Result);
-                        Individuals.Insert(index, tmp);
-                        SelectedIndividual = tmp;
+                        if (index >= 0)
+                        {
+                            Individuals.RemoveAt(index);
+                            Individuals.Insert(index, tmp);
+                        }
+                        else
+                        {
+                            Individuals.Add(tmp);
+                        }
+                        // Individual and OrigIndividual were just read from the response, so the
+                        // selection is moved to the saved copy without loading it again.
+                        _SelectedIndividual = tmp;
+                        RaisePropertyChanged(() => SelectedIndividual);
                         // A mob or individual chosen while the save prompt was open is applied
                         // only now, after the save has succeeded.
                         if (newMobSelection != null)
@@ -679,6 +690,8 @@ namespace NorvoVio.ViewModels
             // Every completion path clears the close request, so a later ordinary save never
             // closes the view.
             _closeSave = false;
+            newMobSelection = null;
+            newIndividualSelection = null;
             wc.Dispose();
         }
 
@@ -725,12 +738,17 @@ namespace NorvoVio.ViewModels
                     // Add was complete
                     if (IndividualAdded != null)
                         IndividualAdded(this, EventArgs.Empty);
+                    if (_closeSave && CloseView != null)
+                    {
+                        CloseView(this, EventArgs.Empty);
+                    }
                 }
             }
             else
             {
                 WebErrorHelper.ProcessWebError(e.Error);
             }
+            _closeSave = false;
             wc.Dispose();
         }
 
