@@ -188,8 +188,6 @@ namespace NorvoVio.ViewModels
                 return false;
             }
 
-            _closeSave = true;
-
             if (HasChanges() == false)
             {
                 return true;
@@ -211,6 +209,7 @@ namespace NorvoVio.ViewModels
                     AddLabel();
                     return false;
                 }
+                _closeSave = true;
                 UpdateLabel();
             }
 
@@ -680,9 +679,10 @@ namespace NorvoVio.ViewModels
                         Labels.RemoveAt(selectedLabelIndex);
                         var newLabel = JsonConvert.DeserializeObject<Label>(e.Result);
                         Labels.Insert(selectedLabelIndex, newLabel);
-                        // Label and OrigLabel were just read from the same response, so this
-                        // assignment takes the no-prompt branch and reloads the label.
-                        SelectedLabel = newLabel;
+                        // Label and OrigLabel were just read from the same response, so the
+                        // selection is moved to the saved copy without reloading the label.
+                        _SelectedLabel = newLabel;
+                        RaisePropertyChanged(() => SelectedLabel);
 
                         // Pending selections are applied only after a successful save. The animal
                         // type goes first because its load clears Label and Labels. A label
@@ -724,6 +724,8 @@ namespace NorvoVio.ViewModels
             }
 
             _closeSave = false;
+            newAnimalTypeSelection = null;
+            newLabelSelection = null;
 
             // Tidy Up
             wc.Dispose();
