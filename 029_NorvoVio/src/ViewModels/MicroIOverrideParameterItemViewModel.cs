@@ -240,6 +240,9 @@ namespace NorvoVio.ViewModels
 
                 if (StaffMicroIManualFocusHeights != null)
                     StaffMicroIManualFocusHeights.CollectionChanged -= StaffMicroIManualFocusHeights_CollectionChanged;
+
+                if (ParentViewModel != null)
+                    ParentViewModel.PropertyChanged -= ParentViewModel_PropertyChanged;
             }
         }
     }
