@@ -31,6 +31,7 @@ namespace NorvoVio.ViewModels
         private IntegerValue _SelectedStaffOffset;
         private string _NewClientOffset;
         private string _NewStaffOffset;
+        private bool _CloseAfterSave;
 
         public MicroIOverrideViewModel()
         {
@@ -266,17 +267,15 @@ namespace NorvoVio.ViewModels
             {
                 // We need to show a prompt if the user is trying to close but has changes.
                 var savePromptResult = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?",cancelEnabled: true);
-                // Cancel keeps the window open. Yes closes only if SaveChanges returns true. No,
-                // and any other result, close without saving.
+                // Cancel keeps the window open. Yes keeps it open until the save succeeds, then
+                // closes it. No, and any other result, close without saving.
                 switch (savePromptResult)
                 {
                     case MessageBoxResult.Cancel:
                         return false;
                     case MessageBoxResult.Yes:
-                        if (SaveChanges())
-                        {
-                            return true;
-                        }
+                        _CloseAfterSave = true;
+                        SaveChanges();
                         return false;
                     case MessageBoxResult.No:
                         return true;
@@ -311,6 +310,8 @@ namespace NorvoVio.ViewModels
         {
             var wc_Parameters = (WebClient)sender;
             wc_Parameters.DownloadStringCompleted -= wc_Parameters_DownloadStringCompleted;
+            var closeAfterSave = _CloseAfterSave;
+            _CloseAfterSave = false;
 
             if (e.Error == null)
             {
@@ -322,6 +323,10 @@ namespace NorvoVio.ViewModels
                 // Setting DeletedIds to null clears the pending deletions. The getter recreates an
                 // empty list on next use.
                 DeletedIds = null;
+                if (closeAfterSave)
+                {
+                    DoClose();
+                }
             }
             else
             {
