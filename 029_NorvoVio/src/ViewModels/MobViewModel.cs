@@ -95,10 +95,6 @@ namespace NorvoVio.ViewModels
                 return false;
             }
 
-            // Set before the prompt so the upload completion knows this save came from closing.
-            // The completion handler clears it on every path.
-            _closeSave = true;
-
             if (!HasChanges())
             {
                 return true;
@@ -114,6 +110,9 @@ namespace NorvoVio.ViewModels
             // Any other result, such as Cancel, falls through and keeps the view open.
             if (result == MessageBoxResult.Yes)
             {
+                // Set only for this save so the upload completion knows it came from closing.
+                // The completion handler clears it on every path.
+                _closeSave = true;
                 UpdateMob();
             }
 
@@ -409,6 +408,14 @@ namespace NorvoVio.ViewModels
 
         private void UpdateMob()
         {
+            if (IsSaving)
+            {
+                MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
+                return;
+            }
+
+            IsSaving = true;
+
             var wc = (WebClient)WebFactory.ReturnWebClient();
 
             wc.UploadStringCompleted += Mob_wc_uploadStringCompleted;
@@ -453,16 +460,17 @@ namespace NorvoVio.ViewModels
 
                         Mobs.Insert(index, Mob);
 
-                        // Mob and OrigMob now match, so this reselect raises no prompt and reloads
-                        // the saved mob.
-                        SelectedMob = Mob;
-
-                        // A selection deferred by the Yes prompt is applied last, so it wins over
-                        // the reselect above.
+                        // Mob and OrigMob now match, so either selection below raises no prompt.
+                        // A selection deferred by the Yes prompt takes the place of the reselect
+                        // of the saved mob, so only one load runs.
                         if (newMobselection != null)
                         {
                             SelectedMob = newMobselection;
                             newMobselection = null;
+                        }
+                        else
+                        {
+                            SelectedMob = Mob;
                         }
 
                         if (_closeSave)
