@@ -26,6 +26,9 @@ namespace NorvoVio.ViewModels
         private RelayCommand _CloseCommand;
         private RelayCommand _AddCommand;
         private RelayCommand _EditCommand;
+        // The client of the most recent linked animal types request; replies from older clients
+        // are ignored.
+        private WebClient _linkedAnimalTypesClient;
         #endregion Local Data
 
         #region Constructor
@@ -217,10 +220,12 @@ namespace NorvoVio.ViewModels
             // previous group off the screen.
             if (SelectedParticleTypeGroup == null)
             {
+                _linkedAnimalTypesClient = null;
                 LinkedAnimalTypes = null;
                 return;
             }
             var wc = (WebClient)WebFactory.ReturnWebClient();
+            _linkedAnimalTypesClient = wc;
             wc.DownloadStringCompleted += LoadLinkedAnimalTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(
                 WebFactory.BuildUri("api/lookupmaintenance/LinkedAnimalTypeParticleTypeGroups/" +
@@ -231,6 +236,12 @@ namespace NorvoVio.ViewModels
         {
             var wc = (WebClient)sender;
             wc.DownloadStringCompleted -= LoadLinkedAnimalTypes_wc_DownloadStringCompleted;
+            if (!ReferenceEquals(wc, _linkedAnimalTypesClient))
+            {
+                wc.Dispose();
+                return;
+            }
+            _linkedAnimalTypesClient = null;
             if (e.Error == null)
             {
                 // The list is replaced as a whole, so SelectedLinkedAnimalType may still refer to
