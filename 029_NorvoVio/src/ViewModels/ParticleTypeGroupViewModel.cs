@@ -161,9 +161,8 @@ namespace NorvoVio.ViewModels
                 MessageBox.Show("Save is progress");
                 return;
             }
-            // This is set for every save, so a successful save from UpdateCommand also raises
-            // CloseView.
-            _closeSave = true;
+            // Only CloseSave sets the close flag, so a successful save from UpdateCommand keeps
+            // the view open.
             IsSaving = true;
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += UpdateParticleTypeGroup_wc_uploadStringCompleted;
@@ -251,6 +250,7 @@ namespace NorvoVio.ViewModels
             }
 
             // Any other prompt result keeps the view open.
+            _closeSave = false;
             return false;
         }
 
