@@ -383,7 +383,7 @@ namespace NorvoVio.ViewModels
             var wc = (System.Net.WebClient) WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadLinkedParticleTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/LinkedParticleTypeGroupParticleTypes/" +
-                                                       SelectedParticleTypeGroup.Id));
+                                                       SelectedParticleTypeGroup.Id), SelectedParticleTypeGroup);
         }
 
         private void LoadLinkedParticleTypes_wc_DownloadStringCompleted(object sender,
@@ -396,8 +396,9 @@ namespace NorvoVio.ViewModels
             {
                 // Deserialized as ObservableCollection, so link and unlink can modify the list in
                 // place.
-                LinkedParticleTypes =
-                    JsonConvert.DeserializeObject<ObservableCollection<ParticleType>>(e.Result);
+                if (Equals(e.UserState, SelectedParticleTypeGroup))
+                    LinkedParticleTypes =
+                        JsonConvert.DeserializeObject<ObservableCollection<ParticleType>>(e.Result);
             }
             else
             {
@@ -418,7 +419,7 @@ namespace NorvoVio.ViewModels
             var wc = (System.Net.WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadUnlinkedParticleTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/UnlinkedParticleTypeGroupParticleTypes/" +
-                                                       SelectedParticleTypeGroup.Id));
+                                                       SelectedParticleTypeGroup.Id), SelectedParticleTypeGroup);
         }
 
         private void LoadUnlinkedParticleTypes_wc_DownloadStringCompleted(object sender,
@@ -429,8 +430,9 @@ namespace NorvoVio.ViewModels
 
             if (e.Error == null)
             {
-                UnlinkedParticleTypes =
-                    JsonConvert.DeserializeObject<ObservableCollection<ParticleType>>(e.Result);
+                if (Equals(e.UserState, SelectedParticleTypeGroup))
+                    UnlinkedParticleTypes =
+                        JsonConvert.DeserializeObject<ObservableCollection<ParticleType>>(e.Result);
             }
             else
             {
