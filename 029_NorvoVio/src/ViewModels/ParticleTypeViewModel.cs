@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Net;
 using System.Windows;
 using System.Windows.Ink;
@@ -141,7 +142,7 @@ namespace NorvoVio.ViewModels
                 MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
                 return false;
             }
-            _closeSave = true;
+            _closeSave = false;
             if (HasChanges() == false)
             {
                 return true;
@@ -165,6 +166,7 @@ namespace NorvoVio.ViewModels
                 }
                 else
                 {
+                    _closeSave = true;
                     UpdateParticleType();
                 }
             }
@@ -275,10 +277,6 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void LoadParticleTypes()
         {
-            // This makes the snapshot and the edited record the same object, so pending edits on
-            // the current record stop counting as changes.
-            OrigParticleType = ParticleType;
-
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_ParticleTypes_DownloadStringCompleted;
             wc.DownloadStringAsync(
@@ -471,20 +469,30 @@ namespace NorvoVio.ViewModels
                         MessageBox.Show("ParticleType Updated");
                         // The list entry is replaced at the same position with a fresh copy from
                         // the reply, which keeps the list order.
-                        int countId = ParticleTypes.IndexOf(SelectedParticleType);
-                        ParticleTypes.RemoveAt(countId);
+                        // The entry is found by ID: after a list reload the selection is no
+                        // longer an item of the list. A record added here is not in the list yet,
+                        // so its copy goes at the end.
+                        int countId = ParticleTypes.IndexOf(ParticleTypes.FirstOrDefault(v => v.ParticleTypeID == r.ParticleTypeID));
+                        if (countId >= 0)
+                            ParticleTypes.RemoveAt(countId);
+                        else
+                            countId = ParticleTypes.Count;
                         ParticleType temptype = JsonConvert.DeserializeObject<ParticleType>(e.Result);
                         ParticleTypes.Insert(countId, temptype);
-                        // Going through null makes the setter skip the unsaved-changes check and
-                        // reload the record for the new entry.
-                        SelectedParticleType = null;
-                        SelectedParticleType = temptype;
                         // A selection requested through the save prompt is applied only now that
-                        // the save has succeeded.
+                        // the save has succeeded, in place of the reselect of the saved entry, so
+                        // only one load runs.
                         if (newParticleTypeselection != null)
                         {
                             SelectedParticleType = newParticleTypeselection;
                             newParticleTypeselection = null;
+                        }
+                        else
+                        {
+                            // Going through null makes the setter skip the unsaved-changes check
+                            // and reload the record for the new entry.
+                            SelectedParticleType = null;
+                            SelectedParticleType = temptype;
                         }
                         if (_closeSave)
                         {
@@ -543,7 +551,7 @@ namespace NorvoVio.ViewModels
                 // Unlike an update, this handler does not touch the list, the selection or
                 // _closeSave.
                 ParticleType = r;
-                OrigParticleType = r;
+                OrigParticleType = JsonConvert.DeserializeObject<ParticleType>(e.Result);
             }
             else
             {
