@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Net;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
@@ -125,9 +126,6 @@ namespace NorvoVio.ViewModels
                 MessageBox.Show("Save is progress. " + System.Environment.NewLine + "Please wait.");
                 return false;
             }
-            // Marks the next save as part of closing. The update completion handler reads this
-            // flag and then clears it.
-            _closeSave = true;
             if (!HasChanges())
             {
                 return true;
@@ -147,6 +145,9 @@ namespace NorvoVio.ViewModels
                 }
                 else
                 {
+                    // Marks the next save as part of closing. The update completion handler reads this
+                    // flag and then clears it.
+                    _closeSave = true;
                     UpdatePointToConsider();
                 }
             }
@@ -224,9 +225,6 @@ namespace NorvoVio.ViewModels
         }
         private void LoadTestSubmissionPointsToConsider()
         {
-            // Resets the baseline to the current item before the list is fetched again, e.g. after
-            // the add window closes.
-            OrigPointToConsider = PointToConsider;
             var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_PointsToConsiders_DownloadStringCompleted;
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/returnTestSubmissionPointsToConsider/?labId=" + labId));
@@ -443,25 +441,33 @@ namespace NorvoVio.ViewModels
                         // false, so the selection setter does not prompt again.
                         OrigPointToConsider = JsonConvert.DeserializeObject<PointToConsider>(e.Result);
                         MessageBox.Show("PointToConsider Updated");
-                        // The list entry at the selected item's position is replaced with a fresh
-                        // copy of the saved item.
-                        var first = TestSubmissionPointsToConsider.IndexOf(SelectedPointToConsider);
-                        TestSubmissionPointsToConsider.RemoveAt(first);
+                        // The saved item's list entry is replaced with a fresh copy of the saved
+                        // item. The entry is found by ID: after a list reload the selection is no
+                        // longer an item of the list. An item added here is not in the list yet,
+                        // so its copy goes at the end.
+                        var first = TestSubmissionPointsToConsider.IndexOf(TestSubmissionPointsToConsider.FirstOrDefault(v => v.PointToConsiderID == results.PointToConsiderID));
+                        if (first >= 0)
+                            TestSubmissionPointsToConsider.RemoveAt(first);
+                        else
+                            first = TestSubmissionPointsToConsider.Count;
                         var summ = JsonConvert.DeserializeObject<PointToConsider>(e.Result);
                         TestSubmissionPointsToConsider.Insert(first, summ);
 
-                        // Clearing first makes the setter see a change even if the saved copy
-                        // compares equal to the old selection. Selecting the copy then reloads it
-                        // from the server.
-                        SelectedPointToConsider = null;
-                        SelectedPointToConsider = summ;
-
                         // A selection requested through the Yes prompt is applied only after the
-                        // save succeeds.
+                        // save succeeds, in place of the reselect of the saved item, so only one
+                        // load runs.
                         if (newPointsToConsiderselection != null)
                         {
                             SelectedPointToConsider = newPointsToConsiderselection;
                             newPointsToConsiderselection = null;
+                        }
+                        else
+                        {
+                            // Clearing first makes the setter see a change even if the saved copy
+                            // compares equal to the old selection. Selecting the copy then reloads
+                            // it from the server.
+                            SelectedPointToConsider = null;
+                            SelectedPointToConsider = summ;
                         }
                         if (_closeSave)
                         {
@@ -513,7 +519,7 @@ namespace NorvoVio.ViewModels
             {
                 var results = JsonConvert.DeserializeObject<PointToConsider>(e.Result);
                 PointToConsider = results;
-                OrigPointToConsider = results;
+                OrigPointToConsider = JsonConvert.DeserializeObject<PointToConsider>(e.Result);
             }
             else
             {
