@@ -121,11 +121,11 @@ namespace NorvoVio.ViewModels
         }
 
         /// <summary>
-        /// Products.First() throws on an empty list, so products must be loaded before moving.
+        /// Returns false while the list is not loaded or the selected product is not in it.
         /// </summary>
         private bool EarlierSortCommandCanExecute()
         {
-            return !Equals(Products.First(), SelectedProduct);
+            return Products != null && Products.Contains(SelectedProduct) && !Equals(Products.First(), SelectedProduct);
         }
 
         public void EarlierSortCommandExecute()
@@ -151,7 +151,7 @@ namespace NorvoVio.ViewModels
 
         private bool LaterSortCommandCanExecute()
         {
-            return !Equals(Products.Last(), SelectedProduct);
+            return Products != null && Products.Contains(SelectedProduct) && !Equals(Products.Last(), SelectedProduct);
         }
 
         public void LaterSortCommandExecute()
@@ -339,15 +339,13 @@ namespace NorvoVio.ViewModels
                 else return false;
             }
 
-            _closeSave = true;
-
             if (!this.HasChanges())
             {
                 return true;
             }
 
             // Yes starts an add or update and keeps the view open; only the update completion
-            // raises CloseView, using _closeSave set above.
+            // raises CloseView, using _closeSave set for it below.
             MessageBoxResult result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
 
             if (result == MessageBoxResult.No)
@@ -359,7 +357,7 @@ namespace NorvoVio.ViewModels
                 // A ProductID of zero or less counts as not yet stored, so it is added instead of
                 // updated.
                 if (this.Product.ProductID <= 0) { this.AddProduct(); }
-                else { this.UpdateProduct(); }
+                else { _closeSave = true; this.UpdateProduct(); }
             }
 
             return false;
@@ -434,9 +432,6 @@ namespace NorvoVio.ViewModels
 
         private void LoadProducts()
         {
-            // Makes OrigProduct and Product the same instance before the list is reloaded.
-            OrigProduct = Product;
-
             // Each request uses its own WebClient, which the completion handler unsubscribes from
             // and disposes. WebClient raises the completed event through the
             // SynchronizationContext captured when the call starts, so from the UI thread handlers
@@ -665,9 +660,14 @@ namespace NorvoVio.ViewModels
                         MessageBox.Show("Product Updated");
 
                         // The returned product replaces the list entry at the same index, keeping
-                        // its position; SelectedProduct must be in Products.
-                        var oldProductIndex = Products.IndexOf(SelectedProduct);
-                        Products.RemoveAt(oldProductIndex);
+                        // its position; the entry is found by ID, as after a list reload
+                        // SelectedProduct is no longer an item of Products. A product added here
+                        // is not in Products yet, so its copy goes at the end.
+                        var oldProductIndex = Products.FindIndex(v => v.ProductID == productReturned.ProductID);
+                        if (oldProductIndex >= 0)
+                            Products.RemoveAt(oldProductIndex);
+                        else
+                            oldProductIndex = Products.Count;
                         var newProduct = JsonConvert.DeserializeObject<Product>(e.Result);
                         Products.Insert(oldProductIndex, newProduct);
 
@@ -733,10 +733,10 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 var productReturned = JsonConvert.DeserializeObject<Product>(e.Result);
-                // After an add, Product and OrigProduct are the same instance, and the returned
-                // product is not inserted into Products.
+                // After an add, OrigProduct is a separate copy of the returned product, which is
+                // not inserted into Products.
                 Product = productReturned;
-                OrigProduct = productReturned;
+                OrigProduct = JsonConvert.DeserializeObject<Product>(e.Result);
             }
             else
             {
