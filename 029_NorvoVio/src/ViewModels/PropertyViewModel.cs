@@ -83,6 +83,10 @@ namespace NorvoVio.ViewModels
                 {
                     UpdateProperty();
                 }
+                else
+                {
+                    _closeSave = false;
+                }
             }
             return false;
         }
@@ -211,11 +215,9 @@ namespace NorvoVio.ViewModels
 
                         if(_closeSave)
                         {
-                            CloseView(this, EventArgs.Empty);
+                            if (CloseView != null)
+                                CloseView(this, EventArgs.Empty);
                         }
-
-                        if (CloseView != null)
-                            CloseView(this, EventArgs.Empty);
                     }
                     else
                     {
