@@ -156,6 +156,8 @@ namespace NorvoVio.ViewModels
                 {
                     _SamplesReadOnly = value;
                     RaisePropertyChanged(() => SamplesReadOnly);                  
+                    RaisePropertyChanged(() => IsIndividual);
+                    RaisePropertyChanged(() => ShowIndividual);
                 }
             }
         }
@@ -174,7 +176,7 @@ namespace NorvoVio.ViewModels
             }
             set
             {
-                if (!Object.Equals(value, IsIndividual))
+                if (SamplesReadOnly != null && !Object.Equals(value, IsIndividual))
                 {
                     SamplesReadOnly.IsIndividual = value;                  
                     RaisePropertyChanged(() => IsIndividual);
@@ -184,7 +186,7 @@ namespace NorvoVio.ViewModels
         }
 
         /// <summary>
-        /// No separate notification is raised for this; it comes from the IsIndividual setter.
+        /// No separate notification is raised for this; it comes from the IsIndividual and SamplesReadOnly setters.
         /// </summary>
         public Boolean ShowIndividual
         {
