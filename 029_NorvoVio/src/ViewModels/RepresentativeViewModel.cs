@@ -200,11 +200,11 @@ namespace NorvoVio.ViewModels
         {
             if (AddNewWindowCommandCanExecute() == true)
             {
-                // The add window shares this view model. After the modal window closes, LoadReps
-                // refreshes the list, which also clears the current representative.
+                // The add window makes its own view model holding a new representative. After the
+                // modal window closes, LoadReps refreshes the list, which also clears the current
+                // representative.
                 AddRepresentativeWindow window = new AddRepresentativeWindow(this.SelectedCompany, AgentID);
 
-                window.DataContext = this;
                 window.ShowDialog();
                 LoadReps();
                 return;
@@ -276,6 +276,7 @@ namespace NorvoVio.ViewModels
             }
             else
             {
+                _closeSave = false;
                 return false;
             }
 
@@ -830,6 +831,8 @@ namespace NorvoVio.ViewModels
                         ReselectRepresentative();
 
                         _closeSave = false;
+                        newCompanieselection = null;
+                        newRepselection = null;
                     }
                 }
 
@@ -842,6 +845,9 @@ namespace NorvoVio.ViewModels
                 // A failed request restores the selections the same way a server-side error does.
                 ReselectCompany();
                 ReselectRepresentative();
+                _closeSave = false;
+                newCompanieselection = null;
+                newRepselection = null;
             }
             wcClosing.Dispose();
 
@@ -880,7 +886,7 @@ namespace NorvoVio.ViewModels
                 this.Representative = temp;
                 // RepresentativeAdded is raised only when the server reports no errors for the
                 // added representative.
-                if (this.Representative.HasErrors == false)
+                if (this.Representative != null && this.Representative.HasErrors == false)
                 {
                     if (this.RepresentativeAdded != null)
                     {
