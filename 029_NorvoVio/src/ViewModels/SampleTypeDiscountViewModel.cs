@@ -149,10 +149,9 @@ namespace NorvoVio.ViewModels
             {
                 AddSampleTypeDiscountWindow wnd = new AddSampleTypeDiscountWindow(SelectedSampleType, AgentID);
 
-                // The dialog is given this view model as its DataContext. ShowDialog blocks, so
-                // the list reloads only after the dialog closes, whether or not anything was
+                // The dialog makes its own view model holding a new discount. ShowDialog blocks,
+                // so the list reloads only after the dialog closes, whether or not anything was
                 // added.
-                wnd.DataContext = this;
                 wnd.ShowDialog();
 
                 LoadSampleTypeDiscounts();
@@ -218,6 +217,10 @@ namespace NorvoVio.ViewModels
             }
 
             // Reached for Yes and for any other answer, such as Cancel. The view stays open.
+            if (result != MessageBoxResult.Yes)
+            {
+                _closeSave = false;
+            }
             return false;
         }
 
@@ -708,6 +711,7 @@ namespace NorvoVio.ViewModels
                             OrigSampleTypeDiscount = SampleTypeDiscount;
                             RaisePropertyChanged(() => SelectedSampleType);
                             LoadSampleType();
+                            LoadSampleTypeDiscounts();
                         }
                         else if (result == MessageBoxResult.Yes)
                         {
@@ -837,6 +841,8 @@ namespace NorvoVio.ViewModels
                         ReselectSampleType();
                         ReselectSampleTypeDiscount();
                         _closeSave = false;
+                        newSampleTypeselection = null;
+                        newSampleTypeDiscountselection = null;
                     }
                 }
             }
@@ -847,6 +853,9 @@ namespace NorvoVio.ViewModels
                 // A failed request also restores the selections shown in the controls.
                 ReselectSampleType();
                 ReselectSampleTypeDiscount();
+                _closeSave = false;
+                newSampleTypeselection = null;
+                newSampleTypeDiscountselection = null;
             }
 
             wc.Dispose();
@@ -884,7 +893,7 @@ namespace NorvoVio.ViewModels
                 // SampleTypeDiscountAdded is raised only for a result without errors.
                 SampleTypeDiscount = newSampleTypeDiscount;
 
-                if (!SampleTypeDiscount.HasErrors && SampleTypeDiscountAdded != null)
+                if (SampleTypeDiscount != null && !SampleTypeDiscount.HasErrors && SampleTypeDiscountAdded != null)
                 {
                     SampleTypeDiscountAdded(this, new EventArgs());
                 }
