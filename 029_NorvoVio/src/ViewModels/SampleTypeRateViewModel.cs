@@ -164,10 +164,9 @@ namespace NorvoVio.ViewModels
         {
             if (AddNewWindowCommandCanExecute())
             {
-                // The dialog shares this view model as its DataContext, so its edits and commands
-                // act on the same state.
+                // The dialog makes its own view model holding a new rate, so its edits and
+                // commands do not act on this list's state.
                 AddSampleTypeRateWindow frm = new AddSampleTypeRateWindow(SelectedSampleType, AgentID);
-                frm.DataContext = this;
 
                 frm.ShowDialog();
                 // ShowDialog blocks until the dialog closes. The list is then reloaded, which also
@@ -210,9 +209,6 @@ namespace NorvoVio.ViewModels
                 return false;
             }
 
-            _closeSave = true;
-
-
             if (!HasChanges())
                 return true;
             else
@@ -225,6 +221,7 @@ namespace NorvoVio.ViewModels
                 }
                 else if (Result == MessageBoxResult.Yes)
                 {
+                    _closeSave = true;
                     // A SampleTypeRateId of zero or less means the rate has not been stored yet,
                     // so it is added rather than updated.
                     if (SampleTypeRate.SampleTypeRateId <= 0)
@@ -734,6 +731,7 @@ namespace NorvoVio.ViewModels
                         OrigSampleTypeRate = SampleTypeRate;
                         RaisePropertyChanged(() => SelectedSampleType);
                         LoadSampleType();
+                        LoadSampleTypeRates();
                     }
                     else if (Result == MessageBoxResult.Yes)
                     {
@@ -866,6 +864,8 @@ namespace NorvoVio.ViewModels
                         ReselectSampleType();
                         ReselectSampleTypeRate();
                         _closeSave = false;
+                        newSampleTypeselection = null;
+                        newSampleTypeRateselection = null;
                     }
                 }
             }
@@ -874,6 +874,9 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
                 ReselectSampleType();
                 ReselectSampleTypeRate();
+                _closeSave = false;
+                newSampleTypeselection = null;
+                newSampleTypeRateselection = null;
             }
 
             wc.Dispose();
@@ -921,11 +924,16 @@ namespace NorvoVio.ViewModels
                 SampleTypeRate = newSampleTypeRate;
                 // SampleTypeRateAdded is raised only when the server returned a rate without
                 // errors.
-                if (!SampleTypeRate.HasErrors)
+                if (SampleTypeRate != null && !SampleTypeRate.HasErrors)
                 {
+                    OrigSampleTypeRate = Newtonsoft.Json.JsonConvert.DeserializeObject<SampleTypeRate>(e.Result);
                     if (SampleTypeRateAdded != null)
                     {
                         SampleTypeRateAdded(this, EventArgs.Empty);
+                    }
+                    if (_closeSave)
+                    {
+                        CloseView(this, EventArgs.Empty);
                     }
                 }
             }
