@@ -5,6 +5,7 @@ using System.Net;
 using Newtonsoft.Json;
 using System.Windows;
 using System.ComponentModel;
+using System.Linq;
 using ObvoTia.Helpers;
 using RalreTra.Ebus;
 using RalreTra.Shared;
@@ -117,6 +118,10 @@ namespace NorvoVio.ViewModels
 
                     }
                 }
+                else
+                {
+                    _closeSave = false;
+                }
 
                 // Closing waits for the upload; true is returned only when there is nothing to
                 // save or the user declines.
@@ -194,7 +199,8 @@ namespace NorvoVio.ViewModels
 
         private void LoadSampleTypes()
         {
-            OrigSampleType = SampleType;
+            if (OrigSampleType == null)
+                OrigSampleType = SampleType;
             var client = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
             client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_SampleTypes_DownloadStringCompleted);
             client.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/SampleTypes/"));
@@ -440,9 +446,13 @@ namespace NorvoVio.ViewModels
                         OrigSampleType = JsonConvert.DeserializeObject<SampleType>(e.Result);
                         // We need to deal with the updates occurring. 
                         // Lets remove this sample type and add the returned one. 
-                        var index = SampleTypes.IndexOf(SelectedSampleType);
-                        // Replaces the list entry at the same position so the list order is kept.
-                        SampleTypes.RemoveAt(index);
+                        var index = SampleTypes.IndexOf(SampleTypes.FirstOrDefault(s => s.SampleTypeID == rSampleType.SampleTypeID));
+                        // Replaces the list entry, found by its ID, at the same position so the list
+                        // order is kept; an entry that is missing is added at the end.
+                        if (index >= 0)
+                            SampleTypes.RemoveAt(index);
+                        else
+                            index = SampleTypes.Count;
                         var newSampleType = JsonConvert.DeserializeObject<SampleType>(e.Result);
                         SampleTypes.Insert(index, newSampleType);
                         // Points the selection at the list's new instance, since the old one was
@@ -463,6 +473,7 @@ namespace NorvoVio.ViewModels
                             CloseView(this, EventArgs.Empty);
 
                         }
+                        MessageBox.Show("Sample Type Updated");
                     }
                     else
                     {
@@ -470,7 +481,6 @@ namespace NorvoVio.ViewModels
                         ReselectSampleType();
                         _closeSave = false;
                     }
-                    MessageBox.Show("Sample Type Updated");
                 }
             }
             else if (e.Error != null)
@@ -478,8 +488,10 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
                 ReselectSampleType();
             }
-            // Reset on every outcome so a later ordinary save does not close the view.
+            // Reset on every outcome so a later ordinary save does not close the view or apply a
+            // stale selection.
             _closeSave = false;
+            newSampleTypeselection = null;
             sourceClient.Dispose();
         }
 
