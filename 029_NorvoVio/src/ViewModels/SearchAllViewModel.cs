@@ -431,7 +431,7 @@ namespace NorvoVio.ViewModels
         {
             var webClient = ((WebClient)sender);
             webClient.DownloadStringCompleted -= LoadTypeResultsWebClient_DownloadStringCompleted;
-            if (e.Cancelled)
+            if (e.Cancelled || TabResults == null)
             {
                 webClient.Dispose();
                 return;
@@ -682,7 +682,8 @@ namespace NorvoVio.ViewModels
             // Next is allowed only while the following page would start inside the id list, which
             // also keeps the start index in LoadTypeResults below the count. With 34 ids, page 0
             // passes (17 < 34) and page 1 fails (34 < 34), so there are exactly two pages.
-            return AllResultIds.ContainsKey(SelectedTabName) &&
+            return AllResultIds != null && SelectedTabName != null &&
+                   AllResultIds.ContainsKey(SelectedTabName) &&
                    ((pageSize * (pageIndex + 1)) < AllResultIds[SelectedTabName].Count);
         }
 
