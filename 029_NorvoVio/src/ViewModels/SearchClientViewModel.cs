@@ -458,7 +458,7 @@ namespace NorvoVio.ViewModels
         public string StaffName
         {
             // The setter is empty, so binding writes to this property are discarded.
-            get { return StaffMember.StaffName; }
+            get { return StaffMember != null ? StaffMember.StaffName : string.Empty; }
             set { }
         }
         #endregion
