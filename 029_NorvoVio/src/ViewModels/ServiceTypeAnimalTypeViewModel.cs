@@ -176,8 +176,8 @@ namespace NorvoVio.ViewModels
         }
 
         /// <summary>
-        /// Fetches the unlinked animal types for SelectedServiceType, which must be non-null
-        /// because its ID goes into the query. A call while a load is pending shows a message and
+        /// Fetches the unlinked animal types for SelectedServiceType; with none selected the list
+        /// is cleared and no request is sent. A call while a load is pending shows a message and
         /// is dropped, not queued.
         /// </summary>
         private void LoadAnimalTypes()
@@ -185,6 +185,11 @@ namespace NorvoVio.ViewModels
             if (LoadingAnimalTypes)
             {
                 MessageBox.Show("Loading AnimalTypes. " + Environment.NewLine + "Please wait.");
+                return;
+            }
+            if (SelectedServiceType == null)
+            {
+                AnimalTypes = null;
                 return;
             }
             LoadingAnimalTypes = true;
@@ -247,8 +252,6 @@ namespace NorvoVio.ViewModels
                 MessageBox.Show("Loading ServiceType AnimalTypes. " + Environment.NewLine + "Please wait.");
                 return;
             }
-            LoadingServiceTypesAnimalTypes = true;
-
             // With no service type there is nothing to link against, so the linked list is cleared
             // and no request is sent.
             if (SelectedServiceType == null)
@@ -256,6 +259,7 @@ namespace NorvoVio.ViewModels
                 ServiceTypeAnimalTypes = null;
                 return;
             }
+            LoadingServiceTypesAnimalTypes = true;
 
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += ServiceTypeAnimalTypes_wc_DownloadStringCompleted;
