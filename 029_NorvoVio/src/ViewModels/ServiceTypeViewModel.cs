@@ -152,6 +152,10 @@ namespace NorvoVio.ViewModels
                     UpdateServiceType();
                 }
             }
+            else
+            {
+                _closeSave = false;
+            }
             return false;
         }
         public bool HasChanges()
@@ -187,8 +191,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadServiceTypes()
         {
-            // The baseline becomes the current object itself, not a copy.
-            OrigServiceType = ServiceType;
+            // The baseline is left as it is, so pending edits are still detected.
             var wc = WebFactory.ReturnWebClient() as WebClient;
             // Each request uses its own WebClient. The handler detaches it and disposes it when
             // the request completes.
@@ -333,10 +336,6 @@ namespace NorvoVio.ViewModels
                             // Remembered so the save completion handler moves to this entry once
                             // the save succeeds.
                             newServiceTypeselection = value;
-                            if (value != null)
-                            {
-                                ServiceType.ServiceTypeID = value.ServiceTypeID;
-                            }
                             UpdateServiceType();
 
                         }
@@ -424,14 +423,20 @@ namespace NorvoVio.ViewModels
                     if (!Updated.HasErrors)
                     {
                         OrigServiceType = JsonConvert.DeserializeObject<NorvoVio.Models.ServiceType>(e.Result);
-                        // SelectedServiceType must still be in ServiceTypes. Otherwise IndexOf
-                        // returns -1 and RemoveAt throws.
+                        // When SelectedServiceType is not in ServiceTypes, the entry is found by its
+                        // ID, and the result is added when no entry matches.
                         int Index = ServiceTypes.IndexOf(SelectedServiceType);
-                        ServiceTypes.RemoveAt(Index);
+                        if (Index < 0)
+                            Index = IndexOfServiceType(Updated);
+                        if (Index >= 0)
+                            ServiceTypes.RemoveAt(Index);
                         // The list entry is a third copy, separate from both the edited object and
                         // the baseline.
                         NorvoVio.Models.ServiceType result = JsonConvert.DeserializeObject<NorvoVio.Models.ServiceType>(e.Result);
-                        ServiceTypes.Insert(Index, result);
+                        if (Index >= 0)
+                            ServiceTypes.Insert(Index, result);
+                        else
+                            ServiceTypes.Add(result);
                         // Clearing first makes the next assignment count as a change. HasChanges
                         // is now false, so no prompt appears, and the assignment reloads the entry
                         // from the server.
@@ -463,10 +468,22 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
                 ReselectServiceType();
             }
-            // Reset on every outcome so that a later ordinary update does not close the view.
+            // Reset on every outcome so that a later ordinary update does not close the view or
+            // apply a stale selection.
             _closeSave = false;
+            newServiceTypeselection = null;
             wc.Dispose();
         }
+        private int IndexOfServiceType(NorvoVio.Models.ServiceType item)
+        {
+            for (int i = 0; i < ServiceTypes.Count; i++)
+            {
+                if (ServiceTypes[i] != null && Object.Equals(ServiceTypes[i].ServiceTypeID, item.ServiceTypeID))
+                    return i;
+            }
+            return -1;
+        }
+
         public event EventHandler CloseView;
 
         private void AddServiceType()
@@ -485,8 +502,8 @@ namespace NorvoVio.ViewModels
             {
                 NorvoVio.Models.ServiceType Updated = JsonConvert.DeserializeObject<NorvoVio.Models.ServiceType>(e.Result);
                 ServiceType = Updated;
-                // After an add, the baseline and the edited object are the same instance.
-                OrigServiceType = Updated;
+                // After an add, the baseline is a separate instance from the edited object.
+                OrigServiceType = JsonConvert.DeserializeObject<NorvoVio.Models.ServiceType>(e.Result);
             }
 
             else
