@@ -577,7 +577,15 @@ namespace NorvoVio.ViewModels
             CanMakeChanges = false;
             List<StaffMarkupDelegation> delegations = new List<StaffMarkupDelegation>();
             // This binds the continuation so it runs only after the save callback has finished.
-            System.Action<List<StaffMarkupDelegation>> complete = (StaffMarkupDelegation) => SaveMarkupDelegationComplete(StaffMarkupDelegation, continueWith);
+            // The view is refreshed from the saved list only if the selection is still the one
+            // that was saved.
+            var savedStaff = SelectedStaff;
+            var savedAgent = SelectedProductAgent;
+            System.Action<List<StaffMarkupDelegation>> complete = (StaffMarkupDelegation) =>
+            {
+                if (Equals(savedStaff, SelectedStaff) && Equals(savedAgent, SelectedProductAgent)) SaveMarkupDelegationComplete(StaffMarkupDelegation, continueWith);
+                else { MessageBox.Show("Changes Saved"); if (continueWith != null) continueWith(); }
+            };
             foreach (var cbItem in MarkupDelegationSelections.Where(v => v.Checked))
             {
                 // One delegation is made per ticked product, for the current staff member and
