@@ -408,6 +408,10 @@ namespace NorvoVio.ViewModels
                     this.UpdateStockClass();
                 }
             }
+            else
+            {
+                _closeSave = false;
+            }
 
             //Either a save has been started or the user cancelled, so do not exit yet.
             return false;
@@ -773,7 +777,7 @@ namespace NorvoVio.ViewModels
 
                             //need to update animal id or it will not send stock class update
                             if (value != null)
-                                this.AnimalType.AnimalTypeID = value.AnimalTypeID;
+                                this.AnimalType = value;
 
                             //reset Orig
                             this.OrigStockClass = this.StockClass;
@@ -789,7 +793,7 @@ namespace NorvoVio.ViewModels
 
                             //need to update animal id or it will not send stock class update
                             if (value != null)
-                                this.AnimalType.AnimalTypeID = value.AnimalTypeID;
+                                this.AnimalType = value;
 
                             this.UpdateStockClass();
                         }
@@ -875,6 +879,7 @@ namespace NorvoVio.ViewModels
                         this.StockClasses.RemoveAt(index);
                         var newStockClass = JsonConvert.DeserializeObject<StockClass>(e.Result);
                         this.StockClasses.Insert(index, newStockClass);
+                        this.StockClasses = this.StockClasses.ToList();
                         // Goes through the SelectedStockClass setter, so it is subject to the same
                         // change check and reloads the details from the server.
                         this.SelectedStockClass = newStockClass;
@@ -907,6 +912,8 @@ namespace NorvoVio.ViewModels
                         this.ReselectAnimalType();
                         this.ReselectStockClass();
                         _closeSave = false;
+                        this.newAnimalTypeSelection = null;
+                        this.newStockClasseselection = null;
                     }
                 }
             }
@@ -915,6 +922,9 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
                 this.ReselectAnimalType();
                 this.ReselectStockClass();
+                _closeSave = false;
+                this.newAnimalTypeSelection = null;
+                this.newStockClasseselection = null;
             }
             wc.Dispose();
         }
@@ -953,8 +963,9 @@ namespace NorvoVio.ViewModels
                 this.StockClass = newStockClass;
                 // StockClassAdded is raised only when the server reports no errors; StockClass
                 // takes the returned object either way.
-                if (!this.StockClass.HasErrors)
+                if (this.StockClass != null && !this.StockClass.HasErrors)
                 {
+                    this.OrigStockClass = JsonConvert.DeserializeObject<StockClass>(e.Result);
                     if (this.StockClassAdded != null)
                     {
                         //The stock class must have been saved successfully so invoke the
