@@ -302,7 +302,7 @@ namespace NorvoVio.ViewModels
         /// <summary>
         /// Call only after every load has finished: GenericPoints, ClientPoints, SubmissionPoints
         /// and info must all be set, or this throws. Ticked generic and client points are copied
-        /// into SubmissionPoints as new items carrying only the Point text, so the posted list
+        /// into a copy of SubmissionPoints as new items carrying only the Point text, so the posted list
         /// holds kept, added and ticked points together. Example: 3 submission points plus 2 ticked
         /// generic and 1 ticked client point posts 6 items.
         /// </summary>
@@ -311,22 +311,24 @@ namespace NorvoVio.ViewModels
             IEnumerable<PointToConsiderItem> genericIds = GenericPoints.Where(v => v.UsePoint == true);
             IEnumerable<PointToConsiderItem> clientIds = ClientPoints.Where(v => v.UsePoint == true);
 
+            List<PointToConsiderItem> postedPoints = new List<PointToConsiderItem>(SubmissionPoints);
+
             foreach (PointToConsiderItem number in genericIds)
             {
-                SubmissionPoints.Add(new PointToConsiderItem { Point = number.Point });
+                postedPoints.Add(new PointToConsiderItem { Point = number.Point });
             }
 
             foreach (PointToConsiderItem number in clientIds)
             {
-                SubmissionPoints.Add(new PointToConsiderItem { Point = number.Point });
+                postedPoints.Add(new PointToConsiderItem { Point = number.Point });
             }
 
-            // The copies are added before the upload starts. If it fails they stay in
-            // SubmissionPoints, so saving again appends the ticked points a second time.
+            // The copies go into a separate list, so SubmissionPoints is left as it was if the
+            // upload fails and saving again posts each ticked point once.
             WebClient wc = (WebClient) WebFactory.ReturnWebClient();
 
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(wc_PointsToConsiders_UploadStringCompleted);
-            wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updatePointsToConsider/?labId=" + info.LabId.ToString()), JsonConvert.SerializeObject(SubmissionPoints));
+            wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updatePointsToConsider/?labId=" + info.LabId.ToString()), JsonConvert.SerializeObject(postedPoints));
         }
 
         void wc_PointsToConsiders_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
