@@ -114,6 +114,10 @@ namespace NorvoVio.ViewModels
                 else
                     UpdateSubscriptionDefault();
             }
+            else
+            {
+                _closeSave = false;
+            }
 
             return false;
         }
@@ -397,8 +401,11 @@ namespace NorvoVio.ViewModels
                         OrigSubscriptionDefault = JsonConvert.DeserializeObject<SubscriptionDefault>(e.Result);
                         // The list entry is replaced at the same position so the list shows the
                         // saved values without reloading it.
-                        int currPos = SubscriptionDefaults.IndexOf(SelectedSubscriptionDefault);
-                        SubscriptionDefaults.RemoveAt(currPos);
+                        int currPos = SubscriptionDefaults.IndexOf(SubscriptionDefaults.FirstOrDefault(d => d.SubscriptionDefaultsID == subscriptionDefault.SubscriptionDefaultsID));
+                        if (currPos >= 0)
+                            SubscriptionDefaults.RemoveAt(currPos);
+                        else
+                            currPos = SubscriptionDefaults.Count;
                         SubscriptionDefault subscriptionDefaultUpdated = JsonConvert.DeserializeObject<SubscriptionDefault>(e.Result);
                         SubscriptionDefaults.Insert(currPos, subscriptionDefaultUpdated);
                         SelectedSubscriptionDefault = subscriptionDefaultUpdated;
