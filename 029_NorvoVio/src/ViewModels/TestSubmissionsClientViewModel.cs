@@ -725,6 +725,8 @@ namespace NorvoVio.ViewModels
                 testSubmissionsWC.CancelAsync();
             }
 
+            resultsSentMessage = false;
+
             // Checked after cancelling, so a pending load for the previous agent is dropped and
             // the list is cleared once no agent is selected.
             if (SelectedAgent == null)
@@ -845,6 +847,8 @@ namespace NorvoVio.ViewModels
                 testSubmissionsWC.CancelAsync();
             }
 
+            resultsSentMessage = false;
+
             testSubmissionsWC = WebFactory.ReturnWebClient();
             testSubmissionsWC.DownloadStringCompleted += wc_ClientResults_DownloadStringCompleted;
             testSubmissionsWC.DownloadStringAsync(WebFactory.BuildUri(@"api/staffsubmission/TestResults/"));
@@ -860,13 +864,21 @@ namespace NorvoVio.ViewModels
         {
             var wc = (WebClient)sender;
             wc.DownloadStringCompleted -= wc_ClientResults_DownloadStringCompleted;
-            if (e.Error == null)
+            if (!e.Cancelled)
             {
-                RecommendationTestSubmissions = JsonConvert.DeserializeObject<TestSubmissionClientCollection>(e.Result);
-                if (resultsSentMessage == true)
+                if (e.Error == null)
                 {
-                    MessageBox.Show("Results marked as sent");
+                    RecommendationTestSubmissions = JsonConvert.DeserializeObject<TestSubmissionClientCollection>(e.Result);
+                    if (resultsSentMessage == true)
+                    {
+                        MessageBox.Show("Results marked as sent");
+                        resultsSentMessage = false;
+                    }
+                }
+                else
+                {
                     resultsSentMessage = false;
+                    WebErrorHelper.ProcessWebError(e.Error);
                 }
             }
         }
