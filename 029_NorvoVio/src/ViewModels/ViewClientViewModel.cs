@@ -170,7 +170,6 @@ namespace NorvoVio.ViewModels
             else
             {
                 WebErrorHelper.ProcessWebError(e.Error);
-                throw new Exception();
             }
             wc.Dispose();
         }
