@@ -740,7 +740,7 @@ namespace NorvoVio.ViewModels
                             }
                         }
                     }
-                    else
+                    else if (Reps != null)
                     {
                         foreach (Representative rep in Reps)
                         {
@@ -1048,6 +1048,8 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 ResultsEmail = JsonConvert.DeserializeObject<ResultsEmail>(e.Result);
+                UpdateAttachment();
+                RaisePropertyChanged(() => IsSendEnabled);
                 // Assumes the server always returns an EmailCC list. Its addresses seed the CC
                 // list the view shows.
                 if (ResultsEmail.EmailCC.Any())
