@@ -15,12 +15,12 @@ namespace ObvoTia.AttachedProperties
                 new FrameworkPropertyMetadata(null, new PropertyChangedCallback(MinDateChanged)));
 
         /// <summary>
-        /// Holds the blackout range created for MinDate. A change to it also calls MinDateChanged,
-        /// where NewValue is not a DateTime?, so the clearing branch runs.
+        /// Holds the blackout range created for MinDate. A change to it does not call
+        /// MinDateChanged.
         /// </summary>
         private static readonly DependencyProperty MinCalendarDateRangeProperty =
             DependencyProperty.RegisterAttached("MinCalendarDateRange", typeof(CalendarDateRange), typeof(DatePickerExtensions),
-                new FrameworkPropertyMetadata(null, new PropertyChangedCallback(MinDateChanged)));
+                new FrameworkPropertyMetadata(null));
 
         public static DateTime? GetMinDate(DependencyObject dp)
         {
@@ -54,6 +54,7 @@ namespace ObvoTia.AttachedProperties
                     minCalendarDateRange = new CalendarDateRange(DateTime.MinValue, justBeforeMinDate);
                     // Adding a blackout range that contains the picker's SelectedDate throws.
                     datePicker.BlackoutDates.Add(minCalendarDateRange);
+                    SetMinCalendarDateRange(d, minCalendarDateRange);
                 }
                 // When a stored range already exists, only its End moves and no second range is
                 // added.
@@ -86,7 +87,7 @@ namespace ObvoTia.AttachedProperties
 
         private static readonly DependencyProperty MaxCalendarDateRangeProperty =
             DependencyProperty.RegisterAttached("MaxCalendarDateRange", typeof(CalendarDateRange), typeof(DatePickerExtensions),
-                new FrameworkPropertyMetadata(null, new PropertyChangedCallback(MaxDateChanged)));
+                new FrameworkPropertyMetadata(null));
 
         public static DateTime? GetMaxDate(DependencyObject dp)
         {
@@ -116,6 +117,7 @@ namespace ObvoTia.AttachedProperties
                 {
                     maxCalendarDateRange = new CalendarDateRange(justAfterMaxDate, DateTime.MaxValue);
                     datePicker.BlackoutDates.Add(maxCalendarDateRange);
+                    SetMaxCalendarDateRange(d, maxCalendarDateRange);
                 }
                 maxCalendarDateRange.Start = justAfterMaxDate;
             }
