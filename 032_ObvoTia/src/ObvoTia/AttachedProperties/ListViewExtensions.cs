@@ -42,10 +42,10 @@ namespace ObvoTia.AttachedProperties
             MouseButtonEventHandler handler = new MouseButtonEventHandler(DependencyObject_MouseDoubleClick);
             // When the value has change, check if it is null, 
             // if yes, the old handler will be removed, 
-            // if no, add a new handler.
+            // if no and the old value was null, add a new handler.
             if (e.NewValue == null)
                 eventInfo.RemoveEventHandler(d, handler);
-            else
+            else if (e.OldValue == null)
                 eventInfo.AddEventHandler(d, handler);
         }
 
