@@ -18,7 +18,7 @@ namespace ObvoTia.AttachedProperties
         {
             var element = (UIElement)d;
             var window = (Window)e.NewValue;
-            element.MouseLeftButtonUp += (s, ea) => { window.Close(); };
+            element.MouseLeftButtonUp += (s, ea) => { if (window != null) window.Close(); };
         }
         public static Window GetCloseButtonWindow(DependencyObject dp)
         {
