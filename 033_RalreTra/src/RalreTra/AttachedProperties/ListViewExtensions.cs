@@ -38,7 +38,7 @@ namespace RalreTra.AttachedProperties
 
             if (e.NewValue == null)
                 eventInfo.RemoveEventHandler(d, handler);
-            else
+            else if (e.OldValue == null)
                 eventInfo.AddEventHandler(d, handler);
 
         }
