@@ -593,10 +593,11 @@ namespace RalreTra.Shared
 						if (response.StatusCode == HttpStatusCode.Forbidden)
 						{
 							var stream = response.GetResponseStream();
-							byte[] data = new byte[stream.Length];
-							using (MemoryStream ms = new MemoryStream(data))
+							byte[] data;
+							using (MemoryStream ms = new MemoryStream())
 							{
 								stream.CopyTo(ms);
+								data = ms.ToArray();
 							}
 
 							var json = new UTF8Encoding().GetString(data);
