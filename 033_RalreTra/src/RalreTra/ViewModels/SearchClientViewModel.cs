@@ -473,12 +473,12 @@ namespace RalreTra.ViewModels
 			if (WebFactory.Rep != null)
 			{
 				loadClientWebClient.DownloadStringAsync(WebFactory.BuildUri(string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}{3}{4}{5}", "api/lookup/returnRepClients/?searchString=",
-					SearchString, "&skip=", SkipNum, "&count=", pageSize)));
+					Uri.EscapeDataString(SearchString ?? string.Empty), "&skip=", SkipNum, "&count=", pageSize)));
 			}
 			else
 			{
 				loadClientWebClient.DownloadStringAsync(WebFactory.BuildUri(string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}{3}{4}{5}{6}{7}", "api/client/returnActiveSearchClients/?searchString=",
-					SearchString, "&skip=", SkipNum, "&count=", pageSize, "&showSubAgents=false&agentId=", WebFactory.Staff.AgentId)));
+					Uri.EscapeDataString(SearchString ?? string.Empty), "&skip=", SkipNum, "&count=", pageSize, "&showSubAgents=false&agentId=", WebFactory.Staff.AgentId)));
 			}
 		}
 
