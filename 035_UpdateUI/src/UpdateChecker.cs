@@ -106,7 +106,7 @@ namespace UpdateUI
                 {
                     if (um.IsInstalledApp)
                     {
-                        um.FullUninstall();
+                        Task.Run(() => um.FullUninstall()).GetAwaiter().GetResult();
                     }
                 }
             }
