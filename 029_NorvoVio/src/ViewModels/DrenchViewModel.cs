@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using RalreTra.ViewModels;
 using NorvoVio.Models;
 using RalreTra.ExtensionMethods;
@@ -164,6 +165,8 @@ namespace NorvoVio.ViewModels
                 else
                     UpdateDrench();
             }
+            else
+                _closeSave = false;
 
             return false;
         }
@@ -445,7 +448,6 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 Drench d = JsonConvert.DeserializeObject<Drench>(e.Result);
-                MessageBox.Show("Drench Updated");
                 // The server reply replaces Drench even when it carries errors, so those errors
                 // show on the bound object. OrigDrench is refreshed only on success, so the edits
                 // still count as changes.
@@ -454,19 +456,24 @@ namespace NorvoVio.ViewModels
                 {
                     if (d.HasErrors == false)
                     {
+                        MessageBox.Show("Drench Updated");
                         OrigDrench = Newtonsoft.Json.JsonConvert.DeserializeObject<Drench>(e.Result);
-                        // SelectedDrench must still be in Drenches: IndexOf returns -1 otherwise
-                        // and RemoveAt throws. The row is replaced at the same position by a third
-                        // copy, so the list shows the saved values without sharing the edited
-                        // instance.
-                        int index = Drenches.IndexOf(SelectedDrench);
-                        Drenches.RemoveAt(index);
+                        // The row with the saved drench's ID is replaced at the same position by a
+                        // third copy, so the list shows the saved values without sharing the edited
+                        // instance; a drench not in the list yet is appended.
+                        int index = Drenches.IndexOf(Drenches.FirstOrDefault(x => x.DrenchID == d.DrenchID));
+                        if (index >= 0)
+                            Drenches.RemoveAt(index);
+                        else
+                            index = Drenches.Count;
                         Drench newd = Newtonsoft.Json.JsonConvert.DeserializeObject<Drench>(e.Result);
                         Drenches.Insert(index, newd);
                         // With OrigDrench refreshed there are no changes, so the setter switches
-                        // without a prompt and reloads the drench from the server.
-                        SelectedDrench = newd;
-                        if (newDrencheselection != null)
+                        // without a prompt and reloads the drench from the server: the saved one,
+                        // or the one picked before Yes, so only one load is started.
+                        if (newDrencheselection == null)
+                            SelectedDrench = newd;
+                        else
                         {
                             SelectedDrench = newDrencheselection;
                             newDrencheselection = null;
@@ -489,8 +496,10 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
                 ReselectDrench();
             }
-            // Cleared on every path so a later ordinary save does not close the view.
+            // Cleared on every path so a later ordinary save does not close the view or apply a
+            // stale selection.
             _closeSave = false;
+            newDrencheselection = null;
             wc.Dispose();
         }
 
@@ -529,12 +538,16 @@ namespace NorvoVio.ViewModels
             }
             wc.Dispose();
 
-            // This runs after both branches; the event is raised only when the upload succeeded.
-            if (e.Error == null && Drench.HasErrors == false)
+            // This runs after both branches; the event, and a close asked for by CloseSave, only
+            // follow a successful upload.
+            if (e.Error == null && Drench != null && Drench.HasErrors == false)
             {
                 if (DrenchAdded != null)
                     DrenchAdded(this, EventArgs.Empty);
+                if (_closeSave)
+                    CloseView(this, EventArgs.Empty);
             }
+            _closeSave = false;
         }
         public event EventHandler DrenchAdded;
 
