@@ -125,11 +125,20 @@ namespace NorvoVio.ViewModels
                     // .xlsx and 2 is .csv.
                     if (dialog.FilterIndex == 1)
                     {
-                        ExportDataXlsx(dialog.FileName);
-                        IsExporting = false;
-                        // Opens the saved file with whatever application the system has associated
-                        // with its extension.
-                        System.Diagnostics.Process.Start(dialog.FileName);
+                        try
+                        {
+                            ExportDataXlsx(dialog.FileName);
+                            IsExporting = false;
+                            // Opens the saved file with whatever application the system has associated
+                            // with its extension.
+                            System.Diagnostics.Process.Start(dialog.FileName);
+                        }
+                        catch
+                        {
+                            IsExporting = false;
+                            MessageBox.Show("Cannot export to file '" + dialog.FileName + "'" + Environment.NewLine
+                                + "The file may be open. Please close the file if the file is open.");
+                        }
                     }
                     else if (dialog.FilterIndex == 2)
                     {
@@ -303,7 +312,7 @@ namespace NorvoVio.ViewModels
                         sCompleted,
                         tsCompleted,
                         sample.MobName.ToString(),
-                        sample.IndividualName.ToString(),
+                        sample.IndividualName ?? "",
                         sample.AnimalName.ToString(),
                         sample.SampleTypeName.ToString(),
                         sample.SampleID.ToString(),
@@ -346,7 +355,7 @@ namespace NorvoVio.ViewModels
                     {
                         collection.Add(sample.SPG.ToString());
                     }
-                    collection.Add(sample.Comments.ToString());
+                    collection.Add(sample.Comments ?? "");
                     
                     Row r = CreateNewRow(newRow, collection.ToArray());
 
@@ -373,14 +382,14 @@ namespace NorvoVio.ViewModels
         }
         /// <summary>
         /// Builds a row of inline-string cells, so no shared string table is needed. The column
-        /// letter is 'A' plus the cell's index: index 0 is A and index 11 is L.
+        /// letters follow spreadsheet naming: index 0 is A, index 11 is L and index 26 is AA.
         /// </summary>
         private static Row CreateNewRow(int rowIndex, params string[] data)
         {
             Row row = new Row() { RowIndex = (UInt32)rowIndex };
             for (int i = 0; i < data.Length; i++)
             {
-                string currentLetter = ((char)(65 + i)).ToString();
+                string currentLetter = ColumnLetters(i);
                 Cell cell = new Cell()
                 {
                     DataType = CellValues.InlineString,
@@ -393,6 +402,19 @@ namespace NorvoVio.ViewModels
                 row.AppendChild(cell);
             }
             return row;
+        }
+
+        private static string ColumnLetters(int index)
+        {
+            string letters = "";
+            int n = index + 1;
+            while (n > 0)
+            {
+                int rem = (n - 1) % 26;
+                letters = (char)(65 + rem) + letters;
+                n = (n - 1) / 26;
+            }
+            return letters;
         }
 
         private RelayCommand _SearchSamplesCommand;
@@ -732,8 +754,9 @@ namespace NorvoVio.ViewModels
             get { return _samples; }
             set
             {
-                // Setting Samples refreshes the totals and the toggle binding and rebuilds both
-                // graphs. Those rebuilds read only Samples, not SampleCounts.
+                // Setting Samples refreshes the totals and the toggle binding and rebuilds the
+                // selected EPG or SPG graph and the mob graph. Those rebuilds read only Samples,
+                // not SampleCounts.
                 if (!Equals(value, Samples))
                 {
                     _samples = value;
@@ -743,7 +766,14 @@ namespace NorvoVio.ViewModels
                     RaisePropertyChanged(() => DSSearchSamplesCompleted);
                     RaisePropertyChanged(() => BSRSearchSamplesCompleted);
                     RaisePropertyChanged(() => EpgSpgToggle);
-                    LoadEPGGraphData();
+                    if (EpgSpgToggle == false)
+                    {
+                        LoadEPGGraphData();
+                    }
+                    else
+                    {
+                        LoadSPGGraphData();
+                    }
                     LoadMobGraphData();
                 }
             }
