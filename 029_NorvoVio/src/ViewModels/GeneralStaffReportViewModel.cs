@@ -175,11 +175,16 @@ namespace NorvoVio.ViewModels
                     // FilterIndex is 1-based and follows the filter order: 1 is xlsx, 2 is csv.
                     if (sfdPDF.FilterIndex == 1)
                     {
-                        ExportDataXlsx(sfdPDF.FileName);
-
-                        // Cleared before the file opens in its associated program, so another
-                        // export can start while it is open.
-                        IsExporting = false;
+                        try
+                        {
+                            ExportDataXlsx(sfdPDF.FileName);
+                        }
+                        finally
+                        {
+                            // Cleared before the file opens in its associated program, so another
+                            // export can start while it is open.
+                            IsExporting = false;
+                        }
 
                         System.Diagnostics.Process.Start(sfdPDF.FileName);
                     }
@@ -285,9 +290,9 @@ namespace NorvoVio.ViewModels
                     {
                         sample.StaffID.ToString(), sample.Completed.ToString(), sample.Completed.Value.ToString("hh:mm tt"),
                         sample.SampleID.ToString(),
-                        sample.MobName.ToString(),
-                            sample.IndividualName.ToString(), sample.AnimalName.ToString(), sample.ProductName.ToString(),
-                        sample.TimeTaken.ToString(), sample.StaffName.ToString(), sample.Comments.ToString()
+                        Convert.ToString(sample.MobName) ?? "",
+                            Convert.ToString(sample.IndividualName) ?? "", Convert.ToString(sample.AnimalName) ?? "", Convert.ToString(sample.ProductName) ?? "",
+                        sample.TimeTaken.ToString(), Convert.ToString(sample.StaffName) ?? "", Convert.ToString(sample.Comments) ?? ""
                     };
 
                     // Row indexes are 1-based. The header takes row 1, so samples start at row 2.
