@@ -152,7 +152,7 @@ namespace NorvoVio.ViewModels
 
             // The event is raised only when the company reports no errors and a listener is
             // attached.
-            if (e.Error == null && !this.Company.HasErrors && CompanyAdded != null)
+            if (e.Error == null && this.Company != null && !this.Company.HasErrors && CompanyAdded != null)
                 CompanyAdded(this, EventArgs.Empty);
         }
 

@@ -189,7 +189,7 @@ namespace NorvoVio.ViewModels
             // This resets after every round trip, whether it succeeded or failed.
             _closeSave = false;
 
-            if (e.Error == null && !this.Country.HasErrors && CountryAdded != null)
+            if (e.Error == null && this.Country != null && !this.Country.HasErrors && CountryAdded != null)
                 CountryAdded(this, EventArgs.Empty);
         }
 

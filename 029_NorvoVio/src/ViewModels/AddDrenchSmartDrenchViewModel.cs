@@ -227,7 +227,7 @@ namespace NorvoVio.ViewModels
 
             addStore_wc.Dispose();
 
-            if (e.Error == null && !this.DrenchSmartDrench.HasErrors && DrenchSmartDrenchAdded != null)
+            if (e.Error == null && this.DrenchSmartDrench != null && !this.DrenchSmartDrench.HasErrors && DrenchSmartDrenchAdded != null)
                 DrenchSmartDrenchAdded(this, EventArgs.Empty);
         }
 

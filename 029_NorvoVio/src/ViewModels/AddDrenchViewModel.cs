@@ -142,7 +142,7 @@ namespace NorvoVio.ViewModels
 
             // After a web error Drench is still the local object, so the event is raised only when
             // the service answered and the returned drench has no errors.
-            if (e.Error == null && !Drench.HasErrors)
+            if (e.Error == null && Drench != null && !Drench.HasErrors)
             {
                 if (DrenchAdded != null)
                 {

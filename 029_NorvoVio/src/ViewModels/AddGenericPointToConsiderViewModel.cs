@@ -142,7 +142,7 @@ namespace NorvoVio.ViewModels
 
             // After a web error the event is not raised; otherwise it depends on the returned
             // note's HasErrors.
-            if (e.Error == null && !GenericPointToConsider.HasErrors)
+            if (e.Error == null && GenericPointToConsider != null && !GenericPointToConsider.HasErrors)
             {
                 if (GenericPointToConsiderAdded != null)
                 {

@@ -186,7 +186,7 @@ namespace NorvoVio.ViewModels
             _closeSave = false;
 
             // The event is raised only when the upload succeeded and the stored record has no errors.
-            if (e.Error == null && !ICDRecord.HasErrors)
+            if (e.Error == null && ICDRecord != null && !ICDRecord.HasErrors)
             {
                 if (ICDRecordAdded != null)
                 {

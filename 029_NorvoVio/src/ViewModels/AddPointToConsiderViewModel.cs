@@ -373,7 +373,7 @@ namespace NorvoVio.ViewModels
             wc.Dispose();
 
             // Check if was succefsull
-            if (e.Error == null && !PointToConsider.HasErrors)
+            if (e.Error == null && PointToConsider != null && !PointToConsider.HasErrors)
             {
                 // Notify New PointToConsider was added
                 if(PointToConsiderAdded != null)

@@ -213,7 +213,7 @@ namespace NorvoVio.ViewModels
             wc.Dispose();
 
             // Check if was succefsull
-            if (e.Error == null && Equals(Product.HasErrors, false))
+            if (e.Error == null && Product != null && Equals(Product.HasErrors, false))
             {
                 // Notify New Product was added
                 if(ProductAdded != null)

@@ -197,7 +197,7 @@ namespace NorvoVio.ViewModels
             wc.Dispose();
 
             // Check if was succefsull
-            if (e.Error == null && Equals(Property.HasErrors, false))
+            if (e.Error == null && Property != null && Equals(Property.HasErrors, false))
             {
                 // Notify New Property was added
                 if(PropertyAdded != null)

@@ -137,7 +137,7 @@ namespace NorvoVio.ViewModels
             wc.Dispose();
 
             // On success the server's copy has replaced SampleType, so this checks what was returned.
-            if (!this.SampleType.HasErrors && this.SampleTypeAdded != null)
+            if (this.SampleType != null && !this.SampleType.HasErrors && this.SampleTypeAdded != null)
             {
                 this.SampleTypeAdded(this, EventArgs.Empty);
             }

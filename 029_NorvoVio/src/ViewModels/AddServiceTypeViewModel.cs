@@ -138,7 +138,7 @@ namespace NorvoVio.ViewModels
 
             // After an error the edited ServiceType is kept, and its own HasErrors decides whether
             // the event fires.
-            if (!this.ServiceType.HasErrors && this.ServiceTypeAdded != null)
+            if (this.ServiceType != null && !this.ServiceType.HasErrors && this.ServiceTypeAdded != null)
             {
                 this.ServiceTypeAdded(this, EventArgs.Empty);
             }

@@ -195,7 +195,7 @@ namespace NorvoVio.ViewModels
             this._closeSave = false;
             // After an error the working copy is kept and the event does not fire; otherwise its
             // own HasErrors decides whether the event fires.
-            if (e.Error == null && !this.SubscriptionDefault.HasErrors && this.SubscriptionDefaultAdded != null)
+            if (e.Error == null && this.SubscriptionDefault != null && !this.SubscriptionDefault.HasErrors && this.SubscriptionDefaultAdded != null)
             {
                 this.SubscriptionDefaultAdded(this, EventArgs.Empty);
             }

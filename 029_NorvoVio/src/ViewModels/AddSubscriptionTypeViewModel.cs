@@ -260,7 +260,7 @@ namespace NorvoVio.ViewModels
 
 
             // The event is raised only when the upload succeeded.
-            if (e.Error == null && !SubscriptionType.HasErrors && SubscriptionTypeAdded != null)
+            if (e.Error == null && SubscriptionType != null && !SubscriptionType.HasErrors && SubscriptionTypeAdded != null)
             {
                 SubscriptionTypeAdded(this, EventArgs.Empty);
             }

@@ -76,6 +76,8 @@ namespace NorvoVio.ViewModels
 
             if (result == System.Windows.MessageBoxResult.Yes)
                 UpdatePrice();
+            else
+                _closeSave = false;
 
             return false;
         }
@@ -185,7 +187,8 @@ namespace NorvoVio.ViewModels
 
         /// <summary>
         /// The server answers with a JSON boolean, and true means the price was stored. A false
-        /// answer clears the close flag, so a later Update click does not close the view.
+        /// answer or a failed request clears the close flag, so a later Update click does not
+        /// close the view.
         /// </summary>
         private void UpdateAnimalTypeProduct_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
@@ -210,6 +213,7 @@ namespace NorvoVio.ViewModels
             else
             {
                 WebErrorHelper.ProcessWebError(e.Error);
+                _closeSave = false;
             }
 
             wc.Dispose();

@@ -431,7 +431,6 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 AnimalType newAnimalType = JsonConvert.DeserializeObject<AnimalType>(e.Result);
-                MessageBox.Show("AnimalType Updated");
 
                 AnimalType = newAnimalType;
 
@@ -439,22 +438,30 @@ namespace NorvoVio.ViewModels
                 {
                     if (!AnimalType.HasErrors)
                     {
+                        MessageBox.Show("AnimalType Updated");
                         // A second deserialization gives a separate instance, so edits made
                         // through AnimalType never reach the baseline that HasChanges compares
                         // against.
                         OrigAnimalType = JsonConvert.DeserializeObject<AnimalType>(e.Result);
 
-                        // The list entry is replaced at the same position with a fresh copy of the
-                        // saved values. This keeps the list's order.
-                        int index = AnimalTypes.IndexOf(SelectedAnimalType);
-                        AnimalTypes.RemoveAt(index);
+                        // The list entry, found by its ID, is replaced at the same position with a
+                        // fresh copy of the saved values. This keeps the list's order.
+                        int index = AnimalTypes.IndexOf(AnimalTypes.FirstOrDefault(a => a.AnimalTypeID == newAnimalType.AnimalTypeID));
+                        if (index >= 0)
+                            AnimalTypes.RemoveAt(index);
+                        else
+                            index = AnimalTypes.Count;
                         AnimalType newAnimalSelection = JsonConvert.DeserializeObject<AnimalType>(e.Result);
                         AnimalTypes.Insert(index, newAnimalSelection);
                         // OrigAnimalType is refreshed before this line because the
                         // SelectedAnimalType setter calls HasChanges to decide whether to prompt.
-                        SelectedAnimalType = newAnimalSelection;
-
-                        if (newAnimalTypeSelection != null)
+                        // A switch asked for before Yes takes the place of the reselect, so only
+                        // one load is started.
+                        if (newAnimalTypeSelection == null)
+                        {
+                            SelectedAnimalType = newAnimalSelection;
+                        }
+                        else
                         {
                             SelectedAnimalType = newAnimalTypeSelection;
                             newAnimalTypeSelection = null;
@@ -483,9 +490,10 @@ namespace NorvoVio.ViewModels
                 // already have moved it.
                 ReselectAnimalType();
             }
-            // The close request is cleared after every completion, so a later ordinary save does
-            // not close the view.
+            // The close request and a pending selection are cleared after every completion, so a
+            // later ordinary save does not close the view or switch to a stale selection.
             _closeSave = false;
+            newAnimalTypeSelection = null;
             wc.Dispose();
         }
 
@@ -528,7 +536,7 @@ namespace NorvoVio.ViewModels
             }
             wc.Dispose();
 
-            if (e.Error == null && !AnimalType.HasErrors)
+            if (e.Error == null && AnimalType != null && !AnimalType.HasErrors)
             {
                 if (AnimalTypeAdded != null)
                 {

@@ -825,13 +825,13 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 var completedBreed = Newtonsoft.Json.JsonConvert.DeserializeObject<Breed>(e.Result);
-                MessageBox.Show("Breed Updated");
                 Breed = completedBreed;
 
                 if (completedBreed != null)
                 {
                     if (!completedBreed.HasErrors)
                     {
+                        MessageBox.Show("Breed Updated");
                         // A fresh copy from the same reply becomes the baseline, and a third copy
                         // goes into the list at the old index so the row keeps its place.
                         OrigBreed = Newtonsoft.Json.JsonConvert.DeserializeObject<Breed>(e.Result);
@@ -839,7 +839,10 @@ namespace NorvoVio.ViewModels
                         Breeds.RemoveAt(index);
                         var newBreed = Newtonsoft.Json.JsonConvert.DeserializeObject<Breed>(e.Result);
                         Breeds.Insert(index, newBreed);
-                        SelectedBreed = newBreed;
+                        // A switch asked for before Yes takes the place of the reselect, so only
+                        // one load is started.
+                        if (newAnimalTypeSelection == null && newBreedSelection == null)
+                            SelectedBreed = newBreed;
 
                         // Pending selections from a Yes answer are applied only after a save
                         // without errors. Each is cleared once used, so it fires a single time.
@@ -879,6 +882,8 @@ namespace NorvoVio.ViewModels
                 ReselectBreed();
             }
             _closeSave = false;
+            newAnimalTypeSelection = null;
+            newBreedSelection = null;
             wc.Dispose();
         }
 
@@ -912,11 +917,11 @@ namespace NorvoVio.ViewModels
                 // Breed is replaced even when the reply has errors, so those errors can be shown.
                 // BreedAdded is raised only for a reply without errors.
                 Breed = completedBreed;
-                if (!Breed.HasErrors && BreedAdded != null)
+                if (Breed != null && !Breed.HasErrors && BreedAdded != null)
                 {
                     BreedAdded(this, new EventArgs());
                 }
-                if (!Breed.HasErrors && _closeSave)
+                if (Breed != null && !Breed.HasErrors && _closeSave)
                 {
                     CloseView(this, new EventArgs());
                 }

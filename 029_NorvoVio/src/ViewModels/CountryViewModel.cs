@@ -116,6 +116,8 @@ namespace NorvoVio.ViewModels
                 else
                     UpdateCountry();
             }
+            else
+                _closeSave = false;
             return false;
         }
 
@@ -369,6 +371,7 @@ namespace NorvoVio.ViewModels
                 ShowMessage("Save in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
+            IsSaving = true;
             WebClient wc = (WebClient)WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Country_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateCountry/"), JsonConvert.SerializeObject(Country));
@@ -383,25 +386,30 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 var ret = JsonConvert.DeserializeObject<Country>(e.Result);
-                ShowMessage("Country Updated");
                 // The server's copy replaces the edited one even when it reports errors.
                 Country = ret;
                 if (ret != null)
                 {
                     if (!ret.HasErrors)
                     {
+                        ShowMessage("Country Updated");
                         OrigCountry = JsonConvert.DeserializeObject<Country>(e.Result);
-                        // The entry is found by the SelectedCountry reference and replaced at the
-                        // same index with a fresh copy of the saved values.
-                        int index = Countries.IndexOf(SelectedCountry);
-                        Countries.RemoveAt(index);
+                        // The entry is found by the saved country's ID and replaced at the same
+                        // index with a fresh copy of the saved values.
+                        int index = Countries.IndexOf(Countries.FirstOrDefault(c => c.CountryID == ret.CountryID));
+                        if (index >= 0)
+                            Countries.RemoveAt(index);
+                        else
+                            index = Countries.Count;
                         var newCountry = JsonConvert.DeserializeObject<Country>(e.Result);
                         Countries.Insert(index, newCountry);
                         // Goes through the setter, which reloads the record. The snapshot was
-                        // refreshed above, so no prompt appears when no difference is seen.
-                        SelectedCountry = newCountry;
-                        // Applies the switch the user asked for before choosing Yes.
-                        if (newCountrieselection != null)
+                        // refreshed above, so no prompt appears when no difference is seen. The
+                        // switch the user asked for before choosing Yes takes its place, so only
+                        // one record load is started.
+                        if (newCountrieselection == null)
+                            SelectedCountry = newCountry;
+                        else
                         {
                             SelectedCountry = newCountrieselection;
                             newCountrieselection = null;
@@ -426,8 +434,10 @@ namespace NorvoVio.ViewModels
                 WebErrorHelper.ProcessWebError(e.Error);
                 ReselectCountry();
             }
-            // Cleared on every outcome so a later plain save does not close the view.
+            // Cleared on every outcome so a later plain save does not close the view or apply a
+            // stale selection.
             _closeSave = false;
+            newCountrieselection = null;
             wc.Dispose();
         }
 
@@ -483,7 +493,7 @@ namespace NorvoVio.ViewModels
             }
             wc.Dispose();
             // Runs after both the success and the error branch; the event only for a success.
-            if (e.Error == null && !Country.HasErrors)
+            if (e.Error == null && Country != null && !Country.HasErrors)
                 if (CountryAdded != null)
                 {
                     CountryAdded(this, EventArgs.Empty);

@@ -232,7 +232,6 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 Disclaimer result = JsonConvert.DeserializeObject<Disclaimer>(e.Result);
-                MessageBox.Show("Disclaimer Updated");
                 _closeSave = true;
                 // The server's copy is shown even when it reports errors.
                 Disclaimer = result;
@@ -243,6 +242,7 @@ namespace NorvoVio.ViewModels
                         // The baseline moves only when there are no errors, so a rejected save
                         // still counts as unsaved changes.
                         OrigDisclaimer = JsonConvert.DeserializeObject<Disclaimer>(e.Result);
+                        MessageBox.Show("Disclaimer Updated");
                         if (_closeSave)
                         {
                             // CloseView is raised without a null check, so a handler must be

@@ -159,6 +159,7 @@ namespace NorvoVio.ViewModels
                 SaveMobEventType();
                 return false;
             }
+            SelectedMobEventType.EventTypeName = origName;
             return true;
         }
 

@@ -208,9 +208,6 @@ namespace NorvoVio.ViewModels
                 MessageBox.Show("Save is progress");
                 return;
             }
-            // Because this is set here, any successful save raises CloseView, whether it came from
-            // the Update command or from the close prompt.
-            _closeSave = true;
             IsSaving = true;
             var wc = (WebClient)WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += UpdateAnimalTypeParticleTypeGroup_wc_uploadStringCompleted;
@@ -293,6 +290,10 @@ namespace NorvoVio.ViewModels
             if (answer == MessageBoxResult.Yes)
             {
                 UpdateAnimalTypeParticleTypeGroup();
+            }
+            else
+            {
+                _closeSave = false;
             }
             return false;
 

@@ -26,8 +26,8 @@ namespace NorvoVio.ViewModels
         private RelayCommand _CloseCommand;
 
         /// <summary>
-        /// Set by every save, so a successful save closes the view. Cleared once the upload
-        /// finishes, on every path.
+        /// Set by CloseSave, so a successful save started there closes the view. Cleared once the
+        /// upload finishes, on every path.
         /// </summary>
         private bool _closeSave;
 
@@ -139,7 +139,6 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            _closeSave = true;
             IsSaving = true;
             var wc = (System.Net.WebClient)WebFactory.ReturnWebClient();
 
@@ -222,6 +221,8 @@ namespace NorvoVio.ViewModels
 
             if (result == MessageBoxResult.Yes)
                 UpdateParticleTypeGroupGroup();
+            else
+                _closeSave = false;
 
             return false;
         }

@@ -170,6 +170,9 @@ namespace NorvoVio.ViewModels
                     else
                         UpdateSample();
                     break;
+                default:
+                    _closeSave = false;
+                    break;
             }
 
             // Yes also returns false because the save is asynchronous, and closing is left to the
@@ -876,7 +879,10 @@ namespace NorvoVio.ViewModels
                 }
             }
             else
+            {
                 WebErrorHelper.ProcessWebError(e.Error);
+                _closeSave = false;
+            }
             wc.Dispose();
             IsSaving = false;
         }
@@ -943,7 +949,7 @@ namespace NorvoVio.ViewModels
             {
                 var sampleJson = JsonConvert.DeserializeObject<Sample>(e.Result);
                 Sample = sampleJson;
-                if (!Sample.HasErrors)
+                if (Sample != null && !Sample.HasErrors)
                 {
                     // Same reason as the update: a separate object from Sample becomes the new
                     // baseline.

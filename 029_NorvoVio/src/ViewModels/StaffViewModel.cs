@@ -493,7 +493,7 @@ namespace NorvoVio.ViewModels
                 var staff = JsonConvert.DeserializeObject<NorvoVio.Models.Staff>(e.Result);
                 this.Staff = staff;
 
-                if (!Staff.HasErrors)
+                if (Staff != null && !Staff.HasErrors)
                 {
                     // As with updates, an add that comes back with errors leaves the old baseline,
                     // and the close prompt will ask again.

@@ -246,6 +246,10 @@ namespace NorvoVio.ViewModels
                     UpdateSubscriptionType();
                 }
             }
+            else
+            {
+                _closeSave = false;
+            }
 
             // Yes and Cancel both end here. After Yes the view is closed later by the save
             // completion handler.
@@ -748,7 +752,6 @@ namespace NorvoVio.ViewModels
             if (e.Error == null)
             {
                 SubscriptionType tempSubscriptionType = JsonConvert.DeserializeObject<SubscriptionType>(e.Result);
-                MessageBox.Show("SubscriptionType Updated");
                 // The server reply replaces the edited record before HasErrors is checked, so the
                 // reply is shown even when it carries errors.
                 SubscriptionType = tempSubscriptionType;
@@ -758,26 +761,34 @@ namespace NorvoVio.ViewModels
                 {
                     if (tempSubscriptionType.HasErrors == false)
                     {
+                        MessageBox.Show("SubscriptionType Updated");
                         // The baseline is reset from the saved reply, so HasChanges is false from
                         // here on. This must happen before the selection is set below, otherwise
                         // the setter would prompt again.
                         OrigSubscriptionType = JsonConvert.DeserializeObject<SubscriptionType>(e.Result);
 
-                        // The list entry is replaced at the same position with a fresh instance of
-                        // the saved record. Setting it as the selection reloads the detail,
-                        // defaults and animal lists.
-                        int Index = SubscriptionTypes.IndexOf(SelectedSubscriptionType);
+                        // The list entry, found by its ID, is replaced at the same position with a
+                        // fresh instance of the saved record. Setting it as the selection reloads
+                        // the detail, defaults and animal lists.
+                        int Index = SubscriptionTypes.IndexOf(SubscriptionTypes.FirstOrDefault(t => t.SubscriptionTypeID == tempSubscriptionType.SubscriptionTypeID));
 
-                        SubscriptionTypes.RemoveAt(Index);
+                        if (Index >= 0)
+                            SubscriptionTypes.RemoveAt(Index);
+                        else
+                            Index = SubscriptionTypes.Count;
 
                         SubscriptionType temp = JsonConvert.DeserializeObject<SubscriptionType>(e.Result);
                         SubscriptionTypes.Insert(Index, temp);
-                        SelectedSubscriptionType = temp;
 
-                        if (newSubscriptionTypeSelection != null)
+                        if (newSubscriptionTypeSelection == null)
                         {
-                            // This applies the selection the user chose before answering Yes. The
-                            // setter sees no changes now, so it switches without prompting.
+                            SelectedSubscriptionType = temp;
+                        }
+                        else
+                        {
+                            // This applies the selection the user chose before answering Yes, in
+                            // place of the saved record, so only one load runs. The setter sees no
+                            // changes now, so it switches without prompting.
                             SelectedSubscriptionType = newSubscriptionTypeSelection;
                             newSubscriptionTypeSelection = null;
                         }
@@ -804,9 +815,10 @@ namespace NorvoVio.ViewModels
                 ReselectSubscriptionType();
             }
 
-            // The close flag is cleared on every completion, success or failure, so a later
-            // ordinary save never closes the view.
+            // The close flag and a pending selection are cleared on every completion, success or
+            // failure, so a later ordinary save never closes the view or applies a stale selection.
             _closeSave = false;
+            newSubscriptionTypeSelection = null;
 
             wc.Dispose();
         }
@@ -852,7 +864,7 @@ namespace NorvoVio.ViewModels
             wc.Dispose();
 
             // SubscriptionTypeAdded is raised only when the reply reports no errors.
-            if (SubscriptionType.HasErrors == false && SubscriptionTypeAdded != null)
+            if (SubscriptionType != null && SubscriptionType.HasErrors == false && SubscriptionTypeAdded != null)
             {
                 SubscriptionTypeAdded(this, EventArgs.Empty);
             }

@@ -1133,7 +1133,7 @@ namespace NorvoVio.ViewModels
             // alone, so the form still counts as changed.
             TestSubmission = JsonConvert.DeserializeObject<Models.TestSubmission>(e.Result);
 
-            if (!TestSubmission.HasErrors)
+            if (TestSubmission != null && !TestSubmission.HasErrors)
             {
                OrigTestSubmission = JsonConvert.DeserializeObject<Models.TestSubmission>(e.Result);
 

@@ -36,7 +36,8 @@ namespace RalreTra.AttachedProperties
 
             controlButton.MouseLeftButtonUp += (s, ea) =>
                                              {
-                                                 closeWindow.Close();
+                                                 if (closeWindow != null)
+                                                     closeWindow.Close();
                                              };
         }
 
