@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using Enterprise.Tests.Part017;
 using Newtonsoft.Json.Linq;
@@ -93,6 +94,26 @@ namespace Enterprise.Tests.Part029
         }
 
         [Fact]
+        public void Results_can_be_sent_when_the_addresses_arrive_after_the_report_and_no_reps()
+        {
+            UiThread.Start();
+            api.On("api/email/GetEmailAddresses", r => "{\"LabId\":120,\"ClientId\":5,\"EmailTo\":\"farm@example.com\",\"EmailCC\":[],\"EmailBcc\":[]}");
+            var vm = new EmailModel();
+            GC.SuppressFinalize(vm);
+            vm.LabId = 120;
+            // The representatives have not loaded: copying them to CC and back does nothing.
+            vm.SendToRep = true;
+            vm.SendToRep = false;
+            vm.PDFReport = Report;
+            vm.Filename = "Results 120";
+
+            typeof(EmailResultsViewModel).GetMethod("GetEmailAddress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(vm, null);
+            UiThread.PumpUntil(() => vm.ResultsEmail != null, "the addresses did not load");
+            Assert.True(vm.IsSendEnabled);
+            Assert.Equal(Report, vm.ResultsEmail.Attachments["Results 120.pdf"]);
+        }
+
+        [Fact]
         public void Exported_results_are_the_report_saved_where_the_user_chose_or_a_message()
         {
             UiThread.Start();
@@ -140,6 +161,32 @@ namespace Enterprise.Tests.Part029
             Assert.Equal(new object[] { 0, 5, "office@example.com" }, new object[] { (int)sent["Id"], (int)sent["ClientID"], (string)sent["Email"] });
             Assert.False(vm.HasChanges);
             Assert.Equal(2, vm.ClientCopyToEmails.Count);
+        }
+
+        [Fact]
+        public void Saving_the_submissions_points_again_posts_each_ticked_point_once()
+        {
+            UiThread.Start();
+            api.On("api/lookupmaintenance/returnpointstoconsiderinfo", r => "{\"LabId\":120,\"ClientId\":5,\"AgentId\":8}");
+            api.On("api/lookupmaintenance/returnTestSubmissionPointsToConsider", r => "[{\"PointToConsiderID\":1,\"Point\":\"Kept\"}]");
+            api.On("api/lookupmaintenance/returnGenericPointsToConsiderByAgent", r => "[{\"Point\":\"Drench\"}]");
+            api.On("api/lookupmaintenance/returnActiveClientPointsToConsider", r => "[{\"Point\":\"Graze\"}]");
+            api.On("api/lookupmaintenance/updatePointsToConsider", r => r.Body);
+            var vm = new SubmissionPointsToConsiderViewModel();
+            GC.SuppressFinalize(vm);
+            vm.LoadInformation(120);
+            UiThread.PumpUntil(() => vm.SubmissionPoints != null && vm.GenericPoints != null && vm.ClientPoints != null, "the points did not load");
+            int replaced = 0;
+            vm.PropertyChanged += (s, e) => { if (e.PropertyName == "SubmissionPoints") replaced++; };
+            vm.GenericPoints[0].UsePoint = true;
+            vm.ClientPoints[0].UsePoint = true;
+
+            // Save again before the first upload is answered, as after a failed one.
+            vm.SaveCommand.Execute();
+            vm.SaveCommand.Execute();
+            UiThread.PumpUntil(() => replaced == 2, "the saved points did not come back");
+            Assert.All(api.RequestsTo("api/lookupmaintenance/updatePointsToConsider"),
+                r => Assert.Equal(new[] { "Kept", "Drench", "Graze" }, JArray.Parse(r.Body).Select(p => (string)p["Point"])));
         }
     }
 }

@@ -78,5 +78,12 @@ namespace Enterprise.Tests.Part029
             Assert.Equal(77, ((Sample)Get("SelectedRecord")).SampleID);
             Assert.Single(((Dictionary<string, List<object>>)Get("TabResults"))["Sample"]);
         }
+
+        [Fact]
+        public void Next_before_any_results_or_tab_is_refused()
+        {
+            var canGoNext = vm.GetType().GetMethod("NextCommandCanExecute", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.False((bool)canGoNext.Invoke(vm, null));
+        }
     }
 }

@@ -235,5 +235,24 @@ namespace Enterprise.Tests.Part029
 
             Assert.Equal(new[] { 1, 2 }, vm.Samples.Select(s => s.SampleID));
         }
+
+        [Fact]
+        public void A_read_only_sample_shows_the_individual_flag_of_the_sample_loaded_and_none_before()
+        {
+            api.On("api/sample/returnSamplesReadOnly", r => "{\"SampleID\":5,\"IsIndividual\":true}");
+
+            var vm = new ReadOnlySampleViewModel();
+            // Ticked before any sample is loaded, the flag has nowhere to go.
+            vm.IsIndividual = true;
+            Assert.False(vm.IsIndividual);
+
+            var changed = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            vm.PropertyChanged += (s, e) => changed.Enqueue(e.PropertyName);
+            vm.ViewSampleReadOnly(5);
+            ClientTests.WaitFor(() => changed.Contains("ShowIndividual"));
+
+            Assert.True(vm.IsIndividual);
+            Assert.Equal(new[] { "SamplesReadOnly", "IsIndividual", "ShowIndividual" }, changed);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using NorvoVio.ViewModels;
 using Xunit;
 using static Enterprise.Tests.Part029.ClientTests;
@@ -36,6 +37,11 @@ namespace Enterprise.Tests.Part029
             protected override bool? AskSaveChanges() { AskedToSave = true; return false; }
         }
 
+        private class CountrySavingScreen : CountryScreen
+        {
+            protected override bool? AskSaveChanges() { AskedToSave = true; return true; }
+        }
+
         private class AddCountryScreen : AddCountryViewModel
         {
             protected override void ShowMessage(string text) { }
@@ -59,8 +65,9 @@ namespace Enterprise.Tests.Part029
         {
             public string Message;
             public bool AskedToSave;
+            public bool? Answer = false;
             protected override void ShowMessage(string text) { Message = text; }
-            protected override bool? AskSaveChanges() { AskedToSave = true; return false; }
+            protected override bool? AskSaveChanges() { AskedToSave = true; return Answer; }
             protected override void FilterRecords() { }
         }
 
@@ -105,6 +112,88 @@ namespace Enterprise.Tests.Part029
             WaitFor(() => added);
             Assert.Contains("\"EnglishShortName\":\"Fiji\"", Sent(api, "addCountry").Body);
             Assert.Equal(3, add.Country.CountryID);
+        }
+
+        [Fact]
+        public void A_second_update_while_a_save_runs_sends_nothing_and_a_switch_answered_yes_loads_only_the_chosen_entry()
+        {
+            api.On("api/lookupmaintenance/Countries", r => "[{\"CountryID\":1,\"EnglishShortName\":\"New Zealand\"},{\"CountryID\":2,\"EnglishShortName\":\"Australia\"}]");
+            api.On("api/lookupmaintenance/Country", r => r.PathAndQuery.Contains("countryID=2")
+                ? "{\"CountryID\":2,\"EnglishShortName\":\"Australia\"}" : "{\"CountryID\":1,\"EnglishShortName\":\"New Zealand\"}");
+            api.On("api/lookupmaintenance/updateCountry", r => { Thread.Sleep(300); return r.Body; });
+            Func<int, int> loads = id => api.Requests.Count(r => r.PathAndQuery.Contains("countryID=" + id));
+
+            var vm = new CountrySavingScreen();
+            WaitFor(() => vm.Countries != null);
+            vm.SelectedCountry = vm.Countries[1];
+            WaitFor(() => vm.Country != null);
+            vm.Country.EnglishShortName = "Commonwealth of Australia";
+            vm.UpdateCommand.Execute();
+            vm.UpdateCommand.Execute();
+            WaitFor(() => vm.Message == "Country Updated" && loads(2) >= 2);
+            Thread.Sleep(1000);
+            Assert.Single(api.RequestsTo("api/lookupmaintenance/updateCountry"));
+
+            // Yes saves the edited entry first; the chosen one is then the only one loaded.
+            vm.Country.EnglishShortName = "Oz";
+            vm.SelectedCountry = vm.Countries[0];
+            WaitFor(() => loads(1) == 1 && vm.Country.CountryID == 1);
+            Thread.Sleep(500);
+            Assert.True(vm.AskedToSave);
+            Assert.Equal(2, api.RequestsTo("api/lookupmaintenance/updateCountry").Count);
+            Assert.Equal(2, loads(2));
+            Assert.Same(vm.Countries[0], vm.SelectedCountry);
+        }
+
+        [Fact]
+        public void Products_are_not_moved_while_none_is_listed_or_none_is_selected()
+        {
+            api.On("api/lookupmaintenance/Products", "[]");
+            var empty = new ProductViewModel();
+            WaitFor(() => empty.Products != null);
+            empty.EarlierSortCommand.Execute();
+            empty.LaterSortCommand.Execute();
+
+            api.On("api/lookupmaintenance/Products", "[{\"ProductID\":1,\"SortOrder\":1},{\"ProductID\":2,\"SortOrder\":2}]");
+            var vm = new ProductViewModel();
+            WaitFor(() => vm.Products != null);
+            vm.EarlierSortCommand.Execute();
+            vm.LaterSortCommand.Execute();
+            Assert.Equal(new[] { 1, 2 }, vm.Products.Select(p => p.ProductID));
+        }
+
+        [Fact]
+        public void A_save_the_server_rejects_is_not_reported_as_done_and_drops_the_switch_it_was_made_for()
+        {
+            string name = "Australia";
+            api.On("api/lookupmaintenance/Countries", r => "[{\"CountryID\":1,\"EnglishShortName\":\"New Zealand\"},{\"CountryID\":2,\"EnglishShortName\":\"Australia\"}]");
+            api.On("api/lookupmaintenance/Country", r => "{\"CountryID\":2,\"EnglishShortName\":\"" + name + "\"}");
+            api.On("api/lookupmaintenance/updateCountry", r => r.Body.Contains("\"EnglishShortName\":\"\"")
+                ? "{\"CountryID\":2,\"EnglishShortName\":\"\",\"ValidationErrors\":{\"EnglishShortName\":\"Required\"}}"
+                : "{\"CountryID\":2,\"EnglishShortName\":\"" + (name = "Commonwealth of Australia") + "\"}");
+
+            var vm = new CountrySavingScreen();
+            WaitFor(() => vm.Countries != null);
+            vm.SelectedCountry = vm.Countries[1];
+            WaitFor(() => vm.Country != null);
+            var changes = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            vm.PropertyChanged += (s, e) => changes.Enqueue(e.PropertyName);
+
+            // Picking another country with an unsaved edit saves it first; the server rejects it
+            // and the list goes back to the edited country.
+            vm.Country.EnglishShortName = "";
+            vm.SelectedCountry = vm.Countries[0];
+            WaitFor(() => changes.Count(n => n == "SelectedCountry") == 2);
+            Assert.Null(vm.Message);
+            Assert.Same(vm.Countries[1], vm.SelectedCountry);
+
+            // A later plain save stays on the saved country and loads it again.
+            vm.Country.EnglishShortName = "Commonwealth of Australia";
+            vm.UpdateCommand.Execute();
+            WaitFor(() => changes.Count(n => n == "Country") >= 3);
+            Assert.Equal("Country Updated", vm.Message);
+            Assert.Equal(2, vm.SelectedCountry.CountryID);
+            Assert.Equal(2, api.RequestsTo("api/lookupmaintenance/Country").Count);
         }
 
         [Fact]
@@ -195,6 +284,67 @@ namespace Enterprise.Tests.Part029
         }
 
         [Fact]
+        public void An_ICD_record_saved_after_the_list_was_loaded_again_replaces_its_entry_in_the_new_list()
+        {
+            api.On("api/ICD/ICDRecords", r => "[{\"ICDRecordId\":1,\"MeldatroSerial\":\"MI-0001\"},{\"ICDRecordId\":2,\"MeldatroSerial\":\"MI-0002\"}]");
+            string comments = "bench";
+            api.On("api/ICD/ICDRecord", r => "{\"ICDRecordId\":2,\"MeldatroSerial\":\"MI-0002\",\"Comments\":\"" + comments + "\"}");
+            api.On("api/ICD/ReturnMicroiLogsView", "[]");
+            api.On("api/ICD/UpdateICDRecord", r => { comments = "field unit"; return r.Body; });
+
+            var vm = new ICDRecordScreen();
+            int loads = 0;
+            vm.PropertyChanged += (s, e) => { if (e.PropertyName == "OrigICDRecord") loads++; };
+            WaitFor(() => vm.ICDRecords != null);
+            vm.SelectedICDRecord = vm.ICDRecords[1];
+            WaitFor(() => loads == 1 && vm.MicroiLogs != null);
+
+            // The list is loaded again (as after the add window), so the picked entry is not in it.
+            vm.ICDRecords = new NorvoVio.Models.ICDRecordCollection { new NorvoVio.Models.ICDRecord { ICDRecordId = 1 }, new NorvoVio.Models.ICDRecord { ICDRecordId = 2 } };
+            vm.ICDRecord.Comments = "field unit";
+            var logs = vm.MicroiLogs;
+            vm.UpdateCommand.Execute();
+            // The save's baseline and the reload of the saved record.
+            WaitFor(() => loads == 3 && vm.MicroiLogs != logs);
+
+            Assert.Equal("ICDRecord Updated", vm.Message);
+            Assert.Equal("field unit", vm.ICDRecords[1].Comments);
+            Assert.Same(vm.ICDRecords[1], vm.SelectedICDRecord);
+        }
+
+        [Fact]
+        public void A_pick_left_behind_by_a_refused_ICD_record_save_is_not_taken_by_the_next_save()
+        {
+            api.On("api/ICD/ICDRecords", r => "[{\"ICDRecordId\":1,\"MeldatroSerial\":\"MI-0001\"},{\"ICDRecordId\":2,\"MeldatroSerial\":\"MI-0002\"}]");
+            api.On("api/ICD/ICDRecord", r => "{\"ICDRecordId\":" + r.Query("icdRecordID") + ",\"Comments\":\"bench\"}");
+            api.On("api/ICD/ReturnMicroiLogsView", "[]");
+            // The server refuses the first save and takes the second.
+            int saves = 0;
+            api.On("api/ICD/UpdateICDRecord", r => ++saves == 1
+                ? r.Body.Replace("\"ValidationErrors\":{}", "\"ValidationErrors\":{\"comments\":\"Too long\"}")
+                : r.Body.Replace("\"ValidationErrors\":{\"comments\":\"Too long\"}", "\"ValidationErrors\":{}"));
+
+            var vm = new ICDRecordScreen { Answer = true };
+            int loads = 0, picks = 0;
+            vm.PropertyChanged += (s, e) => { if (e.PropertyName == "OrigICDRecord") loads++; if (e.PropertyName == "SelectedICDRecord") picks++; };
+            WaitFor(() => vm.ICDRecords != null);
+            vm.SelectedICDRecord = vm.ICDRecords[0];
+            WaitFor(() => loads == 1 && vm.MicroiLogs != null);
+
+            vm.ICDRecord.Comments = "field unit";
+            vm.SelectedICDRecord = vm.ICDRecords[1];
+            // The refused save puts the pick back on the first record (cleared, then restored).
+            WaitFor(() => saves == 1 && picks == 3);
+            var logs = vm.MicroiLogs;
+            vm.UpdateCommand.Execute();
+            WaitFor(() => loads >= 3 && vm.MicroiLogs != logs);
+
+            Assert.True(vm.AskedToSave);
+            Assert.Equal(1, vm.SelectedICDRecord.ICDRecordId);
+            Assert.DoesNotContain(api.RequestsTo("api/ICD/ICDRecord"), r => r.Query("icdRecordID") == "2");
+        }
+
+        [Fact]
         public void Mob_event_types_are_listed_renamed_and_saved_and_a_new_one_is_added()
         {
             api.On("api/lookupmaintenance/mobeventtypes", r => "[{\"MobEventTypeId\":1,\"EventTypeName\":\"Drenched\"},{\"MobEventTypeId\":2,\"EventTypeName\":\"Weighed\"}]");
@@ -222,6 +372,22 @@ namespace Enterprise.Tests.Part029
         }
 
         [Fact]
+        public void Answering_No_on_a_switch_discards_the_edits_of_the_item_left()
+        {
+            api.On("api/lookupmaintenance/mobeventtypes", r => "[{\"MobEventTypeId\":1,\"EventTypeName\":\"Drenched\"},{\"MobEventTypeId\":2,\"EventTypeName\":\"Weighed\"}]");
+
+            var vm = new MobEventTypeScreen();
+            WaitFor(() => vm.SelectedMobEventType != null);
+            var drenched = vm.SelectedMobEventType;
+            drenched.EventTypeName = "Drenched twice";
+            vm.SelectedMobEventType = vm.MobEventTypes[1];
+
+            Assert.True(vm.AskedToSave);
+            Assert.Same(vm.MobEventTypes[1], vm.SelectedMobEventType);
+            Assert.Equal("Drenched", drenched.EventTypeName);
+        }
+
+        [Fact]
         public void Product_links_per_animal_type_are_emptied_when_the_animal_type_is_cleared()
         {
             api.On("api/lookupmaintenance/returnActiveAnimalTypes", r => "[{\"AnimalTypeID\":1}]");
@@ -237,6 +403,26 @@ namespace Enterprise.Tests.Part029
             vm.SelectedAnimalType = null;
             Assert.Null(vm.Products);
             Assert.Null(vm.AnimalTypeProducts);
+        }
+
+        [Fact]
+        public void A_service_type_added_from_the_editor_takes_the_servers_copy_and_later_edits_are_seen()
+        {
+            api.On("api/lookupmaintenance/ServiceTypes", "[]");
+            api.On("api/lookupmaintenance/addServiceType", r => r.Body.Replace("\"ServiceTypeID\":0", "\"ServiceTypeID\":9"));
+
+            var vm = new ServiceTypeViewModel();
+            WaitFor(() => vm.ServiceTypes != null);
+            vm.ServiceType = new NorvoVio.Models.ServiceType { ServiceName = "Shearing" };
+            // What the Add button runs once a name is given; its name check names WPF's MessageBox,
+            // which Mono does not load.
+            typeof(ServiceTypeViewModel).GetMethod("AddServiceType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(vm, null);
+            WaitFor(() => vm.ServiceType.ServiceTypeID == 9);
+            Assert.False(vm.HasChanges());
+
+            // An edit after the add is seen, so closing offers to save it.
+            vm.ServiceType.ServiceName = "Crutching";
+            Assert.True(vm.HasChanges());
         }
     }
 }

@@ -93,6 +93,39 @@ namespace Enterprise.Tests.Part033
 		}
 
 		[Fact]
+		public void A_staff_sign_in_answered_403_tells_the_user_and_throws_nothing()
+		{
+			api.On("api/accountapi/loginstaff", "{\"Message\":\"This account is disabled.\"}", 403);
+			var vm = new LoginViewModel(true, false) { UserName = "lab1", Password = "right" };
+			var ui = new CatchingContext();
+			vm.Completed += (s, e) => ui.Done.Set();
+			var previous = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(ui);
+			try { vm.LoginCommand.Execute(); }
+			finally { SynchronizationContext.SetSynchronizationContext(previous); }
+
+			Assert.True(ui.Done.Wait(15000));
+			Assert.Null(ui.Error);
+			Assert.False(vm.IsBusy);
+			Assert.StartsWith("Unable to sign in:", vm.Message);
+		}
+
+		/// <summary>
+		/// Runs the web client's completion as a window's UI thread would, keeping what it throws.
+		/// </summary>
+		private sealed class CatchingContext : SynchronizationContext
+		{
+			public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
+			public Exception Error;
+
+			public override void Post(SendOrPostCallback d, object state)
+			{
+				try { d(state); }
+				catch (Exception ex) { Error = ex; Done.Set(); }
+			}
+		}
+
+		[Fact]
 		public void A_sign_in_without_username_or_password_sends_nothing()
 		{
 			var vm = new LoginViewModel(true, false) { UserName = "lab1" };
