@@ -217,14 +217,18 @@ namespace Enterprise.Tests.Part029
 
             Part017.UiThread.Start();
             var vm = new ClientScreen();
+            // The stand-in answers one request at a time, in the order they reach it, so the
+            // companies may come before the client or after Next: the list is replaced once by
+            // the check and once by the companies' own reply.
+            int replaced = 0;
+            vm.PropertyChanged += (s, e) => { if (e.PropertyName == "ClientCompanyList") replaced++; };
             vm.EditClient(501);
             Part017.UiThread.PumpUntil(() => vm.Client != null, "the client did not load");
             vm.NextCommand.Execute();
 
             Assert.Contains("\"ClientCompanies\":[]", Sent(api, "api/client/checkClientErrors").Body);
             Assert.Equal(1, vm.SelectedTabIndex);
-            var checkedList = vm.ClientCompanyList;
-            Part017.UiThread.PumpUntil(() => vm.ClientCompanyList != checkedList && vm.ClientPropertyList != null
+            Part017.UiThread.PumpUntil(() => replaced == 2 && vm.ClientPropertyList != null
                 && vm.StaffSearch != null && vm.Companies != null && vm.Countries != null, "the client's lists did not load");
         }
 
