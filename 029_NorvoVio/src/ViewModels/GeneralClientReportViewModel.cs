@@ -123,9 +123,10 @@ namespace NorvoVio.ViewModels
                 {
                     // FilterIndex is 1-based and follows the order in the Filter string: 1 is
                     // .xlsx and 2 is .csv.
-                    if (dialog.FilterIndex == 1)
+                    // One catch serves both formats: a failed write clears the flag and says why.
+                    try
                     {
-                        try
+                        if (dialog.FilterIndex == 1)
                         {
                             ExportDataXlsx(dialog.FileName);
                             IsExporting = false;
@@ -133,16 +134,7 @@ namespace NorvoVio.ViewModels
                             // with its extension.
                             System.Diagnostics.Process.Start(dialog.FileName);
                         }
-                        catch
-                        {
-                            IsExporting = false;
-                            MessageBox.Show("Cannot export to file '" + dialog.FileName + "'" + Environment.NewLine
-                                + "The file may be open. Please close the file if the file is open.");
-                        }
-                    }
-                    else if (dialog.FilterIndex == 2)
-                    {
-                        try
+                        else if (dialog.FilterIndex == 2)
                         {
                             using (var sw = new System.IO.StreamWriter(dialog.FileName))
                             {
@@ -153,12 +145,12 @@ namespace NorvoVio.ViewModels
                                 System.Diagnostics.Process.Start(dialog.FileName);
                             }
                         }
-                        catch
-                        {
-                            IsExporting = false;
-                            MessageBox.Show("Cannot export to file '" + dialog.FileName + "'" + Environment.NewLine
-                                + "The file may be open. Please close the file if the file is open.");
-                        }
+                    }
+                    catch
+                    {
+                        IsExporting = false;
+                        MessageBox.Show("Cannot export to file '" + dialog.FileName + "'" + Environment.NewLine
+                            + "The file may be open. Please close the file if the file is open.");
                     }
                 }
                 else
@@ -389,7 +381,7 @@ namespace NorvoVio.ViewModels
             Row row = new Row() { RowIndex = (UInt32)rowIndex };
             for (int i = 0; i < data.Length; i++)
             {
-                string currentLetter = ColumnLetters(i);
+                string currentLetter = IndividualClientReportViewModel.ColumnLetters(i);
                 Cell cell = new Cell()
                 {
                     DataType = CellValues.InlineString,
@@ -402,19 +394,6 @@ namespace NorvoVio.ViewModels
                 row.AppendChild(cell);
             }
             return row;
-        }
-
-        private static string ColumnLetters(int index)
-        {
-            string letters = "";
-            int n = index + 1;
-            while (n > 0)
-            {
-                int rem = (n - 1) % 26;
-                letters = (char)(65 + rem) + letters;
-                n = (n - 1) / 26;
-            }
-            return letters;
         }
 
         private RelayCommand _SearchSamplesCommand;

@@ -660,7 +660,11 @@ namespace NorvoVio.ViewModels
             return newRow;
         }
 
-        private static string ColumnLetters(int index)
+        /// <summary>
+        /// Spreadsheet column letters for a 0-based index: 0 is A, 25 is Z, 26 is AA.
+        /// GeneralClientReportViewModel names its workbook columns with it too.
+        /// </summary>
+        internal static string ColumnLetters(int index)
         {
             string name = "";
             for (int n = index + 1; n > 0; n = (n - 1) / 26)
