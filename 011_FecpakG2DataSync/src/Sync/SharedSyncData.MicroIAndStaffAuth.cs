@@ -46,11 +46,10 @@ namespace FecpakG2DataSync.Sync
         {
             // Names are matched within the mob, ignoring case. An existing individual is returned
             // instead of adding a duplicate.
-            var results3 = ReturnIndividualsByMob(mobId).Where(v => string.Equals(v.Name, newIndividualName, StringComparison.OrdinalIgnoreCase));
-            if (results3.Any())
+            var existIndividuals = ReturnIndividualsByMob(mobId).Where(v => string.Equals(v.Name, newIndividualName, StringComparison.OrdinalIgnoreCase));
+            if (existIndividuals.Any())
             {
-                var result3 = results3.First();
-                return result3;
+                return existIndividuals.First();
             }
 
             // A new individual takes its ClientId from the submission. If the submission is
@@ -64,11 +63,11 @@ namespace FecpakG2DataSync.Sync
             // New local rows get negative temporary IDs that go down from -11. Existing negatives
             // at or above -10 are clamped, so with none the new ID is -11. If the lowest is -14,
             // the new ID is -15.
-            var results5 = ReturnIndividuals().Where(v => v.Id < 0);
+            var localIndividuals = ReturnIndividuals().Where(v => v.Id < 0);
             var newId = -10;
 
-            if (results5.Any())
-                newId = results5.Min(v => v.Id);
+            if (localIndividuals.Any())
+                newId = localIndividuals.Min(v => v.Id);
 
             // This clamp keeps new IDs below -10, whatever small negative IDs already exist.
             if (newId > -10)
@@ -86,11 +85,10 @@ namespace FecpakG2DataSync.Sync
         {
             // Paddock names are matched within the submission, ignoring case, so re-entering a
             // name returns the existing paddock.
-            var results3 = ReturnPaddocksBySubmission(labId).Where(v => string.Equals(v.PaddockName, newPaddockName, StringComparison.OrdinalIgnoreCase));
-            if (results3.Any())
+            var existPaddocks = ReturnPaddocksBySubmission(labId).Where(v => string.Equals(v.PaddockName, newPaddockName, StringComparison.OrdinalIgnoreCase));
+            if (existPaddocks.Any())
             {
-                var result3 = results3.First();
-                return result3;
+                return existPaddocks.First();
             }
 
             var submissionData = ReturnSubmission(labId);
@@ -103,14 +101,14 @@ namespace FecpakG2DataSync.Sync
 
             // Only paddocks with a negative ID are considered. Null PaddockIDs are skipped before
             // taking the minimum.
-            var results5 = ReturnPaddocks().Where(v => v.PaddockID < 0);
+            var localPaddocks = ReturnPaddocks().Where(v => v.PaddockID < 0);
             var newId = -10;
 
-            if (results5.Any())
+            if (localPaddocks.Any())
             {
-                var results6 = results5.Where(v => v.PaddockID.HasValue);
-                if (results6.Any())
-                    newId = results6.Min(v => v.PaddockID.Value);
+                var localPaddocksWithId = localPaddocks.Where(v => v.PaddockID.HasValue);
+                if (localPaddocksWithId.Any())
+                    newId = localPaddocksWithId.Min(v => v.PaddockID.Value);
             }
 
             if (newId > -10)
@@ -130,66 +128,66 @@ namespace FecpakG2DataSync.Sync
                 // Animal-specific base parameters take priority, and the generic rows with a null
                 // AnimalTypeId are the fallback. If neither set has a match, the method returns
                 // null.
-                var results = baseMicroIParameterSync.ReturnData(context).Where(v => v.AnimalTypeId != null && v.AnimalTypeId == animalTypeId && v.UEyeParameters == isUEyeCamera);
-                var results2 = baseMicroIParameterSync.ReturnData(context).Where(v => v.AnimalTypeId == null && v.UEyeParameters == isUEyeCamera);
-                if ((results.Any() ? results : results2).Any())
+                var animalTypeParameters = baseMicroIParameterSync.ReturnData(context).Where(v => v.AnimalTypeId != null && v.AnimalTypeId == animalTypeId && v.UEyeParameters == isUEyeCamera);
+                var genericParameters = baseMicroIParameterSync.ReturnData(context).Where(v => v.AnimalTypeId == null && v.UEyeParameters == isUEyeCamera);
+                if ((animalTypeParameters.Any() ? animalTypeParameters : genericParameters).Any())
                 {
-                    var result = (results.Any() ? results : results2).First();
+                    var result = (animalTypeParameters.Any() ? animalTypeParameters : genericParameters).First();
 
                     // Device overrides use the same priority, but they must also match the
                     // microscope serial number. With no matching override, the base row is
                     // returned unchanged.
-                    var results3 = microIOverrideParameterSync.ReturnData(context).Where(v => v.AnimalTypeId != null && v.AnimalTypeId == animalTypeId && v.UEyeParameters == isUEyeCamera && v.MicroISerialNumber == microISerialNumber);
-                    var results4 = microIOverrideParameterSync.ReturnData(context).Where(v => v.AnimalTypeId == null && v.UEyeParameters == isUEyeCamera && v.MicroISerialNumber == microISerialNumber);
-                    if ((results3.Any() ? results3 : results4).Any())
+                    var animalTypeOverrides = microIOverrideParameterSync.ReturnData(context).Where(v => v.AnimalTypeId != null && v.AnimalTypeId == animalTypeId && v.UEyeParameters == isUEyeCamera && v.MicroISerialNumber == microISerialNumber);
+                    var genericOverrides = microIOverrideParameterSync.ReturnData(context).Where(v => v.AnimalTypeId == null && v.UEyeParameters == isUEyeCamera && v.MicroISerialNumber == microISerialNumber);
+                    if ((animalTypeOverrides.Any() ? animalTypeOverrides : genericOverrides).Any())
                     {
-                        var result2 = (results3.Any() ? results3 : results4).First();
+                        var overrideParameter = (animalTypeOverrides.Any() ? animalTypeOverrides : genericOverrides).First();
                         // Only non-null override fields replace base values, so a blank override
                         // column keeps the base setting. Focus heights also count as blank when
                         // they are whitespace.
-                        if (result2.ClientMicroICameraExposureAuto != null)
-                            result.ClientMicroICameraExposureAuto = result2.ClientMicroICameraExposureAuto;
-                        if (result2.ClientMicroICameraExposureValue != null)
-                            result.ClientMicroICameraExposureValue = result2.ClientMicroICameraExposureValue;
-                        if (result2.ClientMicroIIlluminationValue != null)
-                            result.ClientMicroIIlluminationValue = result2.ClientMicroIIlluminationValue;
-                        if (result2.ClientMicroIIlluminationValue != null)
-                            result.ClientMicroIIlluminationValue = result2.ClientMicroIIlluminationValue;
-                        if (!string.IsNullOrWhiteSpace(result2.ClientMicroIManualFocusHeights))
-                            result.ClientMicroIManualFocusHeights = result2.ClientMicroIManualFocusHeights;
-                        if (result2.ClientMicroIUEyeWellSearchExposure != null)
-                            result.ClientMicroIUEyeWellSearchExposure = result2.ClientMicroIUEyeWellSearchExposure;
-                        if (result2.ClientMicroIWaitAfterMoveSec != null)
-                            result.ClientMicroIWaitAfterMoveSec = result2.ClientMicroIWaitAfterMoveSec;
-                        if (result2.ClientMicroIWaitBeforeInitialSec != null)
-                            result.ClientMicroIWaitBeforeInitialSec = result2.ClientMicroIWaitBeforeInitialSec;
+                        if (overrideParameter.ClientMicroICameraExposureAuto != null)
+                            result.ClientMicroICameraExposureAuto = overrideParameter.ClientMicroICameraExposureAuto;
+                        if (overrideParameter.ClientMicroICameraExposureValue != null)
+                            result.ClientMicroICameraExposureValue = overrideParameter.ClientMicroICameraExposureValue;
+                        if (overrideParameter.ClientMicroIIlluminationValue != null)
+                            result.ClientMicroIIlluminationValue = overrideParameter.ClientMicroIIlluminationValue;
+                        if (overrideParameter.ClientMicroIIlluminationValue != null)
+                            result.ClientMicroIIlluminationValue = overrideParameter.ClientMicroIIlluminationValue;
+                        if (!string.IsNullOrWhiteSpace(overrideParameter.ClientMicroIManualFocusHeights))
+                            result.ClientMicroIManualFocusHeights = overrideParameter.ClientMicroIManualFocusHeights;
+                        if (overrideParameter.ClientMicroIUEyeWellSearchExposure != null)
+                            result.ClientMicroIUEyeWellSearchExposure = overrideParameter.ClientMicroIUEyeWellSearchExposure;
+                        if (overrideParameter.ClientMicroIWaitAfterMoveSec != null)
+                            result.ClientMicroIWaitAfterMoveSec = overrideParameter.ClientMicroIWaitAfterMoveSec;
+                        if (overrideParameter.ClientMicroIWaitBeforeInitialSec != null)
+                            result.ClientMicroIWaitBeforeInitialSec = overrideParameter.ClientMicroIWaitBeforeInitialSec;
 
-                        if (result2.StaffMicroICameraExposureAuto != null)
-                            result.StaffMicroICameraExposureAuto = result2.StaffMicroICameraExposureAuto;
-                        if (result2.StaffMicroICameraExposureValue != null)
-                            result.StaffMicroICameraExposureValue = result2.StaffMicroICameraExposureValue;
-                        if (result2.StaffMicroIIlluminationValue != null)
-                            result.StaffMicroIIlluminationValue = result2.StaffMicroIIlluminationValue;
-                        if (result2.StaffMicroIIlluminationValue != null)
-                            result.StaffMicroIIlluminationValue = result2.StaffMicroIIlluminationValue;
-                        if (!string.IsNullOrWhiteSpace(result2.StaffMicroIManualFocusHeights))
-                            result.StaffMicroIManualFocusHeights = result2.StaffMicroIManualFocusHeights;
-                        if (result2.StaffMicroIUEyeWellSearchExposure != null)
-                            result.StaffMicroIUEyeWellSearchExposure = result2.StaffMicroIUEyeWellSearchExposure;
-                        if (result2.StaffMicroIWaitAfterMoveSec != null)
-                            result.StaffMicroIWaitAfterMoveSec = result2.StaffMicroIWaitAfterMoveSec;
-                        if (result2.StaffMicroIWaitBeforeInitialSec != null)
-                            result.StaffMicroIWaitBeforeInitialSec = result2.StaffMicroIWaitBeforeInitialSec;
+                        if (overrideParameter.StaffMicroICameraExposureAuto != null)
+                            result.StaffMicroICameraExposureAuto = overrideParameter.StaffMicroICameraExposureAuto;
+                        if (overrideParameter.StaffMicroICameraExposureValue != null)
+                            result.StaffMicroICameraExposureValue = overrideParameter.StaffMicroICameraExposureValue;
+                        if (overrideParameter.StaffMicroIIlluminationValue != null)
+                            result.StaffMicroIIlluminationValue = overrideParameter.StaffMicroIIlluminationValue;
+                        if (overrideParameter.StaffMicroIIlluminationValue != null)
+                            result.StaffMicroIIlluminationValue = overrideParameter.StaffMicroIIlluminationValue;
+                        if (!string.IsNullOrWhiteSpace(overrideParameter.StaffMicroIManualFocusHeights))
+                            result.StaffMicroIManualFocusHeights = overrideParameter.StaffMicroIManualFocusHeights;
+                        if (overrideParameter.StaffMicroIUEyeWellSearchExposure != null)
+                            result.StaffMicroIUEyeWellSearchExposure = overrideParameter.StaffMicroIUEyeWellSearchExposure;
+                        if (overrideParameter.StaffMicroIWaitAfterMoveSec != null)
+                            result.StaffMicroIWaitAfterMoveSec = overrideParameter.StaffMicroIWaitAfterMoveSec;
+                        if (overrideParameter.StaffMicroIWaitBeforeInitialSec != null)
+                            result.StaffMicroIWaitBeforeInitialSec = overrideParameter.StaffMicroIWaitBeforeInitialSec;
 
                         // A single override flag sets both the live and the test offset origin.
-                        if (result2.OffsetIsFromHome != null)
+                        if (overrideParameter.OffsetIsFromHome != null)
                         {
-                            result.LiveOffsetIsFromHome = result2.OffsetIsFromHome;
-                            result.TestOffsetIsFromHome = result2.OffsetIsFromHome;
+                            result.LiveOffsetIsFromHome = overrideParameter.OffsetIsFromHome;
+                            result.TestOffsetIsFromHome = overrideParameter.OffsetIsFromHome;
                         }
 
-                        if (result2.SaveImages != null)
-                            result.SaveImages = result2.SaveImages;
+                        if (overrideParameter.SaveImages != null)
+                            result.SaveImages = overrideParameter.SaveImages;
                     }
 
                     // The merged values are changed only on the returned entity. SaveChanges is

@@ -187,20 +187,20 @@ namespace FecpakG2DataSync.Sync
         /// </summary>
         public Breed SaveNewBreed(string newBreedName, int animalTypeId, int clientId)
         {
-            var exist = ReturnBreedsByAnimalTypeClient(animalTypeId, clientId).Where(v => string.Equals(v.Name, newBreedName, StringComparison.OrdinalIgnoreCase));
-            if (exist.Any())
+            var existBreeds = ReturnBreedsByAnimalTypeClient(animalTypeId, clientId).Where(v => string.Equals(v.Name, newBreedName, StringComparison.OrdinalIgnoreCase));
+            if (existBreeds.Any())
             {
-                return exist.First();
+                return existBreeds.First();
             }
             Breed breed = new Breed() { Name = newBreedName, AnimalTypeId = animalTypeId, ClientId = clientId };
-            var exist2 = ReturnAllBreeds().Where(v => v.Id < 0);
+            var localBreeds = ReturnAllBreeds().Where(v => v.Id < 0);
             // New breeds get a local negative id one below the lowest negative id in use, and
             // never above -11. With no negative ids it is -11, with a lowest of -15 it is -16, and
             // a lowest of -3 is first raised to -10, giving -11.
             var id = -10;
-            if (exist2.Any())
+            if (localBreeds.Any())
             {
-                id = exist2.Min(v => v.Id);
+                id = localBreeds.Min(v => v.Id);
             }
             if (id > -10)
             {
