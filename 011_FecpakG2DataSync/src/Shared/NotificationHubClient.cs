@@ -166,9 +166,9 @@ namespace FecpakG2DataSync.Shared
                             wc.DownloadStringCompleted += wcRejected_DownloadStringCompleted;
                             wc.DownloadStringAsync(WebFactory.BuildUri(@"api/SampleStatus/RejectedSampleCount"));
 
-                            var wc1 = WebFactory.ReturnWebClient();
-                            wc1.DownloadStringCompleted += wcReferred_DownloadStringCompleted;
-                            wc1.DownloadStringAsync(WebFactory.BuildUri(@"api/SampleStatus/ReferredSampleCount"));
+                            var wcReferred = WebFactory.ReturnWebClient();
+                            wcReferred.DownloadStringCompleted += wcReferred_DownloadStringCompleted;
+                            wcReferred.DownloadStringAsync(WebFactory.BuildUri(@"api/SampleStatus/ReferredSampleCount"));
                         };
                         if (Application.Current != null)
                         {

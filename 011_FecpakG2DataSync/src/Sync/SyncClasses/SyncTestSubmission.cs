@@ -21,29 +21,29 @@ namespace FecpakG2DataSync.Sync.SyncClasses
             using (var db = CreateContext())
             {
                 var items = ReturnData(db);
-                var menIds = db.Set<MeldatroData>().Select(v => v.SampleId).ToList();
+                var capturedSampleIds = db.Set<MeldatroData>().Select(v => v.SampleId).ToList();
                 // Only non-temporary submissions that are new (placeholder id of -10 or lower) or
                 // edited, that pass validation, and that have exactly two captured data rows under
                 // the same sample id are sent.
-                var menItems = items.Where(v => !v.IsTemp && (v.SubmissionSampleId <= -10 || v.IsDirty) && ClientSyncData.ValidateTestSubmission(v) && menIds.Count(c => c == v.SubmissionSampleId) == 2).ToList();
+                var submissionsToUpload = items.Where(v => !v.IsTemp && (v.SubmissionSampleId <= -10 || v.IsDirty) && ClientSyncData.ValidateTestSubmission(v) && capturedSampleIds.Count(c => c == v.SubmissionSampleId) == 2).ToList();
 
-                int total = menItems.Count;
+                int total = submissionsToUpload.Count;
                 int done = 0;
 
                 RaiseSubStep(total, done);
 
-                foreach (var testSub in menItems)
+                foreach (var testSub in submissionsToUpload)
                 {
                     // An individual submission with no individual id is sent as a group
                     // submission.
                     if (testSub.IndividualID == null && testSub.IsIndividual) testSub.IsIndividual = false;
                     // A paddock id of zero is treated as no paddock.
                     if (testSub.PaddockID != null && (testSub.PaddockID == 0)) testSub.PaddockID = null;
-                    var wc2 = WebFactory.ReturnWebClient();
+                    var webClient = WebFactory.ReturnWebClient();
                     string result = null;
                     try
                     {
-                        result = wc2.UploadString(WebFactory.BuildUri("/api/Submission/AddSubmission"), "POST", JsonConvert.SerializeObject(testSub));
+                        result = webClient.UploadString(WebFactory.BuildUri("/api/Submission/AddSubmission"), "POST", JsonConvert.SerializeObject(testSub));
                     } catch (WebException ex)
                     {
                         // A 405 reply skips this submission and leaves it dirty, so it is retried

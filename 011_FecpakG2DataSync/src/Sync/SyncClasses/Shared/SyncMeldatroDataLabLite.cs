@@ -47,8 +47,8 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
 
                 if (noSampleData.Any())
                 {
-                    var noSampleRantIds = dataList.Where(v => v.SampleId.HasValue).Select(v => v.SampleId).ToList();
-                    var missingSamples = SharedSyncData.Instance.ReturnSamples(context).Where(v => v.AllPhotosAdded && !noSampleRantIds.Contains(v.SampleId))
+                    var usedSampleIds = dataList.Where(v => v.SampleId.HasValue).Select(v => v.SampleId).ToList();
+                    var missingSamples = SharedSyncData.Instance.ReturnSamples(context).Where(v => v.AllPhotosAdded && !usedSampleIds.Contains(v.SampleId))
                         .OrderBy(v => v.KeyId)
                         .ToList();
 
@@ -63,15 +63,15 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
                         // null SampleId.
                         if (missingSamples.Count >= currentSample + 1)
                         {
-                            var rant = missingSamples[currentSample];
+                            var freeSample = missingSamples[currentSample];
 
-                            noSampleData[i].SampleId = rant.SampleId;
+                            noSampleData[i].SampleId = freeSample.SampleId;
 
                             // With an odd count the last row has no partner, so only that one row
                             // is given the sample.
                             if (noSampleData.Count >= i + 2)
                             {
-                                noSampleData[i + 1].SampleId = rant.SampleId;
+                                noSampleData[i + 1].SampleId = freeSample.SampleId;
                             }
 
                             currentSample++;
@@ -82,11 +82,11 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
 
                 // Samples still waiting on photos, or with no server id yet (zero or negative),
                 // are held back so their rows wait for a later sync.
-                var missingRantIds = SharedSyncData.Instance.ReturnSamples(context).Where(v => !v.AllPhotosAdded || v.SampleId <= 0).Select(v => v.SampleId);
+                var heldBackSampleIds = SharedSyncData.Instance.ReturnSamples(context).Where(v => !v.AllPhotosAdded || v.SampleId <= 0).Select(v => v.SampleId);
                 // Only samples with at least two rows are uploaded. A sample with a single row
                 // stays local until its second row arrives.
                 var sampleGroups = dataList
-                    .Where(v => v.SampleId.HasValue && !missingRantIds.Contains(v.SampleId.Value))
+                    .Where(v => v.SampleId.HasValue && !heldBackSampleIds.Contains(v.SampleId.Value))
                     .OrderBy(v => v.KeyId)
                         .GroupBy(v => v.SampleId)
                         .Where(g => g.Count() >= 2);
@@ -204,8 +204,8 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
                                     // dimensions go up through the chunked container protocol.
                                     if (data.FocusStackedImage.Width == null || data.FocusStackedImage.Height == null)
                                     {
-                                        var webClient1 = WebFactory.ReturnWebClient();
-                                        webClient1.Headers["Content-Type"] = "image/jpeg";
+                                        var imageWebClient = WebFactory.ReturnWebClient();
+                                        imageWebClient.Headers["Content-Type"] = "image/jpeg";
                                         var checksum = ChecksumHelper.CreateChecksum(data.FocusStackedImage.ImageBytes);
                                         bool success = false;
                                         // The upload is tried at most twice. The server replies
@@ -213,7 +213,7 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
                                         // A thrown WebException is not retried.
                                         for (var i=0; i < 2 && !success; i++)
                                         {
-                                            var response = webClient1.UploadData(WebFactory.BuildUri("api/sample/UploadMicroIPhoto/?sampleId={0}&wellPosition={1}&illuminationIntensity={2}" +
+                                            var response = imageWebClient.UploadData(WebFactory.BuildUri("api/sample/UploadMicroIPhoto/?sampleId={0}&wellPosition={1}&illuminationIntensity={2}" +
                                                                                                    "&cameraStepperPosition={3}&cassetteStepperPosition={4}&localChecksum={5}&clientId={6}&staffId={7}&captureTime={8}",
                                             data.SampleId, wellPosition, data.FocusStackedImage.IlluminationIntensity, data.FocusStackedImage.CameraStepperPosition, data.FocusStackedImage.CassetteStepperPosition, checksum, data.FocusStackedImage.ClientId, data.FocusStackedImage.StaffId, captureTime), "POST", data.FocusStackedImage.ImageBytes);
                                             success = JsonConvert.DeserializeObject<bool>(Encoding.ASCII.GetString(response));
@@ -256,12 +256,12 @@ namespace FecpakG2DataSync.Sync.SyncClasses.Shared
 
 
                                             //Create a 'Container'
-                                            var webClient2 = WebFactory.ReturnWebClient();
+                                            var containerWebClient = WebFactory.ReturnWebClient();
                                             // The server creates an empty container and returns
                                             // its id. Every part and the final combine request
                                             // refer to that id.
                                             var imgIdStr =
-                                                webClient2.DownloadStringTaskAsync(
+                                                containerWebClient.DownloadStringTaskAsync(
                                                     WebFactory.BuildUri(
                                                         "api/sample/UploadMicroIPhotoCreateContainer/?sampleId={0}&wellPosition={1}&illuminationIntensity={2}" +
                                                         "&cameraStepperPosition={3}&cassetteStepperPosition={4}&clientId={5}&staffId={6}&captureTime={7}&width={8}&height={9}",
