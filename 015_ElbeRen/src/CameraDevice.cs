@@ -169,7 +169,7 @@ namespace ElbeRen
                                 break;
                             }
                     }
-                    this.SetParameter((DeviceParameter)parameter);
+                    this.SetParameter(parameter);
                 }
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Info, "Finished setting default parameters from file.");

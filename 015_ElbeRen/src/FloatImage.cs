@@ -557,8 +557,8 @@ public unsafe class FloatImage : IFloatImage
         // When the extra space is odd, the larger half goes to the left and top. For example,
         // padding width 5 to 8 gives 3 extra columns, so xstart = ceil(1.5) = 2. The new image
         // starts zeroed, so the border stays 0.
-        int xstart = (int)Math.Ceiling((double)xtra_wide * 0.5);
-        int ystart = (int)Math.Ceiling((double)xtra_heig * 0.5);
+        int xstart = (int)Math.Ceiling(xtra_wide * 0.5);
+        int ystart = (int)Math.Ceiling(xtra_heig * 0.5);
         b.Insert(this, xstart, ystart);
         return b;
     }
@@ -574,8 +574,8 @@ public unsafe class FloatImage : IFloatImage
         int xtra_heig = (Height - aHeight);
         // This uses the same ceil rounding as ZeroPad, so UnZeroPad(w,h) after ZeroPad to any size
         // returns exactly the original region.
-        int xstart = (int)Math.Ceiling((double)xtra_wide * 0.5);
-        int ystart = (int)Math.Ceiling((double)xtra_heig * 0.5);
+        int xstart = (int)Math.Ceiling(xtra_wide * 0.5);
+        int ystart = (int)Math.Ceiling(xtra_heig * 0.5);
         this.CutOut(b, xstart, ystart);
         return b;
     }

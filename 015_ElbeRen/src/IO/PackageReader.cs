@@ -244,7 +244,7 @@ namespace ElbeRen.IO
                         if ( !samplePkg.BadCheckSum ) { //dont return corrupt packets
                             //save the packet to the list
                             if (keepPackageList) {
-                                packetList.Add((Interfaces.IBasePacket)samplePkg);
+                                packetList.Add(samplePkg);
                             }
                             //send the read data to the simulator
                             IoEventArgs ioArgs = new IoEventArgs();
@@ -256,7 +256,7 @@ namespace ElbeRen.IO
                         inputData.Clear();
                         // Only bytes after the packet are carried on; everything before its start,
                         // including junk, is thrown away.
-                        inputData = (ArrayList) samplePkg.getLeftOverData();
+                        inputData = samplePkg.getLeftOverData();
 
                         // A new instance is needed because the old one keeps its index and raw
                         // data.

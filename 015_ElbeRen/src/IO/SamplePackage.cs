@@ -291,7 +291,7 @@ namespace ElbeRen.IO
             // packageEndIndex is the first byte after the frame; it and all bytes after it are
             // kept, so a frame that follows straight on is found next.
             if ( packageEndIndex>0 && rawData.Count > packageEndIndex ) {
-                leftOvers = (ArrayList) rawData.GetRange(packageEndIndex, rawData.Count - packageEndIndex);
+                leftOvers = rawData.GetRange(packageEndIndex, rawData.Count - packageEndIndex);
             } else {
                 leftOvers.Clear();
             }

@@ -157,7 +157,7 @@ namespace ElbeRen.MathsAndStats
                         {
                             for (int x = 0; x < width; ++x)
                             {
-                                *ptr = (double)(*imagePtr) * (1.0 / 255.0);
+                                *ptr = *imagePtr * (1.0 / 255.0);
                                 ++indexOut;
                                 imagePtr++;
                                 ptr++;

@@ -203,7 +203,7 @@ namespace ElbeRen.MathsAndStats
                         {
                             for (int x = 0; x < width; ++x)
                             {
-                                *ptr = (float)(*imagePtr) * (1.0f / 255.0f);
+                                *ptr = *imagePtr * (1.0f / 255.0f);
                                 ++indexOut;
                                 imagePtr++;
                                 ptr++;

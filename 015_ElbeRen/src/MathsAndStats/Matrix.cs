@@ -149,7 +149,7 @@ namespace ElbeRen.MathsAndStats
             {
                 for (int c = c1; c < c2 + 1; c++)
                 {
-                    result[r - r1, c - c1] = (double)this[r, c];
+                    result[r - r1, c - c1] = this[r, c];
                 }
             }
 
@@ -336,7 +336,7 @@ namespace ElbeRen.MathsAndStats
             for (int i = 0; i < result.NumberOfElements(); i++)
             {
                 result.sub2ind(i, out row, out col);
-                result[row, col] = (double)i;
+                result[row, col] = i;
             }
             return result;
         }

@@ -23,7 +23,7 @@ namespace ElbeRen.SystemTools
     public static double GetDiffSec(long time0)
     {
       // With Frequency 10,000,000, a difference of 25,000,000 ticks gives 2.5 seconds.
-      return (double)(GetTimeStamp()-time0) * OneOverFreq;
+      return (GetTimeStamp()-time0) * OneOverFreq;
     }
   }
 }
