@@ -80,8 +80,7 @@ namespace ElbeRen
         {
             get
             {
-                Image i = (Image)this;
-                lock (i)
+                lock (this)
                 {
                     if (bitmapImage != null)
                     {
@@ -101,8 +100,7 @@ namespace ElbeRen
             get
             {
 
-                Image i = (Image)this;
-                lock (i)
+                lock (this)
                 {
                     if (bitmapImage != null)
                     {
@@ -126,8 +124,7 @@ namespace ElbeRen
         {
             get
             {
-                Image i = (Image)this;
-                lock (i)
+                lock (this)
                 {
                     if (bitmapImage != null)
                     {
