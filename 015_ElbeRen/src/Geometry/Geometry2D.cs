@@ -74,8 +74,7 @@ namespace ElbeRen.Geometry
         if (v.Y < minY) minY = v.Y;
         else if (v.Y > maxY) maxY = v.Y;
       }
-      var tempResult = new RectangleF(minX, minY, maxX - minX, maxY - minY);
-      return tempResult;
+      return new RectangleF(minX, minY, maxX - minX, maxY - minY);
     }
 
     public static RectangleF GetMinSupport(List<Vector2D[]> polys)

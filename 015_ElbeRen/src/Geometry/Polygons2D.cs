@@ -49,8 +49,7 @@ namespace ElbeRen.Geometry
 				tempPoints.AddRange(polygon.PolyPoints);
 
 			}
-		  var result = Geometry2D.GetMinSupport(tempPoints);
-			 return result;
+			return Geometry2D.GetMinSupport(tempPoints);
 		}
 
 		/// <summary>
