@@ -552,8 +552,8 @@ namespace ElbeRen
         {
             // Each call starts its own thread, so the calling thread does not wait, and messages
             // sent in quick succession can arrive out of order.
-            Thread t1 = new Thread(delegate() { this.RaiseMessage(aMessageType, message); });
-            t1.Start();            
+            Thread messageThread = new Thread(delegate() { this.RaiseMessage(aMessageType, message); });
+            messageThread.Start();            
         }
 
         public void RaiseMessage(MessageEventTypes aMessageEventType, string message)

@@ -223,8 +223,8 @@ namespace ElbeRen
                 groupnode = AddGroup(aGroup);
             }
 
-            XmlNode node1 = CreateSettingNode(aKey, aValue);
-            groupnode.AppendChild(node1);
+            XmlNode settingNode = CreateSettingNode(aKey, aValue);
+            groupnode.AppendChild(settingNode);
 
         }
 
