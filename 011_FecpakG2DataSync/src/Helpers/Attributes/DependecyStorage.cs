@@ -55,9 +55,9 @@ namespace FecpakG2DataSync.Helpers.Attributes
             if ( list.Any() )
             {
                 var deadItems = list.ToArray();
-                foreach ( var newitem in deadItems )
+                foreach ( var deadItem in deadItems )
                 {
-                    dependencyItems.Remove( newitem );
+                    dependencyItems.Remove( deadItem );
                 }
             }
         }
