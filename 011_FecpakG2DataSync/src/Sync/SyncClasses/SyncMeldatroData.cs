@@ -37,16 +37,16 @@ namespace FecpakG2DataSync.Sync.SyncClasses
                 {
                     var existingSamples = totalData.Where(v => v.SampleId.HasValue).Select(v => v.SampleId);
                     //if we have temp data get next Ids and insert them
-                    var temps = ctx.Set<TestSubmissionSync>().Where(v => !v.IsTemp && !existingSamples.Contains(v.SubmissionSampleId)).OrderBy(v => v.KeyId).ToList();
+                    var freeSubmissions = ctx.Set<TestSubmissionSync>().Where(v => !v.IsTemp && !existingSamples.Contains(v.SubmissionSampleId)).OrderBy(v => v.KeyId).ToList();
 
                     int ind = 0;
 
                     //there should be 2 meldatro data for a JADA record, so get the next JADA and set the SampleId for the existing records
                     for (int i = 0; i < tempData.Count; i += 2)
                     {
-                        if (temps.Count >= ind + 1)
+                        if (freeSubmissions.Count >= ind + 1)
                         {
-                            TestSubmissionSync t = temps[ind];
+                            TestSubmissionSync t = freeSubmissions[ind];
                             tempData[i].SampleId = t.SubmissionSampleId;
 
                             // An odd count leaves the last record alone on its submission; it is
