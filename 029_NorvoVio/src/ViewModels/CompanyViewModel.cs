@@ -272,19 +272,19 @@ namespace NorvoVio.ViewModels
             }
         }
 
-        private Company _orignimalType;
+        private Company _origCompany;
 
         public Company OrigCompany
         {
             get
             {
-                return _orignimalType;
+                return _origCompany;
             }
             set
             {
                 if (!object.Equals(value, OrigCompany))
                 {
-                    _orignimalType = value;
+                    _origCompany = value;
                     this.RaisePropertyChanged(() => this.OrigCompany);
                 }
             }

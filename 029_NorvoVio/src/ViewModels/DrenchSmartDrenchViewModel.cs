@@ -33,7 +33,7 @@ namespace NorvoVio.ViewModels
         private RelayCommand _UpdateCommand;
         private DrenchSmartDrenchCollection _DrenchSmartDrenches;
         private DrenchSmartDrench _DrenchSmartDrench;
-        private DrenchSmartDrench _orignimalType;
+        private DrenchSmartDrench _origDrenchSmartDrench;
         private DrenchSmartDrench newDrenchSmartDrencheselection;
         private DrenchSmartDrench _selectedDrenchSmartDrench;
         private String _DrenchName;
@@ -324,12 +324,12 @@ namespace NorvoVio.ViewModels
 
         public DrenchSmartDrench OrigDrenchSmartDrench
         {
-            get { return _orignimalType; }
+            get { return _origDrenchSmartDrench; }
             set
             {
                 if (object.Equals(value, OrigDrenchSmartDrench) == false)
                 {
-                    _orignimalType = value;
+                    _origDrenchSmartDrench = value;
                     RaisePropertyChanged(() => OrigDrenchSmartDrench);
                 }
             }

@@ -321,15 +321,15 @@ namespace NorvoVio.ViewModels
         #endregion Drench
 
         #region OrigDrench
-        Drench _orignimalType;
+        Drench _origDrench;
         public Drench OrigDrench
         {
-            get { return _orignimalType; }
+            get { return _origDrench; }
             set
             {
                 if (!object.Equals(value, OrigDrench))
                 {
-                    _orignimalType = value;
+                    _origDrench = value;
                     RaisePropertyChanged(() => OrigDrench);
                 }
             }

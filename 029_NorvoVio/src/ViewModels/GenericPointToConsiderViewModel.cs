@@ -41,7 +41,7 @@ namespace NorvoVio.ViewModels
         private ObservableCollection<GenericPointToConsider> _GenericPointsToConsider;
         private GenericPointToConsider _GenericPointToConsider;
 
-        private GenericPointToConsider _orignilGenericPointToConsider;
+        private GenericPointToConsider _origGenericPointToConsider;
 
         /// <summary>
         /// Selection requested while unsaved edits existed and the user chose to save; null when
@@ -378,13 +378,13 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                return _orignilGenericPointToConsider;
+                return _origGenericPointToConsider;
             }
             set
             {
                 if (Equals(value, this.OrigGenericPointToConsider) == false)
                 {
-                    _orignilGenericPointToConsider = value;
+                    _origGenericPointToConsider = value;
                     RaisePropertyChanged(() => OrigGenericPointToConsider);
                 }
             }

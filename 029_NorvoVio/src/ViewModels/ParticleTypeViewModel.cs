@@ -249,16 +249,16 @@ namespace NorvoVio.ViewModels
             }
         }
 
-        private ParticleType _orignimalType;
+        private ParticleType _origParticleType;
 
         public ParticleType OrigParticleType
         {
-            get { return _orignimalType; }
+            get { return _origParticleType; }
             set
             {
                 if (!Equals(value, OrigParticleType))
                 {
-                    _orignimalType = value;
+                    _origParticleType = value;
                     RaisePropertyChanged(() => OrigParticleType);
                 }
             }

@@ -307,18 +307,18 @@ namespace NorvoVio.ViewModels
         }
         #endregion
         #region OrigPointToConsider
-        private PointToConsider _orignilPointToConsider;
+        private PointToConsider _origPointToConsider;
         public PointToConsider OrigPointToConsider
         {
             get
             {
-                return _orignilPointToConsider;
+                return _origPointToConsider;
             }
             set
             {
                 if (!object.Equals(value, OrigPointToConsider))
                 {
-                    _orignilPointToConsider = value;
+                    _origPointToConsider = value;
                     RaisePropertyChanged(() => OrigPointToConsider);
                 }
             }

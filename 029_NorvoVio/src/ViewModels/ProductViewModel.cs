@@ -512,15 +512,15 @@ namespace NorvoVio.ViewModels
             }
         }
 
-        private Product _orignimalType;
+        private Product _origProduct;
         public Product OrigProduct
         {
-            get { return _orignimalType; }
+            get { return _origProduct; }
             set
             {
                 if (!Equals(value, OrigProduct))
                 {
-                    _orignimalType = value;
+                    _origProduct = value;
                     RaisePropertyChanged(() => OrigProduct);
                 }
             }

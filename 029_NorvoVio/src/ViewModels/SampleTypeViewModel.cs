@@ -187,7 +187,7 @@ namespace NorvoVio.ViewModels
 
         SampleTypeCollection _sampleTypes;
         SampleType _sampleType;
-        SampleType _orignimalType;
+        SampleType _origSampleType;
         SampleType newSampleTypeselection;
 
         #region Data Actions
@@ -298,12 +298,12 @@ namespace NorvoVio.ViewModels
 
         public SampleType OrigSampleType
         {
-            get { return _orignimalType; }
+            get { return _origSampleType; }
             set
             {
                 if (!Equals(value, OrigSampleType))
                 {
-                    _orignimalType = value;
+                    _origSampleType = value;
                     RaisePropertyChanged(() => OrigSampleType);
                 }
             }

@@ -31,7 +31,7 @@ namespace NorvoVio.ViewModels
         ServiceTypeCollection _ServiceTypes;
 
         private NorvoVio.Models.ServiceType _ServiceType;
-        private NorvoVio.Models.ServiceType _orignimalType;
+        private NorvoVio.Models.ServiceType _origServiceType;
 
         NorvoVio.Models.ServiceType newServiceTypeselection = null;
         NorvoVio.Models.ServiceType _selectedServiceType;
@@ -278,13 +278,13 @@ namespace NorvoVio.ViewModels
 
         public NorvoVio.Models.ServiceType OrigServiceType
         {
-            get { return _orignimalType; }
+            get { return _origServiceType; }
 
             set
             {
                 if (!Object.Equals(value, OrigServiceType))
                 {
-                    _orignimalType = value;
+                    _origServiceType = value;
                     RaisePropertyChanged(() => OrigServiceType);
                 }
             }
