@@ -290,7 +290,7 @@ namespace NorvoVio.ViewModels
             }
         }
 
-        private Company newCompanieselection;
+        private Company newCompanySelection;
         private Company _selectedCompany;
 
         public Company SelectedCompany
@@ -327,7 +327,7 @@ namespace NorvoVio.ViewModels
                         {
                             // The switch is deferred. The upload completion applies this target
                             // only after a save without errors.
-                            newCompanieselection = value;
+                            newCompanySelection = value;
                             UpdateCompany();
                         }
                         else if (result == MessageBoxResult.Cancel)
@@ -428,15 +428,15 @@ namespace NorvoVio.ViewModels
                         // The snapshot was refreshed just above, so this assignment goes through
                         // the setter without a prompt when no difference is seen. The setter then
                         // reloads the record.
-                        if (newCompanieselection == null)
+                        if (newCompanySelection == null)
                             SelectedCompany = newCompany;
                         else
                         {
                             // Applies the switch the user asked for before choosing Yes; only the
                             // target record is reloaded.
                             _selectedCompany = newCompany;
-                            SelectedCompany = newCompanieselection;
-                            newCompanieselection = null;
+                            SelectedCompany = newCompanySelection;
+                            newCompanySelection = null;
                         }
 
                         if (_closeSave)
@@ -463,7 +463,7 @@ namespace NorvoVio.ViewModels
             // Cleared on every outcome so a later plain save does not close the view or apply a
             // stale selection.
             _closeSave = false;
-            newCompanieselection = null;
+            newCompanySelection = null;
             wc.Dispose();
         }
 

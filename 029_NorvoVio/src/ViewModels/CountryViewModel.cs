@@ -284,7 +284,7 @@ namespace NorvoVio.ViewModels
                 }
             }
         }
-        private Country newCountrieselection;
+        private Country newCountrySelection;
         private Country _selectedCountry;
 
         public Country SelectedCountry
@@ -320,7 +320,7 @@ namespace NorvoVio.ViewModels
                         {
                             // The switch is deferred and applied by the update completion after a
                             // save without errors.
-                            newCountrieselection = value;
+                            newCountrySelection = value;
                             UpdateCountry();
                         }
                         else
@@ -407,12 +407,12 @@ namespace NorvoVio.ViewModels
                         // refreshed above, so no prompt appears when no difference is seen. The
                         // switch the user asked for before choosing Yes takes its place, so only
                         // one record load is started.
-                        if (newCountrieselection == null)
+                        if (newCountrySelection == null)
                             SelectedCountry = newCountry;
                         else
                         {
-                            SelectedCountry = newCountrieselection;
-                            newCountrieselection = null;
+                            SelectedCountry = newCountrySelection;
+                            newCountrySelection = null;
                         }
 
                         if (_closeSave)
@@ -437,7 +437,7 @@ namespace NorvoVio.ViewModels
             // Cleared on every outcome so a later plain save does not close the view or apply a
             // stale selection.
             _closeSave = false;
-            newCountrieselection = null;
+            newCountrySelection = null;
             wc.Dispose();
         }
 

@@ -34,7 +34,7 @@ namespace NorvoVio.ViewModels
         private DrenchSmartDrenchCollection _DrenchSmartDrenches;
         private DrenchSmartDrench _DrenchSmartDrench;
         private DrenchSmartDrench _origDrenchSmartDrench;
-        private DrenchSmartDrench newDrenchSmartDrencheselection;
+        private DrenchSmartDrench newDrenchSmartDrenchSelection;
         private DrenchSmartDrench _selectedDrenchSmartDrench;
         private String _DrenchName;
         private AnimalTypeCollection _animalTypes;
@@ -366,7 +366,7 @@ namespace NorvoVio.ViewModels
                         {
                             // Holds the item the user tried to switch to. It is applied only after
                             // the save succeeds, in the update completion handler.
-                            newDrenchSmartDrencheselection = value;
+                            newDrenchSmartDrenchSelection = value;
                             UpdateDrenchSmartDrench();
                         }
                         else if (result == MessageBoxResult.Cancel)
@@ -547,14 +547,14 @@ namespace NorvoVio.ViewModels
                         DrenchSmartDrenches.Insert(index, newDrench);
                         // A pending switch chosen from the save prompt wins over reselecting the
                         // just-saved record, so only one record load is started.
-                        if (newDrenchSmartDrencheselection == null)
+                        if (newDrenchSmartDrenchSelection == null)
                         {
                             SelectedDrenchSmartDrench = newDrench;
                         }
                         else
                         {
-                            SelectedDrenchSmartDrench = newDrenchSmartDrencheselection;
-                            newDrenchSmartDrencheselection = null;
+                            SelectedDrenchSmartDrench = newDrenchSmartDrenchSelection;
+                            newDrenchSmartDrenchSelection = null;
                         }
                         if (_closeSave)
                         {
@@ -577,7 +577,7 @@ namespace NorvoVio.ViewModels
                 ReselectDrenchSmartDrench();
             }
             _closeSave = false;
-            newDrenchSmartDrencheselection = null;
+            newDrenchSmartDrenchSelection = null;
             wc.Dispose();
         }
 

@@ -342,7 +342,7 @@ namespace NorvoVio.ViewModels
         /// Holds the row the user picked while a Yes save is pending. It is applied only after that
         /// update succeeds.
         /// </summary>
-        Drench newDrencheselection;
+        Drench newDrenchSelection;
         Drench _selectedDrench;
         public Drench SelectedDrench
         {
@@ -373,7 +373,7 @@ namespace NorvoVio.ViewModels
                         {
                             // The selection stays on the edited drench until the save completes,
                             // because the update uses SelectedDrench to find the row to replace.
-                            newDrencheselection = value;
+                            newDrenchSelection = value;
                             UpdateDrench();
                         }
                         else if (Result == MessageBoxResult.Cancel)
@@ -471,12 +471,12 @@ namespace NorvoVio.ViewModels
                         // With OrigDrench refreshed there are no changes, so the setter switches
                         // without a prompt and reloads the drench from the server: the saved one,
                         // or the one picked before Yes, so only one load is started.
-                        if (newDrencheselection == null)
+                        if (newDrenchSelection == null)
                             SelectedDrench = newd;
                         else
                         {
-                            SelectedDrench = newDrencheselection;
-                            newDrencheselection = null;
+                            SelectedDrench = newDrenchSelection;
+                            newDrenchSelection = null;
                         }
                         if (_closeSave)
                             CloseView(this, EventArgs.Empty);
@@ -499,7 +499,7 @@ namespace NorvoVio.ViewModels
             // Cleared on every path so a later ordinary save does not close the view or apply a
             // stale selection.
             _closeSave = false;
-            newDrencheselection = null;
+            newDrenchSelection = null;
             wc.Dispose();
         }
 

@@ -669,7 +669,7 @@ namespace NorvoVio.ViewModels
 
         #region SelectedCompany in List
 
-        Company newCompanieselection;
+        Company newCompanySelection;
 
 
         Company _SelectedCompany;
@@ -711,11 +711,11 @@ namespace NorvoVio.ViewModels
 
       
 
-                        // The company switch is held in newCompanieselection and applied only
+                        // The company switch is held in newCompanySelection and applied only
                         // after a successful update.
                         if (Result == MessageBoxResult.Yes)
                         {
-                            newCompanieselection = value;
+                            newCompanySelection = value;
                             UpdateRepresentative();
                         }
            
@@ -803,10 +803,10 @@ namespace NorvoVio.ViewModels
                         // switch is applied before the pending representative switch.
                         this.SelectedRepresentative = objNewRep;
 
-                        if (newCompanieselection != null)
+                        if (newCompanySelection != null)
                         {
-                            SelectedCompany = newCompanieselection;
-                            newCompanieselection = null;
+                            SelectedCompany = newCompanySelection;
+                            newCompanySelection = null;
                         }
 
                         if (newRepselection != null)
@@ -831,7 +831,7 @@ namespace NorvoVio.ViewModels
                         ReselectRepresentative();
 
                         _closeSave = false;
-                        newCompanieselection = null;
+                        newCompanySelection = null;
                         newRepselection = null;
                     }
                 }
@@ -846,7 +846,7 @@ namespace NorvoVio.ViewModels
                 ReselectCompany();
                 ReselectRepresentative();
                 _closeSave = false;
-                newCompanieselection = null;
+                newCompanySelection = null;
                 newRepselection = null;
             }
             wcClosing.Dispose();

@@ -41,7 +41,7 @@ namespace NorvoVio.ViewModels
         private StockClass _OrigStockClass;
 
         //new stockcalss selection
-        private StockClass newStockClasseselection;
+        private StockClass newStockClassSelection;
 
         //seclected  stock class
         private StockClass _SelectedStockClass;
@@ -568,9 +568,9 @@ namespace NorvoVio.ViewModels
                         }
                         else if (result == MessageBoxResult.Yes)
                         {
-                            // The switch waits for the save: newStockClasseselection is applied in
+                            // The switch waits for the save: newStockClassSelection is applied in
                             // StockClass_wc_uploadStringCompleted only after a successful update.
-                            this.newStockClasseselection = value;
+                            this.newStockClassSelection = value;
                             this.UpdateStockClass();
                         }
                         else if (result == MessageBoxResult.Cancel)
@@ -891,10 +891,10 @@ namespace NorvoVio.ViewModels
                             this.newAnimalTypeSelection = null;
                         }
 
-                        if (this.newStockClasseselection != null)
+                        if (this.newStockClassSelection != null)
                         {
-                            this.SelectedStockClass = this.newStockClasseselection;
-                            this.newStockClasseselection = null;
+                            this.SelectedStockClass = this.newStockClassSelection;
+                            this.newStockClassSelection = null;
                         }
                         MessageBox.Show("Stock Class Updated");
                         // Set by CloseSave; a successful update started from the close prompt
@@ -913,7 +913,7 @@ namespace NorvoVio.ViewModels
                         this.ReselectStockClass();
                         _closeSave = false;
                         this.newAnimalTypeSelection = null;
-                        this.newStockClasseselection = null;
+                        this.newStockClassSelection = null;
                     }
                 }
             }
@@ -924,7 +924,7 @@ namespace NorvoVio.ViewModels
                 this.ReselectStockClass();
                 _closeSave = false;
                 this.newAnimalTypeSelection = null;
-                this.newStockClasseselection = null;
+                this.newStockClassSelection = null;
             }
             wc.Dispose();
         }
