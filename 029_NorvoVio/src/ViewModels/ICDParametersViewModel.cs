@@ -28,17 +28,17 @@ namespace NorvoVio.ViewModels
         private RelayCommand _RemoveClientTestCommand;
         private ICDParameter _iCDParameters;
         private ICDParameter _origICDParameters;
-        private ObservableCollection<IntegerValue> _StaffLivemanualFocusHeights;
-        private ObservableCollection<IntegerValue> _originalStaffLivemanualFocusHeights;
+        private ObservableCollection<IntegerValue> _StaffLiveManualFocusHeights;
+        private ObservableCollection<IntegerValue> _originalStaffLiveManualFocusHeights;
         private object _SelectedStaffLiveHeight;
         private ObservableCollection<IntegerValue> _clientLiveManualFocusHeights;
-        private ObservableCollection<IntegerValue> _originalClientLiveTestmanualFocusHeights;
+        private ObservableCollection<IntegerValue> _originalClientLiveManualFocusHeights;
         private object _SelectedClientLiveHeight;
-        private ObservableCollection<IntegerValue> _StaffTestmanualFocusHeights;
-        private ObservableCollection<IntegerValue> _originalStaffTestmanualFocusHeights;
+        private ObservableCollection<IntegerValue> _StaffTestManualFocusHeights;
+        private ObservableCollection<IntegerValue> _originalStaffTestManualFocusHeights;
         private object _SelectedStaffTestHeight;
         private ObservableCollection<IntegerValue> _clientTestManualFocusHeights;
-        private ObservableCollection<IntegerValue> _originalClientTestTestmanualFocusHeights;
+        private ObservableCollection<IntegerValue> _originalClientTestManualFocusHeights;
         private object _SelectedClientTestHeight;
         public event EventHandler CloseView;
 
@@ -417,7 +417,7 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                return _StaffLivemanualFocusHeights;
+                return _StaffLiveManualFocusHeights;
             }
 
             set
@@ -426,7 +426,7 @@ namespace NorvoVio.ViewModels
                 // always notifies the view, even one with the same items.
                 if (!Equals(value, StaffLiveManualFocusHeights))
                 {
-                    _StaffLivemanualFocusHeights = value;
+                    _StaffLiveManualFocusHeights = value;
                     RaisePropertyChanged(() => StaffLiveManualFocusHeights);
                 }
             }
@@ -439,14 +439,14 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                return _originalStaffLivemanualFocusHeights;
+                return _originalStaffLiveManualFocusHeights;
             }
 
             set
             {
                 if (!Equals(value, OriginalStaffLiveManualFocusHeights))
                 {
-                    _originalStaffLivemanualFocusHeights = value;
+                    _originalStaffLiveManualFocusHeights = value;
                     RaisePropertyChanged(() => OriginalStaffLiveManualFocusHeights);
                 }
             }
@@ -490,14 +490,14 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                return _originalClientLiveTestmanualFocusHeights;
+                return _originalClientLiveManualFocusHeights;
             }
 
             set
             {
                 if (!Equals(value, OriginalClientLiveManualFocusHeights))
                 {
-                    _originalClientLiveTestmanualFocusHeights = value;
+                    _originalClientLiveManualFocusHeights = value;
                     RaisePropertyChanged(() => OriginalClientLiveManualFocusHeights);
                 }
             }
@@ -520,14 +520,14 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                return _StaffTestmanualFocusHeights;
+                return _StaffTestManualFocusHeights;
             }
 
             set
             {
                 if (!Equals(value, StaffTestManualFocusHeights))
                 {
-                    _StaffTestmanualFocusHeights = value;
+                    _StaffTestManualFocusHeights = value;
                     RaisePropertyChanged(() => StaffTestManualFocusHeights);
                 }
             }
@@ -537,14 +537,14 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                return _originalStaffTestmanualFocusHeights;
+                return _originalStaffTestManualFocusHeights;
             }
 
             set
             {
                 if (!Equals(value, OriginalStaffTestManualFocusHeights))
                 {
-                    _originalStaffTestmanualFocusHeights = value;
+                    _originalStaffTestManualFocusHeights = value;
                     RaisePropertyChanged(() => OriginalStaffTestManualFocusHeights);
                 }
             }
@@ -584,14 +584,14 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                return _originalClientTestTestmanualFocusHeights;
+                return _originalClientTestManualFocusHeights;
             }
 
             set
             {
                 if (!Equals(value, OriginalClientTestManualFocusHeights))
                 {
-                    _originalClientTestTestmanualFocusHeights = value;
+                    _originalClientTestManualFocusHeights = value;
                     RaisePropertyChanged(() => OriginalClientTestManualFocusHeights);
                 }
             }
