@@ -572,7 +572,7 @@ namespace NorvoVio.ViewModels
         /// <summary>
         /// Saves the originally selected property
         /// </summary>
-        Property _orginalSelectedProperty = null;
+        Property _originalSelectedProperty = null;
 
         /// <summary>
         /// Gets or Sets the originally selected property
@@ -581,13 +581,13 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                return _orginalSelectedProperty;
+                return _originalSelectedProperty;
             }
 
             set
             {
                 if (Equals(value, this.OriginalSelectedProperty)) return;
-                _orginalSelectedProperty = value;
+                _originalSelectedProperty = value;
                 this.RaisePropertyChanged(() => OriginalSelectedProperty);
             }
         }

@@ -32,7 +32,7 @@ namespace NorvoVio.ViewModels
         private string _To;
         private CompanyCollection _companies;
         private Company _company;
-        private Company _selectedcompany;
+        private Company _selectedCompany;
         private SampleTypeCollection _SampleTypes;
         private SampleType _SampleType;
         private SampleType newSampleTypeselection;
@@ -598,14 +598,14 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                return _selectedcompany;
+                return _selectedCompany;
             }
 
             set
             {
                 if (!object.Equals(value, SelectedCompany))
                 {
-                    _selectedcompany = value;
+                    _selectedCompany = value;
                     RaisePropertyChanged(() => SelectedCompany);
                 }
             }

@@ -83,7 +83,7 @@ namespace NorvoVio.ViewModels
         private ObservableCollection<int> _Years;
         private ObservableCollection<Gender> _Genders;
         private Gender _selectedGender;
-        private IEnumerable<StockClassLookup> _stockClasss;
+        private IEnumerable<StockClassLookup> _stockClasses;
         private StockClassLookup _selectedStockClass;
         private string _TestSubmissionComment;
         private bool loadingMobs;
@@ -1755,12 +1755,12 @@ namespace NorvoVio.ViewModels
 
         public IEnumerable<StockClassLookup> StockClasses
         {
-            get { return _stockClasss; }
+            get { return _stockClasses; }
             set {
 
                 if (!Equals(value, StockClasses))
                 {
-                    _stockClasss = value;
+                    _stockClasses = value;
                     RaisePropertyChanged(() => StockClasses);
                 }
             }

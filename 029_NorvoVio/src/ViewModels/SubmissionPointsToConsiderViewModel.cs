@@ -361,7 +361,7 @@ namespace NorvoVio.ViewModels
         }
 
         #region bindings
-        private PointToConsiderItem _seletedPoint;
+        private PointToConsiderItem _selectedPoint;
         /// <summary>
         /// One selection is shared by all three lists. The Selected...Point wrappers each return it
         /// only when their own list holds it, so selecting in one list clears the selection shown
@@ -369,14 +369,14 @@ namespace NorvoVio.ViewModels
         /// </summary>
         public PointToConsiderItem SelectedPoint
         {
-            get { return _seletedPoint; }
+            get { return _selectedPoint; }
             set
             {
                 // Property change is raised only on an actual change, along with all three
                 // wrappers and CanEditPoint, which derive from this value.
                 if (object.Equals(value, this.SelectedPoint) == false)
                 {
-                    _seletedPoint = value;
+                    _selectedPoint = value;
                     RaisePropertyChanged(() => SelectedPoint);
                     RaisePropertyChanged<PointToConsiderItem>(() => SelectedGenericPoint);
                     RaisePropertyChanged<PointToConsiderItem>(() => SelectedClientPoint);

@@ -76,7 +76,7 @@ namespace NorvoVio.ViewModels
       ObservableCollection<BreedLookup> _breeds;
       BreedLookup _selectedBreed;
 
-      IEnumerable<StockClassLookup> _stockClasss;
+      IEnumerable<StockClassLookup> _stockClasses;
       StockClassLookup _selectedStockClass;
 
       TestSubmissionReadOnly _testSubmissionReadOnly;
@@ -1586,12 +1586,12 @@ namespace NorvoVio.ViewModels
 
       public IEnumerable<StockClassLookup> StockClasses
       {
-         get { return _stockClasss; }
+         get { return _stockClasses; }
          set
          {
             if (!Equals(value, StockClasses))
             {
-               _stockClasss = value;
+               _stockClasses = value;
                RaisePropertyChanged(() => StockClasses);
             }
          }
