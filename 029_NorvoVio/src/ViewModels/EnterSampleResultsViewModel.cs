@@ -201,7 +201,7 @@ namespace NorvoVio.ViewModels
             WebClient wc = (WebClient) RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += SaveSampleResults_wc_UploadStringCompleted;
 
-            var particleCounts = SampleParticleTypeCounts.Select(particpleCount => particpleCount.Data);
+            var particleCounts = SampleParticleTypeCounts.Select(particleCount => particleCount.Data);
             // PGMultiplier must have loaded before a save, because its IsCompleted flag is read
             // here for the query string. The body is the JSON array of each item's Data.
             wc.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/Sample/UpdateSampleParticleTypeCounts/?sampleid=" + sampleId + "&isCompleted=" + PGMultiplier.IsCompleted), (JsonConvert.SerializeObject(particleCounts)));
@@ -216,7 +216,7 @@ namespace NorvoVio.ViewModels
 
             if (e.Error == null)
             {
-                var particleCounts = SampleParticleTypeCounts.Select(particpleCount => particpleCount.Data);
+                var particleCounts = SampleParticleTypeCounts.Select(particleCount => particleCount.Data);
 
                 // Serializing and then deserializing makes new objects, so the saved baseline
                 // shares no instances with the items still being edited. Later edits then show up

@@ -429,7 +429,7 @@ namespace NorvoVio.ViewModels
             Type move = Samples[0].GetType();
 
             
-            string lineSeperater = Environment.NewLine;
+            string lineSeparator = Environment.NewLine;
             // The writer passed in is disposed once the rows are written.
             using (sw)
             {
@@ -446,7 +446,7 @@ namespace NorvoVio.ViewModels
                     sw.Write("\"" + p.Name.ToUpper() + "\",");
                 }
 
-                sw.Write(lineSeperater);
+                sw.Write(lineSeparator);
 
 
 
@@ -459,7 +459,7 @@ namespace NorvoVio.ViewModels
                         string value = Convert.ToString(o.GetType().GetProperty(p.Name).GetValue(o, null));
                         sw.Write("\"" + value + "\",");
                     }
-                    sw.Write(lineSeperater);
+                    sw.Write(lineSeparator);
                 }
             }
         }

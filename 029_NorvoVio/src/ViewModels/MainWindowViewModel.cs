@@ -84,12 +84,12 @@ namespace NorvoVio.ViewModels
         {
             get
             {
-                ObservableCollection<KeyValuePair<string, Tuple<string, string>>> blah = StaffHubClient.Instance.ActiveStaff;
-                blah.CollectionChanged -= new NotifyCollectionChangedEventHandler(NotifyCollectionChangedEventHandler);
+                ObservableCollection<KeyValuePair<string, Tuple<string, string>>> activeStaff = StaffHubClient.Instance.ActiveStaff;
+                activeStaff.CollectionChanged -= new NotifyCollectionChangedEventHandler(NotifyCollectionChangedEventHandler);
                 // Removing the handler first keeps repeated reads of this property from stacking
                 // handlers. Removing a handler that was never added does nothing. The list stays
                 // empty until the hub collection raises its first change.
-                blah.CollectionChanged += NotifyCollectionChangedEventHandler;
+                activeStaff.CollectionChanged += NotifyCollectionChangedEventHandler;
                 return _ActiveStaff;
             }
         }

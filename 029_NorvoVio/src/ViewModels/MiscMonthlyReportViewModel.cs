@@ -140,23 +140,23 @@ namespace NorvoVio.ViewModels
 
             IsExporting = true;
 
-            var dlg3 = new SaveFileDialog();
+            var dlg = new SaveFileDialog();
             // ToShortDateString follows the user's culture, so slashes are swapped for dashes,
             // which file names accept.
-            dlg3.FileName = "Samples with issues by client " + this.DateFrom.ToShortDateString().ToString().Replace("/", "-") + " through " + this.DateTo.ToShortDateString().ToString().Replace("/", "-");
-            dlg3.Filter = "Comma Seperated Values (.csv)|*.csv";
+            dlg.FileName = "Samples with issues by client " + this.DateFrom.ToShortDateString().ToString().Replace("/", "-") + " through " + this.DateTo.ToShortDateString().ToString().Replace("/", "-");
+            dlg.Filter = "Comma Seperated Values (.csv)|*.csv";
             
 
-            Nullable<bool> result = dlg3.ShowDialog();
+            Nullable<bool> result = dlg.ShowDialog();
             if (result == true)
             {
                 // FilterIndex is 1-based and only one filter is offered, so 1 means the CSV
                 // choice.
-                if (dlg3.FilterIndex == 1)
+                if (dlg.FilterIndex == 1)
                 {
                     try
             {
-                        using (var sw = new StreamWriter(dlg3.FileName))
+                        using (var sw = new StreamWriter(dlg.FileName))
                         {
                             var line = Environment.NewLine;
                     sw.Write(" Firstname , Lastname , Email ,Samples with issues");
@@ -170,13 +170,13 @@ namespace NorvoVio.ViewModels
                             }
                         }
                         // Opens the written file with whatever program the shell has for .csv.
-                        System.Diagnostics.Process.Start(dlg3.FileName);
+                        System.Diagnostics.Process.Start(dlg.FileName);
                     }
                     catch
                     {
                         // Any exception lands here, including one from opening the file
                         // afterwards, and every one shows the same message.
-                        MessageBox.Show("Cannot export to file '" + dlg3.FileName + "'" + Environment.NewLine + "The file may be open. Please close the file");
+                        MessageBox.Show("Cannot export to file '" + dlg.FileName + "'" + Environment.NewLine + "The file may be open. Please close the file");
                     }
 
 

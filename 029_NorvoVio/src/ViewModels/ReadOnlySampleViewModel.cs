@@ -197,11 +197,11 @@ namespace NorvoVio.ViewModels
         }
 
         #region read data from server
-        private void LoadReadOnlySample(Int32 samlpeId)
+        private void LoadReadOnlySample(Int32 sampleId)
         {
             WebClient wc = (WebClient)WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_ReadOnlySamples_DownloadStringCompleted);
-            wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnSamplesReadOnly/?sampleID=" + samlpeId.ToString()));
+            wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnSamplesReadOnly/?sampleID=" + sampleId.ToString()));
         }
 
         void wc_ReadOnlySamples_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)

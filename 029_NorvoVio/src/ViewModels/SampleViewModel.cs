@@ -120,8 +120,8 @@ namespace NorvoVio.ViewModels
             OrigSample = new Sample();
 
             // New samples start as not treated.
-            var sampke = new Sample { LabID = labId, NotTreated = true };
-            Sample = sampke;
+            var sample = new Sample { LabID = labId, NotTreated = true };
+            Sample = sample;
 
             LoadLookups();
         }

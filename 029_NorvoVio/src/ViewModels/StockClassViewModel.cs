@@ -277,14 +277,14 @@ namespace NorvoVio.ViewModels
             wc.UploadStringCompleted -= this.saveStockClasses_wc_uploadStringCompleted;
             if (e.Error == null)
             {
-                var resulstockClasses = JsonConvert.DeserializeObject<List<StockClass>>(e.Result).OrderBy(v => v.SortOrder).ToList();
+                var stockClasses = JsonConvert.DeserializeObject<List<StockClass>>(e.Result).OrderBy(v => v.SortOrder).ToList();
                 // First throws if the returned list holds no class with the current StockClassID.
                 // StockClass, OrigStockClass and SelectedStockClass all end up pointing at the
                 // same entry of the new list.
-                this.OrigStockClass = resulstockClasses.First(v => v.StockClassID == this.StockClass.StockClassID);
-                this.StockClass = resulstockClasses.First(v => v.StockClassID == this.StockClass.StockClassID);
-                this.SelectedStockClass = resulstockClasses.First(v => v.StockClassID == this.StockClass.StockClassID);
-                this.StockClasses = resulstockClasses;
+                this.OrigStockClass = stockClasses.First(v => v.StockClassID == this.StockClass.StockClassID);
+                this.StockClass = stockClasses.First(v => v.StockClassID == this.StockClass.StockClassID);
+                this.SelectedStockClass = stockClasses.First(v => v.StockClassID == this.StockClass.StockClassID);
+                this.StockClasses = stockClasses;
                 // The reorder flag is cleared only on success, so a failed save keeps the animal
                 // type selection locked and CloseSave still asks about the order.
                 StockClassOrderChange = false;

@@ -938,9 +938,9 @@ namespace NorvoVio.ViewModels
       {
          if (SelectedSample != null)
          {
-            var indetify = new RecommendationsWindow();
-            indetify.LoadSampleRecommendations(SelectedSample.SampleID);
-            indetify.ShowDialog();
+            var recommendationsWindow = new RecommendationsWindow();
+            recommendationsWindow.LoadSampleRecommendations(SelectedSample.SampleID);
+            recommendationsWindow.ShowDialog();
          }
          else
             MessageBox.Show("To view a samples descion support, please select a sample");

@@ -924,9 +924,9 @@ namespace NorvoVio.ViewModels
         {
             // Uses its own local client rather than testSubmissionsWC, so a tree reload is never
             // cancelled by, and never cancels, a submissions or results request.
-            var wc1 = (WebClient)WebFactory.ReturnWebClient();
-            wc1.DownloadStringCompleted += wc_AgentsTreeWithSubmissionCount_DownloadStringCompleted;
-            wc1.DownloadStringAsync(WebFactory.BuildUri(@"api/staffsubmission/AgentsTreeWithSubmissionCountFiltered/?showResultsSent=" + ShowResultsSent.ToString() + @"&showUnwanted=" + ShowUnwantedSubmissions.ToString()));
+            var wc = (WebClient)WebFactory.ReturnWebClient();
+            wc.DownloadStringCompleted += wc_AgentsTreeWithSubmissionCount_DownloadStringCompleted;
+            wc.DownloadStringAsync(WebFactory.BuildUri(@"api/staffsubmission/AgentsTreeWithSubmissionCountFiltered/?showResultsSent=" + ShowResultsSent.ToString() + @"&showUnwanted=" + ShowUnwantedSubmissions.ToString()));
         }
 
         private void wc_AgentsTreeWithSubmissionCount_DownloadStringCompleted(object sender,
