@@ -220,17 +220,17 @@ namespace NorvoVio.ViewModels
             WebClient wc = (WebClient)WebFactory.ReturnWebClient();
             // The handler is attached before the async call starts so the completion cannot be
             // missed.
-            wc.DownloadStringCompleted += addAnimalTypeSIL_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted += addSIL_wc_DownloadStringCompleted;
 
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/AddSIL/?SILNumber=" + SILNumber + "&LabID=" + _labId.ToString()));
         }
 
-        private void addAnimalTypeSIL_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void addSIL_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             WebClient wc = (WebClient)sender;
             // Each request uses its own client. The handler is detached and the client disposed
             // once its single reply is handled.
-            wc.DownloadStringCompleted -= addAnimalTypeSIL_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= addSIL_wc_DownloadStringCompleted;
 
             if (e.Error == null)
             {
@@ -260,7 +260,7 @@ namespace NorvoVio.ViewModels
         private void AddClientMob()
         {
             WebClient wc = WebFactory.ReturnWebClient();
-            wc.DownloadStringCompleted += addAnimalTypeMob_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted += addMob_wc_DownloadStringCompleted;
 
             // A blank or whitespace-only name stops here, before any request is sent.
             if (String.IsNullOrWhiteSpace(this.MobName))
@@ -284,10 +284,10 @@ namespace NorvoVio.ViewModels
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/addClientMob/?labID=" + this._labId.ToString() + "&MobName=" + MobName));
         }
 
-        private void addAnimalTypeMob_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void addMob_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             WebClient wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= addAnimalTypeMob_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= addMob_wc_DownloadStringCompleted;
 
             if (e.Error == null)
             {

@@ -160,7 +160,7 @@ namespace NorvoVio.ViewModels
         private void wc_RecordClientContacted_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             var wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= wc_LoadAgentsTreeWithAuditToNofifyCount_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= wc_LoadAgentsTreeWithAuditToNotifyCount_DownloadStringCompleted;
             if (e.Error != null) { WebErrorHelper.ProcessWebError(e.Error); }
             else
             {
@@ -184,14 +184,14 @@ namespace NorvoVio.ViewModels
             // No web calls are made in the designer.
             if (DesignMode.InDesignMode) return;
             var wc = (WebClient)WebFactory.ReturnWebClient();
-            wc.DownloadStringCompleted += wc_LoadAgentsTreeWithAuditToNofifyCount_DownloadStringCompleted;
+            wc.DownloadStringCompleted += wc_LoadAgentsTreeWithAuditToNotifyCount_DownloadStringCompleted;
             var fullUrl = WebFactory.BuildUri("api/MarkupAudit/AgentsTreeWithAuditToNotifyCount/");
             wc.DownloadStringAsync(fullUrl);
         }
-        private void wc_LoadAgentsTreeWithAuditToNofifyCount_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void wc_LoadAgentsTreeWithAuditToNotifyCount_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             var wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= wc_LoadAgentsTreeWithAuditToNofifyCount_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= wc_LoadAgentsTreeWithAuditToNotifyCount_DownloadStringCompleted;
             // A cancelled request changes nothing, but its client is still disposed.
             if (!e.Cancelled)
             {

@@ -253,7 +253,7 @@ namespace NorvoVio.ViewModels
                     if (srw.ShowDialog() == true)
                     {
                         var wc = WebFactory.ReturnWebClient();
-                        wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(imperosnatestaff_wc_DownloadStringCompleted);
+                        wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(impersonateStaff_wc_DownloadStringCompleted);
                         wc.DownloadStringAsync(
                             WebFactory.BuildUri("api/staff/staff/?staffId={0}",
                             srw.StaffId));
@@ -268,12 +268,12 @@ namespace NorvoVio.ViewModels
         /// while AdminStaff is left alone, and StopImpersonatingCommandExecute later copies
         /// AdminStaff back.
         /// </summary>
-        void imperosnatestaff_wc_DownloadStringCompleted(object sender,
+        void impersonateStaff_wc_DownloadStringCompleted(object sender,
             DownloadStringCompletedEventArgs e)
         {
             var wc = (WebClient)sender;
             // Remove hand for the download string completed event
-            wc.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(imperosnatestaff_wc_DownloadStringCompleted);
+            wc.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(impersonateStaff_wc_DownloadStringCompleted);
             // Check for any errors
             if (e.Error == null)
             {

@@ -847,14 +847,14 @@ namespace NorvoVio.ViewModels
             UpdateIndividual();
 
             var wc = (WebClient)WebFactory.ReturnWebClient();
-            wc.UploadStringCompleted += clients_wc_uploadStringCompleted;
+            wc.UploadStringCompleted += UpdateSample_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/sample/updateSample/"), JsonConvert.SerializeObject(Sample));
         }
 
-        private void clients_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+        private void UpdateSample_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
             var wc = (WebClient)sender;
-            wc.UploadStringCompleted -= clients_wc_uploadStringCompleted;
+            wc.UploadStringCompleted -= UpdateSample_wc_uploadStringCompleted;
             if (e.Error == null)
             {
                 // The server's copy replaces Sample, so ids and values it assigned are shown.
@@ -895,13 +895,13 @@ namespace NorvoVio.ViewModels
             if (SelectedIndividual != null && SelectedIndividual.GenderId.HasValue)
             {
                 var wc = (WebClient)WebFactory.ReturnWebClient();
-                wc.UploadStringCompleted += UpdateIndiviudal_wc_UploadStringCompleted;
+                wc.UploadStringCompleted += UpdateIndividual_wc_UploadStringCompleted;
                 var data = SelectedIndividual.Data;
                 wc.UploadStringAsync(WebFactory.BuildUri("api/sample/updateClientIndividual/"), JsonConvert.SerializeObject(data));
             }
         }
 
-        void UpdateIndiviudal_wc_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+        void UpdateIndividual_wc_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
             if(e.Error == null && SelectedIndividual != null)
                 SelectedIndividual.UpdateData(SelectedIndividual.Data);
@@ -1008,17 +1008,17 @@ namespace NorvoVio.ViewModels
             }
 
             var wc = (WebClient)WebFactory.ReturnWebClient();
-            wc.DownloadStringCompleted += addAnimalTypeMob_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted += addMob_wc_DownloadStringCompleted;
             // The name goes into a query string, so it is encoded. For example, "Top & Bottom"
             // becomes "Top+%26+Bottom"; unencoded, the "&" would start a new parameter.
             var mobName = HttpUtility.UrlEncode(MobName);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/addClientMob/?labID=" + Sample.LabID.ToString() + "&MobName=" + mobName));
         }
 
-        private void addAnimalTypeMob_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void addMob_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             var wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= addAnimalTypeMob_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= addMob_wc_DownloadStringCompleted;
             if (e.Error == null)
             {
                 var mob = JsonConvert.DeserializeObject<Mob>(e.Result);
@@ -1200,16 +1200,16 @@ namespace NorvoVio.ViewModels
             }
 
             var wc = (WebClient)WebFactory.ReturnWebClient();
-            wc.DownloadStringCompleted += addAnimalTypeIndividual_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted += addIndividual_wc_DownloadStringCompleted;
             var individualName = HttpUtility.UrlEncode(IndividualName);
             // SelectedMob must be set here; its MobID becomes the new individual's mob.
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/addClientIndividual/?labID=" + Sample.LabID.ToString() + "&MobID="+ SelectedMob.MobID.ToString() +"&IndividualName=" + individualName));
         }
 
-        private void addAnimalTypeIndividual_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void addIndividual_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             var wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= addAnimalTypeIndividual_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= addIndividual_wc_DownloadStringCompleted;
             if (e.Error == null)
             {
                 var individual = JsonConvert.DeserializeObject<IndividualLookup>(e.Result);

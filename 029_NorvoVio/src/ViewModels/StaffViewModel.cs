@@ -409,18 +409,18 @@ namespace NorvoVio.ViewModels
             }
             this.IsSaving = true;
             var wc = (WebClient)WebFactory.ReturnWebClient();
-            wc.UploadStringCompleted += clients_wc_uploadStringCompleted;
+            wc.UploadStringCompleted += UpdateStaff_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/Staff/updateStaff/"),
                 JsonConvert.SerializeObject(Staff));
         }
 
-        void clients_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+        void UpdateStaff_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
             // Cleared before anything else so that an error response does not leave further saves
             // blocked.
             IsSaving = false;
             var wc = (WebClient)sender;
-            wc.UploadStringCompleted -= clients_wc_uploadStringCompleted;
+            wc.UploadStringCompleted -= UpdateStaff_wc_uploadStringCompleted;
 
             if (e.Error == null)
             {

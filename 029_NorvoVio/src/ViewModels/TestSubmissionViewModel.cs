@@ -1034,7 +1034,7 @@ namespace NorvoVio.ViewModels
             IsSaving = true;
 
             var wc = WebFactory.ReturnWebClient();
-            wc.UploadStringCompleted += clients_wc_uploadStringCompleted;
+            wc.UploadStringCompleted += UpdateTestSubmission_wc_uploadStringCompleted;
             // The continuation travels as the upload's user state and comes back as e.UserState,
             // so each request carries its own follow-up action.
             wc.UploadStringAsync(WebFactory.BuildUri("api/staffsubmission/updateTestSubmission/"), "POST", JsonConvert.SerializeObject(TestSubmission), continuation);
@@ -1048,10 +1048,10 @@ namespace NorvoVio.ViewModels
          }
       }
 
-      void clients_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+      void UpdateTestSubmission_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
       {
          var wc = (WebClient)sender;
-         wc.UploadStringCompleted -= clients_wc_uploadStringCompleted;
+         wc.UploadStringCompleted -= UpdateTestSubmission_wc_uploadStringCompleted;
 
          if (e.Error == null)
          {
