@@ -171,7 +171,7 @@ namespace NorvoVio.ViewModels
             _closeSave = false;
             // The event fires after a successful upload when the current AnimalType has no
             // validation errors.
-            if (e.Error == null && ((ValvaRex.Validation.BaseValidate)AnimalType).HasErrors == false)
+            if (e.Error == null && AnimalType.HasErrors == false)
                 if (AnimalTypeAdded != null)
                     AnimalTypeAdded(this, EventArgs.Empty);
         }

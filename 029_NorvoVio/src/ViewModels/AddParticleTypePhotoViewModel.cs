@@ -246,7 +246,7 @@ namespace NorvoVio.ViewModels
         {
             // Truncated percentage of bytes sent: 1,536 of 4,096 bytes gives 37.5, which becomes
             // 37.
-            UploadPercentage = (int)(((double)e.BytesSent / (double)e.TotalBytesToSend) * 100.0);
+            UploadPercentage = (int)(((double)e.BytesSent / e.TotalBytesToSend) * 100.0);
             Uploaded = Helpers.MarkupImage.BytesValueToString(e.BytesSent);
             TotalToUpload = Helpers.MarkupImage.BytesValueToString(e.TotalBytesToSend);
         }

@@ -212,7 +212,7 @@ namespace NorvoVio.ViewModels
             wc.Dispose();
 
             // Check if was succefsull
-            if (e.Error == null && Equals(((ValvaRex.Validation.BaseValidate)ParticleType).HasErrors, false))
+            if (e.Error == null && Equals(ParticleType.HasErrors, false))
             {
                 // Notify New ParticleType was added
                 if(ParticleTypeAdded != null)

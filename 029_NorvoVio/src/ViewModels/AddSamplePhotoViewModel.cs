@@ -335,13 +335,13 @@ namespace NorvoVio.ViewModels
                     // a time until ReadByte returns -1 at end of stream.
                     bytes = new byte[stream.Length];
 
-                    int numBytesToRead = (int)stream.ReadByte();
+                    int numBytesToRead = stream.ReadByte();
                     int numBytesRead = 0;
                     while (numBytesToRead != -1)
                     {
                         bytes[numBytesRead] = (byte)numBytesToRead;
                         numBytesRead++;
-                        numBytesToRead = (int)stream.ReadByte();
+                        numBytesToRead = stream.ReadByte();
                     }
                 }
 
@@ -410,7 +410,7 @@ namespace NorvoVio.ViewModels
         {
             // The double casts avoid integer division, which would read 0 until the end. Example:
             // 256000 of 1024000 bytes sent gives 25.
-            this.UploadPercentage = (int)(((double)e.BytesSent / (double)e.TotalBytesToSend) * 100);
+            this.UploadPercentage = (int)(((double)e.BytesSent / e.TotalBytesToSend) * 100);
             this.Uploaded = MarkupImage.BytesValueToString(e.BytesSent);
             this.TotalToUpload = MarkupImage.BytesValueToString(e.TotalBytesToSend);
         }

@@ -593,7 +593,7 @@ namespace NorvoVio.ViewModels
                     // Each TimeTaken is divided by the count before summing, which gives the mean.
                     // For 60, 90 and 120 seconds: 20 + 30 + 40 = 90. Every sample must have a
                     // TimeTaken, since .Value on an empty nullable throws.
-                    var average = Samples.Aggregate(0.0, (value, report) => (double) report.TimeTaken.Value/(double) Samples.Count + value);
+                    var average = Samples.Aggregate(0.0, (value, report) => (double) report.TimeTaken.Value/Samples.Count + value);
                     // The cast drops the fraction, so 90.7 becomes 90 whole seconds before
                     // conversion.
                     return new SecondsToMinSecConverter().Convert((int)average).ToString();

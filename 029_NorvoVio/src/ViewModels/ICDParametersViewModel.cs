@@ -662,7 +662,7 @@ namespace NorvoVio.ViewModels
                     // Only a reply without validation errors becomes the new baseline for
                     // HasChanges. A reply with errors leaves the old baseline, so the screen still
                     // counts as changed.
-                    if (!((BaseValidate)iCDParameters).HasErrors)
+                    if (!iCDParameters.HasErrors)
                     {
                         // Deserialized again rather than assigned, so the baseline is a separate
                         // instance from the one the screen edits.

@@ -1475,7 +1475,7 @@ namespace NorvoVio.ViewModels
                     // Inserting at the front reverses the order, so the last sample in Samples is
                     // first on the chart. Any fractional part of EPG is dropped toward zero before
                     // plotting.
-                    values.Insert(0, new ClientSearchData() { XAxis = sample.SampleID.ToString(), SampleCount = (double)(int)sample.EPG.Value });
+                    values.Insert(0, new ClientSearchData() { XAxis = sample.SampleID.ToString(), SampleCount = (int)sample.EPG.Value });
                 }
             }
 

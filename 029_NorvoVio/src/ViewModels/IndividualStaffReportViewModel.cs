@@ -574,7 +574,7 @@ namespace NorvoVio.ViewModels
                             // Adds each time divided by the count. For example, 60, 90 and 120
                             // seconds give 20 + 30 + 40 = 90. The int cast below drops any
                             // fractional second. Every sample needs TimeTaken set.
-                            sec = sec + ((double)(s.TimeTaken.Value) / (double)Samples.Count);
+                            sec = sec + ((double)(s.TimeTaken.Value) / Samples.Count);
                         }
 
                         return new RalreTra.Converters.SecondsToMinSecConverter().Convert((int)sec).ToString();
