@@ -1526,7 +1526,7 @@ namespace NorvoVio.ViewModels
         }
         RelayCommand _OpenEditPropertyWindowCommand;
 
-        private bool OpenEditPropertyWindowCanCommandExecute()
+        private bool OpenEditPropertyWindowCommandCanExecute()
         {
             return PropertySelected;
         }
@@ -1536,7 +1536,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void OpenEditPropertyWindowCommandExecute()
         {
-            if (OpenEditPropertyWindowCanCommandExecute())
+            if (OpenEditPropertyWindowCommandCanExecute())
             {
                 EditPropertyWindow win = new EditPropertyWindow(this.SelectedProperty.PropertyID);
                 win.ShowDialog();
