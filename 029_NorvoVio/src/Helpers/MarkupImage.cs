@@ -233,12 +233,12 @@ namespace NorvoVio.Helpers
                         {
                             //process the image
                             //creare a temp dir to save this file
-                            String path2 = Assembly.GetEntryAssembly().Location;
-                            path2 = Path.GetDirectoryName(path2);
-                            String imgDir = Path.Combine(path2, "imgs");
+                            String appDirectory = Assembly.GetEntryAssembly().Location;
+                            appDirectory = Path.GetDirectoryName(appDirectory);
+                            String imgDir = Path.Combine(appDirectory, "imgs");
                             if (!Directory.Exists(imgDir)) { Directory.CreateDirectory(imgDir); }
                             //save the image to disk
-                            String imgPath = string.Format("{0}\\imgs\\{1}.jpg", path2, PhotoId);
+                            String imgPath = string.Format("{0}\\imgs\\{1}.jpg", appDirectory, PhotoId);
                             // FileMode.Create overwrites any earlier file for the same ID.
                             using (FileStream stream = new FileStream(imgPath, FileMode.Create))
                             {
