@@ -32,42 +32,42 @@ namespace NorvoVio.TestSubmissionWindows
         }
 
         /// <summary>
-        /// The visual child of b exists only after Loaded, so the drop-down hook is attached here.
-        /// GetChild(b, 0) needs b to have at least one visual child.
+        /// The border's visual child exists only after Loaded, so the drop-down hook is attached here.
+        /// GetChild(recommendationsBorder, 0) needs the border to have at least one visual child.
         /// </summary>
         private void RecommendationsWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            b.ContextMenuOpening += b_ContextMenuOpening;
+            recommendationsBorder.ContextMenuOpening += recommendationsBorder_ContextMenuOpening;
 
-            var child = VisualTreeHelper.GetChild(b, 0);
-            var horizontal = LogicalTreeHelper.FindLogicalNode(child, "DropDownButton") as MenuItem;
+            var child = VisualTreeHelper.GetChild(recommendationsBorder, 0);
+            var dropDownButton = LogicalTreeHelper.FindLogicalNode(child, "DropDownButton") as MenuItem;
 
             //Add the event handler to handle the left mouse button
-            horizontal.PreviewMouseLeftButtonUp += m_PreviewMouseLeftButtonUp;
+            dropDownButton.PreviewMouseLeftButtonUp += DropDownButton_PreviewMouseLeftButtonUp;
         }
 
         /// <summary>
         /// A right-click never opens the menu, so it opens only from a left-button release on the
         /// DropDownButton item.
         /// </summary>
-        private void b_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        private void recommendationsBorder_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            b.ContextMenu.IsOpen = false;
+            recommendationsBorder.ContextMenu.IsOpen = false;
             e.Handled = true;
         }
 
-        private void m_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void DropDownButton_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // On each click the menu is placed below b. Both the menu's own Placement and the
+            // On each click the menu is placed below the border. Both the menu's own Placement and the
             // ContextMenuService value are set so they agree.
-            if (b.ContextMenu != null)
+            if (recommendationsBorder.ContextMenu != null)
             {
-                b.ContextMenu.PlacementTarget = b;
-                b.ContextMenu.Placement = PlacementMode.Bottom;
+                recommendationsBorder.ContextMenu.PlacementTarget = recommendationsBorder;
+                recommendationsBorder.ContextMenu.Placement = PlacementMode.Bottom;
 
-                ContextMenuService.SetPlacement(b, PlacementMode.Bottom);
+                ContextMenuService.SetPlacement(recommendationsBorder, PlacementMode.Bottom);
                 
-                b.ContextMenu.IsOpen = true;
+                recommendationsBorder.ContextMenu.IsOpen = true;
             }
         }
 
