@@ -17,11 +17,11 @@ namespace NorvoVio.Audit
             InitializeComponent();
             // The view model is created on Loaded, not in the constructor, so it exists only from
             // first display until Closed disposes it.
-            this.Loaded += new RoutedEventHandler(AgentSampleAuditWindow_Loaded);
-            this.Closed += new EventHandler(AgentSampleAuditWindow_Closed);
+            this.Loaded += new RoutedEventHandler(AgentSampleAuditToNotifyWindow_Loaded);
+            this.Closed += new EventHandler(AgentSampleAuditToNotifyWindow_Closed);
         }
 
-        private void AgentSampleAuditWindow_Closed(object sender, EventArgs e)
+        private void AgentSampleAuditToNotifyWindow_Closed(object sender, EventArgs e)
         {
             if (vm != null)
             {
@@ -35,11 +35,11 @@ namespace NorvoVio.Audit
                 vm = null;
             }
             // Removing both handlers leaves the window holding no subscriptions once closed.
-            this.Loaded -= AgentSampleAuditWindow_Loaded;
-            this.Closed -= AgentSampleAuditWindow_Closed;
+            this.Loaded -= AgentSampleAuditToNotifyWindow_Loaded;
+            this.Closed -= AgentSampleAuditToNotifyWindow_Closed;
         }
 
-        private void AgentSampleAuditWindow_Loaded(object sender, RoutedEventArgs e)
+        private void AgentSampleAuditToNotifyWindow_Loaded(object sender, RoutedEventArgs e)
         {
             vm = new AgentSampleAuditToNotifyViewModel();
             vm.Close += Vm_Close;
