@@ -26,26 +26,26 @@ namespace NorvoVio.TableMaintenanceWindows
             this.price = price;
             this.animalName = animalName;
 
-            Loaded += EditParticleTypeWindow_Loaded;
-            Closed += EditParticleTypeWindow_Closed;
-            Closing += EditParticleTypeWindow_Closing;
+            Loaded += EditAnimalPriceWindow_Loaded;
+            Closed += EditAnimalPriceWindow_Closed;
+            Closing += EditAnimalPriceWindow_Closing;
         }
 
         /// <summary>
         /// Commits the focused field before asking CloseSave, so an unfinished edit is included; a
         /// false result keeps the window open.
         /// </summary>
-        void EditParticleTypeWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        void EditAnimalPriceWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
         }
 
-        void EditParticleTypeWindow_Closed(object sender, EventArgs e)
+        void EditAnimalPriceWindow_Closed(object sender, EventArgs e)
         {
-            Loaded -= EditParticleTypeWindow_Loaded;
-            Closed -= EditParticleTypeWindow_Closed;
-            Closing -= EditParticleTypeWindow_Closing;
+            Loaded -= EditAnimalPriceWindow_Loaded;
+            Closed -= EditAnimalPriceWindow_Closed;
+            Closing -= EditAnimalPriceWindow_Closing;
 
             // Null when the window closed before Loaded ran.
             if (vm != null) {
@@ -57,7 +57,7 @@ namespace NorvoVio.TableMaintenanceWindows
         }
 
 
-        private void EditParticleTypeWindow_Loaded(object sender, RoutedEventArgs e)
+        private void EditAnimalPriceWindow_Loaded(object sender, RoutedEventArgs e)
         {
 
             vm = new AnimalPriceViewModel(subTypeAnimalId, price, animalName);
@@ -73,7 +73,7 @@ namespace NorvoVio.TableMaintenanceWindows
         /// </summary>
         void vm_CloseView(object sender, EventArgs e)
         {
-            Closing -= EditParticleTypeWindow_Closing;
+            Closing -= EditAnimalPriceWindow_Closing;
             Close();
         }
 

@@ -28,16 +28,16 @@ namespace NorvoVio.TestSubmissionWindows
 
             DrenchId = drenchId;
 
-            this.Loaded += EditDrenchWindow_Loaded;
-            this.Closed += EditDrenchWindow_Closed;
-            this.Closing += EditDrenchWindow_Closing;
+            this.Loaded += EditClientDrenchWindow_Loaded;
+            this.Closed += EditClientDrenchWindow_Closed;
+            this.Closing += EditClientDrenchWindow_Closing;
         }
 
         /// <summary>
         /// The focused field is committed first so an edit in progress is included when the view
         /// model decides whether to close. CloseSave returning false cancels the close.
         /// </summary>
-        void EditDrenchWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        void EditClientDrenchWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
@@ -47,11 +47,11 @@ namespace NorvoVio.TestSubmissionWindows
         /// Every handler is detached and the view model disposed so the window and the view model
         /// do not keep each other alive.
         /// </summary>
-        void EditDrenchWindow_Closed(object sender, EventArgs e)
+        void EditClientDrenchWindow_Closed(object sender, EventArgs e)
         {
-            this.Loaded -= EditDrenchWindow_Loaded;
-            this.Closed -= EditDrenchWindow_Closed;
-            this.Closing -= EditDrenchWindow_Closing;
+            this.Loaded -= EditClientDrenchWindow_Loaded;
+            this.Closed -= EditClientDrenchWindow_Closed;
+            this.Closing -= EditClientDrenchWindow_Closing;
             if (vm != null)
             {
                 vm.CloseView -= vm_CloseView;
@@ -61,7 +61,7 @@ namespace NorvoVio.TestSubmissionWindows
             }
         }
 
-        void EditDrenchWindow_Loaded(object sender, RoutedEventArgs e)
+        void EditClientDrenchWindow_Loaded(object sender, RoutedEventArgs e)
         {
             vm = new EditClientDrenchViewModel(DrenchId);
             vm.CloseView += vm_CloseView;
@@ -74,7 +74,7 @@ namespace NorvoVio.TestSubmissionWindows
         /// </summary>
         void vm_CloseView(object sender, EventArgs e)
         {
-            this.Closing -= EditDrenchWindow_Closing;
+            this.Closing -= EditClientDrenchWindow_Closing;
             this.Close();
         }
 
