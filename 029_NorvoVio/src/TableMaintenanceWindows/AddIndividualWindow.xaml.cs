@@ -36,7 +36,7 @@ namespace NorvoVio.TableMaintenanceWindows
         {
             this.Loaded -= new RoutedEventHandler(AddIndividualWindow_Loaded);
             this.Closed -= new EventHandler(AddIndividualWindow_Closed);
-            this.Closing -= new System.ComponentModel.CancelEventHandler(AddIndividualWindow_Loading);
+            this.Closing -= new System.ComponentModel.CancelEventHandler(AddIndividualWindow_Closing);
             if (vm != null)
             {
                 vm.IndividualAdded -= new EventHandler(vm_IndividualAdded);
@@ -50,7 +50,7 @@ namespace NorvoVio.TableMaintenanceWindows
         /// <summary>
         /// Commits the focused field's edit, then cancels the close when CloseSave returns false.
         /// </summary>
-        void AddIndividualWindow_Loading(object sender, System.ComponentModel.CancelEventArgs e)
+        void AddIndividualWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             ObvoTia.Helpers.ChangeTrackingHelper.CommitFocusedField(this);
             e.Cancel = !vm.CloseSave();
@@ -64,7 +64,7 @@ namespace NorvoVio.TableMaintenanceWindows
         {
             vm = new IndividualViewModel(Mob);
             vm.IndividualAdded += new EventHandler(vm_IndividualAdded);
-            this.Closing += new System.ComponentModel.CancelEventHandler(AddIndividualWindow_Loading);
+            this.Closing += new System.ComponentModel.CancelEventHandler(AddIndividualWindow_Closing);
             vm.LoadNewIndividual();
             this.DataContext = vm;
         }
@@ -74,7 +74,7 @@ namespace NorvoVio.TableMaintenanceWindows
         /// </summary>
         void vm_IndividualAdded(object sender, EventArgs e)
         {
-            this.Closing -= new System.ComponentModel.CancelEventHandler(AddIndividualWindow_Loading);
+            this.Closing -= new System.ComponentModel.CancelEventHandler(AddIndividualWindow_Closing);
             this.Close();
         }
     }
