@@ -976,7 +976,7 @@ namespace MarkupWindowLibrary
 			var auditId = SampleMarkupManager.CurrentAuditId;
 
 
-			WebClient savewc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient savewc = WebFactory.ReturnWebClient();
 			savewc.UploadStringCompleted += CompleteAudit_wc_UploadStringCompleted;
 
 			SetSampleCoccidiaAndTapeworm();
@@ -1181,7 +1181,7 @@ namespace MarkupWindowLibrary
 		/// </summary>
 		public void HelpCommandExecute()
 		{
-			Window w = (Window)SelectHelpWindow.GetCurrentHelpWindow();
+			Window w = SelectHelpWindow.GetCurrentHelpWindow();
 
 			w.Show();
 			w.Activate();
@@ -1354,7 +1354,7 @@ namespace MarkupWindowLibrary
 
 		private void LoadSample()
 		{
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += sample_wc_DownloadStringCompleted;
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/markup/sample/?sampleId=" + sampleId.ToString()));
 		}
@@ -1386,7 +1386,7 @@ namespace MarkupWindowLibrary
 
 		private void LoadClientCountry()
 		{
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += ClientCountry_wc_DownloadStringCompleted;
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/markup/ClientCountry/?sampleId=" + sampleId.ToString()));
 		}
@@ -1408,7 +1408,7 @@ namespace MarkupWindowLibrary
 
 		private void LoadAnimalType()
 		{
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += animalType_DownloadStringCompleted;
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/markup/sampleAnimalType/?sampleId=" + sampleId.ToString()));
 		}
@@ -1735,7 +1735,7 @@ namespace MarkupWindowLibrary
 				Markup = marks,
 				Sample = TraineeSample
 			};
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.UploadStringCompleted += trainingsave_wc_UploadStringCompleted;
 			wc.UploadStringAsync(WebFactory.BuildUri("api/markuptraining/TrainingMarkupRecalcuate/"), JsonConvert.SerializeObject(markupWithSample));
 		}
@@ -1757,7 +1757,7 @@ namespace MarkupWindowLibrary
 				Markup = marks,
 				Sample = TraineeSample
 			};
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.UploadStringCompleted += trainingsave_wc_UploadStringCompleted;
 			wc.UploadStringAsync(WebFactory.BuildUri("api/markuptraining/trainingmarkupsave/"), JsonConvert.SerializeObject(markupWithSample));
 		}
@@ -1910,7 +1910,7 @@ namespace MarkupWindowLibrary
 
 			IsReferring = true;
 
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.UploadStringCompleted += ReferSample_wc_UploadStringCompleted;
 			var markupWithSample = new SampleWithMarkup { Markup = SampleMarkup, Sample = Sample, IsAudit = IsAudit };
 			wc.UploadStringAsync(WebFactory.BuildUri("api/markup/refer/"), JsonConvert.SerializeObject(markupWithSample));
@@ -1986,7 +1986,7 @@ namespace MarkupWindowLibrary
 
 			IsRejecting = true;
 
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += RejectSample_wc_DownloadStringCompleted;
 			// The reason is escaped for the query string, and a null reason is sent as empty.
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/markup/Reject/?sampleId=" + sampleId.ToString() + "&rejectedReason=" + Uri.EscapeDataString(RejectedReason ?? "")));
@@ -2044,7 +2044,7 @@ namespace MarkupWindowLibrary
 
 			IsCompleting = true;
 
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.UploadStringCompleted += CompleteSample_wc_UploadStringCompleted;
 
 			SetSampleCoccidiaAndTapeworm();
@@ -2754,7 +2754,7 @@ namespace MarkupWindowLibrary
 		/// </summary>
 		private void LoadParentSample()
 		{
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += parentSample_downloadstring_complete;
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/markuptraining/parentsample/?sampleID=" + TraineeSample.ParentID.ToString()));
 		}
@@ -2792,7 +2792,7 @@ namespace MarkupWindowLibrary
 		/// </summary>
 		private void LoadCorrectMarkup()
 		{
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += correctSampleMarkup_wc_DownloadStringCompleted;
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/markuptraining/tutorsamplemarkup/?sampleId=" + TrainingParentSample.MasterID.ToString()));
 		}
@@ -2896,7 +2896,7 @@ namespace MarkupWindowLibrary
 
 		private void LoadParticleTypePhotos()
 		{
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += particleTypePhotos_wc_DownloadStringCompleted;
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/markup/SampleParticleTypePhotos/?sampleId=" + sampleId.ToString()));
 		}
@@ -3047,7 +3047,7 @@ namespace MarkupWindowLibrary
 
 		private void LoadTechnicianMarkups()
 		{
-			WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+			WebClient wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += LoadTechnicalMarkups_DownloadStringCompleted;
 			wc.DownloadStringAsync(WebFactory.BuildUri($"api/markup/ReturnTechnicianSampleMarkupDetailsBySample?sampleid={sampleId}"));
 		}
@@ -3410,7 +3410,7 @@ namespace MarkupWindowLibrary
 				ViewSampleCommentsCommand.Dispose();
 				ToggleExampleSizeCommand.Dispose();
 				//close help window
-				((Window)SelectHelpWindow.GetCurrentHelpWindow()).Close();
+				SelectHelpWindow.GetCurrentHelpWindow().Close();
 
 
 				if (SamplePhotos != null)

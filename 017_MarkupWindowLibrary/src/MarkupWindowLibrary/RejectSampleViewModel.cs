@@ -259,7 +259,7 @@ namespace MarkupWindowLibrary
 
             IsRejecting = true;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RejectSingleSample_wc_DownloadStringCompleted;
 
             // The reason is URL-escaped; SampleID is nullable, so a missing id is sent as an empty
@@ -328,7 +328,7 @@ namespace MarkupWindowLibrary
 
             IsRejecting = true;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RejectAllSample_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/RejectAllSamples/?labId=" + LabID.ToString() + "&rejectedReason=" + Uri.EscapeDataString(this.RejectedReason)));
         }

@@ -156,7 +156,7 @@ namespace MarkupWindowLibrary.Helpers
             if (!PhotoId.HasValue)
                 return;
 
-            wcLoadPhoto = WebFactory.ReturnWebClient() as WebClient;
+            wcLoadPhoto = WebFactory.ReturnWebClient();
 
             wcLoadPhoto.DownloadDataCompleted += wc_DownloadDataCompleted;
             wcLoadPhoto.DownloadProgressChanged += wc_DownloadProgressChanged;

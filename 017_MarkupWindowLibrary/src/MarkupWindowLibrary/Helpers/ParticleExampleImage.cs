@@ -146,7 +146,7 @@ namespace MarkupWindowLibrary.Helpers
             if (img == null)
                 img = new Image();
 
-            wcLoadPhoto = WebFactory.ReturnWebClient() as WebClient;
+            wcLoadPhoto = WebFactory.ReturnWebClient();
 
             wcLoadPhoto.DownloadDataCompleted += wc_DownloadDataCompleted;
             wcLoadPhoto.DownloadProgressChanged += wc_DownloadProgressChanged;

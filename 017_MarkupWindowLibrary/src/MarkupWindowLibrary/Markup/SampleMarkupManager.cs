@@ -33,7 +33,7 @@ namespace MarkupWindowLibrary.Markup
         /// </summary>
         public static void AutoRetrieveSampleMarkup(object parameter = null)
         {
-            WebClient wcSampleLock = WebFactory.ReturnWebClient() as WebClient;
+            WebClient wcSampleLock = WebFactory.ReturnWebClient();
             wcSampleLock.DownloadStringCompleted += sampleLock_wc_DownloadStringCompleted;
 
             Uri uri = WebFactory.BuildUri("api/markup/retrievesamplelock/");
@@ -72,7 +72,7 @@ namespace MarkupWindowLibrary.Markup
 
         public static void GetNextTrainingTest()
         {
-            WebClient wcSampleLock = WebFactory.ReturnWebClient() as WebClient;
+            WebClient wcSampleLock = WebFactory.ReturnWebClient();
             wcSampleLock.DownloadStringCompleted += trainingSample_wc_DownloadStringCompleted;
 
             Uri uri = WebFactory.BuildUri("api/markuptraining/getNextTrainingSample/");
@@ -121,7 +121,7 @@ namespace MarkupWindowLibrary.Markup
             if (!AuditAgentId.HasValue)
                 return;
 
-            WebClient wcAuditLock = WebFactory.ReturnWebClient() as WebClient;
+            WebClient wcAuditLock = WebFactory.ReturnWebClient();
             wcAuditLock.DownloadStringCompleted += auditLock_wc_DownloadStringCompleted;
 
             Uri uri = WebFactory.BuildUri(
