@@ -1676,11 +1676,11 @@ namespace MarkupWindowLibrary
 							// near one tutor point give one correct mark and one incorrect.
 							// Whatever is left in the copy afterwards was missed by the trainee.
 							tutorMarkupCopy.Remove(firstMatch); // remove tutor point so we can check for missing trainee points
-							markupResults.Add(new TraineeSampleMarkup(point.SampleID, firstMatch.ParticleTypeID, (int)point.X.Value, (int)point.Y.Value, true)); //mark as correct
+							markupResults.Add(new TraineeSampleMarkup(point.SampleID, firstMatch.ParticleTypeID, point.X.Value, point.Y.Value, true)); //mark as correct
 						}
 						else
 						{
-							markupResults.Add(new TraineeSampleMarkup(point.SampleID, point.ParticleTypeID, (int)point.X.Value, (int)point.Y.Value, false));
+							markupResults.Add(new TraineeSampleMarkup(point.SampleID, point.ParticleTypeID, point.X.Value, point.Y.Value, false));
 							//mark as incorrect
 						}
 					}
@@ -1789,7 +1789,7 @@ namespace MarkupWindowLibrary
 					s =>
 					Math.Abs(s.X - (int)point.X) < 80 && Math.Abs(s.Y - (int)point.Y) < 80 &&
 					s.ParticleTypeID == point.ParticleTypeID).OrderBy(
-						s => Math.Abs(s.Y - point.Y.Value) + Math.Abs(s.X - (int)point.X.Value));
+						s => Math.Abs(s.Y - point.Y.Value) + Math.Abs(s.X - point.X.Value));
 				
 				if (result.Any())
 				{
@@ -1831,7 +1831,7 @@ namespace MarkupWindowLibrary
 				{
 					// The score is correct points minus wrong points. For example, 12 points with
 					// 9 correct gives 9 - 3 = 6, and the result can go negative.
-					result = (int)correctCount - (int)(SampleMarkup.Count() - correctCount);
+					result = correctCount - (SampleMarkup.Count() - correctCount);
 
 					// CorrectMarkup now holds only the unmatched tutor points, so correct plus
 					// remaining is the tutor's total. With 9 correct and 2 left the message reads

@@ -347,7 +347,7 @@ namespace MarkupWindowLibrary
             if (e.Error == null)
             {
                 // The service answers with a bool; false leaves the dialog open with no message.
-                var noCheckingLeft = (bool)JsonConvert.DeserializeObject<bool>(e.Result);
+                var noCheckingLeft = JsonConvert.DeserializeObject<bool>(e.Result);
 
                 if (noCheckingLeft == true)
                 {
