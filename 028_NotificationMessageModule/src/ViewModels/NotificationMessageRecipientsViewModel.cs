@@ -109,7 +109,7 @@ namespace NotificationMessageModule.ViewModels
                 ClientId = Convert.ToInt32(selectedClientId)
             };
 
-            var attachExist = false;
+            var alreadyAdded = false;
 
             // A duplicate needs both the same email and the same client id. The same address under
             // another client is accepted.
@@ -120,18 +120,18 @@ namespace NotificationMessageModule.ViewModels
                     if (Convert.ToInt32(selectedClientId) == email.ClientId)
                     { 
                         ShowMessage("This email address " + clientEmail + " has already been added for the selected client.");
-                        attachExist = true;
+                        alreadyAdded = true;
                         break;
                     }
                 }
             }
 
-            if (!attachExist)
+            if (!alreadyAdded)
             {
                 NotificationMessageRecipientLoader.SaveNotificationMessageRecipient(recipient,
                 SaveNotificationMessageRecipientComplete);
 
-                attachExist = false;
+                alreadyAdded = false;
             }
        }
 
@@ -191,7 +191,7 @@ namespace NotificationMessageModule.ViewModels
                 StaffId = Convert.ToInt32(staffId)
             };
 
-            var attachExist = false;
+            var alreadyAdded = false;
 
             // A duplicate needs both the same email and the same staff id.
             foreach (var potentialAgent in Recipients.ToList())
@@ -201,18 +201,18 @@ namespace NotificationMessageModule.ViewModels
                     if (Convert.ToInt32(staffId) == potentialAgent.StaffId)
                     {
                         ShowMessage("This email address " + email + " has already been added for the selected staff.");
-                        attachExist = true;
+                        alreadyAdded = true;
                         break;
                     }
                 }
             }
 
-            if (!attachExist)
+            if (!alreadyAdded)
             {
                 NotificationMessageRecipientLoader.SaveNotificationMessageRecipient(recipient,
                 SaveNotificationMessageRecipientComplete);
 
-                attachExist = false;
+                alreadyAdded = false;
             }
         }
 
@@ -310,9 +310,9 @@ namespace NotificationMessageModule.ViewModels
             else
             {
                 // Holds the addresses that passed the duplicate check but are not yet validated.
-                List<String> existingEmails = new List<String>();
+                List<String> emailsToAdd = new List<String>();
 
-                bool attachExist = false;
+                bool alreadyAdded = false;
 
                 foreach (var email in emails)
                 {
@@ -329,34 +329,34 @@ namespace NotificationMessageModule.ViewModels
                                 if (notificationMessage.StaffId == null)
                                 {
                                     ShowMessage("This email address " + email + " has already been added.");
-                                    attachExist = true;
+                                    alreadyAdded = true;
                                 }
                             }
                         }
                     }
 
-                    if (!attachExist)
+                    if (!alreadyAdded)
                     {
-                        existingEmails.Add(email);
+                        emailsToAdd.Add(email);
                     } 
 
                     // Reset for each address, so one duplicate does not drop the addresses after
                     // it.
-                    attachExist = false;
+                    alreadyAdded = false;
 
                 }
 
-                foreach(var existingEmail in existingEmails)
+                foreach(var emailToAdd in emailsToAdd)
                 {
                     // Skips the empty pieces left between adjacent separators, as in the split
                     // example above.
-                    if (string.IsNullOrEmpty(existingEmail))
+                    if (string.IsNullOrEmpty(emailToAdd))
                     {
                         continue;
                     }
 
                     // remove space before and after the string if any
-                    var newEmail = existingEmail.Trim();         
+                    var newEmail = emailToAdd.Trim();         
 
                     // Validation runs on the trimmed address, and only valid addresses are saved.
                     if (TGRegularExpressions.IsValidEmail(newEmail))
