@@ -312,7 +312,7 @@ namespace NotificationMessageModule.Data
             {
                 try
                 {
-                    resultAction((object)data as T);
+                    resultAction(data as T);
                 }
                 catch
                 {
