@@ -194,7 +194,7 @@ namespace MarkupWindowLibrary
                 if (!isDragged && !isErasing && IsMouseDown)  //inluding a flag so that the click happens only when mouse is pressed within the grid
                 {
                     //add markups
-                    Point pt = e.GetPosition((IInputElement)this.CnvOverlay1);
+                    Point pt = e.GetPosition(this.CnvOverlay1);
                     // The command takes its point as a two-item list, X first then Y, in
                     // CnvOverlay1 coordinates.
                     List<double> pointCoord = new List<double>();
@@ -256,7 +256,7 @@ namespace MarkupWindowLibrary
                 {
                     if (isErasing) //erase the markups
                     {
-                        Point point = e.GetPosition((IInputElement)this.CnvOverlay1);
+                        Point point = e.GetPosition(this.CnvOverlay1);
                         // Erasing happens only after the drag threshold is passed, and the return
                         // skips panning while it runs.
                         vm.RemoveNearPoints(point.X, point.Y);
