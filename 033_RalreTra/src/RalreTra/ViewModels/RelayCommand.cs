@@ -98,17 +98,17 @@ namespace RalreTra.ViewModels
 		}
 	}
 
-	public class RelayCommand1 : ICommand
+	public class ParameterRelayCommand : ICommand
 	{
 		private readonly Action<object> _execute;
 		private readonly Predicate<object> _canExecute;
 
-		public RelayCommand1(Action<object> execute)
+		public ParameterRelayCommand(Action<object> execute)
 			: this(execute, null)
 		{
 		}
 
-		public RelayCommand1(Action<object> execute, Predicate<object> canExecute)
+		public ParameterRelayCommand(Action<object> execute, Predicate<object> canExecute)
 		{
 			// Unlike RelayCommandGeneric, a null action is rejected up front.
 			if (execute == null)
