@@ -157,8 +157,8 @@ namespace Enterprise.Tests.Part017
 		}
 
 		/// <summary>
-		/// A click on the image with a particle type selected (the window's TypeOneCommand, whose
-		/// other branches show message boxes).
+		/// A click on the image with a particle type selected (the window's
+		/// AddRemoveMarkupPointCommand, whose other branches show message boxes).
 		/// </summary>
 		private static void Click(MarkupViewModel vm, string particle, double x, double y)
 		{
@@ -233,23 +233,23 @@ namespace Enterprise.Tests.Part017
 			var click = new List<double> { 800.6, 200.2 };
 
 			vm.SelectParticleTypeCommand.Execute(vm.ParticleTypes.Single(p => p.FullName == "Nematodirus"));
-			vm.TypeOneCommand.Execute(click);
+			vm.AddRemoveMarkupPointCommand.Execute(click);
 			Assert.Contains(vm.SampleMarkup, m => m.MarkupID == 0 && m.ParticleTypeID == 2 && m.X == 800 && m.Y == 200 && m.Active);
 			Assert.Equal(1, Count(vm, "Nematodirus"));
 			Assert.Equal(2, Count(vm, "Strongyle"));
 
 			// While a technician's mark-up is looked at, a click changes nothing until it is cleared.
 			vm.SelectedMarkupTechRecord = vm.MarkupTechRecords.Single();
-			vm.TypeOneCommand.Execute(click);
+			vm.AddRemoveMarkupPointCommand.Execute(click);
 			Assert.Equal(1, Count(vm, "Nematodirus"));
 			Assert.StartsWith("Points cannot be added or removed while reviewing technician changes.", vm.Messages.Single());
 			vm.ClearSelectedTechMarkupCommand.Execute();
-			vm.TypeOneCommand.Execute(click);
+			vm.AddRemoveMarkupPointCommand.Execute(click);
 			Assert.Equal(0, Count(vm, "Nematodirus"));
 
 			// Staff without mark-up permission only look.
 			FecpakG2DataSync.Helpers.WebFactory.Staff = new StaffInformation();
-			vm.TypeOneCommand.Execute(click);
+			vm.AddRemoveMarkupPointCommand.Execute(click);
 			Assert.Equal(0, Count(vm, "Nematodirus"));
 		}
 

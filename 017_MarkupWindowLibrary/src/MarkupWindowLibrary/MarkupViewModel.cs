@@ -61,7 +61,7 @@ namespace MarkupWindowLibrary
 		private RelayCommand _OpenSampleCommand;
 		private RelayCommand _ViewSampleCommentsCommand;
 		private RelayCommandGeneric<ParticleType> _SelectParticleTypeCommand;
-		private RelayCommandGeneric<IList<double>> _TypeOneCommand;
+		private RelayCommandGeneric<IList<double>> _AddRemoveMarkupPointCommand;
 		private RelayCommand _HelpCommand;
 
         // Training Variables
@@ -191,7 +191,7 @@ namespace MarkupWindowLibrary
 
 		private void SetupCommands()
 		{
-            TypeOneCommand = new RelayCommandGeneric<IList<double>>(TypeOneCommandExecute);
+            AddRemoveMarkupPointCommand = new RelayCommandGeneric<IList<double>>(AddRemoveMarkupPointCommandExecute);
 			CloseCommand = new RelayCommand(CloseCommandExecute);
 			SaveCommand = new RelayCommand(SaveCommandExecute);
             ReloadImagesCommand = new RelayCommand(ReloadImagesCommandExecute);
@@ -1115,25 +1115,25 @@ namespace MarkupWindowLibrary
 			FinalTechnicianMarkup = SelectedMarkupTechRecord;
 		}
 
-        public RelayCommandGeneric<IList<double>> TypeOneCommand
+        public RelayCommandGeneric<IList<double>> AddRemoveMarkupPointCommand
         {
-            get { return _TypeOneCommand; }
+            get { return _AddRemoveMarkupPointCommand; }
             set
             {
-                _TypeOneCommand = value;
-                RaisePropertyChanged(() => TypeOneCommand);
+                _AddRemoveMarkupPointCommand = value;
+                RaisePropertyChanged(() => AddRemoveMarkupPointCommand);
             }
         }
 
-        bool TypeOneCommandCanExecute(IList<double> param)
+        bool AddRemoveMarkupPointCommandCanExecute(IList<double> param)
         {
             // A click needs exactly two values, x then y.
             return !ViewOnly && param != null && param.Count == 2 && SelectedParticleType != null && !ShowMarkupTrainingResults;
         }
 
-		void TypeOneCommandExecute(IList<double> param)
+		void AddRemoveMarkupPointCommandExecute(IList<double> param)
 		{
-			if (TypeOneCommandCanExecute(param))
+			if (AddRemoveMarkupPointCommandCanExecute(param))
 			{
 				// Points are locked while a technician record is selected or used for results, so
 				// the shown markup matches what gets counted.
@@ -3397,7 +3397,7 @@ namespace MarkupWindowLibrary
                 StopRenewTimer();
 
 				HelpCommand.Dispose();
-				TypeOneCommand.Dispose();
+				AddRemoveMarkupPointCommand.Dispose();
 				CloseCommand.Dispose();
 				SaveCommand.Dispose();
 				ReferCommand.Dispose();

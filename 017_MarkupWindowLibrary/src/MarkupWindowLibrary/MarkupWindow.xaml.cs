@@ -201,9 +201,9 @@ namespace MarkupWindowLibrary
                     pointCoord.Add(pt.X);
                     pointCoord.Add(pt.Y);
 
-                    if (vm.TypeOneCommand.CanExecute(pointCoord))
+                    if (vm.AddRemoveMarkupPointCommand.CanExecute(pointCoord))
                     {
-                        vm.TypeOneCommand.Execute(pointCoord);
+                        vm.AddRemoveMarkupPointCommand.Execute(pointCoord);
                     }
 
                     vm.restartInactiveTimer();
