@@ -65,8 +65,8 @@ namespace ObvoTia.AttachedProperties
         {
             // Only a change to true on a TreeView attaches the handler; a change to false detaches
             // nothing.
-            var enableInpc = (bool)e.NewValue;
-            if (enableInpc)
+            var monitor = (bool)e.NewValue;
+            if (monitor)
             {
                 if (d is TreeView treeView)
                 {
