@@ -106,22 +106,22 @@ namespace LorvaTec.Shared.Validation
         {
             get
             {
-                var fe = new StringBuilder();
+                var text = new StringBuilder();
 
                 // Only add stuff if there are errors. Otherwise return an empty string.
                 if (HasErrors)
                 {
-                    fe.AppendLine("Errors exist:");
+                    text.AppendLine("Errors exist:");
                     // Entries are written back to back with no separator between them, only the
                     // heading ends with a line break.
-                    foreach (KeyValuePair<string, string> fieldName in ValidationErrors)
+                    foreach (KeyValuePair<string, string> error in ValidationErrors)
                     {
-                        if (fieldName.Key != null) fe.Append(fieldName.Key);
-                        fe.Append(": ");
-                        if (fieldName.Value != null) fe.Append(fieldName.Value);
+                        if (error.Key != null) text.Append(error.Key);
+                        text.Append(": ");
+                        if (error.Value != null) text.Append(error.Value);
                     }
                 }
-                return fe.ToString();
+                return text.ToString();
             }
         }
 
