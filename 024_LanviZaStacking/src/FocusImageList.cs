@@ -121,24 +121,23 @@ namespace LanviZa.Stacking
                 int minWidth = aFocusimage.ParentList.RadiusDelta / aSubSampleFactor;
                 int maxBinIndex = aFocusimage.ParentList.MaxBinIndex;
 
-                float x1;
-                float y1;
-                float xp;
+                float dySquared;
+                float centerX;
+                float centerY;
 
                 float minWidthFactor = 1.0f / minWidth;
 
 
                 if (useGloableCenter)
                 {
-                    // Here y1 holds the X coordinate and xp the Y coordinate, both shifted into
-                    // the cropped, subsampled image.
-                    y1 = (aFocusimage.ParentList.Center.X - aCropRect.Location.X) / aSubSampleFactor;
-                    xp = (aFocusimage.ParentList.Center.Y - aCropRect.Location.Y) / aSubSampleFactor;
+                    // Both centre coordinates are shifted into the cropped, subsampled image.
+                    centerX = (aFocusimage.ParentList.Center.X - aCropRect.Location.X) / aSubSampleFactor;
+                    centerY = (aFocusimage.ParentList.Center.Y - aCropRect.Location.Y) / aSubSampleFactor;
                 }
                 else
                 {
-                    y1 = (aFocusimage.Center.X - aCropRect.Location.X) / aSubSampleFactor;
-                    xp = (aFocusimage.Center.Y - aCropRect.Location.Y) / aSubSampleFactor;
+                    centerX = (aFocusimage.Center.X - aCropRect.Location.X) / aSubSampleFactor;
+                    centerY = (aFocusimage.Center.Y - aCropRect.Location.Y) / aSubSampleFactor;
                 }
 
                 bool useBounding = true;
@@ -156,7 +155,7 @@ namespace LanviZa.Stacking
 
                 for (int y = 0; y < height; y++)
                 {
-                    x1 = ((xp - y) * (xp - y));
+                    dySquared = ((centerY - y) * (centerY - y));
 
                     for (int x = 0; x < width; x++)
                     {
@@ -175,7 +174,7 @@ namespace LanviZa.Stacking
                         if (checkBounding == false)
                         {
                             //distance between pixel and center
-                            index = (int)Math.Floor((float)Math.Sqrt((y1 - x) * (y1 - x) + x1) * minWidthFactor);
+                            index = (int)Math.Floor((float)Math.Sqrt((centerX - x) * (centerX - x) + dySquared) * minWidthFactor);
 
                             // Every pixel beyond the last ring radius is folded into the outermost
                             // bin.
@@ -234,20 +233,20 @@ namespace LanviZa.Stacking
                 aFocusimage.ParentList.RadiusDeltaArray = rArray.ToArray();
                 int maxBinIndex = aFocusimage.ParentList.RadiusDeltaArray.Length - 1;
 
-                float xp;
-                float y1;
-                float x1;
+                float dySquared;
+                float centerX;
+                float centerY;
 
 
                 if (useGloableCenter)
                 {
-                    y1 = (aFocusimage.ParentList.Center.X - aCropRect.Location.X) / aSubSampleFactor;
-                    x1 = (aFocusimage.ParentList.Center.Y - aCropRect.Location.Y) / aSubSampleFactor;
+                    centerX = (aFocusimage.ParentList.Center.X - aCropRect.Location.X) / aSubSampleFactor;
+                    centerY = (aFocusimage.ParentList.Center.Y - aCropRect.Location.Y) / aSubSampleFactor;
                 }
                 else
                 {
-                    y1 = (aFocusimage.Center.X - aCropRect.Location.X) / aSubSampleFactor;
-                    x1 = (aFocusimage.Center.Y - aCropRect.Location.Y) / aSubSampleFactor;
+                    centerX = (aFocusimage.Center.X - aCropRect.Location.X) / aSubSampleFactor;
+                    centerY = (aFocusimage.Center.Y - aCropRect.Location.Y) / aSubSampleFactor;
                 }
 
                 bool useBounding = true;
@@ -272,7 +271,7 @@ namespace LanviZa.Stacking
                         return;
                     }
 
-                    xp = ((x1 - y)*(x1 - y));
+                    dySquared = ((centerY - y)*(centerY - y));
 
                     for (int x = 0; x < width; x++)
                     {
@@ -298,7 +297,7 @@ namespace LanviZa.Stacking
                         if (checkBounding == false)
                         {
                             //distance between pixel and center
-                            int distance = (int)((float)Math.Sqrt((y1 - x)*(y1 - x) + xp) * aSubSampleFactor);
+                            int distance = (int)((float)Math.Sqrt((centerX - x)*(centerX - x) + dySquared) * aSubSampleFactor);
 
                             index = maxBinIndex;
                             for (int j = 0;
@@ -746,8 +745,8 @@ namespace LanviZa.Stacking
                 float px2 = (float)Math.Round(stackCenter.X);
                 float py2 = (float)Math.Round(stackCenter.Y);
                 int startX = 0;
-                int temp1 = 0;
-                int temp2 = 0;
+                int dstX = 0;
+                int dstY = 0;
                 for (int c = 0; c < count; c++)
                 {
                     if (cancelToken != null && cancelToken.IsCancellationRequested)
@@ -764,7 +763,7 @@ namespace LanviZa.Stacking
                     // Offset of this image inside the canvas, so its center lines up with
                     // stackCenter.
                     startX = (int)Math.Floor(px2 - px);
-                    temp2 = (int)Math.Floor(py2 - py);
+                    dstY = (int)Math.Floor(py2 - py);
                     dstPtr = (byte*)Scan0.ToPointer();
 
                     for (int y = 0; y < imageHeight; ++y)
@@ -779,17 +778,17 @@ namespace LanviZa.Stacking
 
                         float pc = ((py - y)*(py - y));
 
-                        temp1 = startX;
+                        dstX = startX;
 
-                        if (temp2 >= newImageHeight)
+                        if (dstY >= newImageHeight)
                         {
-                            temp2 = newImageHeight - 1;
+                            dstY = newImageHeight - 1;
                         }
                         else
                         {
-                            if (temp2 < 0)
+                            if (dstY < 0)
                             {
-                                temp2 = 0;
+                                dstY = 0;
                             }
                         }
 
@@ -831,19 +830,19 @@ namespace LanviZa.Stacking
                             if (k == c)
                             {
 
-                                if (temp1 >= newImageWidth)
+                                if (dstX >= newImageWidth)
                                 {
-                                    temp1 = newImageWidth - 1;
+                                    dstX = newImageWidth - 1;
                                 }
                                 else
                                 {
-                                    if (temp1 < 0)
+                                    if (dstX < 0)
                                     {
-                                        temp1 = 0;
+                                        dstX = 0;
                                     }
                                 }
                                 byte* pSrcPtr = imgPtr[k];
-                                byte* pDstPtr = dstPtr + (temp2*dstStride) + (temp1 * 3);
+                                byte* pDstPtr = dstPtr + (dstY*dstStride) + (dstX * 3);
 
                                 pDstPtr[0] = pSrcPtr[0];
                                 pDstPtr[1] = pSrcPtr[1];
@@ -851,11 +850,11 @@ namespace LanviZa.Stacking
                             }
                             imgPtr[c] += 3;
                             //increment the destination pointer
-                            temp1++;
+                            dstX++;
                         }
                         imgPtr[c] += srcOffset;
 
-                        temp2++;
+                        dstY++;
                     }
                 }
             }
