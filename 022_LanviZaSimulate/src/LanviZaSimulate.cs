@@ -84,11 +84,11 @@ namespace LanviZa.Simulate
     }
     
     protected override async Task<bool> MicroControllerCameraGotoHome( CancellationTokenSource canToken ) {
-      var cc = await base.MicroControllerCameraGotoHome( canToken );
+      var homed = await base.MicroControllerCameraGotoHome( canToken );
       // Only a successful homing zeroes the view offset.
-      if ( cc && CameraVM != null )
+      if ( homed && CameraVM != null )
         CameraVM.CameraOffset = 0;
-      return cc;
+      return homed;
     }
 
     protected override async Task MicroControllerCameraGoDown( int delta, CancellationTokenSource canToken ) {
