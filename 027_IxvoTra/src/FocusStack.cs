@@ -447,15 +447,15 @@ namespace IxvoTra
                     float* aMeanImage2Ptr = meanImage2ImageData;
                     float* aGrayFloatImagePtr = grayFloatImageImageData;
                     int count = meanImage2.ImageData.Length;
-                    int i2 = 0;
+                    int pixelIndex = 0;
                     // Replaces the mean in place with (pixel - local mean)^2. Both buffers are
                     // expected to have the same length, counted from meanImage2.
-                    while (i2 < count)
+                    while (pixelIndex < count)
                     {
                         *aMeanImage2Ptr = *aGrayFloatImagePtr - *aMeanImage2Ptr;
                         *aMeanImage2Ptr = *aMeanImage2Ptr *= *aMeanImage2Ptr;
-                        // increment i array index
-                        i2++;
+                        // increment the pixel index
+                        pixelIndex++;
                         // increment pointer to next value
                         aMeanImage2Ptr++;
                         aGrayFloatImagePtr++;
