@@ -73,7 +73,7 @@ namespace LanviZa
         /// inserted.
         /// </summary>
         private const int totalStepsToEject = 5400;
-        private int stepsToEject = 5400;
+        private int stepsToEject = totalStepsToEject;
 
         // Other
         private string OutputPath;
