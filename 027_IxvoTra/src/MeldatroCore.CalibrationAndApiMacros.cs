@@ -214,7 +214,7 @@ namespace IxvoTra
 
             // 487.805 is the steps-per-mm factor used only for the log line. Example: 100 steps /
             // 487.805 is about 0.205 mm per image.
-            double stepDistanceMM = ((double)aDeltaSearchSteps) / 487.805;
+            double stepDistanceMM = ((double)aDeltaSearchSteps) / CameraDrive.CameraStepsPerMmFactor;
 
             // This figure is only logged. The loop actually ends either after SearchCount images
             // or at the first nextPos beyond endPos.
@@ -289,7 +289,7 @@ namespace IxvoTra
 
             double featureHeightMM = 209.79;
 
-            double cassetteStepsPerMmFactor = 69.93;
+            double cassetteStepsPerMmFactor = Cassette.CassetteStepsPerMmFactor;
 
             // The coarse step is 30% of featureHeightMM, truncated: (Int64)(209.79*0.3) = 62 steps
             // per move while no blob is seen.
@@ -452,7 +452,7 @@ namespace IxvoTra
             // The iteration limit reuses preQueCommandWait as a step count.
             Int32 totalSearchSteps = preQueCommandWait;
 
-            double stepDistanceMM = deltaSearchSteps / 69.93;
+            double stepDistanceMM = deltaSearchSteps / Cassette.CassetteStepsPerMmFactor;
             double maxSearchDistance = totalSearchSteps * stepDistanceMM;
              
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Info, "Max search distance: " + maxSearchDistance.ToString("F2") + "mm in " + totalSearchSteps + " steps, each step " + stepDistanceMM.ToString("F2") + "mm");
@@ -533,7 +533,7 @@ namespace IxvoTra
 
             Int32 totalSearchSteps = 1000;
 
-            double stepDistanceMM = deltaSearchSteps / 69.93;
+            double stepDistanceMM = deltaSearchSteps / Cassette.CassetteStepsPerMmFactor;
             double maxSearchDistance = totalSearchSteps * stepDistanceMM;
 
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Info, "Max search distance: " + maxSearchDistance.ToString("F2") + "mm in " + totalSearchSteps + " steps, each step " + stepDistanceMM.ToString("F2") + "mm");

@@ -114,7 +114,7 @@ namespace IxvoTra.Commands
 
             // Homes Clockwise with the value 1500. The zero location is recorded only after the
             // homing command in the list, so the stored position refers to the home switch.
-            theArduinoCommand = MeldatroCore.GetArduinoCommandCassetteGoHome(StepperMotor.Directions.Clockwise, 1500);
+            theArduinoCommand = MeldatroCore.GetArduinoCommandCassetteGoHome(StepperMotor.Directions.Clockwise, Cassette.CassetteHomeSteps);
             theMacroCommand.theCommands.Add(theArduinoCommand);
 
             theProgramCommand = new
@@ -231,7 +231,7 @@ namespace IxvoTra.Commands
             theArduinoCommand = MeldatroCore.GetArduinoCommandSleepCassette(false);
             theMacroCommand.theCommands.Add(theArduinoCommand);
 
-            theArduinoCommand = MeldatroCore.GetArduinoCommandCassetteGoHome(StepperMotor.Directions.Clockwise, 1500);
+            theArduinoCommand = MeldatroCore.GetArduinoCommandCassetteGoHome(StepperMotor.Directions.Clockwise, Cassette.CassetteHomeSteps);
             theMacroCommand.theCommands.Add(theArduinoCommand);
 
             ProgramCommand theProgramCommand = new
@@ -414,7 +414,7 @@ namespace IxvoTra.Commands
         {
 
             // maximum steps for the ejection
-            int ejectionStepsMax = 4494;
+            int ejectionStepsMax = Cassette.CassetteExitFromHomeSteps;
 
 
             int currentAbsoulte = (int)theMeldatroCore.TheCassette.CurrentAbsoluteMicroPosition;
@@ -548,7 +548,7 @@ namespace IxvoTra.Commands
             theMacroCommand.theCommands.Add(wait200Command);
 
 
-            theArduinoCommand = MeldatroCore.GetArduinoCommandCameraGoHome(5500);
+            theArduinoCommand = MeldatroCore.GetArduinoCommandCameraGoHome(CameraDrive.CameraDriveHomeSteps);
             theMacroCommand.theCommands.Add(theArduinoCommand);
 
             // The camera zero is recorded only after the homing command. Moving it earlier would
