@@ -609,7 +609,7 @@ namespace IxvoTra
                 MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "Dataline received: " + theLine.Trim());
 
                 // handle info:
-                if (theLine.StartsWith(AndroidInfoMarker))
+                if (theLine.StartsWith(ArduinoInfoMarker))
                 {
                     // Device info arrives as several marker lines. They are collected in
                     // partialInfo until IsComplete, and only then published and the waiting

@@ -36,7 +36,7 @@ namespace IxvoTra {
         private CommandBase previousCommand;
         internal MicroInfo CurrentInfo;
         private MicroInfo partialInfo;
-        private const string AndroidInfoMarker = "Info: ";
+        private const string ArduinoInfoMarker = "Info: ";
         private const int preQueCommandWait = 10;
         private Thread mainThread;
         private bool running;

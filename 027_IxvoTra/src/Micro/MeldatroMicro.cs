@@ -90,7 +90,7 @@ namespace IxvoTra.Micro {
         private const string MicroSendCommandSup = "s";
         private const string MicroSendCommandGetInfo = "i";
         private enum MicroSendCommands { SUP, GetInfo }
-		internal const string AndroidInfoMarker = "Info: ";
+		internal const string ArduinoInfoMarker = "Info: ";
 
 		// these strings are recieved from the micro 
         private const string MicroReceiveStringNotMuch = "nmu";      // "Not much, but it works...\r\n" - we only need "Not much"
@@ -583,7 +583,7 @@ namespace IxvoTra.Micro {
 				// The marker is six characters long. "Info: (SVN version 1234)" becomes "(SVN
 				// version 1234)", which splits into 3 tokens, and token 2 gives firmware 1234 once
 				// ")" is removed.
-				tempDataString = tempDataString.Remove(0, MeldatroMicro.AndroidInfoMarker.Length);
+				tempDataString = tempDataString.Remove(0, MeldatroMicro.ArduinoInfoMarker.Length);
 				// lets isolate the svn version string
 				svnString = tempDataString.Trim();
 				// now split the version string into a part we can convert to integer
