@@ -1327,43 +1327,41 @@ namespace LanviZa
                 return null;
             }
 
-            float intenThres = threshHold;
+            Bitmap grayImage = tempImage;
+            grayImage = BitmapConverter.ConvertToGrayScale(grayImage);
 
-            Bitmap tmpImage = tempImage;
-            tmpImage = BitmapConverter.ConvertToGrayScale(tmpImage);
-
-            FloatImage im = new FloatImage(tmpImage);
+            FloatImage floatImage = new FloatImage(grayImage);
             if (this.cancelToken != null && this.cancelToken.IsCancellationRequested)
             {
                 MessageLog.Instance.LogMessage(this.GetType(), MessageType.Warning, $"LanviZa.GotoWhiteout cancelled", nameof(FindLightBlob));
-                tmpImage.Dispose();
+                grayImage.Dispose();
                 return null;
             }
 
             Blob largestBlob = null;
             // Two shrink passes are applied. Taking one away lets small noise blobs survive and
             // can change whether black or white is detected.
-            Bitmap b = FloatImage.GreaterThanThresholdImage(im, intenThres);
-            b = this.ApplyShrink(b);
-            b = this.ApplyShrink(b);
+            Bitmap thresholdImage = FloatImage.GreaterThanThresholdImage(floatImage, threshHold);
+            thresholdImage = this.ApplyShrink(thresholdImage);
+            thresholdImage = this.ApplyShrink(thresholdImage);
 
             if (this.cancelToken != null && this.cancelToken.IsCancellationRequested)
             {
                 MessageLog.Instance.LogMessage(this.GetType(), MessageType.Warning, $"LanviZa.GotoWhiteout cancelled", nameof(FindLightBlob));
-                b.Dispose();
-                tmpImage.Dispose();
+                thresholdImage.Dispose();
+                grayImage.Dispose();
                 return null;
             }
 
-            BlobImage bimage = new BlobImage((Bitmap)b.Clone(), tmpImage);
-            b.Dispose();
-            largestBlob = bimage.GetLargestBlob();
-            bimage.BlobsImage.Dispose();
+            BlobImage blobImage = new BlobImage((Bitmap)thresholdImage.Clone(), grayImage);
+            thresholdImage.Dispose();
+            largestBlob = blobImage.GetLargestBlob();
+            blobImage.BlobsImage.Dispose();
 
             if (this.cancelToken != null && this.cancelToken.IsCancellationRequested)
             {
                 MessageLog.Instance.LogMessage(this.GetType(), MessageType.Warning, $"LanviZa.GotoWhiteout cancelled", nameof(FindLightBlob));
-                tmpImage.Dispose();
+                grayImage.Dispose();
                 return null;
             }
 
@@ -1380,9 +1378,9 @@ namespace LanviZa
                 }
             }
 
-            if (!ReferenceEquals(tmpImage, tempImage))
+            if (!ReferenceEquals(grayImage, tempImage))
             {
-                tmpImage.Dispose();
+                grayImage.Dispose();
             }
 
             return largestBlob;
@@ -1682,7 +1680,7 @@ namespace LanviZa
 
                 SubSample subSample = new SubSample();
 
-                FloatImage orgIm;
+                FloatImage originalImage;
                 if (imageBytes == null)
                 {
                     return null;
@@ -1698,13 +1696,13 @@ namespace LanviZa
                         {
                             using (Bitmap grayImage = BitmapConverter.ConvertToGrayScale(tempImage))
                             {
-                                orgIm = new FloatImage(grayImage);
+                                originalImage = new FloatImage(grayImage);
                             }
                         }
                     }
                 }
 
-                var kismooth = Conv2.FftCompute(orgIm, kernel, plan);
+                var smoothed = Conv2.FftCompute(originalImage, kernel, plan);
 
                 if (this.cancelToken != null && this.cancelToken.IsCancellationRequested)
                 {
@@ -1718,13 +1716,13 @@ namespace LanviZa
                 // must have the same length.
                 unsafe
                 {
-                    fixed (float* fPtr = kismooth.ImageData)
-                    fixed (float* fOr = orgIm.ImageData)
+                    fixed (float* fPtr = smoothed.ImageData)
+                    fixed (float* fOr = originalImage.ImageData)
                     {
                         float* p = fPtr;
                         float* org = fOr;
 
-                        int totalSize = kismooth.ImageData.Length;
+                        int totalSize = smoothed.ImageData.Length;
                         for (int i = 0; i < totalSize; i++)
                         {
                             *p = *org - *p;
@@ -1738,8 +1736,8 @@ namespace LanviZa
                 // Each large float buffer is released and a collection is forced as soon as it is
                 // no longer needed, to keep peak memory down while several focus measurements run
                 // one after another.
-                orgIm.ImageData = null;
-                orgIm = null;
+                originalImage.ImageData = null;
+                originalImage = null;
                 GC.Collect();
 
                 if (this.cancelToken != null && this.cancelToken.IsCancellationRequested)
@@ -1750,14 +1748,14 @@ namespace LanviZa
 
                 // Smooths the squared difference with the same 9x9 box kernel, giving a local
                 // average of high-frequency energy that serves as the per-pixel focus measure.
-                var fcus = Conv2.FftCompute(kismooth, kernel, plan);
-                kismooth.ImageData = null;
-                kismooth = null;
+                var focusMeasure = Conv2.FftCompute(smoothed, kernel, plan);
+                smoothed.ImageData = null;
+                smoothed = null;
                 kernel.ImageData = null;
                 kernel = null;
                 GC.Collect();
 
-                var plistFo = new List<float>
+                var ringFocus = new List<float>
                 {
                     0,
                     0,
@@ -1773,15 +1771,15 @@ namespace LanviZa
 
                 unsafe
                 {
-                    fixed (float* fPtrf = fcus.ImageData)
+                    fixed (float* fPtrf = focusMeasure.ImageData)
                     {
                         float* pf = fPtrf;
 
-                        int width = fcus.Width;
-                        int height = fcus.Height;
+                        int width = focusMeasure.Width;
+                        int height = focusMeasure.Height;
 
                         bool checkBorder = true;
-                        bool iso = false;
+                        bool onBorder = false;
                         int widthOfRound = 10;
                         int left = widthOfRound;
                         int right = width - widthOfRound;
@@ -1814,21 +1812,21 @@ namespace LanviZa
                                     return null;
                                 }
 
-                                int nType = 0;
-                                float d = (float)Math.Sqrt((((bbCenterX - x) * (bbCenterX - x)) + dy2));
+                                int ring = 0;
+                                float distance = (float)Math.Sqrt((((bbCenterX - x) * (bbCenterX - x)) + dy2));
                                 float third = ((boundingBox.Width / 2f) / 3);
                                 
-                                if (d <= third)
+                                if (distance <= third)
                                 {
-                                    nType = 0;
+                                    ring = 0;
                                 }
-                                else if (d <= (third * 2))
+                                else if (distance <= (third * 2))
                                 {
-                                    nType = 1;
+                                    ring = 1;
                                 }
-                                else if (d <= (third * 3))
+                                else if (distance <= (third * 3))
                                 {
-                                    nType = 2;
+                                    ring = 2;
                                 }
                                 else
                                 {
@@ -1841,36 +1839,36 @@ namespace LanviZa
                                 {
                                     if ((x < left) || (x > right) || (y < top) || (y > bottom))
                                     {
-                                        iso = true;
+                                        onBorder = true;
                                     }
                                     else
                                     {
-                                        iso = false;
+                                        onBorder = false;
                                     }
                                 }
 
-                                if (!iso)
+                                if (!onBorder)
                                 {
-                                    countFocus[nType]++;
-                                    plistFo[nType] += *pf;
+                                    countFocus[ring]++;
+                                    ringFocus[ring] += *pf;
                                 }
                             }
                         }
                     }
                 }
 
-                fcus.ImageData = null;
-                fcus = null;
+                focusMeasure.ImageData = null;
+                focusMeasure = null;
                 GC.Collect();
 
                 // Turns each ring's sum into a mean. If a ring gets no pixels its count is zero,
                 // and the float division gives NaN rather than throwing.
-                for (int i = 0; i < plistFo.Count; i++)
+                for (int i = 0; i < ringFocus.Count; i++)
                 {
-                    plistFo[i] /= countFocus[i];
+                    ringFocus[i] /= countFocus[i];
                 }
 
-                return plistFo;
+                return ringFocus;
             });
         }
 
