@@ -186,10 +186,10 @@ namespace IxvoTra
                     if (splits.Length == 2)
                     {
                         string parseStr = splits[1].Trim();
-                        int ep = -1;
-                        if (Int32.TryParse(parseStr, out ep))
+                        int switchValue = -1;
+                        if (Int32.TryParse(parseStr, out switchValue))
                         {
-                            OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.EndSwitch1StepperChanged) { SwitchValue = ep });
+                            OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.EndSwitch1StepperChanged) { SwitchValue = switchValue });
                             return;
                         }
                     }
@@ -202,10 +202,10 @@ namespace IxvoTra
                     if (splits.Length == 2)
                     {
                         string parseStr = splits[1].Trim();
-                        int ep = -1;
-                        if (Int32.TryParse(parseStr, out ep))
+                        int switchValue = -1;
+                        if (Int32.TryParse(parseStr, out switchValue))
                         {
-                            OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.EndSwitch2) { SwitchValue = ep });
+                            OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.EndSwitch2) { SwitchValue = switchValue });
                             return;
                         }
                     }
@@ -218,10 +218,10 @@ namespace IxvoTra
                     if (splits.Length == 2)
                     {
                         string parseStr = splits[1].Trim();
-                        int ep = -1;
-                        if (Int32.TryParse(parseStr, out ep))
+                        int switchValue = -1;
+                        if (Int32.TryParse(parseStr, out switchValue))
                         {
-                            OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.EndSwitch3LinActChanged) { SwitchValue = ep });
+                            OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.EndSwitch3LinActChanged) { SwitchValue = switchValue });
                             return;
                         }
                     }

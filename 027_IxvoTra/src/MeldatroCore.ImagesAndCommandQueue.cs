@@ -220,9 +220,9 @@ namespace IxvoTra
                             // only the stacked result keeps image memory once the task ends.
                             while (tempList.Any())
                             {
-                                FocusImage temp = tempList.First();
-                                temp.Image.Dispose();
-                                tempList.Remove(temp);
+                                FocusImage sourceImage = tempList.First();
+                                sourceImage.Image.Dispose();
+                                tempList.Remove(sourceImage);
 
                             }
 
@@ -243,9 +243,9 @@ namespace IxvoTra
                                 }
                                 // The timestamp goes down to milliseconds, so stacks finished
                                 // within the same second still get distinct file names.
-                                String temp2 = string.Format("FocusStacked{0}.jpg", DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_fff"));
-                                String temp3 = System.IO.Path.Combine(tempSavePath2, temp2);
-                                tempImage.Image.Save(temp3, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                String fileName = string.Format("FocusStacked{0}.jpg", DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_fff"));
+                                String filePath = System.IO.Path.Combine(tempSavePath2, fileName);
+                                tempImage.Image.Save(filePath, System.Drawing.Imaging.ImageFormat.Jpeg);
                             }
                             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.ImagesStacked) { Data = tempData });
                         });

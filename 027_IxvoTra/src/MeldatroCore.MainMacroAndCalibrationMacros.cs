@@ -145,11 +145,11 @@ namespace IxvoTra
             // A clone is taken so that blob detection works on a stable copy while the camera
             // keeps updating CameraImage.
             Bitmap tempBitmap = (Bitmap)CameraImage.Clone();
-            CalibrationResult df2 = new CalibrationResult();
+            CalibrationResult centroidResult = new CalibrationResult();
             // 235/255 = 0.92156863. Only pixels close to saturation count as light.
             float useGrayThresh = 235.0f / 255.0f;
-            ImageProcessing.Blob blobPick = FindLightBlob(tempBitmap, df2.MinBlobThresh, useGrayThresh);
-            df2.BlobList.Add(new BlobStatsSteps(blobPick)
+            ImageProcessing.Blob blobPick = FindLightBlob(tempBitmap, centroidResult.MinBlobThresh, useGrayThresh);
+            centroidResult.BlobList.Add(new BlobStatsSteps(blobPick)
             {
                 Steps = TheCassette.CurrentAbsoluteMicroPosition
             });
@@ -184,10 +184,10 @@ namespace IxvoTra
             // The centroid is refreshed in high resolution just before capture, using the same
             // detection as CalculateCentroid.
             Bitmap tempBitmap = (Bitmap)CameraImage.Clone();
-            CalibrationResult df2 = new CalibrationResult();
+            CalibrationResult centroidResult = new CalibrationResult();
             float useGrayThresh = 235.0f / 255.0f;
-            ImageProcessing.Blob blobPick = FindLightBlob(tempBitmap, df2.MinBlobThresh, useGrayThresh);
-            df2.BlobList.Add(new BlobStatsSteps(blobPick)
+            ImageProcessing.Blob blobPick = FindLightBlob(tempBitmap, centroidResult.MinBlobThresh, useGrayThresh);
+            centroidResult.BlobList.Add(new BlobStatsSteps(blobPick)
             {
                 Steps = TheCassette.CurrentAbsoluteMicroPosition
             });
@@ -552,7 +552,7 @@ namespace IxvoTra
             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.StartedMacroCommandCalibrateSystem) { Properties = this.Properties});
             TheCassette.State = MeldatroConstants.CassetteStates.Unknown;
             TheCameraDrive.State = MeldatroConstants.CameraDriveStates.Unknown;
-            CalibartionResults dfRes = new CalibartionResults();
+            CalibartionResults calibrationResults = new CalibartionResults();
 
             MacroCommandIlluminationLed(GlobalSettings.GetSettings().CalibrationIllumination.Value);
             TheMicroscopeCamera.SetAutoParameter(Properties.CameraExposureAuto, "Exposure");
@@ -579,52 +579,52 @@ namespace IxvoTra
             if (TheCassette.State == MeldatroConstants.CassetteStates.EjectionTray && !abortMacroCommand)
             {
                 MacroCommandCassetteGoToPosition(GlobalSettings.GetSettings().CalibrationStepsWell1.Value);
-                CalibrationResult calb2 = GoToWellCenter(
+                CalibrationResult well1Result = GoToWellCenter(
                     .92156863f, // 235 / 255
                     GlobalSettings.GetSettings().CalibrationStepsWell1.Value,
                     GlobalSettings.GetSettings().CalibrationStepsWell2.Value - 300);
-                MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult for Well1: " + calb2);
-                dfRes.Well1Res = calb2;
+                MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult for Well1: " + well1Result);
+                calibrationResults.Well1Res = well1Result;
                 MacroCommandWait(2000);
                 MacroCommandCassetteGoToPosition(GlobalSettings.GetSettings().CalibrationStepsWell2.Value);
-                CalibrationResult calb3 = GoToWellCenter(
+                CalibrationResult well2Result = GoToWellCenter(
                     .92156863f, // 235 / 255
                     GlobalSettings.GetSettings().CalibrationStepsWell2.Value,
                     4400);
-                MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult for Well2: " + calb3);
-                dfRes.Well2Res = calb3;
+                MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult for Well2: " + well2Result);
+                calibrationResults.Well2Res = well2Result;
                 MacroCommandWait(2000);
                 MacroCommandCameraHome();
                 // First pass: a coarse sweep with step 100 over the range 300 to 2000 at a
                 // threshold of 225/255. The second pass refines the result with step 10 at
                 // 205/255, inside the start and end range found by the first pass.
-                CalibrationResult calb1 = CameraCalibrate(100, .882352941f, 300, 2000);
-                MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 1 for Camera: " + calb1);
-                dfRes.CameraRes1 = calb1;
-                if (calb1.CenterFound)
+                CalibrationResult cameraResult1 = CameraCalibrate(100, .882352941f, 300, 2000);
+                MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 1 for Camera: " + cameraResult1);
+                calibrationResults.CameraRes1 = cameraResult1;
+                if (cameraResult1.CenterFound)
                 {
-                    calb1.CenterFound = true;
-                    int[] calibStartEnd = calb1.GetStartEnd();
+                    cameraResult1.CenterFound = true;
+                    int[] calibStartEnd = cameraResult1.GetStartEnd();
                     MacroCommandIlluminationLed(3);
                     MacroCommandWait(2000);
                     MacroCommandCameraHome();
-                    CalibrationResult calb4 = CameraCalibrate(10, .803921569f, calibStartEnd[0], calibStartEnd[1]);
-                    if (calb4.CenterFound)
+                    CalibrationResult cameraResult2 = CameraCalibrate(10, .803921569f, calibStartEnd[0], calibStartEnd[1]);
+                    if (cameraResult2.CenterFound)
                     {
                         // The first entry of the sorted list is taken as the camera centre.
-                        calb4.CenterPos = calb4.GetSortedList()[0].Steps;
-                        calb4.CenterFound = true;
-                        MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 2 for Camera: " + calb4);
+                        cameraResult2.CenterPos = cameraResult2.GetSortedList()[0].Steps;
+                        cameraResult2.CenterFound = true;
+                        MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 2 for Camera: " + cameraResult2);
                     }
                     else
                     {
-                        calb4.CenterFound = false;
+                        cameraResult2.CenterFound = false;
                     }
-                    dfRes.CameraRes2 = calb4;
+                    calibrationResults.CameraRes2 = cameraResult2;
                 }
                 else
                 {
-                    calb1.CenterFound = false;
+                    cameraResult1.CenterFound = false;
                 }
                 MacroCommandWait(2000);
             }
@@ -633,7 +633,7 @@ namespace IxvoTra
             TheMicroscopeCamera.SetValueParameter(Properties.CameraExposureValue, "Exposure");
             MacroCommandIlluminationLed(0);
             MacroCommandCameraStopStreaming();
-            theCalibrationResults = dfRes;
+            theCalibrationResults = calibrationResults;
             // Calibration counts as failed unless every stage found its centre. CameraRes2 stays
             // null when the coarse pass found no blob.
             if (!(theCalibrationResults.Well1Res != null &&
@@ -664,7 +664,7 @@ namespace IxvoTra
             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.StartedMacroCommandCalibrateSystem) { Properties = this.Properties });
             TheCassette.State = MeldatroConstants.CassetteStates.Unknown;
             TheCameraDrive.State = MeldatroConstants.CameraDriveStates.Unknown;
-            CalibartionResults dfRes = new CalibartionResults();
+            CalibartionResults calibrationResults = new CalibartionResults();
 
             MacroCommandCameraHome();
 
@@ -719,32 +719,32 @@ namespace IxvoTra
             MacroCommandIlluminationLed(calibrationLed);
             MacroCommandCameraHome();
             // The coarse sweep here uses the range 200 to 1200 with the LED fixed at 120.
-            CalibrationResult calb1 = CameraCalibrate(100, .882352941f, 200, 1200);
-            MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 1 for Camera: " + calb1);
-            dfRes.CameraRes1 = calb1;
-            if (calb1.CenterFound)
+            CalibrationResult cameraResult1 = CameraCalibrate(100, .882352941f, 200, 1200);
+            MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 1 for Camera: " + cameraResult1);
+            calibrationResults.CameraRes1 = cameraResult1;
+            if (cameraResult1.CenterFound)
             {
-                calb1.CenterFound = true;
-                int[] calibStartEnd = calb1.GetStartEnd();
+                cameraResult1.CenterFound = true;
+                int[] calibStartEnd = cameraResult1.GetStartEnd();
                 MacroCommandIlluminationLed(calibrationLed);
                 MacroCommandWait(2000);
                 MacroCommandCameraHome();
-                CalibrationResult calb4 = CameraCalibrate(10, .803921569f, calibStartEnd[0], calibStartEnd[1]);
-                if (calb4.CenterFound)
+                CalibrationResult cameraResult2 = CameraCalibrate(10, .803921569f, calibStartEnd[0], calibStartEnd[1]);
+                if (cameraResult2.CenterFound)
                 {
-                    calb4.CenterPos = calb4.GetSortedList()[0].Steps;
-                    calb4.CenterFound = true;
-                    MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 2 for Camera: " + calb4);
+                    cameraResult2.CenterPos = cameraResult2.GetSortedList()[0].Steps;
+                    cameraResult2.CenterFound = true;
+                    MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Debug, "CalibrationResult 2 for Camera: " + cameraResult2);
                 }
                 else
                 {
-                    calb4.CenterFound = false;
+                    cameraResult2.CenterFound = false;
                 }
-                dfRes.CameraRes2 = calb4;
+                calibrationResults.CameraRes2 = cameraResult2;
             }
             else
             {
-                calb1.CenterFound = false;
+                cameraResult1.CenterFound = false;
             }
             MacroCommandWait(2000);
 
@@ -753,7 +753,7 @@ namespace IxvoTra
             TheMicroscopeCamera.SetValueParameter(Properties.CameraExposureValue, "Exposure");
             MacroCommandIlluminationLed(0);
             MacroCommandCameraStopStreaming();
-            theCalibrationResults = dfRes;
+            theCalibrationResults = calibrationResults;
             
             if (!( theCalibrationResults.CameraRes1.CenterFound &&
                 theCalibrationResults.CameraRes2 != null &&

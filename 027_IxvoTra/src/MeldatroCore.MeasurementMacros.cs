@@ -433,12 +433,12 @@ namespace IxvoTra
             // zero or less runs an empty macro.
             for (int i = 0; i < numShakes; i++)
             {
-                var mc1 = Commands.MacroCommand.GetMacroCassetteGoSteps(this, stepsToMove);
-                var mc2 = Commands.MacroCommand.GetMacroCassetteGoSteps(this, -stepsToMove);
+                var shakeForward = Commands.MacroCommand.GetMacroCassetteGoSteps(this, stepsToMove);
+                var shakeBack = Commands.MacroCommand.GetMacroCassetteGoSteps(this, -stepsToMove);
                 try
                 {
-                    macroCommand.TheCommands.AddRange(mc1.TheCommands);
-                    macroCommand.TheCommands.AddRange(mc2.TheCommands);
+                    macroCommand.TheCommands.AddRange(shakeForward.TheCommands);
+                    macroCommand.TheCommands.AddRange(shakeBack.TheCommands);
                 }
                 catch (Exception)
                 {
