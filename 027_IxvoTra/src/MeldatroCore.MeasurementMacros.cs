@@ -426,7 +426,7 @@ namespace IxvoTra
             // The distance in mm is converted to cassette steps at 69.93 steps per mm and
             // truncated toward zero. For example, the default 0.1716 mm gives 12 steps. A distance
             // below about 0.0143 mm gives 0 steps, so the shake does not move the cassette.
-            int stepsToMove = (int)(69.93 * movementmm);
+            int stepsToMove = (int)(Cassette.CassetteStepsPerMmFactor * movementmm);
             var macroCommand = new IxvoTra.Commands.MacroCommand(this);
             // Every shake is a forward move followed by an equal backward move. The cassette
             // therefore ends where it started, and all moves go out as one macro. A numShakes of
