@@ -144,7 +144,7 @@ namespace ImageProcessing
 							// Only white is written. A pixel with no foreground under the kernel
 							// is left at its initial value rather than set to 0.
 							if (found)
-								*dst = (byte)(255);
+								*dst = 255;
 						}
 					}
 					src += offset;
@@ -194,7 +194,7 @@ namespace ImageProcessing
 							}
 						}
 						if (found)
-							*dst = (byte)(255);
+							*dst = 255;
 					}
 					// Skips the row padding to reach column 0 of the next row.
 					src += offset;

@@ -41,7 +41,7 @@ namespace ImageProcessing
 			maxVal = r>g? r:g;
 			maxVal = maxVal>b? maxVal:b;
 
-			return (double) maxVal;	
+			return maxVal;	
 		}
         /// <summary>
         /// calculate the hist bin that the input belongs to
@@ -51,7 +51,7 @@ namespace ImageProcessing
         public override double Convert(byte i)
         {
 
-            return (double)i;
+            return i;
         }
     }
 }

@@ -180,8 +180,8 @@ namespace ImageProcessing
         // Each bin becomes the average of the two normalised bins scaled back to the combined
         // sample count; truncation to int means the new numberOfSamples may be slightly below the
         // sum of both counts. An empty histogram on either side is ignored.
-        double pdfIndex = oldNumberOfSamples == 0 ? 0 : (double)histogramBins[i] / (double)oldNumberOfSamples;
-        double pdfAddIndex = aHistToAdd.NumberOfSamples == 0 ? pdfIndex : (double)aHistToAdd.HistogramBins[i] / (double)aHistToAdd.NumberOfSamples;
+        double pdfIndex = oldNumberOfSamples == 0 ? 0 : histogramBins[i] / (double)oldNumberOfSamples;
+        double pdfAddIndex = aHistToAdd.NumberOfSamples == 0 ? pdfIndex : aHistToAdd.HistogramBins[i] / (double)aHistToAdd.NumberOfSamples;
         if (oldNumberOfSamples == 0) pdfIndex = pdfAddIndex;
 
         histogramBins[i] = (int)(((pdfIndex+pdfAddIndex)/2) * (oldNumberOfSamples+aHistToAdd.NumberOfSamples));

@@ -140,7 +140,7 @@ namespace ImageProcessing.Displacement
                             {
                                 // Overwrites srcX and srcY on every call. Out-of-range results are
                                 // replaced by (0,0) below.
-                                theLensModel.Radial((double)x, (double)y, ref srcX, ref srcY);
+                                theLensModel.Radial(x, y, ref srcX, ref srcY);
                                 if (liesInImage(srcX, srcY))
                                 {
                                     *fx = srcX;
@@ -177,7 +177,7 @@ namespace ImageProcessing.Displacement
                         for (int y = 0; y < height; y++)
                             for (int x = 0; x < width; x++)
                             {
-                                theLensModel.Radial((double)x, (double)y, ref srcX, ref srcY);
+                                theLensModel.Radial(x, y, ref srcX, ref srcY);
                                 if (liesInImage(srcX, srcY))
                                 {
                                     *fx = (int)srcX;
@@ -338,8 +338,8 @@ namespace ImageProcessing.Displacement
                     for (int xx = 0; xx < destWidth; xx++)
                     {
 
-                        srcX = (int)ptX[t];
-                        srcY = (int)ptY[t];
+                        srcX = ptX[t];
+                        srcY = ptY[t];
 
                         // ensure we are not sampling from outside the image
                         if (srcY >= 0 && srcY < sourceImageHeight && srcX >= 0 && srcX < sourceImageWidth)
@@ -610,8 +610,8 @@ namespace ImageProcessing.Displacement
                     pixIndexX3 = xx * 3 + yy * destBitDepthX3;
                     
 
-                    dxx = dx - (double)x1;
-                    dyy = dy - (double)y1;
+                    dxx = dx - x1;
+                    dyy = dy - y1;
                     omx = 1.0 - dxx;
                     omy = 1.0 - dyy;
                     // ensure we are not sampling from outside the image

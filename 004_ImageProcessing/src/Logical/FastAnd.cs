@@ -88,7 +88,7 @@ namespace ImageProcessing.Logical
                 dstImg.Palette = srcImg.Palette;
 
             // lock destination bitmap data
-            BitmapData dstData = ((Bitmap)dstImg).LockBits(new Rectangle(0, 0, width, height),
+            BitmapData dstData = dstImg.LockBits(new Rectangle(0, 0, width, height),
                 ImageLockMode.ReadWrite, pixfmtOut);
 
             // lock overlay bitmap data

@@ -99,7 +99,7 @@ namespace ImageProcessing.Logical
                         {
                             if (*ovelayPtr > 0)
                             {
-                                *srcPtr = (byte)(0);
+                                *srcPtr = 0;
                             }
                             
                             ovelayPtr += 1;
@@ -121,9 +121,9 @@ namespace ImageProcessing.Logical
                         {   
                             if (*ovelayPtr > 0)
                             {
-                                *(srcPtr + 2) = (byte)(0); //R
-                                *(srcPtr + 1) = (byte)(0); //G
-                                *srcPtr = (byte)(0); //B                                
+                                *(srcPtr + 2) = 0; //R
+                                *(srcPtr + 1) = 0; //G
+                                *srcPtr = 0; //B                                
                             }
                             ovelayPtr += 1;
                             srcPtr += 3;

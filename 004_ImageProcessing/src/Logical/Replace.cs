@@ -89,11 +89,11 @@ namespace ImageProcessing.Logical
                             // into the output as it is.
                             if (*pMask > 0)
                             {
-                                *pOutput = (byte)(*pMask);
+                                *pOutput = *pMask;
                             }
                             else
                             {
-                                *pOutput = (byte)(*pSrc);
+                                *pOutput = *pSrc;
                             }
 
                             pSrc += 1;
@@ -115,15 +115,15 @@ namespace ImageProcessing.Logical
                             // all of its channels are copied.
                             if (*(pMask + 2) > 0 || *(pMask + 1) > 0 || *pMask > 0)
                             {
-                                *(pOutput + 2) = (byte)(*(pMask + 2));
-                                *(pOutput + 1) = (byte)(*(pMask + 1));
-                                *pOutput = (byte)(*pMask);
+                                *(pOutput + 2) = *(pMask + 2);
+                                *(pOutput + 1) = *(pMask + 1);
+                                *pOutput = *pMask;
                             }
                             else
                             {
-                                *(pOutput + 2) = (byte)(*(pSrc + 2));
-                                *(pOutput + 1) = (byte)(*(pSrc + 1));
-                                *pOutput = (byte)(*pSrc);
+                                *(pOutput + 2) = *(pSrc + 2);
+                                *(pOutput + 1) = *(pSrc + 1);
+                                *pOutput = *pSrc;
                             }
 
                             pSrc += 3;
@@ -149,9 +149,9 @@ namespace ImageProcessing.Logical
                             }
                             else
                             {
-                                *(pOutput + 2) = (byte)(*(pSrc + 2));
-                                *(pOutput + 1) = (byte)(*(pSrc + 1));
-                                *pOutput = (byte)(*pSrc);
+                                *(pOutput + 2) = *(pSrc + 2);
+                                *(pOutput + 1) = *(pSrc + 1);
+                                *pOutput = *pSrc;
                             }
 
                             pSrc += 3;

@@ -317,7 +317,7 @@ namespace ImageProcessing.Radon
                             // Any non-zero palette index counts as set. Each pixel is tested once,
                             // at its integer (x, y) point, against the polygon.
                             if (*src > 0)
-                                if (Geometry2D.PointInPolygon(new Vector2D() { X = (float)x, Y = (float)y }, polygon))
+                                if (Geometry2D.PointInPolygon(new Vector2D() { X = x, Y = y }, polygon))
                                     c++;
                         }
                         src += offset;
@@ -344,7 +344,7 @@ namespace ImageProcessing.Radon
                             int res = src[index] & mask;
                             if (res != 0)
                             {
-                                if (Geometry2D.PointInPolygon(new Vector2D() {X = (float)xx, Y = (float)yy }, polygon))
+                                if (Geometry2D.PointInPolygon(new Vector2D() {X = xx, Y = yy }, polygon))
                                     c++;
                             }
                         }
@@ -357,7 +357,7 @@ namespace ImageProcessing.Radon
             // The result is a percentage of the geometric area. Because pixels are counted as
             // points, it can go slightly above 100. A zero area gives Infinity, or NaN when c is
             // 0.
-            double res2 = (((double)c) / area) * 100;
+            double res2 = (c / area) * 100;
             return res2;
         }
 

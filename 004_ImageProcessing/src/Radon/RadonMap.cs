@@ -107,7 +107,7 @@ namespace ImageProcessing.Radon
             Vector2D delta = new Vector2D((float)(srcImage.Width * 0.5 - aov.Y), (float)((srcImage.Height) * 0.5));
             // direction vector
             Vector2D dir = new Vector2D((float)(-srcImage.Height * Math.Tan(aov.X / 180.0 * Math.PI)),
-                (float)(srcImage.Height)) * 0.5;
+                srcImage.Height) * 0.5;
 
             Rectangle rect = new Rectangle(0, 0, width, height);
             List<Vector2D> pts = Geometry2D.LineRectangleIntersect(delta, dir, rect);
