@@ -115,7 +115,7 @@ namespace GuiTools
 			if (image != null) {
 				imageControl.Image = image;
 				this.Size = imageControl.Image.Size;
-				centreHoriz = (float) (0.5*(float)image.Width);
+				centreHoriz = (float) (0.5*image.Width);
 			}
 			if (!string.IsNullOrEmpty(buildNumber)) {
 				buildOverlay.Text = "Build: " + buildNumber;

@@ -176,7 +176,7 @@ namespace GuiTools
             {
                 PointF tempLocation = activeOverlayObjImage.Location;
                 // The overlay location changes and multiImage receives the rounded offset.
-                PointF newLocation = new PointF(tempLocation.X + (float)deltaX, tempLocation.Y + deltaY);
+                PointF newLocation = new PointF(tempLocation.X + deltaX, tempLocation.Y + deltaY);
                 activeOverlayObjImage.Location = newLocation;
                 multiImage.UpdateOffset(activeImageIndex, Point.Round(newLocation));
 

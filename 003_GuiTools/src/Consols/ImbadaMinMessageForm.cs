@@ -77,10 +77,10 @@ namespace GuiTools.Consols
             if (closing)
                 return;
 
-            this.toolStripStatusLabelExceptions.Text = string.Concat((object)MessageHandler.Instance.MessageTypeCountException, (object)" Exceptions");
-            this.toolStripStatusLabelErrors.Text = string.Concat((object)MessageHandler.Instance.MessageTypeCountError, (object)" Errors");
-            this.toolStripStatusLabelWarnings.Text = string.Concat((object)MessageHandler.Instance.MessageTypeCountWarning, (object)" Warnings");
-            this.toolStripStatusLabelRedirectedFromConsol.Text = string.Concat((object)MessageHandler.Instance.MessageTypeCountRedirectedFromConsol, (object)" RedirectedFromConsol");
+            this.toolStripStatusLabelExceptions.Text = string.Concat(MessageHandler.Instance.MessageTypeCountException, " Exceptions");
+            this.toolStripStatusLabelErrors.Text = string.Concat(MessageHandler.Instance.MessageTypeCountError, " Errors");
+            this.toolStripStatusLabelWarnings.Text = string.Concat(MessageHandler.Instance.MessageTypeCountWarning, " Warnings");
+            this.toolStripStatusLabelRedirectedFromConsol.Text = string.Concat(MessageHandler.Instance.MessageTypeCountRedirectedFromConsol, " RedirectedFromConsol");
         }
         #endregion
 

@@ -200,8 +200,8 @@ namespace GuiTools.OverlayObjects
             Vector2D center = new Vector2D((float)(srcImage.Width * 0.5 - angleAndoffset.Y), (float)(srcImage.Height * 0.5));
             // Half the horizontal run over the full height: with height 100 and angle 45, this is
             // (-50, 50), so the ends lie 50 pixels above and below the centre.
-            Vector2D deviationFromCenter = new Vector2D((float)(-srcImage.Height * Math.Tan(angleAndoffset.X / 180 * Math.PI)), 
-                (float)srcImage.Height) * 0.5;
+            Vector2D deviationFromCenter = new Vector2D((float)(-srcImage.Height * Math.Tan(angleAndoffset.X / 180 * Math.PI)),
+                srcImage.Height) * 0.5;
             
             OverlayObj circleOverlayObj = new OverlayObjCircle(center, 10, null);            
 

@@ -34,7 +34,7 @@ namespace GuiTools.OverlayObjects
                 // The setter appends to the existing path and does not clear it, so it should only
                 // be set on an empty path, as deserialising or FromPolygon does. With an empty
                 // array, both the path and the location stay unchanged.
-                PointF[] points = (PointF[])value;
+                PointF[] points = value;
 
                 if (points.Length > 0)
                 {
@@ -71,7 +71,7 @@ namespace GuiTools.OverlayObjects
             }
             set
             {
-                fillBrush = ((SolidBrushInfo)value).TheBrush;
+                fillBrush = value.TheBrush;
             }
         }
 
@@ -89,7 +89,7 @@ namespace GuiTools.OverlayObjects
             }
             set
             {
-                PointF newLocation = (PointF)value;
+                PointF newLocation = value;
                 // Moving the shape shifts the whole path by the difference from the old location,
                 // so the outline keeps its form.
                 translateMatrix = new Matrix();
@@ -165,12 +165,12 @@ namespace GuiTools.OverlayObjects
                     // are moved together to keep the shape closed.
                     if (EditedMarkIndex == 0 || EditedMarkIndex == editPoints.Count - 1)
                     {
-                        editPoints[0] = (PointF)aScaleTrans.invScalePointF(point);
+                        editPoints[0] = aScaleTrans.invScalePointF(point);
                         editPoints[editPoints.Count - 1] = editPoints[0];
                     }
                     else
                     {
-                        editPoints[EditedMarkIndex] = (PointF)aScaleTrans.invScalePointF(point);
+                        editPoints[EditedMarkIndex] = aScaleTrans.invScalePointF(point);
                     }
 
                     EditingMarkers[EditedMarkIndex].Location = aScaleTrans.invScalePointF(point);
