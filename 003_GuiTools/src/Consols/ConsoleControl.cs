@@ -120,7 +120,7 @@ namespace GuiTools.Consols
         /// </summary>
         private string ReadFromConsole()
         {
-            string peberbyssen = "";
+            string line = "";
             this.readLineReturn = false;
             ConsoleEventArgs e = new ConsoleEventArgs();
             e.EventType = "ReadLine";
@@ -129,8 +129,8 @@ namespace GuiTools.Consols
             {
                 System.Threading.Thread.Sleep(100);
             }
-            peberbyssen = readLineReturnValue;
-            return peberbyssen;
+            line = readLineReturnValue;
+            return line;
         }
 
 

@@ -154,12 +154,12 @@ namespace GuiTools.NorrotraCursors
       {
       // False requests a cursor rather than an icon. 0x00030000 is the format version this API
       // expects.
-      IntPtr presbits = CreateIconFromResource(resource, (uint) resource.Length, false, 0x00030000);
+      IntPtr cursorHandle = CreateIconFromResource(resource, (uint) resource.Length, false, 0x00030000);
       IntPtr zp = IntPtr.Zero;
       // A zero handle means the data could not be turned into a cursor.
-      if (!zp.Equals(presbits))
+      if (!zp.Equals(cursorHandle))
         {
-        return new Cursor(presbits);
+        return new Cursor(cursorHandle);
         }
 
       throw new ApplicationException("Could not create cursor from Embedded resource ");
