@@ -27,17 +27,17 @@ namespace GuiTools.OverlayObjects
             PointF c = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxLowerRightX),
                 (float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxLowerRightY));
 
-            PointF dontKnow = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxLowerLeftX),
+            PointF d = new PointF((float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxLowerLeftX),
                 (float)aBlob.GetBlobProperty(Blob.BlobProperties.AngleBoundBoxLowerLeftY));
 
 
             PointF temp;
             // When the fourth corner lies above the first, the corners are swapped in pairs so
             // Location, Height and Width are taken from a consistent corner ordering.
-            if (dontKnow.Y < a.Y)
+            if (d.Y < a.Y)
             {
-                temp = dontKnow;
-                dontKnow = b;
+                temp = d;
+                d = b;
                 b = temp;
 
                 temp = c;
@@ -45,13 +45,13 @@ namespace GuiTools.OverlayObjects
                 a = temp;
             }
 
-            anAngledRectangle.Location = dontKnow;
+            anAngledRectangle.Location = d;
             // The edge from Location to a gives both the height and the rotation angle; the edge
             // to c gives the width.
-            Vector2D ext1vec = (Vector2D)a - (Vector2D)dontKnow; 
+            Vector2D ext1vec = (Vector2D)a - (Vector2D)d; 
             anAngledRectangle.Height = ext1vec.Magnitude;
             anAngledRectangle.Angle = ext1vec.Angle;
-            anAngledRectangle.Width = ((Vector2D)c - (Vector2D)dontKnow).Magnitude;
+            anAngledRectangle.Width = ((Vector2D)c - (Vector2D)d).Magnitude;
             
             return anAngledRectangle;
         }
@@ -177,10 +177,10 @@ namespace GuiTools.OverlayObjects
 
             anAngledRectangleOverly.Location = _llvector;
 
-            Vector2D _introncs = anAngledRectangle.ul - anAngledRectangle.ll;
-            anAngledRectangleOverly.Height = _introncs.Magnitude;
+            Vector2D llToUl = anAngledRectangle.ul - anAngledRectangle.ll;
+            anAngledRectangleOverly.Height = llToUl.Magnitude;
 
-            anAngledRectangleOverly.Angle = _introncs.Angle;
+            anAngledRectangleOverly.Angle = llToUl.Angle;
             anAngledRectangleOverly.Width = (anAngledRectangle.lr - anAngledRectangle.ll).Magnitude;
 
             return anAngledRectangleOverly;
