@@ -1514,11 +1514,11 @@ namespace GuiTools
 
         public void SaveToImage2(string aFileName, ImageFormat aImageFormat)
         {
-            using (Graphics a = CreateGraphics())
+            using (Graphics controlGraphics = CreateGraphics())
             {
                 // The metafile is written to aFileName, with the control's device context as the
                 // reference.
-                using (var metafile = new Metafile(aFileName, a.GetHdc()))
+                using (var metafile = new Metafile(aFileName, controlGraphics.GetHdc()))
                 {
                     using (var g = Graphics.FromImage(metafile))
                     {
@@ -1546,13 +1546,13 @@ namespace GuiTools
             {
                 // After GetHenhmetafile the managed Metafile can no longer be used for drawing.
                 // From here on only the raw handle is valid, and this code must release it.
-                var henhmetafile = aMetafile.GetHenhmetafile(); // invalidates mf
+                var henhmetafile = aMetafile.GetHenhmetafile(); // invalidates aMetafile
 
                 // CopyEnhMetaFile writes the file and returns a second handle to the copy. Both
                 // handles are GDI resources and are deleted below.
-                var aDetetMe = CopyEnhMetaFile(henhmetafile, aFileName);
+                var copyHandle = CopyEnhMetaFile(henhmetafile, aFileName);
 
-                DeleteEnhMetaFile(aDetetMe);
+                DeleteEnhMetaFile(copyHandle);
                 DeleteEnhMetaFile(henhmetafile);
             }
             catch (Exception exception)
@@ -1566,14 +1566,14 @@ namespace GuiTools
             Metafile metafile = null;
             try
             {
-                using (Graphics a = CreateGraphics())
+                using (Graphics controlGraphics = CreateGraphics())
                 {
                     using (var aMemoryStream = new System.IO.MemoryStream())
                     {
                         // The metafile takes its resolution and reference frame from the control's
                         // device context. DrawGraphics then records into it with the same
                         // transform used on screen.
-                        metafile = new Metafile(aMemoryStream, a.GetHdc());
+                        metafile = new Metafile(aMemoryStream, controlGraphics.GetHdc());
                         using (var g = Graphics.FromImage(metafile))
                         {
                             DrawGraphics(g);
