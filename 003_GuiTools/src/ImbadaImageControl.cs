@@ -1512,7 +1512,7 @@ namespace GuiTools
             return bitmap;
         }
 
-        public void SaveToImage2(string aFileName, ImageFormat aImageFormat)
+        public void SaveDrawingToMetafile(string aFileName, ImageFormat aImageFormat)
         {
             using (Graphics controlGraphics = CreateGraphics())
             {
