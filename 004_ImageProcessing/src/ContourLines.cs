@@ -12,7 +12,7 @@ namespace ImageProcessing
 	public class ContourLines
 	{
 		/// <summary>
-		/// This constant is never used by the tracing code shown.
+		/// The most contours that are drawn as overlays.
 		/// </summary>
 		public const int MaxNumberOfOverlays = 1000;
 

@@ -246,7 +246,7 @@ namespace GuiTools.OverlayObjects
             List<IOverlayObj> aIOverlayObjList = new List<IOverlayObj>();
 
             // At most 1000 contours are drawn; contours with fewer than two points are skipped.
-            int max = Math.Min(1000, aContourLines.contours.Count);
+            int max = Math.Min(ContourLines.MaxNumberOfOverlays, aContourLines.contours.Count);
 
             for (int i = 0; i < max; i++)
             {
