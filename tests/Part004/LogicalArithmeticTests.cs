@@ -71,7 +71,7 @@ namespace Enterprise.Tests.Part004
             Assert.Equal(50, TestImages.Get(diff, 9, 0));
             Assert.Equal(200, TestImages.Get(diff, 0, 5));
 
-            Bitmap min = new Min((byte)120).Apply(A());
+            Bitmap min = new Min(120).Apply(A());
             Assert.Equal(120, TestImages.Get(min, 0, 0));
             Assert.Equal(50, TestImages.Get(min, 9, 0));
             Bitmap max = new Max(B()).Apply(A());
@@ -109,7 +109,7 @@ namespace Enterprise.Tests.Part004
             Bitmap[] results =
             {
                 new FastAnd(B()).Apply(A()), new FastOr(B()).Apply(A()), new Invert().Apply(A()),
-                new Replace(B(), Color.White).Apply(A()), new Min((byte)120).Apply(A()),
+                new Replace(B(), Color.White).Apply(A()), new Min(120).Apply(A()),
                 new Max(B()).Apply(A()), new Difference(B()).Apply(A()),
             };
             foreach (Bitmap result in results)
