@@ -16,7 +16,7 @@ namespace Enterprise.Tests.Part012
     [Collection("WebFactory.UrlBase")]
     public class CaptureProcessorTests : MicroiRig
     {
-        private readonly Action<Action> wpfStep = ClientTestSubmissionViewModel1.WpfStep;
+        private readonly Action<Action> wpfStep = ClientTestSubmissionViewModel.WpfStep;
         private CaptureProcessorViewModel vm;
 
         public CaptureProcessorTests()
@@ -28,12 +28,12 @@ namespace Enterprise.Tests.Part012
                 ManualFocusHeights = "[200,250]", IlluminationValue = 100, CameraExposureValue = 9,
                 UEyeWellSearchExposure = LanviZa.MeldatroProperties.GetDefault().CameraUEyeMasterExposureWellSearchValue });
             // The submission form's label placeholders and grouped breed list are WPF's.
-            ClientTestSubmissionViewModel1.WpfStep = step => { };
+            ClientTestSubmissionViewModel.WpfStep = step => { };
         }
 
         public override void Dispose()
         {
-            ClientTestSubmissionViewModel1.WpfStep = wpfStep;
+            ClientTestSubmissionViewModel.WpfStep = wpfStep;
             // A view left open (its submission form unsaved) lets go of the shared sync singleton's
             // events as its close does, so no later test's sync reaches its WPF-only handlers.
             if (vm != null && vm.CaptureVm != null)
@@ -70,7 +70,7 @@ namespace Enterprise.Tests.Part012
             var ewe = new IndividualLookup { IndividualName = "Ewe 7", MobId = mob.MobId };
             ClientSyncData.Instance.AddIndividual(ewe);
 
-            var form = new ClientTestSubmissionViewModel1();
+            var form = new ClientTestSubmissionViewModel();
             form.NewTestSubmission(1);
             form.SelectedMob = form.Mobs.Single(m => m.MobId == mob.MobId);
             form.SelectedIndividual = form.Individuals.Single(i => i.IndividualId == ewe.IndividualId);
@@ -78,7 +78,7 @@ namespace Enterprise.Tests.Part012
             // Stored as the form's save stores it.
             Assert.False(ClientSyncData.Instance.AddTestSubmission(form.TestSubmission).HasErrors);
 
-            var reloaded = new ClientTestSubmissionViewModel1();
+            var reloaded = new ClientTestSubmissionViewModel();
             reloaded.LoadSubmission(form.TestSubmission.SubmissionSampleId);
             Assert.Equal(ewe.IndividualId, reloaded.SelectedIndividual.IndividualId);
         }

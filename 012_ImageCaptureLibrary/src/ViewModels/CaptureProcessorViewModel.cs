@@ -71,8 +71,8 @@ namespace ImageCaptureLibrary.ViewModels
             }
         }
 
-        private ClientTestSubmissionViewModel1 submissionVm;
-        public ClientTestSubmissionViewModel1 SubmissionVm
+        private ClientTestSubmissionViewModel submissionVm;
+        public ClientTestSubmissionViewModel SubmissionVm
         {
             get { return submissionVm; }
             set
@@ -513,7 +513,7 @@ namespace ImageCaptureLibrary.ViewModels
         public CaptureProcessorViewModel()
         {
             SelectSubmissionVm = new SelectSubmissionViewModel(true);
-            SubmissionVm = new ClientTestSubmissionViewModel1();
+            SubmissionVm = new ClientTestSubmissionViewModel();
             // HideAboutAndClose is set because this view model provides its own About and Close
             // commands.
             CaptureVm = new ImageCaptureViewModel(false, null, false, true);

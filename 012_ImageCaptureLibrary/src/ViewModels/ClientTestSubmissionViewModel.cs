@@ -20,11 +20,11 @@ using BreedLookup = FecpakG2DataSync.Entities.BreedLookup;
 
 namespace ImageCaptureLibrary.ViewModels
 {
-    public class ClientTestSubmissionViewModel1 : ViewModelBase
+    public class ClientTestSubmissionViewModel : ViewModelBase
     {
         #region Constructor
 
-        public ClientTestSubmissionViewModel1()
+        public ClientTestSubmissionViewModel()
         {
             SetupCommands();
         }
