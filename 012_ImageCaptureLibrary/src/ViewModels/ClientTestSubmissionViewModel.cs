@@ -1543,10 +1543,10 @@ namespace ImageCaptureLibrary.ViewModels
             {
                 if (currentBreedId.HasValue)
                 {
-                    var items3 = Breeds.Where(v => v.BreedId == currentBreedId);
+                    var matching = Breeds.Where(v => v.BreedId == currentBreedId);
 
-                    if (items3.Any())
-                        SelectedBreed = items3.First();
+                    if (matching.Any())
+                        SelectedBreed = matching.First();
                     else
                         SelectedBreed = Breeds.First();
                 }
@@ -1604,10 +1604,10 @@ namespace ImageCaptureLibrary.ViewModels
             {
                 if (currentMobId.HasValue)
                 {
-                    var items3 = Mobs.Where(v => v.MobId == currentMobId);
+                    var matching = Mobs.Where(v => v.MobId == currentMobId);
 
-                    if (items3.Any())
-                        SelectedMob = items3.First();
+                    if (matching.Any())
+                        SelectedMob = matching.First();
                     else
                         SelectedMob = Mobs.First();
                 }
@@ -1650,10 +1650,10 @@ namespace ImageCaptureLibrary.ViewModels
             {
                 if (currentIndividualId.HasValue)
                 {
-                    var items3 = Individuals.Where(v => v.IndividualId == currentIndividualId);
+                    var matching = Individuals.Where(v => v.IndividualId == currentIndividualId);
 
-                    if (items3.Any())
-                        SelectedIndividual = items3.First();
+                    if (matching.Any())
+                        SelectedIndividual = matching.First();
                     else
                         SelectedIndividual = Individuals.First();
                 }
@@ -1703,10 +1703,10 @@ namespace ImageCaptureLibrary.ViewModels
             {
                 if (currentStockClassId.HasValue)
                 {
-                    var items3 = StockClasses.Where(v => v.StockClassId == currentStockClassId);
+                    var matching = StockClasses.Where(v => v.StockClassId == currentStockClassId);
 
-                    if (items3.Any())
-                        SelectedStockClass = items3.First();
+                    if (matching.Any())
+                        SelectedStockClass = matching.First();
                     else
                         SelectedStockClass = StockClasses.First();
                 }
@@ -1775,10 +1775,10 @@ namespace ImageCaptureLibrary.ViewModels
             {
                 if (currentDrenchId.HasValue)
                 {
-                    var items3 = Drenches.Where(v => v.DrenchId == currentDrenchId);
+                    var matching = Drenches.Where(v => v.DrenchId == currentDrenchId);
 
-                    if (items3.Any())
-                        SelectedDrench = items3.First();
+                    if (matching.Any())
+                        SelectedDrench = matching.First();
                     else
                         SelectedDrench = Drenches.First();
                 }
@@ -1963,10 +1963,10 @@ namespace ImageCaptureLibrary.ViewModels
             {
                 if (TestSubmission.StockConditionID.HasValue)
                 {
-                    var items3 = StockConditions.Where(v => v.StockConditionID == TestSubmission.StockConditionID);
+                    var matching = StockConditions.Where(v => v.StockConditionID == TestSubmission.StockConditionID);
 
-                    if (items3.Any())
-                        SelectedStockCondition = items3.First();
+                    if (matching.Any())
+                        SelectedStockCondition = matching.First();
                     else
                         SelectedStockCondition = StockConditions.First();
                 }
