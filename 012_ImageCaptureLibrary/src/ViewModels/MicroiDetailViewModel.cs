@@ -210,7 +210,7 @@ namespace ImageCaptureLibrary.ViewModels
                 MessageBox.Show("Please gather the MICRO-I details before saving", "MICRO-I Details Required");
                 return;
             }
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += SaveDetails_wc_UploadStringCompleted;
             // The ID entered by the user is copied onto Status before serializing, so the saved
             // record carries it.
@@ -285,7 +285,7 @@ namespace ImageCaptureLibrary.ViewModels
             // onto theApi when they arrive.
             if (theApi != null)
             {
-                var wc = (WebClient)FecpakG2DataSync.Helpers.WebFactory.ReturnWebClient();
+                var wc = FecpakG2DataSync.Helpers.WebFactory.ReturnWebClient();
                 wc.DownloadStringCompleted += CalibrationSettings_DownloadStringCompleted;
 
                 wc.DownloadStringAsync(FecpakG2DataSync.Helpers.WebFactory.BuildUri("api/ICD/UeyeCalibrationSettings"));

@@ -222,7 +222,7 @@ namespace ImageCaptureLibrary.ViewModels
             }
             else if (WebFactory.Client != null)
             {
-                forUserId = ((ClientInformation)WebFactory.Client).ClientID;
+                forUserId = WebFactory.Client.ClientID;
             }
             else if (WebFactory.Staff != null)
             {
@@ -241,7 +241,7 @@ namespace ImageCaptureLibrary.ViewModels
                 }
                 else
                 {
-                    var wc = (WebClient)WebFactory.ReturnWebClient();
+                    var wc = WebFactory.ReturnWebClient();
                     wc.DownloadStringCompleted += LoadSamples_wc_DownloadStringCompleted;
                     wc.DownloadStringAsync(WebFactory.BuildUri("api/submission/SubmissionsNeedPhotos/" + forUserId.Value.ToString()));
                 }
