@@ -296,7 +296,7 @@ namespace ImageCaptureModule.CaptureManagers
             }
             else
             {
-                var client = (WebClient)WebFactory.ReturnWebClient();
+                var client = WebFactory.ReturnWebClient();
                 client.Headers["Content-Type"] = "text/plain";
                 // The log is posted before any image, so an exception here ends StoreImages before
                 // any image is stored.
