@@ -239,7 +239,7 @@ namespace ImageCaptureModule.CaptureManagers
             //read log file
             byte[] logData = null;
 
-            //logData remains null if the log file is missing or cannot be unlocked yet (AQM-1072)
+            //logData remains null if the log file is missing or cannot be unlocked yet
             if (!string.IsNullOrWhiteSpace(logFilePath) && File.Exists(logFilePath))
             {
                 //5MB: 1024B/KB * 1024KB/MB * 5MB
