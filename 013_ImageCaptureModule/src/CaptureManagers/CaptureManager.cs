@@ -253,8 +253,8 @@ namespace ImageCaptureModule.CaptureManagers
                     // UTF-8 suffix text.
                     if (logStream.Length > maxSize)
                     {
-                        string suffix1 = string.Format("{0}{0}--------------------------------{0}Log file truncated to {1}B from {2}B", Environment.NewLine, maxSize, logStream.Length);
-                        byte[] suffix = new UTF8Encoding().GetBytes(suffix1);
+                        string suffixText = string.Format("{0}{0}--------------------------------{0}Log file truncated to {1}B from {2}B", Environment.NewLine, maxSize, logStream.Length);
+                        byte[] suffix = new UTF8Encoding().GetBytes(suffixText);
                         logData = new byte[maxSize + suffix.Length];
                         logStream.Read(logData, 0, maxSize);
                         // This copies the suffix bytes into the space after the first maxSize
