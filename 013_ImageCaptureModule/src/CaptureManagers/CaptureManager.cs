@@ -480,9 +480,7 @@ namespace ImageCaptureModule.CaptureManagers
 
                 // The server replies with a JSON boolean that says whether the part it received
                 // matches the local checksum.
-                var res = JsonConvert.DeserializeObject<bool>(new UTF8Encoding().GetString(result));
-
-                checkSuccess = res;
+                checkSuccess = JsonConvert.DeserializeObject<bool>(new UTF8Encoding().GetString(result));
                 tryCount++;
             }
 
