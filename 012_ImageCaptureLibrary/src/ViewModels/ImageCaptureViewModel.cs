@@ -299,9 +299,9 @@ namespace ImageCaptureLibrary.ViewModels
                 case MeldatroConstants.CassetteStates.AtWell2:
                 case MeldatroConstants.CassetteStates.InstrumentWell2:
                 case MeldatroConstants.CassetteStates.CueWell2:
-                    return 2;
+                    return (int)MeldatroConstants.WellPositions.Position2;
                 default:
-                    return 1;
+                    return (int)MeldatroConstants.WellPositions.Position1;
             }
         }
 
