@@ -75,7 +75,7 @@ namespace ClientManagementModule.ClientService
             try
             {
                 return JsonConvert.DeserializeObject<T>(
-                (await ((WebClient)WebFactory.ReturnWebClient()).DownloadStringTaskAsync(url)));
+                (await WebFactory.ReturnWebClient().DownloadStringTaskAsync(url)));
             }
             catch (Exception ex)
             {
@@ -111,8 +111,7 @@ namespace ClientManagementModule.ClientService
                 // The payload is serialized as JSON and posted with UploadStringTaskAsync; the
                 // response body is deserialized as TResult.
                 return JsonConvert.DeserializeObject<TResult>((await
-                                        ((WebClient)
-                                            WebFactory.ReturnWebClient()).UploadStringTaskAsync(url,
+                                            WebFactory.ReturnWebClient().UploadStringTaskAsync(url,
                                         JsonConvert.SerializeObject(data))));
             }
             catch (Exception ex)
