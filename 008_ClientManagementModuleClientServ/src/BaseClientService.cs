@@ -35,20 +35,20 @@ namespace ClientManagementModule.ClientService
         {
             string url = $"{WebFactory.UrlBase}api/{Controller()}/{actionName}";
 
-            string url2 = null;
+            string urlFormat = null;
 
             if (urlItems != null)
             {
-                url2 = $"{url}/{urlItems}";
+                urlFormat = $"{url}/{urlItems}";
             }
             else
             {
-                url2 = $"{url}";
+                urlFormat = $"{url}";
             }
 
             // The whole URL goes through string.Format, so a literal brace anywhere in the base
             // URL or action name would throw FormatException here, outside the try blocks.
-            return string.Format(url2, args);
+            return string.Format(urlFormat, args);
         }
 
         protected string Controller()
