@@ -606,10 +606,10 @@ namespace ClientManagementModule.ViewModels
 				// not before the current UTC time. Both the client's subscription and the
 				// subscription itself must be current and active before its other clients are
 				// listed.
-				bool clienSubscriptionNull = (item.Data.DateTo != null ? (item.Data.DateTo >= DateTime.UtcNow) : true);
-				bool subcripationNull = (subscription.DateTo != null ? (subscription.DateTo >= DateTime.UtcNow) : true);
+				bool clientSubscriptionCurrent = (item.Data.DateTo != null ? (item.Data.DateTo >= DateTime.UtcNow) : true);
+				bool subscriptionCurrent = (subscription.DateTo != null ? (subscription.DateTo >= DateTime.UtcNow) : true);
 
-				if (item.Active && subscription.Active && clienSubscriptionNull && subcripationNull)
+				if (item.Active && subscription.Active && clientSubscriptionCurrent && subscriptionCurrent)
 				{
 					IEnumerable<ClientSubscription> subs = await clientSubscriptionService.ReturnClientSubscriptionsBySubscription(subscription.Id);
 					foreach (ClientSubscription client in subs)
