@@ -258,7 +258,7 @@ namespace ClientManagementModule.ViewModels
 					propertyWindow.ShowDialog();
 					// The properties dialog is modal, so contacts are reloaded once it closes, to
 					// pick up property and contact edits.
-					await LoadCientContactsAsync();
+					await LoadClientContactsAsync();
 				}
 			}
 		}
@@ -640,7 +640,7 @@ namespace ClientManagementModule.ViewModels
 			}
 		}
 
-		private async Task LoadCientContactsAsync()
+		private async Task LoadClientContactsAsync()
 		{
 			ClientContacts.Clear();
 			//first tupple is always the client details
@@ -721,7 +721,7 @@ namespace ClientManagementModule.ViewModels
 		/// </summary>
 		protected override async void ItemSelectedAsync(ClientExtensionItemViewModel itemVM)
 		{
-			await LoadCientContactsAsync();
+			await LoadClientContactsAsync();
 			await LoadClientSubscriptionAsync();
 		}
 
