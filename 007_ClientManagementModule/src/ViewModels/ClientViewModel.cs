@@ -506,9 +506,9 @@ namespace ClientManagementModule.ViewModels
 				}
 				else
 				{
-					var firstReq = nullReps.First();
-					firstReq.UpdateData(representitive);
-					firstReq.LoadDataInBackground();
+					var firstRep = nullReps.First();
+					firstRep.UpdateData(representitive);
+					firstRep.LoadDataInBackground();
 				}
 				// Afterwards, each company is checked so that it has a row and at most one
 				// placeholder.
