@@ -69,8 +69,8 @@ namespace ClientManagementModule.ViewModels.ItemViewModels
                 .Children).Where(child => company == child.Data.Text);
             if (companyItem.Count() == 0)
             {
-                var companys = Root.First().Children as ObservableCollection<TreeViewItemViewModel>;
-                var ret = CreateSubItem(companys, company);
+                var companies = Root.First().Children as ObservableCollection<TreeViewItemViewModel>;
+                var ret = CreateSubItem(companies, company);
                 // Re-running the check gives the new company its Sample Type and Products nodes.
                 TreeViewNodesCheck();
                 return ret;
@@ -244,7 +244,7 @@ namespace ClientManagementModule.ViewModels.ItemViewModels
         {
             // Keeps the old children before they are replaced, so existing subtrees can be carried
             // over.
-            var companys = viewModel.Children as ObservableCollection<TreeViewItemViewModel>;
+            var oldChildren = viewModel.Children as ObservableCollection<TreeViewItemViewModel>;
             // Replaces the children with a new empty collection; the children are rebuilt from the
             // dialog result.
             InitTreeViewItemViewModel(viewModel);
@@ -254,10 +254,10 @@ namespace ClientManagementModule.ViewModels.ItemViewModels
                 var child = CreateSubItem(node, textService);
                 // A name kept in the selection reuses its old subtree, so its properties and
                 // service types survive; it still gets a new item ID.
-                var finded = companys.Where(val => val.Data.Text == textService);
-                if (finded != null && finded.Any())
+                var matches = oldChildren.Where(val => val.Data.Text == textService);
+                if (matches != null && matches.Any())
                 {
-                    child.Children = finded.First().Children;
+                    child.Children = matches.First().Children;
                 }
                 // One add record is logged per selected name, including names that were already
                 // present.
