@@ -173,7 +173,7 @@ namespace Enterprise.Tests.Part007
 
             var handed = new List<string>();
             var vm = new PickingRepresentitivesEditViewModel();
-            vm.LoadCompanyRepresentitivesAsync(3);
+            vm.LoadCompanyRepresentitives(3);
             vm.SelectContacts(() => Task.FromResult(Enumerable.Empty<Representitive>()), id => Task.Run(() => handed.Add("+" + id)), id => Task.Run(() => handed.Add("-" + id)));
             WaitFor(() => vm.SelectedReps != null, "the company's representatives");
 

@@ -62,7 +62,7 @@ namespace ClientManagementModule.ViewModels
         /// Only stores the company id; new representatives take it, so call this before contacts
         /// are added.
         /// </summary>
-        public void LoadCompanyRepresentitivesAsync(int companyid)
+        public void LoadCompanyRepresentitives(int companyid)
         {
             CompanyId = companyid;
         }

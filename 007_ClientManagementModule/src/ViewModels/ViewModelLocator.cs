@@ -265,9 +265,8 @@ namespace ClientManagementModule.ViewModels
                 if (ObvoTia.Helpers.DesignMode.InDesignMode)
                 {
                     result = new RepresentitivesEditViewModel(new ClientManagementModule.MockClientService.Contacts.ContactService(), new ClientManagementModule.MockClientService.Contacts.RepresentitvesService());
-                    // The returned task is not awaited, so the designer may show the view model
-                    // before representatives for company 1 arrive.
-                    result.LoadCompanyRepresentitivesAsync(1);
+                    // Representatives added in the designer go to company 1.
+                    result.LoadCompanyRepresentitives(1);
                 }
                 else
                 {

@@ -37,12 +37,11 @@ namespace ClientManagementModule.Views
         }
 
         /// <summary>
-        /// The async load is started but not awaited, so this returns before the representatives
-        /// are loaded.
+        /// Only hands the company id to the view model; representatives added later take it.
         /// </summary>
         public void LoadCompanyRepresentitives(int companyid)
         {
-            ViewModel?.LoadCompanyRepresentitivesAsync(companyid);
+            ViewModel?.LoadCompanyRepresentitives(companyid);
         }
     }
 }
