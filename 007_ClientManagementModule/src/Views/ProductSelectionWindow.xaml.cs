@@ -44,7 +44,7 @@ namespace ClientManagementModule.Views
             {
                 // Font size is used as a rough per-character width; for example 12 pt and a
                 // 10-character item give 120.
-                var maxSize = SelectedList.FontSize;
+                var charWidth = SelectedList.FontSize;
 
                 var maxcolwidth = 0.0;
 
@@ -54,7 +54,7 @@ namespace ClientManagementModule.Views
                 {
                     foreach (var item in ViewModel.SelectedItems)
                     {
-                        maxcolwidth = Math.Max(maxcolwidth, maxSize * item.Data.Text.Length);
+                        maxcolwidth = Math.Max(maxcolwidth, charWidth * item.Data.Text.Length);
                     }
                 }
 
