@@ -202,11 +202,10 @@ public partial class uEyeCamera
 		// Freeze takes its wait in units of 10 ms, so 10000 ms becomes 1000 here; the same 10000
 		// is then used as the millisecond timeout for the frame event.
 		Status status = cam.Acquisition.Freeze((Int32)(uiTimeout / 10));
-		bool statusError = CheckStatusError(status, "GrabImage().cam.Acquisition.Freeze(s32Wait);");
+		bool freezeSucceeded = CheckStatusError(status, "GrabImage().cam.Acquisition.Freeze(s32Wait);");
 		
-		// CheckStatusError returns true on success, so this branch is the failure path despite the
-		// variable name.
-		if (!statusError)
+		// CheckStatusError returns true on success, so this branch is the failure path.
+		if (!freezeSucceeded)
 		{
 			grabbingImage = false;
 			return null;
@@ -215,8 +214,8 @@ public partial class uEyeCamera
 		// WaitOne returns true when the event was signalled, so false here means the frame never
 		// arrived within the timeout. The event is auto-reset, so each successful wait consumes
 		// exactly one signal.
-		bool timeout = imageCaptureWait.WaitOne((int)uiTimeout);
-		if (!timeout)
+		bool frameArrived = imageCaptureWait.WaitOne((int)uiTimeout);
+		if (!frameArrived)
 		{
 			MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes._ERROR, "GrabImage().imageCaptureWait timeout: " + uiTimeout + "ms.");
 			grabbingImage = false;
@@ -234,22 +233,22 @@ public partial class uEyeCamera
 		// The frame bitmap is handed to the caller as is when no downsampling applies; when
 		// downsampling, the source is disposed after resizing, so currentBitmap must not be used
 		// again by this class after a grab.
-		System.Drawing.Bitmap bitmapCopy = currentBitmap;
+		System.Drawing.Bitmap grabbedBitmap = currentBitmap;
 		// Downsampling by integer division: a 1281-pixel wide frame with factor 2 becomes 640
 		// pixels, the odd column being dropped. Factors of 1 or less leave the frame unchanged.
 		if (subSampleFactor > 1)
 		{
 			//got a new frame. downSample the image.
-			int newWidth = bitmapCopy.Width / subSampleFactor;
-			int newHeight = bitmapCopy.Height / subSampleFactor;
-			System.Drawing.Bitmap resizedBitmap = ResizeImage(bitmapCopy, newWidth, newHeight);
-			bitmapCopy.Dispose();
-			bitmapCopy = null;
+			int newWidth = grabbedBitmap.Width / subSampleFactor;
+			int newHeight = grabbedBitmap.Height / subSampleFactor;
+			System.Drawing.Bitmap resizedBitmap = ResizeImage(grabbedBitmap, newWidth, newHeight);
+			grabbedBitmap.Dispose();
+			grabbedBitmap = null;
 			return resizedBitmap;
 		}
 		else
 		{
-				return bitmapCopy;	
+				return grabbedBitmap;	
 		}
 	}
 
@@ -305,13 +304,13 @@ public partial class uEyeCamera
 
 			uEye.Types.Range<double> tempRange;
 			status = cam.Timing.Exposure.GetRange(out tempRange);
-			bool success2 = CheckStatusError(status, "GetExposureParameter.cam.Timing.Exposure.GetRange(out tempRange);");
+			bool rangeSuccess = CheckStatusError(status, "GetExposureParameter.cam.Timing.Exposure.GetRange(out tempRange);");
 
 			// A parameter is returned only if both the value and the range were read; otherwise
 			// the caller gets null.
 			if (success)
 			{
-				if (success2)
+				if (rangeSuccess)
 				{
 					exposureParam = new DeviceParameterDoubleRange("Exposure");
 					exposureParam.Units = "ms";
