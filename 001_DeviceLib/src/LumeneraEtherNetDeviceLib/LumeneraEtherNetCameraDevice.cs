@@ -297,7 +297,6 @@ namespace LumeneraEtherNetDeviceLib
 
         private void unwrappedAndSaveImagesThread()
         {
-            Object tempSign;
             while (unwrappedAndSaveImagesOn)
             {
                 // The event is created signalled, so the first wait returns immediately.
@@ -347,7 +346,7 @@ namespace LumeneraEtherNetDeviceLib
                             {
                                 // Readers lock on the current bitmap object. The reference is then
                                 // replaced, so later readers lock the new object.
-                                lock (tempSign = currentBitmap)
+                                lock (currentBitmap)
                                 {
                                     try
                                     {
@@ -512,8 +511,7 @@ namespace LumeneraEtherNetDeviceLib
 
         private void udpEventDataArrival(easy_socket.udp.Socket_Server sender, easy_socket.udp.EventArgs_ReceiveDataSocketUDP e)
         {
-            Object tempSign;
-            lock (tempSign = udpImageStor)
+            lock (udpImageStor)
             {
                 if (e.buffer == null || e.buffer.Length < 16)
                 {
@@ -1000,8 +998,7 @@ namespace LumeneraEtherNetDeviceLib
                 return null;
             }
             Bitmap bitmap2;
-            Object tempSign;
-            lock (tempSign = src)
+            lock (src)
             {
                 int width = src.Width;
                 int height = src.Height;
