@@ -997,34 +997,34 @@ namespace LumeneraEtherNetDeviceLib
             {
                 return null;
             }
-            Bitmap bitmap2;
+            Bitmap result;
             lock (src)
             {
                 int width = src.Width;
                 int height = src.Height;
                 // Both bitmaps are locked with the source pixel format, and height times stride
                 // bytes are copied raw. This assumes both bitmaps share the same layout, which
-                // holds because bitmap is a clone of src.
-                BitmapData bitmapdata = src.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, src.PixelFormat);
-                Bitmap bitmap = (Bitmap)src.Clone();
-                BitmapData bitmapdata2 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
-                Win32.memcpy(bitmapdata2.Scan0, bitmapdata.Scan0, height * bitmapdata.Stride);
-                bitmap.UnlockBits(bitmapdata2);
-                src.UnlockBits(bitmapdata);
+                // holds because copy is a clone of src.
+                BitmapData srcData = src.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, src.PixelFormat);
+                Bitmap copy = (Bitmap)src.Clone();
+                BitmapData copyData = copy.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, copy.PixelFormat);
+                Win32.memcpy(copyData.Scan0, srcData.Scan0, height * srcData.Stride);
+                copy.UnlockBits(copyData);
+                src.UnlockBits(srcData);
                 // For indexed formats the palette is copied entry by entry and then assigned back.
                 // The Palette getter returns a copy, so edits only take effect on assignment.
                 if (((src.PixelFormat == PixelFormat.Format1bppIndexed) || (src.PixelFormat == PixelFormat.Format4bppIndexed)) || ((src.PixelFormat == PixelFormat.Format8bppIndexed) || (src.PixelFormat == PixelFormat.Indexed)))
                 {
-                    ColorPalette palette = src.Palette;
-                    ColorPalette palette2 = bitmap.Palette;
-                    int length = palette.Entries.Length;
+                    ColorPalette srcPalette = src.Palette;
+                    ColorPalette copyPalette = copy.Palette;
+                    int length = srcPalette.Entries.Length;
                     int index = 0;
                     while (index < length)
                     {
-                        palette2.Entries[index] = palette.Entries[index];
+                        copyPalette.Entries[index] = srcPalette.Entries[index];
                         index++;
                     }
-                    bitmap.Palette = palette2;
+                    copy.Palette = copyPalette;
                 }
                 if (keepExif)
                 {
@@ -1032,12 +1032,12 @@ namespace LumeneraEtherNetDeviceLib
                     // the clone.
                     foreach (PropertyItem item in src.PropertyItems)
                     {
-                        bitmap.SetPropertyItem(item);
+                        copy.SetPropertyItem(item);
                     }
                 }
-                bitmap2 = bitmap;
+                result = copy;
             }
-            return bitmap2;
+            return result;
         }
     }
 }
