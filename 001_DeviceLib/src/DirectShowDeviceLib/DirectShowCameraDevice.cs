@@ -271,7 +271,7 @@ namespace DirectShowDeviceLib
 				hr = m_VideoProcAmp.GetRange(p, out min, out max, out step, out def, out flags);
 				if (0 != hr)
 				{
-				    if (hr != unchecked((int)0x80070490))
+				    if (hr != DsResults2.E_PropIDUnsupported)
 				    {
 					    DsError.ThrowExceptionForHR(hr);
 				    }
@@ -437,7 +437,7 @@ namespace DirectShowDeviceLib
 					hr = m_CameraProcAmp.GetRange(p, out min, out max, out step, out def, out flags);
 					if (0 != hr)
 					{
-					    if (hr != unchecked((int)0x80070490))
+					    if (hr != DsResults2.E_PropIDUnsupported)
 					    {
 						    DsError.ThrowExceptionForHR(hr);
 					    }
