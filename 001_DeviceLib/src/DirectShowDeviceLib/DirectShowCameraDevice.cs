@@ -345,8 +345,8 @@ namespace DirectShowDeviceLib
 					DsError.ThrowExceptionForHR(hr);
 					mediaTypeList.Add(iMediaType);
 
-					DirectShowLib.VideoStreamConfigCaps v1 = (VideoStreamConfigCaps)Marshal.PtrToStructure(pscc, typeof(VideoStreamConfigCaps));
-					asscIndexOfMediaType.Add(v1);
+					DirectShowLib.VideoStreamConfigCaps videoCaps = (VideoStreamConfigCaps)Marshal.PtrToStructure(pscc, typeof(VideoStreamConfigCaps));
+					asscIndexOfMediaType.Add(videoCaps);
 					// Advances by one record so the next GetStreamCaps writes to the next slot.
 					pscc = (IntPtr)(pscc.ToInt64() + Marshal.SizeOf(typeof(VideoStreamConfigCaps)));
 				}
@@ -357,8 +357,8 @@ namespace DirectShowDeviceLib
 				{
 					hr = videoStreamConfig.GetStreamCaps(index, out AMMediaType iMediaType, pscc);
 					DsError.ThrowExceptionForHR(hr);
-					DirectShowLib.AudioStreamConfigCaps v1 = (AudioStreamConfigCaps)Marshal.PtrToStructure(pscc, typeof(AudioStreamConfigCaps));
-					asscIndexOfMediaType.Add(v1);
+					DirectShowLib.AudioStreamConfigCaps audioCaps = (AudioStreamConfigCaps)Marshal.PtrToStructure(pscc, typeof(AudioStreamConfigCaps));
+					asscIndexOfMediaType.Add(audioCaps);
 					pscc = (IntPtr)(pscc.ToInt64() + Marshal.SizeOf(typeof(AudioStreamConfigCaps)));
 				}
 			}
@@ -380,7 +380,7 @@ namespace DirectShowDeviceLib
 					this.videoFormatCapsIndexList.Add(mediaTypeList.IndexOf(mT));
 					if (mT.formatType == FormatType.VideoInfo2) // VideoInfo2
 					{
-						VideoInfoHeader2 myStr4 = (VideoInfoHeader2)Marshal.PtrToStructure(mT.formatPtr, typeof(VideoInfoHeader2));
+						VideoInfoHeader2 videoInfoHeader2 = (VideoInfoHeader2)Marshal.PtrToStructure(mT.formatPtr, typeof(VideoInfoHeader2));
 					}
 				}
 			}
@@ -475,16 +475,16 @@ namespace DirectShowDeviceLib
         {
             String s = "";
 
-            DirectShowLib.VideoInfoHeader myStruct = (VideoInfoHeader)Marshal.PtrToStructure(mediaType.formatPtr, typeof(VideoInfoHeader));
+            DirectShowLib.VideoInfoHeader videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(mediaType.formatPtr, typeof(VideoInfoHeader));
 
             // AvgTimePerFrame counts 100 ns units, so 333333 gives 10000000 / 333333 = 30 fps; the
             // integer division drops the fraction before the float conversion, and a zero value
             // would throw.
-            float FPS = 10000000 / myStruct.AvgTimePerFrame;
+            float FPS = 10000000 / videoInfoHeader.AvgTimePerFrame;
 
-            s += myStruct.BmiHeader.Width.ToString();
-            s = s + "x" + myStruct.BmiHeader.Height.ToString();
-            s = s + " (" + myStruct.BmiHeader.BitCount.ToString() + "bits)";
+            s += videoInfoHeader.BmiHeader.Width.ToString();
+            s = s + "x" + videoInfoHeader.BmiHeader.Height.ToString();
+            s = s + " (" + videoInfoHeader.BmiHeader.BitCount.ToString() + "bits)";
             s = s + " (" + FPS + "fps)";
             s = s + " " + DsToString.MediaSubTypeToString(mediaType.subType);
             return s;
