@@ -46,7 +46,7 @@ namespace CannonDeviceLib
         /// The context is passed to the SDK as a uint, and the same value is handed back in the
         /// callbacks.
         /// </summary>
-        private nint m_context = (nint)0;
+        private nint m_context = 0;
         private cdType.cdURational m_DZoomPos = new cdType.cdURational();
         private cdType.cdSourceInfo pSourceInfo = new cdType.cdSourceInfo();
 
@@ -472,7 +472,7 @@ namespace CannonDeviceLib
             {
                 fixed (sbyte* pBuffer = buffer)
                 {
-                    uint s = cdAPI.CDGetDevicePropertyData(m_hSource, 2, &bufferSize, (void*)pBuffer, 0);
+                    uint s = cdAPI.CDGetDevicePropertyData(m_hSource, 2, &bufferSize, pBuffer, 0);
                     if (s == cdError.CD_OK)
                     {
                         for (int i = 0; i < buffer.Length && buffer[i] != 0; i++)

@@ -124,7 +124,7 @@ namespace CannonDeviceLib
 			init = new cdType.cdVersionInfo();
 			// The SDK reads Size to check the struct layout, so Size must match the marshalled
 			// size of cdVersionInfo.
-			init.Size				= (int) Marshal.SizeOf(init);
+			init.Size				= Marshal.SizeOf(init);
 			init.MajorVersion		= 7;
 			init.MinorVersion		= 1;
 			init.ReleaseVersion		= 0;

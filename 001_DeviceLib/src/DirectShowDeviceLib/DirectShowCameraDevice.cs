@@ -745,11 +745,11 @@ namespace DirectShowDeviceLib
 					}
 					finally
 					{
-						if ((object)this.m_PinDev != (object)pSmart)
+						if (this.m_PinDev != pSmart)
 						{
 							Marshal.ReleaseComObject(pSmart);
 						}
-						if ((object)m_PinDev != (object)iSmartTee)
+						if (m_PinDev != iSmartTee)
 						{
 							Marshal.ReleaseComObject(iSmartTee);
 						}

@@ -415,7 +415,7 @@ namespace FireWireDeviceLib
             {
                 // The camera takes both gains in one call, so the cached blue gain is sent along
                 // with the new violet value.
-                FireWireAPI.w_SetWhiteBalance((int)__currentWBBlueGain.ValueInt, (int)wbVioletGain.ValueInt);
+                FireWireAPI.w_SetWhiteBalance(__currentWBBlueGain.ValueInt, wbVioletGain.ValueInt);
             } 
         }
 
@@ -434,7 +434,7 @@ namespace FireWireDeviceLib
             }
             if (__currentWBBlueGain.ValueInt != wbBlueGain.ValueInt)
             {
-                FireWireAPI.w_SetWhiteBalance((int)wbBlueGain.ValueInt, (int)__currentWBVioletGain.ValueInt);
+                FireWireAPI.w_SetWhiteBalance(wbBlueGain.ValueInt, __currentWBVioletGain.ValueInt);
             } 
         }
 
@@ -451,7 +451,7 @@ namespace FireWireDeviceLib
             }
             if (__currentPar.ValueInt != parameter.ValueInt)
             {
-                FireWireAPI.w_SetBrightness((int)parameter.ValueInt);
+                FireWireAPI.w_SetBrightness(parameter.ValueInt);
             }
         }
 

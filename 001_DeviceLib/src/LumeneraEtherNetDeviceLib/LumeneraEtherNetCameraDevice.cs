@@ -541,7 +541,7 @@ namespace LumeneraEtherNetDeviceLib
                     // minus 16) exactly equal the size announced in the header. The initial values
                     // (running size 0, expected size 1) never match, so nothing is queued before
                     // the first real frame.
-                    if (udpRunningImageSize == (long)udpImageSize)
+                    if (udpRunningImageSize == udpImageSize)
                     {
                         // save image
                         lock (udpStreamingImageBufferLock)
@@ -566,7 +566,7 @@ namespace LumeneraEtherNetDeviceLib
                         //do image dropped counting
                         if ((imageFrameID - udpImageNumber) > 1)    //check for missed frames, if same reading twice
                         {
-                            Interlocked.Add(ref statusTotalDroppedFramesCount, (long)((imageFrameID - udpImageNumber) - 1));
+                            Interlocked.Add(ref statusTotalDroppedFramesCount, (imageFrameID - udpImageNumber) - 1);
                         }
                     }
 
@@ -590,7 +590,7 @@ namespace LumeneraEtherNetDeviceLib
                     // A packet that would push the payload past the announced size is dropped
                     // rather than appended. This keeps the running size from exceeding the target,
                     // so the equality test at the next frame start remains meaningful.
-                    if ((long)udpRunningImageSize + (udpBuffer.Length - 16) > (long)udpImageSize)
+                    if ((long)udpRunningImageSize + (udpBuffer.Length - 16) > udpImageSize)
                     {
                         MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING, "UDP part exceeds image size of image (" + udpImageNumber.ToString() + "), ignored.");
                         return;

@@ -339,7 +339,7 @@ namespace DeviceLib.ZenriLix
         /// </summary>
         private uint MyEventCallbackFunction(uint CameraHandle, uint Context, ref EVENT_GENERIC_CONTAINER pEventData)
         {
-            EVENT_GENERIC_CONTAINER genericEvent = (EVENT_GENERIC_CONTAINER)pEventData;
+            EVENT_GENERIC_CONTAINER genericEvent = pEventData;
 
             // remebemr what is the latest capture
             if (genericEvent.Code == (ushort) prptpEventCode.prPTP_FULL_VIEW_RELEASED)
@@ -924,7 +924,7 @@ namespace DeviceLib.ZenriLix
         private int GetCurrentZoomPosition()
         {
             UInt16 val = GetCanonParUInt16(prptpDevicePropCode.prPTP_DEV_PROP_ZOOM_POS);
-            return (int)val;
+            return val;
             
         }
 
