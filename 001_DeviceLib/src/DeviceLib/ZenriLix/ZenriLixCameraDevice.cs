@@ -273,12 +273,12 @@ namespace DeviceLib.ZenriLix
                 HandleError("PR_ConnectCamera", err);
             }
 
-            uint dataSize1 = 20 * 1024;
-            byte[] aaData = new byte[dataSize1];
+            uint deviceInfoSize = 20 * 1024;
+            byte[] deviceInfoBuffer = new byte[deviceInfoSize];
 
             // The device info is read twice, before and after release control starts. Only the
             // status of each read is checked, and the returned bytes are not parsed.
-            err = PSRecAPI.PR_GetDeviceInfo(camHandle, ref dataSize1, aaData);
+            err = PSRecAPI.PR_GetDeviceInfo(camHandle, ref deviceInfoSize, deviceInfoBuffer);
             if (err != (uint)prError.prERR_NONE)
             {
                 HandleError("PR_GetDeviceInfo", err);
@@ -293,8 +293,8 @@ namespace DeviceLib.ZenriLix
                 HandleError("PR_InitiateReleaseControl", err);
             }
 
-            dataSize1 = 20 * 1024;
-            err = PSRecAPI.PR_GetDeviceInfo(camHandle, ref dataSize1, aaData);
+            deviceInfoSize = 20 * 1024;
+            err = PSRecAPI.PR_GetDeviceInfo(camHandle, ref deviceInfoSize, deviceInfoBuffer);
             if (err != (uint)prError.prERR_NONE)
             {
                 HandleError("PR_GetDeviceInfo", err);
