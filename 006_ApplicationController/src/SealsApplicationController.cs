@@ -205,11 +205,11 @@ namespace ApplicationController
 
             // Get the address of the first line.
 
-            byte* scratchRED = (byte*)scratch0.Scan0.ToPointer();
-            byte* scratchGREEN = (byte*)scratch1.Scan0.ToPointer();
-            byte* scratchBLUE = (byte*)scratch2.Scan0.ToPointer();
-            byte* scratchBLUE2 = (byte*)scratch3.Scan0.ToPointer();
-            byte* scratch = (byte*)scratch4.Scan0.ToPointer();
+            byte* scratch0ptr = (byte*)scratch0.Scan0.ToPointer();
+            byte* scratch1ptr = (byte*)scratch1.Scan0.ToPointer();
+            byte* scratch2ptr = (byte*)scratch2.Scan0.ToPointer();
+            byte* scratch3ptr = (byte*)scratch3.Scan0.ToPointer();
+            byte* scratch4ptr = (byte*)scratch4.Scan0.ToPointer();
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing blue ");
             byte* imageData = (byte*)camera.Scan0.ToPointer();
             // This walks Width*Height pixels and skips the row padding after each row. It copies each
@@ -217,10 +217,10 @@ namespace ApplicationController
             // The other two bytes of each scratch1 pixel are not written.
             for (int i = 0; i < (camera.Width * camera.Height); i++)
             {
-                *scratchGREEN = *imageData;
-                scratchGREEN += 3;
+                *scratch1ptr = *imageData;
+                scratch1ptr += 3;
                 imageData += 3;
-                if ((i + 1) % camera.Width == 0) { scratchGREEN += padding; imageData += padding; }
+                if ((i + 1) % camera.Width == 0) { scratch1ptr += padding; imageData += padding; }
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing array ");
             imageData = (byte*)camera.Scan0.ToPointer();
@@ -229,13 +229,13 @@ namespace ApplicationController
             for (int i = 0; i < (camera.Width * camera.Height) * 3; i = i + 3)
             {
                 int j = i + (i / (camera.Width * 3)) * padding;
-                scratch[j + 1] = imageData[j + 1];
+                scratch4ptr[j + 1] = imageData[j + 1];
             }
             // This puts the red byte into the first byte of scratch4.
             for (int i = 0; i < (camera.Width * camera.Height) * 3; i = i + 3)
             {
                 int j = i + (i / (camera.Width * 3)) * padding;
-                scratch[j] = imageData[j + 2];
+                scratch4ptr[j] = imageData[j + 2];
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing GBR ");
             imageData = (byte*)camera.Scan0.ToPointer();
@@ -245,9 +245,9 @@ namespace ApplicationController
             for (int i = 0; i < (camera.Width * camera.Height) * 3; i = i + 3)
             {
                 int j = i + (i / (camera.Width * 3)) * padding;
-                scratchRED[j + 2] = imageData[j + 1];
-                scratchRED[j + 1] = imageData[j];
-                scratch[j + 1] = imageData[j + 2];
+                scratch0ptr[j + 2] = imageData[j + 1];
+                scratch0ptr[j + 1] = imageData[j];
+                scratch4ptr[j + 1] = imageData[j + 2];
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing HSL ");
             imageData = (byte*)camera.Scan0.ToPointer();
@@ -266,12 +266,12 @@ namespace ApplicationController
                 byte L = (byte)(hsl.Luminance * 255);
 
                 //process rgb pixel (r,g,b) 
-                *(scratchBLUE2 + 2) = L;
-                *(scratchBLUE2 + 1) = L;
-                *scratchBLUE2 = L;
-                scratchBLUE2 += 3;
+                *(scratch3ptr + 2) = L;
+                *(scratch3ptr + 1) = L;
+                *scratch3ptr = L;
+                scratch3ptr += 3;
                 imageData += 3;
-                if ((i + 1) % camera.Width == 0) { scratchBLUE2 += padding; imageData += padding; }
+                if ((i + 1) % camera.Width == 0) { scratch3ptr += padding; imageData += padding; }
 
             }
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.WARNING_MESSAGE, "Image processing Red ");
@@ -282,12 +282,12 @@ namespace ApplicationController
             {
                 for (int x = 0; x < camera.Width; ++x)
                 {
-                    *(scratchBLUE + 2) = *(imageData + 2);
-                    ++scratchBLUE; ++scratchBLUE; ++scratchBLUE;
+                    *(scratch2ptr + 2) = *(imageData + 2);
+                    ++scratch2ptr; ++scratch2ptr; ++scratch2ptr;
                     ++imageData; ++imageData; ++imageData;
                 }
 
-                scratchBLUE += padding;
+                scratch2ptr += padding;
                 imageData += padding;
             }
 
