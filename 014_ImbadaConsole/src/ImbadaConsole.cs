@@ -585,7 +585,7 @@ namespace ImbadaConsole
 
 			Interfaces.ConsoleEventArgs args = new Interfaces.ConsoleEventArgs();
 			args.EventType ="ReadLine";
-			// The host answers ReadLine by firing ConsoleEvent back with type "ReadLine Return";
+			// The host answers ReadLine by firing ConsoleEvent back with type "ReadLineReturn";
 			// ConsoleEventHappened sets the flag this loop waits on, so it must be cleared before
 			// firing, as done above.
 			FireConsoleEvent(args);
