@@ -292,7 +292,7 @@ namespace Lumenera
 			float avgFPS = 0.0f;
             ulong lMinDataRate = 0;
             ulong lActualAvgDataRate = 0;
-            ulong deltaByteCount = 0;
+            ulong deltaImageCount = 0;
 			TimeSpan deltatime;
 			TimeSpan streamingTime;
 			while (UDPStreamActive && statusDisplayActive) {
@@ -306,10 +306,10 @@ namespace Lumenera
 					streamingTime = new TimeSpan (temp.Ticks - statusStreamingStart.Ticks);
 					// Frames per second over the last interval; 50 new images in 10 s gives 5.0.
 					avgFPS = (float)((ulong)(statusTotalImageCount - (long)oldStatusImageCount) / deltatime.TotalSeconds);
-                    deltaByteCount = (ulong)statusTotalImageCount - oldStatusImageCount;
-					if (deltaByteCount > 0) {
+                    deltaImageCount = (ulong)statusTotalImageCount - oldStatusImageCount;
+					if (deltaImageCount > 0) {
 						// This can be made more efficiently.
-						imageAvgSize = (ulong)(statusTotalFileSizes - (long)oldStatusTotalFileSizes) / deltaByteCount;
+						imageAvgSize = (ulong)(statusTotalFileSizes - (long)oldStatusTotalFileSizes) / deltaImageCount;
 					} else {
 						// If static picture, we will generate a wrong average image size of 0, this shoud be indicated
 						// as +0 
