@@ -141,7 +141,7 @@ namespace NorvoVio.ViewModels
             }
             if (AnimalType == null) return;
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Addanimaltype_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addAnimalType/"), JsonConvert.SerializeObject(AnimalType));
             return;

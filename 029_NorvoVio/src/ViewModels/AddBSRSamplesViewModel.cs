@@ -217,7 +217,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             // The handler is attached before the async call starts so the completion cannot be
             // missed.
             wc.DownloadStringCompleted += addSIL_wc_DownloadStringCompleted;
@@ -346,7 +346,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addindividual_wc_DownloadStringCompleted;
             // The sample is only appended when the reply brings back a named individual. A failed
             // call leaves BSRSamples unchanged.
@@ -460,7 +460,7 @@ namespace NorvoVio.ViewModels
             // refused.
             this.IsAddingSamples = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += wc_AddBSRSamples_UploadStringCompleted;
 
 
@@ -500,7 +500,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadSILs()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_SILNumbers_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnSILsByLabID/?LabId=" + _labId.ToString()));
         }
@@ -533,7 +533,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadClientMobs()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += clientmobs_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnBSRMobsByLabID/?labID=" + _labId.ToString()));
         }

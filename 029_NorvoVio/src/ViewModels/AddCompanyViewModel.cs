@@ -121,7 +121,7 @@ namespace NorvoVio.ViewModels
             {
                 IsSaving = true;
 
-                WebClient addCompany_wc = (WebClient)WebFactory.ReturnWebClient();
+                WebClient addCompany_wc = WebFactory.ReturnWebClient();
                 addCompany_wc.UploadStringCompleted += addCompany_wc_uploadStringCompleted;
                 addCompany_wc.UploadStringAsync(
                     WebFactory.BuildUri("api/lookupmaintenance/addCompany/"),

@@ -158,7 +158,7 @@ namespace NorvoVio.ViewModels
                     return;
                 IsSaving = true;
 
-                WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+                WebClient wc = WebFactory.ReturnWebClient();
                 wc.UploadStringCompleted += AddCountry_wc_uploadStringCompleted;
                 wc.UploadStringAsync(
                     WebFactory.BuildUri("api/lookupmaintenance/addCountry/"),

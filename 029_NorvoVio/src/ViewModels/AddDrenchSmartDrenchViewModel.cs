@@ -139,7 +139,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadAnimalTypes()
         {
-            var animaltypes_wc = (WebClient)WebFactory.ReturnWebClient();
+            var animaltypes_wc = WebFactory.ReturnWebClient();
             animaltypes_wc.DownloadStringCompleted += animaltypes_wc_DownloadStringCompleted;
             animaltypes_wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/AnimalTypes/"));
         }
@@ -196,7 +196,7 @@ namespace NorvoVio.ViewModels
             {
                 IsSaving = true;
 
-                WebClient addDrenchSmartDrench_wc = (WebClient)WebFactory.ReturnWebClient();
+                WebClient addDrenchSmartDrench_wc = WebFactory.ReturnWebClient();
                 addDrenchSmartDrench_wc.UploadStringCompleted += addDrenchSmartDrench_wc_uploadStringCompleted;
                 addDrenchSmartDrench_wc.UploadStringAsync(
                     WebFactory.BuildUri("api/lookupmaintenance/addDrenchSmartDrench/"),

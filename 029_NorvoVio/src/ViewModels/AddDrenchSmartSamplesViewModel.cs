@@ -184,7 +184,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsAddingSamples = true;
-            var webClient_AddDrenchSmartSamples = (WebClient)WebFactory.ReturnWebClient();
+            var webClient_AddDrenchSmartSamples = WebFactory.ReturnWebClient();
             webClient_AddDrenchSmartSamples.UploadStringCompleted += wc_AddDrenchSmartSamples_UploadStringCompleted;
             // All is used only to visit each group. The lambda always returns true, so every group
             // gets CollectionDate before serialization.
@@ -227,7 +227,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadDrenchSmartDrenches()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_DrenchSmartDrenches_DownloadStringCompleted;
             // The lab id travels in the query string, and so do the two lookups below.
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/DrenchSmartDrenchesByLabId/?LabId=" + _labId.ToString()));
@@ -250,7 +250,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadProductIsDSDayOne()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_productisdayone_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/IsProductDSDayOne/?LabId=" + _labId.ToString()));
         }
@@ -273,7 +273,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadAnimalType()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_animalType_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/AnimalTypeSampleCount/?LabId=" + _labId.ToString()));
         }

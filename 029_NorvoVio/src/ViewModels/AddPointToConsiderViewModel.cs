@@ -271,7 +271,7 @@ namespace NorvoVio.ViewModels
         private void LoadGenericPointsToConsider()
         {
             // Get Web Client
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             // Add Event Handler
             wc.DownloadStringCompleted += wc_GenericPointsToConsiders_DownloadStringCompleted;
@@ -298,7 +298,7 @@ namespace NorvoVio.ViewModels
                 IsSaving = true;
 
                 // Get Web Client
-                WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+                WebClient wc = WebFactory.ReturnWebClient();
 
                 // Add Event Handler
                 wc.UploadStringCompleted += addPointToConsider_wc_uploadStringCompleted;

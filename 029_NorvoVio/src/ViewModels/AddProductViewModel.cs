@@ -165,7 +165,7 @@ namespace NorvoVio.ViewModels
                 IsSaving = true;
 
                 // Get Web Client
-                WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+                WebClient wc = WebFactory.ReturnWebClient();
 
                 // Add Event Handler
                 wc.UploadStringCompleted += addProduct_wc_uploadStringCompleted;

@@ -149,7 +149,7 @@ namespace NorvoVio.ViewModels
                 IsSaving = true;
 
                 // Get Web Client
-                WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+                WebClient wc = WebFactory.ReturnWebClient();
 
                 // Add Event Handler
                 wc.UploadStringCompleted += addProperty_wc_uploadStringCompleted;

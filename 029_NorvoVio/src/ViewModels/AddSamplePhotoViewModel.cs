@@ -261,7 +261,7 @@ namespace NorvoVio.ViewModels
         #region Web Service Methods
         private void RemovePhoto()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_RemovePhoto_DownloadStringCompleted;
             // The photo is passed as user state, so the handler removes the instance that was sent
             // even if the selection changes meanwhile.
@@ -289,7 +289,7 @@ namespace NorvoVio.ViewModels
         }
         private void AllPhotosAdded()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_AllPhotosAdded_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/AllPhotosAdded/" + this.sampleId.ToString()));
         }
@@ -398,7 +398,7 @@ namespace NorvoVio.ViewModels
         {
             // Stays true until the completion handler runs, on success or failure.
             this.IsUploading = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadDataCompleted += wc_UploadPhoto_UploadDataCompleted;
             wc.UploadProgressChanged += wc_UploadProgressChanged;
             // The content type goes in the request header and also in the query string.
@@ -500,7 +500,7 @@ namespace NorvoVio.ViewModels
         private void LoadSamplePhotos()
         {
             loadingPhotos = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_SamplePhotos_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnSamplePhotos/?SampleId="+this.sampleId.ToString()));
         }

@@ -114,7 +114,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             this.IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(addSampleType_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addSampleType/"), JsonConvert.SerializeObject(this.SampleType));
         }

@@ -112,7 +112,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             this.IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(addServiceType_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addServiceType/"), JsonConvert.SerializeObject(this.ServiceType));
         }

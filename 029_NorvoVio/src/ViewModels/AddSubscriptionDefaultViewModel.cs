@@ -168,7 +168,7 @@ namespace NorvoVio.ViewModels
             // Written just before serialising, so the posted JSON always carries this view's
             // subscription type id.
             SubscriptionDefault.SubscriptionTypeID = _subTypeId;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(AddSubscriptionDefault_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/subscriptionmaintenance/createSubscriptionTypeDefaults/"), JsonConvert.SerializeObject(this.SubscriptionDefault));
         }

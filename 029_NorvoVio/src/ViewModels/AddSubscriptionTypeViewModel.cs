@@ -228,7 +228,7 @@ namespace NorvoVio.ViewModels
             // given to the constructor.
             SubscriptionType.CountryID = _countryID;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += AddSubscriptiontype_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/subscriptionmaintenance/createSubscriptionType/"), JsonConvert.SerializeObject(SubscriptionType));
         }

@@ -276,7 +276,7 @@ namespace NorvoVio.ViewModels
             Message = "Loading Matches...";
             ShowMessageOverlay = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             loadICDWebClient = wc;
             wc.DownloadStringCompleted += icdRecords_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ICD/ICDRecordsNotLinkedByAgentID/?AgentID=" + AgentID.ToString() + "&searchstring=" + Uri.EscapeDataString(SearchString ?? "")));
@@ -345,7 +345,7 @@ namespace NorvoVio.ViewModels
 
         void LoadAgentICDRecords()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += AgentICDRecords_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ICD/ICDRecordsLinkedByAgentID/?AgentID=" + AgentID.ToString()));
 
@@ -441,7 +441,7 @@ namespace NorvoVio.ViewModels
 
             IsUpdating = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RemoveAgentICDRecord_wc_DownloadStringCompleted;
             // The record id is read from the linked-list selection at send time, not when the
             // reply arrives.
@@ -488,7 +488,7 @@ namespace NorvoVio.ViewModels
 
             IsUpdating = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addAgentICDRecord_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ICD/addAgentICDRecord/?AgentID=" + AgentID.ToString() + "&ICDRecordID=" + SelectedICDRecord.ICDRecordId.ToString()));
         }

@@ -183,7 +183,7 @@ namespace NorvoVio.ViewModels
         {
             // No web calls are made in the designer.
             if (DesignMode.InDesignMode) return;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_LoadAgentsTreeWithAuditToNotifyCount_DownloadStringCompleted;
             var fullUrl = WebFactory.BuildUri("api/MarkupAudit/AgentsTreeWithAuditToNotifyCount/");
             wc.DownloadStringAsync(fullUrl);
@@ -343,7 +343,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             Message = "Loading Mark-up Audits To Notify";
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Audits_DownloadStringCompleted;
             // Paging is passed as $skip/$top query options, using SkipNum and pageSize.
             wc.DownloadStringAsync(WebFactory.BuildUri(String.Format("api/markupaudit/AgentAuditSamplesToNotify/{0}?$skip={1}&$top={2}",

@@ -125,7 +125,7 @@ namespace NorvoVio.ViewModels
         public void LoadAgentsTreeWithAuditCount()
         {
             if (DesignMode.InDesignMode) return;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_LoadAgentsTreeWithAuditCount_DownloadStringCompleted;
             // The flag is formatted as "True" or "False" in the query string.
             var fullUrl = WebFactory.BuildUri(String.Format("api/MarkupAudit/AgentsTreeWithAuditCount/?includeAudited={0}", ViewAuditedSamples));
@@ -290,7 +290,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             Message = "Loading Mark-up Audits";
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Audits_DownloadStringCompleted;
             // The includeAudited flag is sent along with $skip/$top paging.
             wc.DownloadStringAsync(WebFactory.BuildUri(String.Format("api/markupaudit/AgentAuditSamples/{0}?includeAudited={1}&$skip={2}&$top={3}",

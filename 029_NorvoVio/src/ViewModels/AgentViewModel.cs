@@ -183,7 +183,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadCountries()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Countries_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/ReturnActiveCountries/"));
         }
@@ -210,7 +210,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadAgents()
         {
-            var wc = (WebClient) WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Agents_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/AgentsTree/"));
         }
@@ -240,7 +240,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Agent_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Agent/" + SelectedAgent.AgentID));
         }
@@ -313,7 +313,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            var wc = (WebClient) WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += wc_saveAgent_UploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/UpdateAgent/"), JsonConvert.SerializeObject(Agent));
         }

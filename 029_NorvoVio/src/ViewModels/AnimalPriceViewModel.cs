@@ -180,7 +180,7 @@ namespace NorvoVio.ViewModels
 
             IsUpdating = true;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += UpdateAnimalTypeProduct_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/subscriptionmaintenance/UpdateSubscriptionTypeAnimalPrice/?SubscriptionTypeAnimalID=" + SubscriptionTypeAnimalID + "&price=" + Price));
         }

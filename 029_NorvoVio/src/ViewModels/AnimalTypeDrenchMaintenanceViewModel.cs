@@ -204,7 +204,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             isSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += save_wc_UploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateAnimalDrenchLinks/" +
                 "?drench=" + SelectedDrench.DrenchID.ToString() +
@@ -258,7 +258,7 @@ namespace NorvoVio.ViewModels
         }
         private void LoadDrenches()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Drenches_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri(
                      "api/lookupmaintenance/Drenches/" +
@@ -293,7 +293,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void LoadAnimalTypes()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Animals_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri(
                      "api/lookupmaintenance/AnimalTypes/"
@@ -323,7 +323,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadDrenchAnimalTypes()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_DrenchAnimalsDownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri(
                      "api/lookupmaintenance/AnimalTypeFromDrench/" +

@@ -128,7 +128,7 @@ namespace NorvoVio.ViewModels
                 Products = null;
                 return;
             }
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += products_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(
                 WebFactory.BuildUri(
@@ -165,7 +165,7 @@ namespace NorvoVio.ViewModels
                 AnimalTypeProducts = null;
                 return;
             }
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += AnimalTypeProducts_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(
                  WebFactory.BuildUri(
@@ -251,7 +251,7 @@ namespace NorvoVio.ViewModels
         }
         private void LoadAnimalTypes()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_AnimalTypes_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri(
                      "api/lookupmaintenance/returnActiveAnimalTypes/"
@@ -355,7 +355,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsUpdating = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RemoveAnimalTypeProduct_wc_DownloadStringCompleted;
             // The link is changed by this request itself. The reply body is read as the product
             // the change affected.
@@ -413,7 +413,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsUpdating = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addAnimalTypeProduct_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri(
                 "api/lookupmaintenance/addAnimalTypeProduct/" +

@@ -72,7 +72,7 @@ namespace NorvoVio.ViewModels
 
 		private void LoadAnimalTypes() 
 		{
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_AnimalTypes_DownloadStringCompleted);
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveAnimalTypes/"));
 		}
@@ -235,7 +235,7 @@ namespace NorvoVio.ViewModels
 				NotLinkedSampleTypes = null;
 				return;
 			}
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(SampleTypes_wc_DownloadStringCompleted);
 			// The IDs are Int32 values, so they are placed in the query string as plain digits.
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnSampleTypesNotLinkedByAT/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedAnimalType);
@@ -263,7 +263,7 @@ namespace NorvoVio.ViewModels
 				LinkedSampleTypes = null;
 				return;
 			}
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(AnimalTypeSampleTypes_wc_DownloadStringCompleted);
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnSampleTypesByAnimalTypeID/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedAnimalType);
 		}
@@ -287,7 +287,7 @@ namespace NorvoVio.ViewModels
 		
 		private void LoadNotLinkedParticleTypes()
 		{
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(ParticleTypes_wc_DownloadStringCompleted);
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnParticleTypesNotLinkedByATST/?SampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&animalTypeId=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedLinkedSampleType); 
 		}
@@ -316,7 +316,7 @@ namespace NorvoVio.ViewModels
 				LinkedParticleTypes = null;
 				return;
 			}
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(SampleTypeParticleTypes_wc_DownloadStringCompleted);
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnParticleTypesByATST/?sampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&animalTypeId=" + SelectedAnimalType.AnimalTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedLinkedSampleType);
 		}
@@ -530,7 +530,7 @@ namespace NorvoVio.ViewModels
 			}
 			// Set before the request starts, and cleared only in the completion handler.
 			IsUpdating = true;
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(DissociateAnimalTypeSampleType_wc_DownloadStringCompleted);
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/removeAnimalTypeSampleType/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&SampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedAnimalType);
 		}
@@ -580,7 +580,7 @@ namespace NorvoVio.ViewModels
 				return;
 			}
 			IsUpdating = true;
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(addAnimalTypeSampleType_wc_DownloadStringCompleted);
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addAnimalTypeSampleType/?AnimalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&SampleTypeID=" + SelectedUnlinkedSampleType.SampleTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedAnimalType);
 		}
@@ -625,7 +625,7 @@ namespace NorvoVio.ViewModels
 				return;
 			}
 			IsUpdating = true;
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(RemoveSampleTypeParticleType_wc_DownloadStringCompleted);
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/removeAnimalTypeSampleTypeParticleType/?animalTypeID=" + SelectedAnimalType.AnimalTypeID.ToString() + "&SampleTypeID=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&ParticleTypeID=" + SelectedLinkedParticleType.ParticleTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedLinkedSampleType);
 		}
@@ -669,7 +669,7 @@ namespace NorvoVio.ViewModels
 				return;
 			}
 			IsUpdating = true;
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(addSampleTypeParticleType_wc_DownloadStringCompleted);
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addAnimalTypeSampleTypeParticleType/?animalTypeId=" + SelectedAnimalType.AnimalTypeID.ToString() + "&sampleTypeId=" + SelectedLinkedSampleType.SampleTypeID.ToString() + "&ParticleTypeID=" + SelectedUnlinkedParticleType.ParticleTypeID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedLinkedSampleType);
 		}

@@ -175,7 +175,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadAnimalTypes()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_animalTypes_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/animaltypes/"));
         }
@@ -206,7 +206,7 @@ namespace NorvoVio.ViewModels
             if (SelectedAnimalType == null)
                 return;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(AnimalTypes_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/AnimalType/?animaTypeID=" + SelectedAnimalType.AnimalTypeID.ToString()));
         }
@@ -417,7 +417,7 @@ namespace NorvoVio.ViewModels
             }
 
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(animalType_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateAnimalType/"), JsonConvert.SerializeObject(AnimalType));
         }
@@ -507,7 +507,7 @@ namespace NorvoVio.ViewModels
             if (AnimalType == null)
                 return;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(addanimaltype_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addAnimalType/"), JsonConvert.SerializeObject(AnimalType));
         }

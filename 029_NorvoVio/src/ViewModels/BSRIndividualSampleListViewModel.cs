@@ -108,7 +108,7 @@ namespace NorvoVio.ViewModels
         private void LoadSamples()
         {
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += bsrIndividualSamples_wc_DownloadStringCompleted;
             // The individual name is URL-encoded and appended to the query string.
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/BsrIndividualSamples/?individualname=" + WebUtility.UrlEncode(IndividualName)));

@@ -198,7 +198,7 @@ namespace NorvoVio.ViewModels
             this.OrigChemical = null;
             this.Chemical = null;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_AllChemicals_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/AllChemicals/"));
         }
@@ -228,7 +228,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Chemical_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/GetChemical/?id=" + SelectedChemical.ChemicalID.ToString()));
         }
@@ -414,7 +414,7 @@ namespace NorvoVio.ViewModels
         {
             if (IsSaving) return;
             IsSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Chemical_wc_uploadStringCompleted;
             // The whole Chemical is sent, and whatever the service returns becomes the new state.
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateChemical/"), JsonConvert.SerializeObject(Chemical));

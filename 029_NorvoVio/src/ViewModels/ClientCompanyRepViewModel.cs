@@ -176,7 +176,7 @@ namespace NorvoVio.ViewModels
                 this.SelectedCompanyRep = null;
                 return;
             }
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += CompanyReps_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveRepresentativesByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()));
            

@@ -110,7 +110,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient companyServiceTypes_wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient companyServiceTypes_wc = WebFactory.ReturnWebClient();
             companyServiceTypes_wc.DownloadStringCompleted += companyServiceTypes_wc_DownloadStringCompleted;
             companyServiceTypes_wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveServiceTypesByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()), SelectedCompany);
         }

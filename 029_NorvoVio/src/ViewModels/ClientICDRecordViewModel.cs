@@ -262,7 +262,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadClientICDRecords()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += ClientICDRecords_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ICD/ICDRecordsLinkedByClientId/?clientId=" + ClientId.ToString()));
         }
@@ -368,7 +368,7 @@ namespace NorvoVio.ViewModels
             IsUpdating = true;
 
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RemoveClientICDRecord_wc_DownloadStringCompleted;
             // RemoveCommandExecute has already checked that SelectedClientICDRecord is not null.
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ICD/removeClientICDRecord/?ClientID=" + ClientId.ToString() + "&ICDRecordID=" + SelectedClientICDRecord.ICDRecordId.ToString()));
@@ -420,7 +420,7 @@ namespace NorvoVio.ViewModels
             IsUpdating = true;
 
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addClientICDRecord_wc_DownloadStringCompleted;
             // AddCommandExecute has already checked that SelectedICDRecord is not null.
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ICD/addClientICDRecord/?ClientID=" + ClientId.ToString() + "&ICDRecordID=" + SelectedICDRecord.ICDRecordId.ToString()));

@@ -176,7 +176,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += products_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnProductsNotLinkedByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()), SelectedCompany);
         }
@@ -216,7 +216,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += companyProducts_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveProductsByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()), SelectedCompany);
         }
@@ -322,7 +322,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadCompanies()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Companies_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveCompanies/?AgentID=" + AgentID));
         }
@@ -450,7 +450,7 @@ namespace NorvoVio.ViewModels
             // failure alike.
             IsUpdating = true; 
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RemoveCompanyProduct_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/RemoveCompanyProduct/?companyID=" + SelectedCompany.CompanyID.ToString() + "&productID=" + SelectedCompanyProduct.ProductID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedCompany);
         }
@@ -501,7 +501,7 @@ namespace NorvoVio.ViewModels
 
             IsUpdating = true;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addCompanyProduct_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addCompanyProduct/?companyID=" + SelectedCompany.CompanyID.ToString() + "&productID=" + SelectedProduct.ProductID.ToString() + "&AgentID=" + AgentID.ToString()), SelectedCompany);
         }

@@ -180,7 +180,7 @@ namespace NorvoVio.ViewModels
             OrigCompany = null;
             Company = null;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Companies_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Companies/?AgentID=" + AgentID.ToString()));
         }
@@ -202,7 +202,7 @@ namespace NorvoVio.ViewModels
             if (SelectedCompany == null)
                 return;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Companies_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Company/?CompanyID=" + SelectedCompany.CompanyID.ToString()));
         }
@@ -397,7 +397,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Company_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateCompany/"), JsonConvert.SerializeObject(Company));
         }
@@ -483,7 +483,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addCompany_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addCompany/"), JsonConvert.SerializeObject(Company));
         }

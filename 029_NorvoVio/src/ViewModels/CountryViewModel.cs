@@ -175,7 +175,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadCountries()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Countries_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Countries/"));
         }
@@ -197,7 +197,7 @@ namespace NorvoVio.ViewModels
             if (SelectedCountry == null)
                 return;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Countries_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Country/?countryID=" + SelectedCountry.CountryID.ToString()));
         }
@@ -372,7 +372,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Country_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateCountry/"), JsonConvert.SerializeObject(Country));
         }
@@ -467,7 +467,7 @@ namespace NorvoVio.ViewModels
             if (Country == null)
                 return;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addCountry_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addCountry/"), JsonConvert.SerializeObject(Country));
         }

@@ -142,7 +142,7 @@ namespace NorvoVio.ViewModels
         #region Load Disclaimer
         private void LoadDisclaimer()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             // The handler is detached and the client disposed inside the completion handler.
             wc.DownloadStringCompleted += (Disclaimer_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/LookupMaintenance/returnDisclaimer/"));
@@ -221,7 +221,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += (Disclaimer_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/LookupMaintenance/UpdateDisclaimer/"), JsonConvert.SerializeObject(Disclaimer));
         }

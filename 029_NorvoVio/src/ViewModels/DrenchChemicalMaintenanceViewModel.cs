@@ -205,7 +205,7 @@ namespace NorvoVio.ViewModels
             // until the completion handler clears it.
             isSaving = true;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(save_wc_UploadStringCompleted);
 
             // The drench ID goes in the query string. The linked chemicals are sent as the JSON

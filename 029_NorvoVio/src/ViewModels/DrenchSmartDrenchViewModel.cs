@@ -223,7 +223,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadDrenchSmartDrenches()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_DrenchSmartDrenches_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/DrenchSmartDrenches/?AgentID=" + AgentID.ToString()));
         }
@@ -254,7 +254,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += DrenchSmartDrenches_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/DrenchSmartDrench/?DrenchSmartDrenchID=" + SelectedDrenchSmartDrench.DrenchSmartDrenchID.ToString()));
         }
@@ -446,7 +446,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadAnimalTypes()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += animaltypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/AnimalTypes/"));
         }
@@ -504,7 +504,7 @@ namespace NorvoVio.ViewModels
             }
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += DrenchSmartDrench_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateDrenchSmartDrench/"), JsonConvert.SerializeObject(DrenchSmartDrench));
         }
@@ -592,7 +592,7 @@ namespace NorvoVio.ViewModels
             }
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addDrenchSmartDrench_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addDrenchSmartDrench/"), JsonConvert.SerializeObject(DrenchSmartDrench));
         }

@@ -221,7 +221,7 @@ namespace NorvoVio.ViewModels
             // disposes the client. Completion events of the Async methods are raised on the
             // synchronization context captured at the call, so handlers set bound properties
             // directly.
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Drenches_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Drenches/?AgentID=" + AgentID.ToString()));
         }
@@ -249,7 +249,7 @@ namespace NorvoVio.ViewModels
             if (SelectedDrench == null)
                 return;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Drenches_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Drench/?DrenchID=" + SelectedDrench.DrenchID.ToString()));
         }
@@ -433,7 +433,7 @@ namespace NorvoVio.ViewModels
             // Set before the upload starts so a second save is refused until the completion clears
             // it.
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Drench_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateDrench/"), JsonConvert.SerializeObject(Drench));
         }
@@ -515,7 +515,7 @@ namespace NorvoVio.ViewModels
             }
             
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addDrench_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addDrench/"), JsonConvert.SerializeObject(Drench));
         }

@@ -141,7 +141,7 @@ namespace NorvoVio.ViewModels
       
         void LoadDrench()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Drenches_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Drench/?DrenchID=" + DrenchId.ToString()));
         }
@@ -217,7 +217,7 @@ namespace NorvoVio.ViewModels
             // Set before the upload so a second save is refused; the completion clears it first,
             // so every path releases it.
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Drench_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateDrench/"), JsonConvert.SerializeObject(Drench));
         }

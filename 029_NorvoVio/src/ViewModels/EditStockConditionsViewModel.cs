@@ -80,7 +80,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadStockConditions()
         {
-            WebClient webClient = (WebClient)WebFactory.ReturnWebClient();
+            WebClient webClient = WebFactory.ReturnWebClient();
             webClient.DownloadStringCompleted += wc_LoadConditionsCompleted;
             webClient.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/stockconditions/"));
         }
@@ -204,7 +204,7 @@ namespace NorvoVio.ViewModels
             // swaps the server's copy into this same slot.
             idx = this.StockConditions.IndexOf(this.SelectedStockCondition);
             isSaving = true;
-            WebClient webClient = (WebClient)WebFactory.ReturnWebClient();
+            WebClient webClient = WebFactory.ReturnWebClient();
             webClient.UploadStringCompleted += SaveStockConditionUploadCompleted;
             webClient.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/savestockcondition"), JsonConvert.SerializeObject(this.SelectedStockCondition));
 

@@ -290,7 +290,7 @@ namespace NorvoVio.ViewModels
         {
             // The async download raises its completion on the calling thread's synchronization
             // context. This lets the handler set bound properties and show message boxes.
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Products_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Products/"));
         }
@@ -320,7 +320,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += loadClients_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ClientReport/returnClientsByProduct/?productId=" + SelectedProduct.ProductID));
         }

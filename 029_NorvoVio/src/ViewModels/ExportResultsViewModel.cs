@@ -442,7 +442,7 @@ namespace NorvoVio.ViewModels
 
         private void GetPDFReport()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadDataCompleted += GetPDF_wc_DownloadDataCompleted;
             wc.DownloadDataAsync(WebFactory.BuildUri("api/email/GetPDFReport/?labId=" + LabId));
         }
@@ -485,7 +485,7 @@ namespace NorvoVio.ViewModels
 
         private void GetFilename()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += GenerateFilename_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/clientreport/generatefilename/?labId=" + LabId));
         }

@@ -895,7 +895,7 @@ namespace NorvoVio.ViewModels
             IsSearching = true;
             // Each search uses its own client, which the completion handler detaches from and
             // disposes.
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += wc_cliSamples_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ClientStatistics/returnGeneralClientSamplesAndCountByDateRange/?fromDate=" + searchFrom.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "&toDate=" + searchTo.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture)));

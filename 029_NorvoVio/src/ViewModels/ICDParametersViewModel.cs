@@ -333,7 +333,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void LoadICDParameters()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(ICDParameters_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ICD/ICDParameters/"));
         }
@@ -636,7 +636,7 @@ namespace NorvoVio.ViewModels
             // Set only once the request is about to go out. The early return above leaves it
             // unchanged.
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(ICDParameters_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/ICD/UpdateICDParameters/"), JsonConvert.SerializeObject(ICDParameters));
         }

@@ -285,7 +285,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadICDRecords()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_ICDRecords_DownloadStringCompleted);
 
@@ -353,7 +353,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(ICDRecords_wc_DownloadStringCompleted);
 
@@ -386,7 +386,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(MicroiLogs_wc_DownloadStringCompleted);
 
@@ -580,7 +580,7 @@ namespace NorvoVio.ViewModels
                 ShowMessage("Save in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(ICDRecord_wc_uploadStringCompleted);
 
@@ -683,7 +683,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(addICDRecord_wc_uploadStringCompleted);
 

@@ -697,7 +697,7 @@ namespace NorvoVio.ViewModels
                 // completion handler, on both success and error.
                 IsSearching = true;
 
-                WebClient wc_cliSamples = (WebClient)WebFactory.ReturnWebClient();
+                WebClient wc_cliSamples = WebFactory.ReturnWebClient();
                 wc_cliSamples.DownloadStringCompleted += wc_cliSamples_DownloadStringCompleted;
                 // Invariant culture keeps the query format fixed as "yyyy-MM-dd HH:mm" whatever
                 // the user's regional settings are.
@@ -794,7 +794,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadStaff(int staffId)
         {
-            WebClient wc_staff = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc_staff = WebFactory.ReturnWebClient();
             wc_staff.DownloadStringCompleted += wc_staff_DownloadStringCompleted;
             wc_staff.DownloadStringAsync(WebFactory.BuildUri("api/Staff/staff/?staffID=" + staffId.ToString()));
         }

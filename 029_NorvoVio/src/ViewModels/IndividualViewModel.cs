@@ -228,7 +228,7 @@ namespace NorvoVio.ViewModels
             }
             // Each request uses its own WebClient. The completion handler unsubscribes and
             // disposes it.
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Individuals_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/MobIndividuals/?MobId=" + SelectedMob.MobID.ToString()));
 
@@ -417,7 +417,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += individuals_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Individual/?selectedIndividualID=" + SelectedIndividual.IndividualID.ToString()));
         }
@@ -450,7 +450,7 @@ namespace NorvoVio.ViewModels
 
         void LoadMobs()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Mobs_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Mobs/"));
         }
@@ -604,7 +604,7 @@ namespace NorvoVio.ViewModels
             // The flag is raised before the request starts so a second click or the close prompt
             // sees the save in progress.
             IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Individual_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateIndividual/"), JsonConvert.SerializeObject(Individual));
 
@@ -716,7 +716,7 @@ namespace NorvoVio.ViewModels
 
             };
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addIndividual_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addIndividual/"), JsonConvert.SerializeObject(ind));
         }

@@ -283,7 +283,7 @@ namespace NorvoVio.ViewModels
 
             // Each request gets its own WebClient. The completion handler unsubscribes it and
             // disposes of it.
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += LoadLabels_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/label/returnAllLabelsByAnimalTypeID/?animalTypeId=" + SelectedAnimalType.AnimalTypeID));
@@ -455,7 +455,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += Labels_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/label/returnLabel/?selectedLabelID=" + SelectedLabel.LabelID));
@@ -490,7 +490,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadAnimalTypes()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_animalTypes_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveAnimalTypes/"));
         }
@@ -647,7 +647,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Label_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/label/updateLabel/"), JsonConvert.SerializeObject(Label));
         }
@@ -744,7 +744,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addLabel_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/label/updateLabel/"), JsonConvert.SerializeObject(Label));
         }

@@ -292,7 +292,7 @@ namespace NorvoVio.ViewModels
 
         private bool SaveChanges()
         {
-            var wc_Parameters = (WebClient)WebFactory.ReturnWebClient();
+            var wc_Parameters = WebFactory.ReturnWebClient();
             wc_Parameters.UploadStringCompleted += wc_Parameters_UploadStringCompleted;
             MicroIOverrideChange change = new MicroIOverrideChange();
             // Every record in the list is sent, not only the changed ones, along with the queued
@@ -358,7 +358,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            var wc_animalTypes = (WebClient)WebFactory.ReturnWebClient();
+            var wc_animalTypes = WebFactory.ReturnWebClient();
             wc_animalTypes.DownloadStringCompleted += wc_animalTypes_DownloadStringCompleted;
             wc_animalTypes.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/animaltypes/"));
         }
@@ -400,7 +400,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            var wc_Parameters = (WebClient)WebFactory.ReturnWebClient();
+            var wc_Parameters = WebFactory.ReturnWebClient();
             wc_Parameters.DownloadStringCompleted += wc_Parameters_DownloadStringCompleted;
             wc_Parameters.DownloadStringAsync(WebFactory.BuildUri(string.Format("api/icd/MicroIOverrideParameters/{0}", MeldatroSerialNumber)));
         }

@@ -76,7 +76,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadMobEventTypes()
         {
-            WebClient webClient = (WebClient)WebFactory.ReturnWebClient();
+            WebClient webClient = WebFactory.ReturnWebClient();
             webClient.DownloadStringCompleted += wc_LoadMobEventTypesCompleted;
             webClient.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/mobeventtypes/"));
         }
@@ -204,7 +204,7 @@ namespace NorvoVio.ViewModels
             // save started.
             idx = this.MobEventTypes.IndexOf(this.SelectedMobEventType);
             isSaving = true;
-            WebClient webClient = (WebClient)WebFactory.ReturnWebClient();
+            WebClient webClient = WebFactory.ReturnWebClient();
             webClient.UploadStringCompleted += SaveMobEventTypeUploadCompleted;
             webClient.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/savemobeventtype"), JsonConvert.SerializeObject(this.SelectedMobEventType));
         }

@@ -182,7 +182,7 @@ namespace NorvoVio.ViewModels
             OrigMob = null;
             Mob = null;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_Mobs_DownloadStringCompleted);
 
@@ -224,7 +224,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(mobs_wc_DownloadStringCompleted);
 
@@ -416,7 +416,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.UploadStringCompleted += Mob_wc_uploadStringCompleted;
 

@@ -612,7 +612,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadCompanies()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += companies_wc_DownloadStringCompleted;
 
@@ -647,7 +647,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += companyServiceTypes_wc_DownloadStringCompleted;
 
@@ -697,7 +697,7 @@ namespace NorvoVio.ViewModels
 
             IsExporting = true;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.DownloadStringCompleted += LoadClientResultsReport_wc_DownloadStringCompleted;
 

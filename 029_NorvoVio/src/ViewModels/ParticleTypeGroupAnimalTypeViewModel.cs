@@ -120,7 +120,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadAnimalTypes()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadAnimalTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveAnimalTypes/"));
         }
@@ -169,7 +169,7 @@ namespace NorvoVio.ViewModels
 
         public void LoadAnimalTypeParticleTypeGroup(int id)
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadParticleTypeGroupAnimalType_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(
                 WebFactory.BuildUri(string.Format("api/lookupmaintenance/AnimalTypeParticleTypeGroup/{0}",
@@ -209,7 +209,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += UpdateAnimalTypeParticleTypeGroup_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/UpdateAnimalTypeParticleTypeGroup/"),
                 JsonConvert.SerializeObject(AnimalTypeParticleTypeGroup));

@@ -169,7 +169,7 @@ namespace NorvoVio.ViewModels
             // Clear the old links straight away so they are never shown against a group list that
             // is being replaced.
             LinkedAnimalTypes = null;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadParticleTypeGroups_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/ParticleTypeGroups/"));
         }
@@ -224,7 +224,7 @@ namespace NorvoVio.ViewModels
                 LinkedAnimalTypes = null;
                 return;
             }
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             _linkedAnimalTypesClient = wc;
             wc.DownloadStringCompleted += LoadLinkedAnimalTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(

@@ -182,7 +182,7 @@ namespace NorvoVio.ViewModels
         #region Particle Type Group
         private void LoadParticleTypeGroupGroups()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadParticleTypeGroupGroups_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/ParticleTypeGroupGroups"));
         }

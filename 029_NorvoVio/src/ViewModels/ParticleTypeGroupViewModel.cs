@@ -122,7 +122,7 @@ namespace NorvoVio.ViewModels
 
         public void LoadParticleTypeGroup(int id)
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadParticleTypeGroup_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(
                 WebFactory.BuildUri(string.Format("api/lookupmaintenance/ParticleTypeGroup/{0}",
@@ -164,7 +164,7 @@ namespace NorvoVio.ViewModels
             // Only CloseSave sets the close flag, so a successful save from UpdateCommand keeps
             // the view open.
             IsSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += UpdateParticleTypeGroup_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/UpdateParticleTypeGroup/"),
                                                             JsonConvert.SerializeObject(this.ParticleTypeGroup));
@@ -311,7 +311,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadParticleTypeGroupGroups()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadParticleTypeGroupGroups_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/ParticleTypeGroupGroups"));
         }

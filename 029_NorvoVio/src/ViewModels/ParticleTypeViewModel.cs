@@ -277,7 +277,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void LoadParticleTypes()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_ParticleTypes_DownloadStringCompleted;
             wc.DownloadStringAsync(
                 WebFactory.BuildUri("api/lookupmaintenance/returnParticleTypes/"));
@@ -302,7 +302,7 @@ namespace NorvoVio.ViewModels
         {
             if (SelectedParticleType == null)
                 return;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += ParticleTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(
                 WebFactory.BuildUri("api/lookupmaintenance/returnParticleType/?particalTypeId=" + SelectedParticleType.ParticleTypeID.ToString()));
@@ -443,7 +443,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += ParticleType_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateParticleType/"),
                                                             JsonConvert.SerializeObject(this.ParticleType));
@@ -535,7 +535,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addParticleType_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addParticleType/"),
                                                             JsonConvert.SerializeObject(this.ParticleType));

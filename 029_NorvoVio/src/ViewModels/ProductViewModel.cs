@@ -210,7 +210,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += saveProducts_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateProductlist/"), JsonConvert.SerializeObject(Products));
         }
@@ -436,7 +436,7 @@ namespace NorvoVio.ViewModels
             // and disposes. WebClient raises the completed event through the
             // SynchronizationContext captured when the call starts, so from the UI thread handlers
             // can update bound properties and show message boxes.
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_Products_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Products/"));
         }
@@ -465,7 +465,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Products_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Product/?productID=" + SelectedProduct.ProductID));
         }
@@ -633,7 +633,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += Product_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateProduct/"), JsonConvert.SerializeObject(Product));
         }
@@ -719,7 +719,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addProduct_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addProduct/"), JsonConvert.SerializeObject(Product));
         }

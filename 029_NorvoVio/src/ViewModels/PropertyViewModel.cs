@@ -183,7 +183,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
                 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             // The handler detaches itself and disposes the client, so each save uses a fresh
             // client.
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(Property_wc_uploadStringCompleted);
@@ -237,7 +237,7 @@ namespace NorvoVio.ViewModels
         #region load property
         private void LoadProperty(Int32 propertyId)
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(LoadProperty_wc_downloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/client/ClientProperty/?propertyId=" + propertyId.ToString()));
         }

@@ -199,7 +199,7 @@ namespace NorvoVio.ViewModels
         #region read data from server
         private void LoadReadOnlySample(Int32 sampleId)
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_ReadOnlySamples_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnSamplesReadOnly/?sampleID=" + sampleId.ToString()));
         }

@@ -338,7 +338,7 @@ namespace NorvoVio.ViewModels
             this.LoadingRecommendations = true;
 
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             // Reuses the list handler. The generated recommendations replace the list, and the
             // first one is then selected.
             wc.DownloadStringCompleted += wc_LoadSampleRecommendations_DownloadStringCompleted;
@@ -367,7 +367,7 @@ namespace NorvoVio.ViewModels
             // Stored before the request so that a later generate targets this sample.
             this.SampleId = sampleId;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             //Get the event wired up            
             wc.DownloadStringCompleted += wc_LoadSampleRecommendations_DownloadStringCompleted;
@@ -440,7 +440,7 @@ namespace NorvoVio.ViewModels
 
             this.SampleId = sampleId;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             //Get the event wired up            
             wc.DownloadStringCompleted += wc_LoadRecommendationInformation_DownloadStringCompleted;
@@ -620,7 +620,7 @@ namespace NorvoVio.ViewModels
 
             this.LoadingRecommendation = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             //Get the event wired up            
             wc.DownloadStringCompleted += wc_LoadRecommendation_DownloadStringCompleted;
 
@@ -690,7 +690,7 @@ namespace NorvoVio.ViewModels
             //Begin the save
             this.IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             //Get the event wired up            
             wc.UploadStringCompleted += wc_SaveRecommendation_UploadStringCompleted;
 

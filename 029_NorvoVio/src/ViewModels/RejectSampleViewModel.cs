@@ -216,7 +216,7 @@ namespace NorvoVio.ViewModels
             //Begin the message
             this.IsRejecting = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RejectSingleSample_wc_DownloadStringCompleted;
 
 
@@ -272,7 +272,7 @@ namespace NorvoVio.ViewModels
             //Begin the message
             this.IsRejecting = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RejectAllSample_wc_DownloadStringCompleted;
 
 

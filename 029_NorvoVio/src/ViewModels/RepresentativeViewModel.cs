@@ -336,7 +336,7 @@ namespace NorvoVio.ViewModels
                 this.Reps = null;
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(Reps_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/CompanyRepresentatives/?CompanyId=" + this.SelectedCompany.CompanyID.ToString()));
 
@@ -556,7 +556,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(reps_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/representative/?repID=" + this.SelectedRepresentative.RepID.ToString()));
         }
@@ -588,7 +588,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadCompanies()
         {
-                WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+                WebClient wc = WebFactory.ReturnWebClient();
                 wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_Companies_DownloadStringCompleted);
                 wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveCompanies/?AgentID=" + AgentID.ToString()));
 
@@ -765,7 +765,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             this.IsSaving = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(Representative_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateRepresentative/"), JsonConvert.SerializeObject(this.Representative));
 
@@ -866,7 +866,7 @@ namespace NorvoVio.ViewModels
             }
             this.IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(addRepresentative_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addRepresentative/"), JsonConvert.SerializeObject(this.Representative));
 

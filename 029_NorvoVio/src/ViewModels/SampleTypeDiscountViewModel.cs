@@ -276,7 +276,7 @@ namespace NorvoVio.ViewModels
 
             // Each request gets its own WebClient. The completion handler detaches it and disposes
             // it after one response.
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(loadSampleTypeDiscounts_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/SampleTypeDiscountsBySTID/?SampleTypeID=" + SelectedSampleType.SampleTypeID.ToString() +"&AgentID=" + AgentID.ToString()));
         }
@@ -497,7 +497,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(SampleTypeDiscounts_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/SampleTypeDiscount/?sampleTypeDiscountId=" + SelectedSampleTypeDiscount.SampleTypeDiscountId.ToString()));
         }
@@ -528,7 +528,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadSampleTypes()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_SampleTypes_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/SampleTypes/"));
         }
@@ -613,7 +613,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadCompanies()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_Companies_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveCompanies/?AgentID=" + AgentID.ToString()));
         }
@@ -767,7 +767,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(SampleTypeDiscount_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateSampleTypeDiscount/"), JsonConvert.SerializeObject(SampleTypeDiscount));
         }
@@ -873,7 +873,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(addSampleTypeDiscount_wc_uploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addSampleTypeDiscount/"), JsonConvert.SerializeObject(SampleTypeDiscount));
         }

@@ -313,7 +313,7 @@ namespace NorvoVio.ViewModels
             }
             
            
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += loadSampleTypeRates_wc_DownloadStringCompleted;
             // For example, SampleTypeID 12 and AgentID 5 give
             // "api/lookupmaintenance/SampleTypeRatesBySTID/?SampleTypeID=12&AgentID=5".
@@ -578,7 +578,7 @@ namespace NorvoVio.ViewModels
             }
 
            
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += SampleTypeRates_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/SampleTypeRate/?sampleTyperateId=" + SelectedSampleTypeRate.SampleTypeRateId.ToString()));
            
@@ -614,7 +614,7 @@ namespace NorvoVio.ViewModels
         private void LoadSampleTypes()
         {
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_SampleTypes_DownloadStringCompleted;;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/SampleTypes/"));
            
@@ -789,7 +789,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             wc.UploadStringCompleted += SampleTypeRate_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateSampleTypeRate/"), Newtonsoft.Json.JsonConvert.SerializeObject(SampleTypeRate));
@@ -901,7 +901,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             wc.UploadStringCompleted += addSampleTypeRate_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addSampleTypeRate/"), Newtonsoft.Json.JsonConvert.SerializeObject(SampleTypeRate));

@@ -769,7 +769,7 @@ namespace NorvoVio.ViewModels
 
         private void PrintLabel()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += PrintLabel_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/SampleLabelData/" + Sample.SampleID.ToString()));
         }
@@ -846,7 +846,7 @@ namespace NorvoVio.ViewModels
             // out for a selected individual with a gender.
             UpdateIndividual();
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += UpdateSample_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/sample/updateSample/"), JsonConvert.SerializeObject(Sample));
         }
@@ -894,7 +894,7 @@ namespace NorvoVio.ViewModels
         {
             if (SelectedIndividual != null && SelectedIndividual.GenderId.HasValue)
             {
-                var wc = (WebClient)WebFactory.ReturnWebClient();
+                var wc = WebFactory.ReturnWebClient();
                 wc.UploadStringCompleted += UpdateIndividual_wc_UploadStringCompleted;
                 var data = SelectedIndividual.Data;
                 wc.UploadStringAsync(WebFactory.BuildUri("api/sample/updateClientIndividual/"), JsonConvert.SerializeObject(data));
@@ -936,7 +936,7 @@ namespace NorvoVio.ViewModels
 
             UpdateIndividual();
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += tsadd_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/sample/addSample/"), JsonConvert.SerializeObject(Sample));
         }
@@ -1007,7 +1007,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addMob_wc_DownloadStringCompleted;
             // The name goes into a query string, so it is encoded. For example, "Top & Bottom"
             // becomes "Top+%26+Bottom"; unencoded, the "&" would start a new parameter.
@@ -1074,7 +1074,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addPaddock_wc_DownloadStringCompleted;
             var paddockName = HttpUtility.UrlEncode(PaddockName);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/addClientPaddock/?labID=" + Sample.LabID.ToString() + "&paddockName=" + paddockName));
@@ -1136,7 +1136,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addDrench_wc_DownloadStringCompleted;
             var drenchName = HttpUtility.UrlEncode(DrenchName);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/addClientDrench/?labID=" + Sample.LabID.ToString() + "&drenchName=" + drenchName));
@@ -1199,7 +1199,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addIndividual_wc_DownloadStringCompleted;
             var individualName = HttpUtility.UrlEncode(IndividualName);
             // SelectedMob must be set here; its MobID becomes the new individual's mob.
@@ -1792,7 +1792,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadSample(int sampleId)
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_sample_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnSample/?sampleID=" + sampleId));
         }
@@ -1839,7 +1839,7 @@ namespace NorvoVio.ViewModels
                 TestSubmissionComment = null;
                 return;
             }
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_LoadTestSubmissionComment_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/staffsubmission/TestSubmissionComment/?labId=" + Sample.LabID));
         }
@@ -1868,7 +1868,7 @@ namespace NorvoVio.ViewModels
             // whether the type is a larval culture.
             if (Sample == null || SelectedDrench == null || SelectedSampleType == null)
                 return;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_dssample_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnDrenchSmartSamplesByLabIdDsdIdandBoolean/?labId=" + Sample.LabID +"&DrenchSmartDrenchID="+ SelectedDrench.DrenchSmartDrenchID + " &islarvalculture=" + SelectedSampleType.isLarvalCulture));
         }
@@ -1890,7 +1890,7 @@ namespace NorvoVio.ViewModels
         {
             if (Sample == null)
                 return null;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += paddocks_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnPaddocksByLabId/?labId=" + Sample.LabID));
             return wc;
@@ -1923,7 +1923,7 @@ namespace NorvoVio.ViewModels
         {
             if (Sample == null)
                 return null;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += stockConditions_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/stockconditions/"));
             return wc;
@@ -1963,7 +1963,7 @@ namespace NorvoVio.ViewModels
             // Stays true until the mob list reply is handled, which holds back individual setup
             // from SelectedMob while the list is being replaced.
             loadingMobs = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += mobs_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnMobsByLabID/?labID=" + Sample.LabID));
             return wc;
@@ -2003,7 +2003,7 @@ namespace NorvoVio.ViewModels
         {
             if (Sample == null)
                 return null;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += AnimalType_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnAnimalTypeByLabID/?labID=" + Sample.LabID));
             return wc;
@@ -2040,7 +2040,7 @@ namespace NorvoVio.ViewModels
             {
                 if(SelectedMob.MobID > 0)
                 {
-                    var wc = (WebClient)WebFactory.ReturnWebClient();
+                    var wc = WebFactory.ReturnWebClient();
                     wc.DownloadStringCompleted += individuals_wc_DownloadStringCompleted;
                     wc.DownloadStringAsync(
                         WebFactory.BuildUri(
@@ -2057,7 +2057,7 @@ namespace NorvoVio.ViewModels
             // This request is filtered by mob alone, not by lab.
             if (Sample.MobID > 0)
             {
-                var wc = (WebClient)WebFactory.ReturnWebClient();
+                var wc = WebFactory.ReturnWebClient();
                 wc.DownloadStringCompleted += individuals_wc_DownloadStringCompleted;
                 wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnActiveIndividualsByMob/?MobID=" + Sample.MobID));
                 return;
@@ -2110,7 +2110,7 @@ namespace NorvoVio.ViewModels
         {
             if (Sample == null)
                 return null;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Sampletypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/staffsubmission/returnSampleTypesByLabID/?labID=" + Sample.LabID));
             return wc;
@@ -2146,7 +2146,7 @@ namespace NorvoVio.ViewModels
 
         private WebClient LoadDrenches()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Drenches_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/DrenchesByLabIDandSampleID/?labID=" + Sample.LabID + "&SampleId=" + Sample.SampleID));
             return wc;
@@ -2187,7 +2187,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadDrenchSmartDrenches()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += DrenchSmartDrenches_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/DrenchSmartDrenchesByLabID/" + LabID));
         }
@@ -2262,7 +2262,7 @@ namespace NorvoVio.ViewModels
             SampleParticleTypeGroupTotal = null;
             if (Sample == null)
                 return null;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += SampleParticleTypeGroupTotal_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/SampleParticleTypeGroupTotal/?sampleId=" + Sample.SampleID));
 
@@ -2293,7 +2293,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadGenders()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Genders_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/OfflineDataSync/Genders"));
         }
@@ -2328,7 +2328,7 @@ namespace NorvoVio.ViewModels
         {
             if (Sample == null)
                 return;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += StockClasses_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/staffsubmission/AnimalStockClassesByLabId/?labID=" + Sample.LabID));
         }

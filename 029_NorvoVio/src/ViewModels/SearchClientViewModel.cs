@@ -759,7 +759,7 @@ namespace NorvoVio.ViewModels
 
         public void LoadAgentsTreeWithSubmissionCount()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_AgentsTreeWithSubmissionCount_DownloadStringCompleted;
 
             wc.DownloadStringAsync(WebFactory.BuildUri("api/staffsubmission/AgentsTreeWithClientCount/"));

@@ -443,7 +443,7 @@ namespace NorvoVio.ViewModels
         private ObservableCollection<AgentTree> _Agents;
         public void LoadAgentsTree()
         {
-            var wc_AgentsTree = (WebClient)WebFactory.ReturnWebClient();
+            var wc_AgentsTree = WebFactory.ReturnWebClient();
             wc_AgentsTree.DownloadStringCompleted += wc_AgentsTree_DownloadStringCompleted;
             wc_AgentsTree.DownloadStringAsync(WebFactory.BuildUri("api/staff/AgentsTreeWithStaffCount/"));
         }
@@ -564,7 +564,7 @@ namespace NorvoVio.ViewModels
             // The overlay stays up until a non-empty result arrives.
             ShowMessageOverlay = true;
 
-           loadStaffWebClient = (WebClient)WebFactory.ReturnWebClient();
+           loadStaffWebClient = WebFactory.ReturnWebClient();
            loadStaffWebClient.DownloadStringCompleted += staff_wc_DownloadStringCompleted;
             // The search text is URL-encoded so spaces and symbols survive the query string. Page
             // 1 with size 12 sends skip=12 and count=12.

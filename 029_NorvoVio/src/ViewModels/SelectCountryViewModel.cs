@@ -97,7 +97,7 @@ namespace NorvoVio.ViewModels
 
             LoadingCountries = true;
 
-            wcCountries = (WebClient)WebFactory.ReturnWebClient();
+            wcCountries = WebFactory.ReturnWebClient();
             wcCountries.DownloadStringCompleted += wc_Countries_DownloadStringCompleted;
             wcCountries.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Countries/"));
         }

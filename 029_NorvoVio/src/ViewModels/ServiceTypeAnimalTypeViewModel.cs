@@ -195,7 +195,7 @@ namespace NorvoVio.ViewModels
             LoadingAnimalTypes = true;
 
 
-            var wc = (WebClient) WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += AnimalTypes_wc_DownloadStringCompleted;
             // For ServiceTypeID 3 and AgentID 12 the query string ends in
             // ?ServiceTypeID=3&AgentID=12.
@@ -261,7 +261,7 @@ namespace NorvoVio.ViewModels
             }
             LoadingServiceTypesAnimalTypes = true;
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += ServiceTypeAnimalTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveAnimalTypesByServiceTypeID/?ServiceTypeID=" + SelectedServiceType.ServiceTypeID.ToString() + "&AgentID=" + AgentID.ToString()));
         }
@@ -413,7 +413,7 @@ namespace NorvoVio.ViewModels
             LoadingServiceTypes = true;
 
 
-            var wc = (WebClient) WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_ServiceTypes_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveServiceTypes/"));
         }
@@ -558,7 +558,7 @@ namespace NorvoVio.ViewModels
             }
 
             IsUpdating = true;
-            var wc = (WebClient) WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += RemoveServiceTypeAnimalType_wc_DownloadStringCompleted;
             // The reply is read as the affected AnimalType; that reply, not the request, drives
             // the local list update.
@@ -610,7 +610,7 @@ namespace NorvoVio.ViewModels
             }
 
             IsUpdating = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += addServiceTypeAnimalType_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(
                 WebFactory.BuildUri(

@@ -483,7 +483,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadCompanies()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += companies_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/StaffReport/companies/"));
         }
@@ -517,7 +517,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += companyServiceTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/StaffReport/ServiceTypesByCompanyID/?companyId=" + SelectedCompany.CompanyID.ToString()));
         }
@@ -642,7 +642,7 @@ namespace NorvoVio.ViewModels
             DateTime dt2 = DateTo.Date.ToUniversalTime();
 
             IsExporting = true;
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadClientResultsReport_wc_DownloadStringCompleted;
             // The dates go out as invariant "yyyy-MM-dd HH:mm", e.g. "from=...-15 00:00". The
             // booleans are concatenated as "True" or "False".

@@ -365,7 +365,7 @@ namespace NorvoVio.ViewModels
 
         void LoadStaff(int staffId)
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += staff_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/staff/staff/?staffId=" + staffId.ToString()));
         }
@@ -408,7 +408,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             this.IsSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += UpdateStaff_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/Staff/updateStaff/"),
                 JsonConvert.SerializeObject(Staff));
@@ -463,7 +463,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             this.IsSaving = true;
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += staffadd_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/staff/addStaff/"),
                 JsonConvert.SerializeObject(this.Staff));

@@ -259,7 +259,7 @@ namespace NorvoVio.ViewModels
             // Each request uses its own WebClient, which unsubscribes its handler and is disposed
             // when it completes. WebClient raises completion events on the context it was started
             // from, so handlers can set bound properties directly.
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
            
             wc.UploadStringCompleted += this.saveStockClasses_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateStockClasslist/"), JsonConvert.SerializeObject(this.StockClasses));
@@ -459,7 +459,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
           
             wc.DownloadStringCompleted += this.stockClasses_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/AnimalStockClasses/?animaltypeId=" + SelectedAnimalType.AnimalTypeID.ToString()));
@@ -634,7 +634,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (WebClient)WebFactory.ReturnWebClient(); ;
+            var wc = WebFactory.ReturnWebClient(); ;
           
             wc.DownloadStringCompleted += this.StockClasses_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/StockClass/?selectedStockClassID=" + SelectedStockClass.StockClassID.ToString()));
@@ -672,7 +672,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void LoadAnimalTypes()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             
             wc.DownloadStringCompleted += this.wc_animalTypes_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/animaltypes/"));
@@ -841,7 +841,7 @@ namespace NorvoVio.ViewModels
             }
             IsSaving = true;
             //create a webclient object and subscribe to the uploadstringcompleted method
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
            
             wc.UploadStringCompleted += this.StockClass_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updateStockClass/"), JsonConvert.SerializeObject(this.StockClass));
@@ -942,7 +942,7 @@ namespace NorvoVio.ViewModels
             }
             IsSaving = true;
             //create a webclient object and subscribe to the uploadstringcompleted method
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             
             wc.UploadStringCompleted += this.addStockClass_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addStockClass/"), JsonConvert.SerializeObject(this.StockClass));

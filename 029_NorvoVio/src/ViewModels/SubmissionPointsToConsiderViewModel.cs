@@ -187,7 +187,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         public void LoadInformation(Int32 labId)
         {
-            WebClient wc = (WebClient) WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_PointsToConsiderInfo_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnpointstoconsiderinfo/?labId=" + labId.ToString()));
         }
@@ -228,7 +228,7 @@ namespace NorvoVio.ViewModels
             LoadGenericPoints();
             LoadClientPoints();
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_PointsToConsiders_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnTestSubmissionPointsToConsider/?labId=" + info.LabId.ToString()));
         }
@@ -252,7 +252,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadGenericPoints()
         { 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_GenericPoints_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnGenericPointsToConsiderByAgent/?AgentID=" + info.AgentId.ToString()));
         }
@@ -277,7 +277,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadClientPoints()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_ClientPoints_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveClientPointsToConsider/?clientId=" + info.ClientId.ToString()));
         }
@@ -325,7 +325,7 @@ namespace NorvoVio.ViewModels
 
             // The copies go into a separate list, so SubmissionPoints is left as it was if the
             // upload fails and saving again posts each ticked point once.
-            WebClient wc = (WebClient) WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
 
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(wc_PointsToConsiders_UploadStringCompleted);
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/updatePointsToConsider/?labId=" + info.LabId.ToString()), JsonConvert.SerializeObject(postedPoints));

@@ -197,7 +197,7 @@ namespace NorvoVio.ViewModels
         private void LoadSubscriptionDefaults()
         {
             // Each request uses its own client and disposes of it in the completion handler.
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_SubscriptionDefaults_DownloadStringCompleted;
             // The list is limited to the subscription type given to the constructor.
             wc.DownloadStringAsync(WebFactory.BuildUri("api/SubscriptionMaintenance/returnAllSubsciptionTypesDefaults/?subscriptionTypeId=" + _subTypeId.ToString()));
@@ -339,7 +339,7 @@ namespace NorvoVio.ViewModels
             if (SelectedSubscriptionDefault == null)
                 return;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += SubscriptionDefaults_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/subscriptionmaintenance/returnSubsciptionDefault/?subscriptionDefaultsId=" + SelectedSubscriptionDefault.SubscriptionDefaultsID.ToString()));
         }
@@ -375,7 +375,7 @@ namespace NorvoVio.ViewModels
                 MessageBox.Show("Save in progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += SubscriptionDefault_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/SubscriptionMaintenance/updateSubscriptionTypeDefaults/"), JsonConvert.SerializeObject(SubscriptionDefault));
         }
@@ -457,7 +457,7 @@ namespace NorvoVio.ViewModels
             if (SubscriptionDefault == null)
                 return;
 
-           WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+           WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addSubscriptionDefault_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/createSubscriptionTypeDefaults/"), JsonConvert.SerializeObject(SubscriptionDefault));
         }

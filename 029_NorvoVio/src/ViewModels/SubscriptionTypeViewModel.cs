@@ -339,7 +339,7 @@ namespace NorvoVio.ViewModels
             // A new WebClient is used for each request. Each completion handler detaches itself
             // and disposes the client. The completed events are raised on the thread that started
             // the request, here the UI thread.
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_SubscriptionDefaults_DownloadStringCompleted;
 
             wc.DownloadStringAsync(WebFactory.BuildUri("api/SubscriptionMaintenance/returnAllSubsciptionTypesDefaults/?subscriptionTypeID=" + SelectedSubscriptionType.SubscriptionTypeID.ToString()));
@@ -373,7 +373,7 @@ namespace NorvoVio.ViewModels
         {
 
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_SubscriptionTypes_DownloadStringCompleted;
 
             wc.DownloadStringAsync(WebFactory.BuildUri("api/SubscriptionMaintenance/returnAllSubsciptionTypes/?countryId=" + _countryId.ToString()));
@@ -408,7 +408,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += SubscriptionTypes_wc_DownloadStringCompleted;
 
             wc.DownloadStringAsync(WebFactory.BuildUri("api/subscriptionmaintenance/returnSubsciptionType/?subscriptiontypeId=" + SelectedSubscriptionType.SubscriptionTypeID.ToString()));
@@ -731,7 +731,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += SubscriptionType_wc_uploadStringCompleted;
 
             wc.UploadStringAsync(WebFactory.BuildUri("api/SubscriptionMaintenance/updateSubscriptionType/"), JsonConvert.SerializeObject(SubscriptionType));
@@ -831,7 +831,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addSubscriptiontype_wc_uploadStringCompleted;
 
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addSubscriptionType/"), JsonConvert.SerializeObject(SubscriptionType));
@@ -879,7 +879,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += UnlinkedSubscriptionTypesAnimals_wc_DownloadStringCompleted;
 
             wc.DownloadStringAsync(WebFactory.BuildUri("api/subscriptionmaintenance/returnUnlinkedSubscriptionAnimals/?subscriptiontypeId=" + SelectedSubscriptionType.SubscriptionTypeID.ToString()));
@@ -912,7 +912,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LinkedSubscriptionTypesAnimals_wc_DownloadStringCompleted;
 
             wc.DownloadStringAsync(WebFactory.BuildUri("api/subscriptionmaintenance/returnLinkedSubscriptionAnimals/?subscriptiontypeId=" + SelectedSubscriptionType.SubscriptionTypeID.ToString()));

@@ -2316,7 +2316,7 @@ namespace NorvoVio.ViewModels
          else
             url = "api/staffsubmission/RepByCompanyIdandClientId/?companyId=" + TestSubmission.CompanyID.ToString() + "&clientId=" + TestSubmission.ClientID.ToString();
 
-         var wc = (WebClient)WebFactory.ReturnWebClient();
+         var wc = WebFactory.ReturnWebClient();
          wc.DownloadStringCompleted += rep_wc_DownloadStringCompleted;
          wc.DownloadStringAsync(WebFactory.BuildUri(url));
       }
@@ -2367,7 +2367,7 @@ namespace NorvoVio.ViewModels
             url = "api/staffsubmission/LabServiceTypeByCompanyIdandClientId/?companyID=" + TestSubmission.CompanyID.ToString() + "&clientId=" + TestSubmission.ClientID.ToString();
 
 
-         var wc = (WebClient)WebFactory.ReturnWebClient();
+         var wc = WebFactory.ReturnWebClient();
          wc.DownloadStringCompleted += servicetypes_wc_DownloadStringCompleted;
          wc.DownloadStringAsync(WebFactory.BuildUri(url));
       }
@@ -2429,7 +2429,7 @@ namespace NorvoVio.ViewModels
       /// <param name="labId"></param>
       private void LoadTestSubmission(int labId)
       {
-         var wc = (WebClient)WebFactory.ReturnWebClient();
+         var wc = WebFactory.ReturnWebClient();
          wc.DownloadStringCompleted += LoadTestSubmission_wc_DownloadStringCompleted;
          // HasStarted is sent as "True" or "False". Both copies come from the same reply, and
          // LoadClient then rebuilds the lookups around them.
@@ -2560,7 +2560,7 @@ namespace NorvoVio.ViewModels
 
       private void LoadProperties()
       {
-         var wc = (WebClient)WebFactory.ReturnWebClient();
+         var wc = WebFactory.ReturnWebClient();
          wc.DownloadStringCompleted += prop_wc_DownloadStringCompleted;
          wc.DownloadStringAsync(WebFactory.BuildUri("api/staffsubmission/PropertyByClientID/?clientId=" + TestSubmission.ClientID.ToString()));
       }
@@ -2955,7 +2955,7 @@ namespace NorvoVio.ViewModels
       /// </summary>
       private void LoadReadOnlySamples()
       {
-         var wc = (WebClient)WebFactory.ReturnWebClient();
+         var wc = WebFactory.ReturnWebClient();
          wc.DownloadStringCompleted += wc_ReadOnlySamples_DownloadStringCompleted;
          wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/returnSamplesReadOnlyList/?LabID=" + _labId.ToString()));
       }
@@ -2980,7 +2980,7 @@ namespace NorvoVio.ViewModels
 
       private void LoadTestSubmissionReadOnly(int labId)
       {
-         var wc = (WebClient)WebFactory.ReturnWebClient();
+         var wc = WebFactory.ReturnWebClient();
          wc.DownloadStringCompleted += LoadTestSubmissionReadOnly_wc_DownloadStringCompleted;
          wc.DownloadStringAsync(WebFactory.BuildUri("api/staffsubmission/returnReadOnlyTestSubmission/?labId=" + labId.ToString()));
       }

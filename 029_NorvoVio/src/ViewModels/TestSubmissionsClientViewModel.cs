@@ -924,7 +924,7 @@ namespace NorvoVio.ViewModels
         {
             // Uses its own local client rather than testSubmissionsWC, so a tree reload is never
             // cancelled by, and never cancels, a submissions or results request.
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_AgentsTreeWithSubmissionCount_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri(@"api/staffsubmission/AgentsTreeWithSubmissionCountFiltered/?showResultsSent=" + ShowResultsSent.ToString() + @"&showUnwanted=" + ShowUnwantedSubmissions.ToString()));
         }

@@ -60,7 +60,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Client_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/client/ClientByLabId/?labID=" + LabId));
         }
@@ -110,7 +110,7 @@ namespace NorvoVio.ViewModels
                 StaffName = "N/A";
                 return;
             }
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += staff_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/staff/staff/?staffId=" + Client.StaffID));
         }
@@ -151,7 +151,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void LoadCountry()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += Country_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Country/?CountryId=" + Client.CountryID));
         }

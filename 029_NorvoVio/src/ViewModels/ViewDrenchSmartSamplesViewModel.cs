@@ -269,7 +269,7 @@ namespace NorvoVio.ViewModels
             {
                 this.IsLoading = true;
 
-                WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+                WebClient wc = WebFactory.ReturnWebClient();
                 wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_DrenchSmartDrenches_DownloadStringCompleted);
                 wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/DSSampleLabelData/?labId=" + _labId));
             }

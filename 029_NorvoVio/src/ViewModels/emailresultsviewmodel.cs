@@ -1013,7 +1013,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void LoadRep()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadRep_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/Lookupmaintenance/RepresentativesByLabID/?labId=" + LabId));
         }
@@ -1036,7 +1036,7 @@ namespace NorvoVio.ViewModels
 
         private void GetEmailAddress()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += GetEmail_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/email/GetEmailAddresses/?labId=" + LabId));
         }
@@ -1069,7 +1069,7 @@ namespace NorvoVio.ViewModels
 
         private void GetPDFReport()
         {
-            WebClient wc = (WebClient)WebFactory.ReturnWebClient();
+            WebClient wc = WebFactory.ReturnWebClient();
             wc.DownloadDataCompleted += GetPDF_wc_DownloadDataCompleted;
             wc.DownloadDataAsync(WebFactory.BuildUri("api/email/GetPDFReport/?labId=" + LabId));
         }
@@ -1136,7 +1136,7 @@ namespace NorvoVio.ViewModels
 
         private void GetFilename()
         {
-            var wc = (WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += GenerateFilename_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/clientreport/generatefilename/?labId=" + LabId));
         }

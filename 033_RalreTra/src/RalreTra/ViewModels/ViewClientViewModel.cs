@@ -46,7 +46,7 @@ namespace RalreTra.ViewModels
 				return;
 			}
 
-			var wc = (WebClient)WebFactory.ReturnWebClient();
+			var wc = WebFactory.ReturnWebClient();
 			wc.DownloadStringCompleted += Client_wc_DownloadStringCompleted;
 			wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/Client/?ClientID=" + ClientId));
 		}
