@@ -52,7 +52,7 @@ namespace FecpakG2DataSync.Entities
         {
             get
             {
-                //GDL-311
+                // The "Other..." and "Select ..." placeholder entries belong to no group.
                 if (this.BreedName == null || string.Equals(this.BreedName, "Other...", StringComparison.OrdinalIgnoreCase) || (this.BreedName.StartsWith("Select", StringComparison.OrdinalIgnoreCase) && this.BreedName.EndsWith("...", StringComparison.OrdinalIgnoreCase))) return null;
                 // The first true flag wins, in the order Recent, Common, then Yours. A breed that
                 // is both recent and common is shown only under Recent.
@@ -80,7 +80,7 @@ namespace FecpakG2DataSync.Entities
         {
             get
             {
-                //GDL-311
+                // The "Other..." and "Select ..." placeholder entries belong to no group.
                 if (this.BreedName == null || string.Equals(this.BreedName, "Other...", StringComparison.OrdinalIgnoreCase) || (this.BreedName.StartsWith("Select", StringComparison.OrdinalIgnoreCase) && this.BreedName.EndsWith("...", StringComparison.OrdinalIgnoreCase))) return 0;
                 if (this.IsRecent.HasValue)
                 {

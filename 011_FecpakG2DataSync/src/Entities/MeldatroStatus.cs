@@ -51,7 +51,6 @@ namespace FecpakG2DataSync.Entities
         public virtual string CameraType { get; set; }
 
         /// <summary>
-        /// GDL-245
         /// The path of the log on the device as seen by the device.
         /// </summary>
         public virtual string LogPath { get; set; }

@@ -127,7 +127,7 @@ namespace FecpakG2DataSync.Entities
         public virtual bool? StaffIcdCameraExposureAuto { get; set; }
         public virtual int? StaffIcdCameraExposureValue { get; set; }
         public virtual int? StaffIcdUEyeWellSearchExposure { get; set; }
-        //GDL-299 Offsets
+        // Offsets
         public virtual bool? OffsetIsFromHome { get; set; }
 
         /// <summary>
