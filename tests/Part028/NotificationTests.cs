@@ -219,9 +219,9 @@ namespace Enterprise.Tests.Part028
 			api.On(root + "SaveNotificationMessageRecipient", r => Json(Store(recipients, Read<NotificationMessageRecipient>(r), x => x.Id, (x, id) => x.Id = id)));
 			api.On(root + "NotificationMessageRecipientView/*", r =>
 			{
-				var x = recipients.Single(v => v.Id == LastId(r));
-				return Json(new NotificationMessageRecipientView { Id = x.Id, ClientId = x.ClientId, StaffId = x.StaffId, IsClient = x.ClientId != null, IsStaff = x.StaffId != null,
-					Email = x.ClientId == 12 ? "farm@mail.example" : "vet@lab.example" });
+				var recipient = recipients.Single(v => v.Id == LastId(r));
+				return Json(new NotificationMessageRecipientView { Id = recipient.Id, ClientId = recipient.ClientId, StaffId = recipient.StaffId, IsClient = recipient.ClientId != null, IsStaff = recipient.StaffId != null,
+					Email = recipient.ClientId == 12 ? "farm@mail.example" : "vet@lab.example" });
 			});
 			NotificationMessageRecipientsViewModel.SearchClientFunction = () => "12,farm@mail.example";
 			NotificationMessageRecipientsViewModel.SearchStaffFunction = () => 5;
