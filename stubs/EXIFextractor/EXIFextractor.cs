@@ -78,19 +78,19 @@ namespace GuiTools.ExifExtractor.EXIF
                 {
                     var a = new ushort[v.Length / 2];
                     for (int i = 0; i < a.Length; i++) a[i] = BitConverter.ToUInt16(v, 2 * i);
-                    return a.Length == 1 ? (object)a[0] : a;
+                    return a.Length == 1 ? a[0] : a;
                 }
                 case 4:
                 {
                     var a = new uint[v.Length / 4];
                     for (int i = 0; i < a.Length; i++) a[i] = BitConverter.ToUInt32(v, 4 * i);
-                    return a.Length == 1 ? (object)a[0] : a;
+                    return a.Length == 1 ? a[0] : a;
                 }
                 case 9:
                 {
                     var a = new int[v.Length / 4];
                     for (int i = 0; i < a.Length; i++) a[i] = BitConverter.ToInt32(v, 4 * i);
-                    return a.Length == 1 ? (object)a[0] : a;
+                    return a.Length == 1 ? a[0] : a;
                 }
                 case 5:
                 case 10:
@@ -100,7 +100,7 @@ namespace GuiTools.ExifExtractor.EXIF
                         a[i] = item.Type == 5
                             ? new Rational(BitConverter.ToUInt32(v, 8 * i), BitConverter.ToUInt32(v, 8 * i + 4))
                             : new Rational(BitConverter.ToInt32(v, 8 * i), BitConverter.ToInt32(v, 8 * i + 4));
-                    return a.Length == 1 ? (object)a[0] : a;
+                    return a.Length == 1 ? a[0] : a;
                 }
                 default:
                     return v;
