@@ -27,7 +27,7 @@ namespace Enterprise.Tests.Part017
 
 		public override void Post(SendOrPostCallback d, object state)
 		{
-			dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => { if (current == this) d(state); }));
+			dispatcher.BeginInvoke(DispatcherPriority.Normal, () => { if (current == this) d(state); });
 		}
 
 		public override SynchronizationContext CreateCopy()
