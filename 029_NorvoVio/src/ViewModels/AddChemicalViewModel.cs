@@ -106,7 +106,7 @@ namespace NorvoVio.ViewModels
             // instead of posting twice.
             IsSaving = true;
 
-            System.Net.WebClient wc = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            System.Net.WebClient wc = WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addChemical_wc_uploadStringCompleted;
 
             wc.UploadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addChemical/"), JsonConvert.SerializeObject(Chemical));

@@ -114,7 +114,7 @@ namespace NorvoVio.ViewModels
             }
 
             IsSaving = true;
-            System.Net.WebClient wc = (System.Net.WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            System.Net.WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addDrench_wc_uploadStringCompleted;                        
             wc.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/addDrench/"), Newtonsoft.Json.JsonConvert.SerializeObject(Drench));
         }

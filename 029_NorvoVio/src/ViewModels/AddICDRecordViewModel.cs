@@ -156,7 +156,7 @@ namespace NorvoVio.ViewModels
             // Set before the async upload and cleared in the completion handler, so CloseSave and
             // repeat clicks see a save in progress.
             IsSaving = true;
-            System.Net.WebClient wc = (System.Net.WebClient) RalreTra.Shared.WebFactory.ReturnWebClient();
+            System.Net.WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += AddICDRecord_wc_uploadStringCompleted;            
             wc.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/ICD/addICDRecord/"), Newtonsoft.Json.JsonConvert.SerializeObject(ICDRecord));
         }

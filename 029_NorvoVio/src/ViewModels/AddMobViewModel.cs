@@ -108,7 +108,7 @@ namespace NorvoVio.ViewModels
             }
 
             IsSaving = true;
-            System.Net.WebClient wc = (System.Net.WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            System.Net.WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addMob_wc_uploadStringCompleted;                        
             wc.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/addMob/"), Newtonsoft.Json.JsonConvert.SerializeObject(Mob));
         }

@@ -131,7 +131,7 @@ namespace NorvoVio.ViewModels
         #region "Remove Photo"
         private void RemovePhoto()
         {
-            System.Net.WebClient wc = (System.Net.WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            System.Net.WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_RemovePhoto_DownloadStringCompleted;
             // The photo id is sent in the path of a GET request.
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/RemoveParticleTypePhoto/" + SelectedParticleTypePhoto.ParticleTypePhotoID.ToString()));
@@ -233,7 +233,7 @@ namespace NorvoVio.ViewModels
         private void UploadPhoto(byte[] photoBytes, string fileName, string contentType)
         {
             IsUploading = true;            
-            System.Net.WebClient wc = (System.Net.WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            System.Net.WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadDataCompleted += wc_UploadPhoto_UploadDataCompleted;
             wc.UploadProgressChanged += wc_UploadProgressChanged;
             // The content type is sent both as the request header and in the query string.
@@ -344,7 +344,7 @@ namespace NorvoVio.ViewModels
         #region "Get Photo"
         private void LoadParticleTypePhoto()
         {
-            System.Net.WebClient wc = (System.Net.WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            System.Net.WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_ParticleTypePhotos_DownloadStringCompleted;
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/Lookupmaintenance/returnParticleTypePhotos/?ParticleTypeId=" + particleTypeId.ToString()));
         }

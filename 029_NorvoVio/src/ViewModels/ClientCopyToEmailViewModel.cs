@@ -440,7 +440,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += ClientCopyToEmail_wc_DownloadStringCompleted;
             // Asynchronous. ClientCopyToEmails keeps its current value, null on first load, until
             // the reply arrives.
@@ -740,7 +740,7 @@ namespace NorvoVio.ViewModels
             else
             {
                 this.IsUpdating = true;
-                WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+                WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
                 wc.DownloadStringCompleted += RemoveClientCopyToEmail_wc_DownloadStringCompleted;
                 wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri(string.Format("api/Lookup/RemoveResultsCopyToEmail/?id={0}", this.SelectedClientCopyToEmail.Id)));
             }
@@ -787,7 +787,7 @@ namespace NorvoVio.ViewModels
             }
 
             this.IsUpdating = true;
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += SaveClientCopyToEmail_wc_UploadStringCompleted;
 
 

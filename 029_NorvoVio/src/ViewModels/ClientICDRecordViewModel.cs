@@ -216,7 +216,7 @@ namespace NorvoVio.ViewModels
             this.Message = "Loading Matches...";
             this.ShowMessageOverlay = true;
 
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             // Only the latest client is kept here, so the next search can cancel it.
             loadICDWebClient = wc;
             wc.DownloadStringCompleted += icdRecords_wc_DownloadStringCompleted;

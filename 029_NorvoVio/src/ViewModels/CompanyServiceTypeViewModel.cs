@@ -585,7 +585,7 @@ namespace NorvoVio.ViewModels
              // disposes the client. WebClient raises completion on the starting thread's
              // synchronization context, so bound properties are set on the UI thread when the load
              // starts there.
-             WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+             WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_Companies_DownloadStringCompleted);
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri(("api/lookupmaintenance/returnActiveCompanies/?AgentID=") + AgentID.ToString()));
         }
@@ -614,7 +614,7 @@ namespace NorvoVio.ViewModels
         void LoadServiceTypes()
         {
             // Precondition: SelectedCompany is not null, since its ID goes into the query.
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(ServiceTypes_wc_DownloadStringCompleted);
 
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/returnServiceTypesNotLinkedByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()));
@@ -650,7 +650,7 @@ namespace NorvoVio.ViewModels
 
                 return;
             }
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(companyServiceTypes_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/returnActiveServiceTypesByCompanyID/?CompanyID=" + SelectedCompany.CompanyID.ToString()));
         }
@@ -685,7 +685,7 @@ namespace NorvoVio.ViewModels
 
                 return;
             }
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(companyServiceTypeEmails_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/returnCompanyServiceTypeEmailByAgentCSTID/?CompanyID=" + SelectedCompany.CompanyID.ToString() + "&ServiceTypeID=" + SelectedCompanyServiceType.ServiceTypeID.ToString() + "&agentid=" + AgentID.ToString()));
         }
@@ -728,7 +728,7 @@ namespace NorvoVio.ViewModels
             }
             if (this.SelectedCompanyServiceTypeEmail == null)
                 return;
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(companyServiceTypeEmail_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/returnCompanyServiceTypeEmail/?companyServiceTypeEmailID=" + SelectedCompanyServiceTypeEmail.CompanyServiceTypeEmailID.ToString()));
         }
@@ -770,7 +770,7 @@ namespace NorvoVio.ViewModels
             }
             this.IsSaving = true;
 
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += new UploadStringCompletedEventHandler(CompanyServiceTypeEmail_wc_uploadStringCompleted);
 
             wc.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/updateCompanyServiceTypeEmail/"), Newtonsoft.Json.JsonConvert.SerializeObject(CompanyServiceTypeEmail));
@@ -896,7 +896,7 @@ namespace NorvoVio.ViewModels
             }
             this.IsSaving = true;
 
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_DownloadStringCompleted);
 
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri(
@@ -1552,7 +1552,7 @@ namespace NorvoVio.ViewModels
             }
             this.IsUpdating = true;
 
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(RemoveCompanyServiceType_wc_DownloadStringCompleted);
 
             
@@ -1608,7 +1608,7 @@ namespace NorvoVio.ViewModels
             }
             this.IsUpdating = true;
 
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(addCompanyServiceType_wc_DownloadStringCompleted);
 
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/addCompanyServiceType/?companyID=" + SelectedCompany.CompanyID.ToString() + "&ServiceTypeID=" + 

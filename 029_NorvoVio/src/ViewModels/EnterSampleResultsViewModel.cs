@@ -198,7 +198,7 @@ namespace NorvoVio.ViewModels
 
             // Each request uses its own WebClient. The completion handler detaches itself and
             // disposes that client.
-            WebClient wc = (WebClient) RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += SaveSampleResults_wc_UploadStringCompleted;
 
             var particleCounts = SampleParticleTypeCounts.Select(particleCount => particleCount.Data);
@@ -242,7 +242,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadParticleTypeMultipliersForSample()
         {
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadParticleTypeMultipliersForSample_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/sample/ParticleTypeMultipliersForSample/?sampleId=" + sampleId));
         }
@@ -264,7 +264,7 @@ namespace NorvoVio.ViewModels
         }
         private void LoadSampleParticleTypeMultipliers()
         {
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadSampleParticleTypeMultipliers_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/sample/SampleParticleTypeMultipliers/?sampleId=" + sampleId));
         }
@@ -289,7 +289,7 @@ namespace NorvoVio.ViewModels
         }
         private void LoadParticleTypes()
         {
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += SampleAvailableParticleTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/markup/SampleAvailableParticleTypes/?sampleId=" + sampleId));
         }
@@ -332,7 +332,7 @@ namespace NorvoVio.ViewModels
             LoadParticleTypeMultipliersForSample();
             IsAvgCountRequired();
 
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += SampleParticleTypeCounts_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/Sample/SampleParticleTypeCounts/?sampleId=" + sampleId));
         }
@@ -372,7 +372,7 @@ namespace NorvoVio.ViewModels
 
         private void IsAvgCountRequired()
         {
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += IsAvgCountRequired_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/Sample/IsAvgCountRequired/?sampleId=" + sampleId));
         }

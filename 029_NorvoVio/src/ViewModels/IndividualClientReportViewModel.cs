@@ -1344,7 +1344,7 @@ namespace NorvoVio.ViewModels
                 // handler, so a second search is refused while one is outstanding.
                 IsSearching = true;
                 System.Net.WebClient wc_cliSamples = 
-                    (System.Net.WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+                    RalreTra.Shared.WebFactory.ReturnWebClient();
                 // The handler is removed and the client disposed in the completion handler, so
                 // each search uses a fresh client.
                 wc_cliSamples.DownloadStringCompleted += new System.Net.DownloadStringCompletedEventHandler(wc_cliSamples_DownloadStringCompleted);
@@ -1438,7 +1438,7 @@ namespace NorvoVio.ViewModels
         private void LoadClient(int ClientId)
         {
             System.Net.WebClient wc_cliSamples =
-                    (System.Net.WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+                    RalreTra.Shared.WebFactory.ReturnWebClient();
 
             wc_cliSamples.DownloadStringCompleted += new System.Net.DownloadStringCompletedEventHandler(wc_Client_DownloadStringCompleted);
             wc_cliSamples.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/Client/Client/" + ClientId.ToString()));

@@ -108,7 +108,7 @@ namespace NorvoVio.ViewModels
             }
             // Each request uses its own WebClient. The completion handler unsubscribes from it and
             // disposes it on success and on error alike.
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(ParticleTypes_wc_DownloadStringCompleted);
             // Asks for the particle types not yet linked to the selected sample type.
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnParticleTypesNotLinkedByAT/?SampleTypeID=" + SelectedSampleType.SampleTypeID.ToString()));
@@ -134,7 +134,7 @@ namespace NorvoVio.ViewModels
                 SampleTypeParticleTypes = null;
                 return;
             }
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(SampleTypeParticleTypes_wc_DownloadStringCompleted);
             // Asks for the particle types already linked to the selected sample type.
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnParticleTypesByST/?SampleTypeID=" + SelectedSampleType.SampleTypeID.ToString()));
@@ -222,7 +222,7 @@ namespace NorvoVio.ViewModels
         #region SampleTypes
         private void LoadSampleTypes()
         {
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_SampleTypes_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveSampleTypes/"));
         }
@@ -306,7 +306,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsUpdating = true;
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(RemoveSampleTypeParticleType_wc_DownloadStringCompleted);
             // The pair to unlink is the selected sample type and the selected linked particle
             // type.
@@ -354,7 +354,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsUpdating = true;
-            WebClient wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            WebClient wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(addSampleTypeParticleType_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/addSampleTypeParticleType/"
                 + "?SampleTypeID=" + SelectedSampleType.SampleTypeID.ToString()
