@@ -277,7 +277,7 @@ namespace NorvoVio.ViewModels
             {
                 if (UpdateCommand != null)
                 {
-                    ((RelayCommandGeneric<object>)UpdateCommand).Dispose();
+                    UpdateCommand.Dispose();
                 }
             }
         }

@@ -741,8 +741,8 @@ namespace NorvoVio.ViewModels
         {
             if (disposing)
             {
-                ((RelayCommandGeneric<object>)UpdateCommand).Dispose();
-                ((RelayCommandGeneric<object>)AddNewWindowCommand).Dispose();
+                UpdateCommand.Dispose();
+                AddNewWindowCommand.Dispose();
             }
         }
         #endregion public methods

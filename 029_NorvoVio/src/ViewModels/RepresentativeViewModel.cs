@@ -911,9 +911,9 @@ namespace NorvoVio.ViewModels
             if (disposing)
             {
                 // dispose managed state (managed objects).
-                ((RelayCommandGeneric<Object>)this.UpdateCommand).Dispose();
-                ((RelayCommandGeneric<Object>)this.AddCommand).Dispose();
-                ((RelayCommandGeneric<Object>)this.AddNewWindowCommand).Dispose();
+                this.UpdateCommand.Dispose();
+                this.AddCommand.Dispose();
+                this.AddNewWindowCommand.Dispose();
              
 
             }

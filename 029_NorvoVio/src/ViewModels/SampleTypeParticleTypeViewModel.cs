@@ -398,8 +398,8 @@ namespace NorvoVio.ViewModels
         {
             if (disposing)
             {
-                ((RelayCommandGeneric<object>)AddCommand).Dispose();
-                ((RelayCommandGeneric<object>)RemoveCommand).Dispose();
+                AddCommand.Dispose();
+                RemoveCommand.Dispose();
             }
         }
     }
