@@ -668,7 +668,7 @@ namespace NorvoVio.ViewModels
         protected virtual bool? AskSaveChanges()
         {
             MessageBoxResult result = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
-            return result == MessageBoxResult.Yes ? true : result == MessageBoxResult.No ? false : (bool?)null;
+            return result == MessageBoxResult.Yes ? true : result == MessageBoxResult.No ? false : null;
         }
 
         #endregion ClosveView
