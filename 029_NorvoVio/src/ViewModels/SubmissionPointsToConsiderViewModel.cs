@@ -308,19 +308,19 @@ namespace NorvoVio.ViewModels
         /// </summary>
         private void Save()
         {
-            IEnumerable<PointToConsiderItem> genericIds = GenericPoints.Where(v => v.UsePoint == true);
-            IEnumerable<PointToConsiderItem> clientIds = ClientPoints.Where(v => v.UsePoint == true);
+            IEnumerable<PointToConsiderItem> tickedGenericPoints = GenericPoints.Where(v => v.UsePoint == true);
+            IEnumerable<PointToConsiderItem> tickedClientPoints = ClientPoints.Where(v => v.UsePoint == true);
 
             List<PointToConsiderItem> postedPoints = new List<PointToConsiderItem>(SubmissionPoints);
 
-            foreach (PointToConsiderItem number in genericIds)
+            foreach (PointToConsiderItem tickedPoint in tickedGenericPoints)
             {
-                postedPoints.Add(new PointToConsiderItem { Point = number.Point });
+                postedPoints.Add(new PointToConsiderItem { Point = tickedPoint.Point });
             }
 
-            foreach (PointToConsiderItem number in clientIds)
+            foreach (PointToConsiderItem tickedPoint in tickedClientPoints)
             {
-                postedPoints.Add(new PointToConsiderItem { Point = number.Point });
+                postedPoints.Add(new PointToConsiderItem { Point = tickedPoint.Point });
             }
 
             // The copies go into a separate list, so SubmissionPoints is left as it was if the
