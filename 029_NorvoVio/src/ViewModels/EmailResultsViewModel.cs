@@ -1054,9 +1054,9 @@ namespace NorvoVio.ViewModels
                 // list the view shows.
                 if (ResultsEmail.EmailCC.Any())
                 {
-                    foreach (string items in ResultsEmail.EmailCC)
+                    foreach (string address in ResultsEmail.EmailCC)
                     {
-                        CC.Add(items);
+                        CC.Add(address);
                     }
                 }
             }
