@@ -137,14 +137,14 @@ namespace NorvoVio.ViewModels
                         // Same duplicate rule as in SaveCommandExecute.
                         if (!string.IsNullOrEmpty(currEmail))
                         {
-                            foreach (ClientResultsCopyToEmailViewModel sa in ClientCopyToEmails.ToList())
+                            foreach (ClientResultsCopyToEmailViewModel copyToEmail in ClientCopyToEmails.ToList())
                             {
-                                if (sa.Email == currEmail && sa.Id == SelectedClientCopyToEmail.Id)
+                                if (copyToEmail.Email == currEmail && copyToEmail.Id == SelectedClientCopyToEmail.Id)
                                 {
                                     validationFailed = false;
                                     count++;
                                 }
-                                else if (sa.Email == currEmail)
+                                else if (copyToEmail.Email == currEmail)
                                 {
                                     count++;
                                     validationFailed = true;
@@ -260,14 +260,14 @@ namespace NorvoVio.ViewModels
                     // Same duplicate rule as in SaveCommandExecute.
                     if (!string.IsNullOrEmpty(currEmail))
                     {
-                        foreach (ClientResultsCopyToEmailViewModel sa in ClientCopyToEmails.ToList())
+                        foreach (ClientResultsCopyToEmailViewModel copyToEmail in ClientCopyToEmails.ToList())
                         {
-                            if (sa.Email == currEmail && sa.Id == SelectedClientCopyToEmail.Id)
+                            if (copyToEmail.Email == currEmail && copyToEmail.Id == SelectedClientCopyToEmail.Id)
                             {
                                 validationFailed = false;
                                 count++;
                             }
-                            else if (sa.Email == currEmail)
+                            else if (copyToEmail.Email == currEmail)
                             {
                                 count++;
                                 validationFailed = true;
@@ -366,14 +366,14 @@ namespace NorvoVio.ViewModels
             // address skips the check and goes straight to the save.
             if (!string.IsNullOrEmpty(currEmail))
             {
-                foreach (ClientResultsCopyToEmailViewModel sa in ClientCopyToEmails.ToList())
+                foreach (ClientResultsCopyToEmailViewModel copyToEmail in ClientCopyToEmails.ToList())
                 {
-                    if (sa.Email == currEmail && sa.Id == SelectedClientCopyToEmail.Id)
+                    if (copyToEmail.Email == currEmail && copyToEmail.Id == SelectedClientCopyToEmail.Id)
                     {
                         validationFailed = false;
                         count++;
                     }
-                    else if (sa.Email == currEmail)
+                    else if (copyToEmail.Email == currEmail)
                     {
                         count++;
                         validationFailed = true;
@@ -572,14 +572,14 @@ namespace NorvoVio.ViewModels
                                 // entry being left.
                                 if (!string.IsNullOrEmpty(currEmail))
                                 {
-                                    foreach (ClientResultsCopyToEmailViewModel sa in ClientCopyToEmails.ToList())
+                                    foreach (ClientResultsCopyToEmailViewModel copyToEmail in ClientCopyToEmails.ToList())
                                     {
-                                        if (sa.Email == currEmail && sa.Id == SelectedClientCopyToEmail.Id)
+                                        if (copyToEmail.Email == currEmail && copyToEmail.Id == SelectedClientCopyToEmail.Id)
                                         {
                                             validationFailed = false;
                                             count++;
                                         }
-                                        else if (sa.Email == currEmail)
+                                        else if (copyToEmail.Email == currEmail)
                                         {
                                             count++;
                                             validationFailed = true;
