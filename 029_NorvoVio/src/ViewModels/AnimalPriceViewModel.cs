@@ -181,7 +181,7 @@ namespace NorvoVio.ViewModels
             IsUpdating = true;
 
             var wc = WebFactory.ReturnWebClient();
-            wc.DownloadStringCompleted += UpdateAnimalTypeProduct_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted += UpdateSubscriptionTypeAnimalPrice_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/subscriptionmaintenance/UpdateSubscriptionTypeAnimalPrice/?SubscriptionTypeAnimalID=" + SubscriptionTypeAnimalID + "&price=" + Price));
         }
 
@@ -190,12 +190,12 @@ namespace NorvoVio.ViewModels
         /// answer or a failed request clears the close flag, so a later Update click does not
         /// close the view.
         /// </summary>
-        private void UpdateAnimalTypeProduct_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void UpdateSubscriptionTypeAnimalPrice_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             IsUpdating = false;
 
             var wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= UpdateAnimalTypeProduct_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= UpdateSubscriptionTypeAnimalPrice_wc_DownloadStringCompleted;
 
             if (e.Error == null)
             {
