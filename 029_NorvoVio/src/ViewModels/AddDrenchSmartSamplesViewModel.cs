@@ -274,14 +274,14 @@ namespace NorvoVio.ViewModels
         private void LoadAnimalType()
         {
             var wc = WebFactory.ReturnWebClient();
-            wc.DownloadStringCompleted += wc_animalType_DownloadStringCompleted;
+            wc.DownloadStringCompleted += wc_AnimalTypeSampleCount_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/AnimalTypeSampleCount/?LabId=" + _labId.ToString()));
         }
 
-        private void wc_animalType_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void wc_AnimalTypeSampleCount_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             WebClient wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= wc_animalType_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= wc_AnimalTypeSampleCount_DownloadStringCompleted;
             if (e.Error == null)
             {
                 // The response body must be a JSON integer, or deserialization throws.
