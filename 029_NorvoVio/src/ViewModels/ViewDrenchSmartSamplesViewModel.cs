@@ -270,17 +270,17 @@ namespace NorvoVio.ViewModels
                 this.IsLoading = true;
 
                 WebClient wc = WebFactory.ReturnWebClient();
-                wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_DrenchSmartDrenches_DownloadStringCompleted);
+                wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_DSSampleLabelData_DownloadStringCompleted);
                 wc.DownloadStringAsync(WebFactory.BuildUri("api/sample/DSSampleLabelData/?labId=" + _labId));
             }
         }
 
-        private void wc_DrenchSmartDrenches_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void wc_DSSampleLabelData_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             // Cleared before anything else so a failed request does not block later reloads.
             this.IsLoading = false;
             WebClient wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= wc_DrenchSmartDrenches_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= wc_DSSampleLabelData_DownloadStringCompleted;
             if (e.Error == null)
             {
                 // Cleared before filling so a reload replaces the previous groups instead of
