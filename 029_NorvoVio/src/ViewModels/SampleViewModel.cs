@@ -937,14 +937,14 @@ namespace NorvoVio.ViewModels
             UpdateIndividual();
 
             var wc = WebFactory.ReturnWebClient();
-            wc.UploadStringCompleted += tsadd_wc_uploadStringCompleted;
+            wc.UploadStringCompleted += AddSample_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri("api/sample/addSample/"), JsonConvert.SerializeObject(Sample));
         }
 
-        private void tsadd_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+        private void AddSample_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
             var wc = (WebClient)sender;
-            wc.UploadStringCompleted -= tsadd_wc_uploadStringCompleted;
+            wc.UploadStringCompleted -= AddSample_wc_uploadStringCompleted;
             if (e.Error == null)
             {
                 var sampleJson = JsonConvert.DeserializeObject<Sample>(e.Result);
