@@ -509,17 +509,17 @@ namespace NorvoVio.ViewModels
 
             var client = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
 
-            client.UploadStringCompleted += new UploadStringCompletedEventHandler(sampleType_wc_uploadStringCompleted);
+            client.UploadStringCompleted += new UploadStringCompletedEventHandler(addSampleType_wc_uploadStringCompleted);
             client.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/addSampleType/"), JsonConvert.SerializeObject(SampleType));
         }
 
-        private void sampleType_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+        private void addSampleType_wc_uploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
             IsSaving = false;
 
             var sourceClient = (WebClient)sender;
 
-            sourceClient.UploadStringCompleted -= sampleType_wc_uploadStringCompleted;
+            sourceClient.UploadStringCompleted -= addSampleType_wc_uploadStringCompleted;
             if (e.Error == null)
             {
                 var mSampleType = JsonConvert.DeserializeObject<SampleType>(e.Result);
