@@ -477,15 +477,15 @@ namespace NorvoVio.ViewModels
             }
 
             var wc = WebFactory.ReturnWebClient();
-            wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(Breeds_wc_DownloadStringCompleted);
+            wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(AnimalBreeds_wc_DownloadStringCompleted);
             // Both IDs are ints, so the query string needs no escaping.
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/AnimalBreeds/?animaltypeId=" + SelectedAnimalType.AnimalTypeID.ToString()
                 + "&AgentID=" + AgentID.ToString()));
         }
-        private void Breeds_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void AnimalBreeds_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             var wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(Breeds_wc_DownloadStringCompleted);
+            wc.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(AnimalBreeds_wc_DownloadStringCompleted);
             if (e.Error == null)
             {
                 Breeds = (Newtonsoft.Json.JsonConvert.DeserializeObject<List<Breed>>(e.Result).OrderBy(v => v.SortOrder)).ToList();

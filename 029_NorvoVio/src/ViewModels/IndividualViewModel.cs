@@ -229,17 +229,17 @@ namespace NorvoVio.ViewModels
             // Each request uses its own WebClient. The completion handler unsubscribes and
             // disposes it.
             WebClient wc = WebFactory.ReturnWebClient();
-            wc.DownloadStringCompleted += Individuals_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted += MobIndividuals_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/MobIndividuals/?MobId=" + SelectedMob.MobID.ToString()));
 
         }
 
 
 
-        void Individuals_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        void MobIndividuals_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             WebClient wc = (WebClient)sender;
-            wc.DownloadStringCompleted -= Individuals_wc_DownloadStringCompleted;
+            wc.DownloadStringCompleted -= MobIndividuals_wc_DownloadStringCompleted;
             if (e.Error == null)
             {
                 Individuals = JsonConvert.DeserializeObject<IndividualCollection>(e.Result);

@@ -337,17 +337,17 @@ namespace NorvoVio.ViewModels
                 return;
             }
             WebClient wc = WebFactory.ReturnWebClient();
-            wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(Reps_wc_DownloadStringCompleted);
+            wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(CompanyReps_wc_DownloadStringCompleted);
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/CompanyRepresentatives/?CompanyId=" + this.SelectedCompany.CompanyID.ToString()));
 
         }
 
-        void Reps_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        void CompanyReps_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             // Each request uses its own client. The handler is detached and the client disposed
             // once its single result has been handled.
             WebClient wcClosing = (WebClient)sender;
-            wcClosing.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(Reps_wc_DownloadStringCompleted);
+            wcClosing.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(CompanyReps_wc_DownloadStringCompleted);
 
             if (e.Error == null)
             {
