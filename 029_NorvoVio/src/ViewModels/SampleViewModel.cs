@@ -947,8 +947,8 @@ namespace NorvoVio.ViewModels
             wc.UploadStringCompleted -= AddSample_wc_uploadStringCompleted;
             if (e.Error == null)
             {
-                var sampleJson = JsonConvert.DeserializeObject<Sample>(e.Result);
-                Sample = sampleJson;
+                var addedSample = JsonConvert.DeserializeObject<Sample>(e.Result);
+                Sample = addedSample;
                 if (Sample != null && !Sample.HasErrors)
                 {
                     // Same reason as the update: a separate object from Sample becomes the new
@@ -1904,8 +1904,8 @@ namespace NorvoVio.ViewModels
             {
                 // Read before Paddocks is replaced, so the stored id is the one restored.
                 var paddockId = Sample.PaddockID;
-                var paddocksJson = JsonConvert.DeserializeObject<List<Paddock>>(e.Result);
-                Paddocks = new ObservableCollection<Paddock>(paddocksJson);
+                var paddocks = JsonConvert.DeserializeObject<List<Paddock>>(e.Result);
+                Paddocks = new ObservableCollection<Paddock>(paddocks);
 
                 if (paddockId.HasValue)
                 {
@@ -1937,8 +1937,8 @@ namespace NorvoVio.ViewModels
             {
                 // Read before StockConditions is replaced, so the stored id is the one restored.
                 var StockConditionID = Sample.StockConditionID;
-                var stockConditionJson = JsonConvert.DeserializeObject<List<StockCondition>>(e.Result);
-                StockConditions = new ObservableCollection<StockCondition>(stockConditionJson);
+                var stockConditions = JsonConvert.DeserializeObject<List<StockCondition>>(e.Result);
+                StockConditions = new ObservableCollection<StockCondition>(stockConditions);
 
                 if (StockConditionID.HasValue)
                 {
@@ -2074,8 +2074,8 @@ namespace NorvoVio.ViewModels
             {
                 // Read before Individuals is replaced, so the stored id is the one restored.
                 var individualId = Sample.IndividualID;
-                var individualsJson = JsonConvert.DeserializeObject<IEnumerable<IndividualLookup>>(e.Result);
-                Individuals = new ObservableCollection<IndividualLookupItemViewModel>(individualsJson.Select(v => new IndividualLookupItemViewModel(v)));
+                var individualLookups = JsonConvert.DeserializeObject<IEnumerable<IndividualLookup>>(e.Result);
+                Individuals = new ObservableCollection<IndividualLookupItemViewModel>(individualLookups.Select(v => new IndividualLookupItemViewModel(v)));
 
                 // The sample's stored individual is restored by id. With no match, the second
                 // entry is chosen when there are two or more, otherwise the only one. For example,
