@@ -164,7 +164,7 @@ namespace NorvoVio.ViewModels
 
         private void AddBCCCommandExecute()
         {
-            bool a = true;
+            bool allAccepted = true;
             if (BccEmail != null && BccEmail != "" && BccEmail != string.Empty)
             {
                 foreach (var email in Regex.Split(BccEmail, "[(\r\n);]").Distinct().ToArray())
@@ -184,19 +184,19 @@ namespace NorvoVio.ViewModels
                                 }
                                 else
                                 {
-                                    a = false;
+                                    allAccepted = false;
                                     MessageBox.Show("This Email Address " + emailStripped + " has already been added.");
                                 }
                             }
                             else
                             {
-                                a = false;
+                                allAccepted = false;
                                 MessageBox.Show("This Email Address " + emailStripped + " has already been added in CC.");
                             }
                         }
                         else
                         {
-                            a = false;
+                            allAccepted = false;
                             MessageBox.Show(emailStripped + " is not a valid Email Address! Please enter valid Email Address.");
                         }
                     }
@@ -204,7 +204,7 @@ namespace NorvoVio.ViewModels
                 // Clears the input and closes the dialog only when every entry was accepted.
                 // Entries that were valid have already been added, so submitting the same text
                 // again reports them as already added.
-                if (a == true)
+                if (allAccepted == true)
                 {
                     BccEmail = "";
                     CloseBccView?.Invoke(this, EventArgs.Empty);
@@ -275,7 +275,7 @@ namespace NorvoVio.ViewModels
 
         private void AddCCCommandExecute()
         {
-            bool a = true;
+            bool allAccepted = true;
             if (CCEmail != null & CCEmail != "" && CCEmail != string.Empty)
             {
                 foreach (var email in Regex.Split(CCEmail, "[(\r\n);]").Distinct().ToArray())
@@ -295,19 +295,19 @@ namespace NorvoVio.ViewModels
                                 }
                                 else
                                 {
-                                    a = false;
+                                    allAccepted = false;
                                     ShowMessage("This Email Address " + emailStripped + " has already been added.");
                                 }
                             }
                             else
                             {
-                                a = false;
+                                allAccepted = false;
                                 ShowMessage("This Email Address " + emailStripped + " has already been added in Bcc.");
                             }
                         }
                         else
                         {
-                            a = false;
+                            allAccepted = false;
                             ShowMessage(emailStripped + " is not a valid Email Address! Please enter valid Email Address.");
                         }
 
@@ -324,7 +324,7 @@ namespace NorvoVio.ViewModels
                         }
                     }
                 }
-                if (a == true)
+                if (allAccepted == true)
                 {
                     CCEmail = "";
                     CloseCCView?.Invoke(this, EventArgs.Empty);
