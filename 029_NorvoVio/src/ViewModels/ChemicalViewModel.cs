@@ -242,9 +242,9 @@ namespace NorvoVio.ViewModels
             {
                 // The same text is deserialized twice to get two separate instances. Edits to
                 // Chemical then leave OrigChemical unchanged, which HasChanges relies on.
-                var reloadG2 = JsonConvert.DeserializeObject<Chemical>(e.Result);
+                var reloadedChemical = JsonConvert.DeserializeObject<Chemical>(e.Result);
                 OrigChemical = JsonConvert.DeserializeObject<Chemical>(e.Result);
-                Chemical = reloadG2;
+                Chemical = reloadedChemical;
 
             }
             else
