@@ -454,12 +454,12 @@ namespace NorvoVio.ViewModels
                     if (SampleResult == null)
                         return;
 
-                    double value2;
+                    double parsedValue;
                     // double.TryParse uses the current culture, so the decimal separator follows
                     // the user's settings.
-                    if (double.TryParse(value, out value2))
+                    if (double.TryParse(value, out parsedValue))
                     {
-                        SampleResult.Strongyle = value2;
+                        SampleResult.Strongyle = parsedValue;
                     }
                     else
                     {
@@ -488,10 +488,10 @@ namespace NorvoVio.ViewModels
                     if (SampleResult == null)
                         return;
 
-                    double value2;
-                    if (double.TryParse(value, out value2))
+                    double parsedValue;
+                    if (double.TryParse(value, out parsedValue))
                     {
-                        SampleResult.Nematodirus = value2;
+                        SampleResult.Nematodirus = parsedValue;
                     }
                     else
                     {
@@ -555,10 +555,10 @@ namespace NorvoVio.ViewModels
                     if (SampleResult == null)
                         return;
 
-                    double value2 = 0;
-                    if (double.TryParse(value, out value2))
+                    double parsedValue = 0;
+                    if (double.TryParse(value, out parsedValue))
                     {
-                        SampleResult.SPG = value2 * SampleResult.SPGMultiplier;
+                        SampleResult.SPG = parsedValue * SampleResult.SPGMultiplier;
                     }
                     else
                     {
