@@ -638,8 +638,8 @@ namespace NorvoVio.ViewModels
             // rather than DateTo itself. ToUniversalTime leaves a Utc-kind value as it is but
             // shifts Local or Unspecified values, such as picked custom dates, by the machine's
             // offset.
-            DateTime dt = DateFrom.Date.ToUniversalTime();
-            DateTime dt2 = DateTo.Date.ToUniversalTime();
+            DateTime fromUtc = DateFrom.Date.ToUniversalTime();
+            DateTime toUtc = DateTo.Date.ToUniversalTime();
 
             IsExporting = true;
             WebClient wc = WebFactory.ReturnWebClient();
@@ -647,8 +647,8 @@ namespace NorvoVio.ViewModels
             // The dates go out as invariant "yyyy-MM-dd HH:mm", e.g. "from=...-15 00:00". The
             // booleans are concatenated as "True" or "False".
             wc.DownloadStringAsync(WebFactory.BuildUri("api/ServiceTypeInvoice/ServiceTypeInvoice/?companyId="+ SelectedCompany.CompanyID+"&servicetypeid="+SelectedServiceType.ServiceTypeID
-                + "&from=" + dt.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)
-                                                                     + "&to=" + dt2.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) +
+                + "&from=" + fromUtc.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)
+                                                                     + "&to=" + toUtc.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) +
                                                                      "&all=" + All+ "&invoiced=" + Invoiced + "&notinvoiced=" + NotYetInvoiced));
         }
         private void LoadClientResultsReport_wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
