@@ -583,8 +583,8 @@ namespace NorvoVio.ViewModels
                             // calendar date. At a UTC+13 offset, 22:30 UTC is written as the next
                             // day.
                             DateTime dt = DateTime.Parse(value, null, System.Globalization.DateTimeStyles.AssumeUniversal);
-                            var dt2 = dt.ToLocalTime();
-                            value = dt2.ToString("yyyy-MM-dd");
+                            var localTime = dt.ToLocalTime();
+                            value = localTime.ToString("yyyy-MM-dd");
                         }
                         else if(String.Equals(p.Name, "Completed"))
                         {
