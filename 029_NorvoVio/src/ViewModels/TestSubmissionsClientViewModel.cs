@@ -482,8 +482,8 @@ namespace NorvoVio.ViewModels
                     if (!cw.ClientActive)
                     {
                         var ciw = new ClientInactiveWindow(cw.ClientId);
-                        var result1 = ciw.ShowDialog();
-                        if (result1.Value) //cancel
+                        var inactiveResult = ciw.ShowDialog();
+                        if (inactiveResult.Value) //cancel
                         {
                             break;
                         }
