@@ -405,13 +405,13 @@ namespace NorvoVio.ViewModels
             {
                 return true;
             }
-            MessageBoxResult result1 = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
+            MessageBoxResult breedSaveResult = SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
 
-            if (result1 == MessageBoxResult.No)
+            if (breedSaveResult == MessageBoxResult.No)
             {
                 return true;
             }
-            else if (result1 == MessageBoxResult.Yes)
+            else if (breedSaveResult == MessageBoxResult.Yes)
             {
                 // Marks this save as part of closing. The update and add completions then raise
                 // CloseView only after a successful save. The flag is cleared at the end of every
