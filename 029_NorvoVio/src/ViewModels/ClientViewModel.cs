@@ -356,7 +356,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             hasSentPassword = true;
-            var web = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var web = WebFactory.ReturnWebClient();
             web.UploadStringCompleted += resendClientPassword_wc_uploadStringCompleted;
             // Only the Client is sent. No companies or reps go with this request.
             ClientDetail clientDetail = new ClientDetail();
@@ -1085,7 +1085,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadCountries()
         {
-            var web = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var web = WebFactory.ReturnWebClient();
             web.DownloadStringCompleted += Countries_wc_DownloadStringCompleted;
             web.DownloadStringAsync(WebFactory.BuildUri("api/clientregistration/returncountries"));
         }
@@ -1210,7 +1210,7 @@ namespace NorvoVio.ViewModels
 
         private void LoadClient(int clientId)
         {
-            var web = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var web = WebFactory.ReturnWebClient();
             web.DownloadStringCompleted += clients_wc_DownloadStringCompleted;
             web.DownloadStringAsync(WebFactory.BuildUri("api/client/client/" + clientId.ToString()));
         }
@@ -1243,7 +1243,7 @@ namespace NorvoVio.ViewModels
 
         void LoadClientCompanies(int clientId)
         {
-            var web = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var web = WebFactory.ReturnWebClient();
             web.DownloadStringCompleted += clientCompanies_wc_DownloadStringCompleted;
             web.DownloadStringAsync(WebFactory.BuildUri("api/client/clientcompanies/?clientId=" + clientId.ToString()));
         }
@@ -1266,7 +1266,7 @@ namespace NorvoVio.ViewModels
 
         void LoadClientProperties(int clientId)
         {
-            var web = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var web = WebFactory.ReturnWebClient();
             web.DownloadStringCompleted += clientProperties_wc_DownloadStringCompleted;
             web.DownloadStringAsync(WebFactory.BuildUri("api/client/ClientProperties/?clientId=" + clientId.ToString()));
         }
@@ -1289,7 +1289,7 @@ namespace NorvoVio.ViewModels
 
         void LoadClientCompanyReps(int clientId)
         {
-            var web = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var web = WebFactory.ReturnWebClient();
             web.DownloadStringCompleted += clientCompanyReps_wc_DownloadStringCompleted;            
             web.DownloadStringAsync(WebFactory.BuildUri("api/client/clientcompanyReps/?clientId=" + clientId.ToString()));
         }
@@ -1321,7 +1321,7 @@ namespace NorvoVio.ViewModels
             }
 
             IsSaving = true;
-            var web = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var web = WebFactory.ReturnWebClient();
             web.UploadStringCompleted += clients_wc_uploadStringCompleted;
             ClientDetail clientDetail = new ClientDetail();
             clientDetail.Client = this.Client;
@@ -1431,7 +1431,7 @@ namespace NorvoVio.ViewModels
             }
 
             IsSaving = true;
-            var web = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var web = WebFactory.ReturnWebClient();
             web.UploadStringCompleted += clientsadd_wc_uploadStringCompleted;
             ClientDetail clientDetail = new ClientDetail();
             clientDetail.Client = this.Client;
@@ -1656,7 +1656,7 @@ namespace NorvoVio.ViewModels
         /// </summary>
         void LoadCompanies()
         {
-            var web = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var web = WebFactory.ReturnWebClient();
             web.DownloadStringCompleted += wc_Companies_DownloadStringCompleted;
             web.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/returnActiveCompanies/?AgentID=" + this.Client.AgentID.ToString()));
         }

@@ -697,7 +697,7 @@ namespace NorvoVio.ViewModels
             //move the sate to searching
             IsSearching = true;
 
-            var wc = (WebClient) RalreTra.Shared.WebFactory.ReturnWebClient();
+            var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_cliSamples_DownloadStringCompleted;
             // Dates are formatted with the invariant culture, so the query string does not depend
             // on the user's regional settings.

@@ -104,7 +104,7 @@ namespace NorvoVio.ViewModels
 
         public void LoadParticleTypeGroupGroup(int id)
         {
-            var wc = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadParticleTypeGroupGroup_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri($"api/lookupmaintenance/ParticleTypeGroupGroup/{id}"));
         }
@@ -140,7 +140,7 @@ namespace NorvoVio.ViewModels
             }
 
             IsSaving = true;
-            var wc = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
 
             wc.UploadStringCompleted += UpdateParticleTypeGroupGroup_wc_uploadStringCompleted;
             wc.UploadStringAsync(WebFactory.BuildUri($"api/lookupmaintenance/UpdateParticleTypeGroupGroup/"),

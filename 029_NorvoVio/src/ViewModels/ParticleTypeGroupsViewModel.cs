@@ -67,7 +67,7 @@ namespace NorvoVio.ViewModels
 
         private void LinkParticleType()
         {
-            var wc = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LinkParticleType_wc_downloadStringCompleted;
             // The particle type is passed as user state. The completion handler then moves that
             // same object even if the selection changes before the response arrives.
@@ -133,7 +133,7 @@ namespace NorvoVio.ViewModels
 
         private void UnlinkParticleType()
         {
-            var wc = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += UnlinkParticleType_wc_downloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri(
                 "api/lookupmaintenance/UnlinkParticleTypeGroupParticleType/?groupid=" + SelectedParticleTypeGroup.Id +
@@ -326,7 +326,7 @@ namespace NorvoVio.ViewModels
             LinkedParticleTypes = null;
             UnlinkedParticleTypes = null;
 
-            var wc = (System.Net.WebClient) WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadParticleTypeGroups_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/ParticleTypeGroups/"));
         }
@@ -380,7 +380,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (System.Net.WebClient) WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadLinkedParticleTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/LinkedParticleTypeGroupParticleTypes/" +
                                                        SelectedParticleTypeGroup.Id), SelectedParticleTypeGroup);
@@ -416,7 +416,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
 
-            var wc = (System.Net.WebClient)WebFactory.ReturnWebClient();
+            var wc = WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += LoadUnlinkedParticleTypes_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(WebFactory.BuildUri("api/lookupmaintenance/UnlinkedParticleTypeGroupParticleTypes/" +
                                                        SelectedParticleTypeGroup.Id), SelectedParticleTypeGroup);

@@ -225,7 +225,7 @@ namespace NorvoVio.ViewModels
         }
         private void LoadTestSubmissionPointsToConsider()
         {
-            var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_PointsToConsiders_DownloadStringCompleted;
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/returnTestSubmissionPointsToConsider/?labId=" + labId));
         }
@@ -252,7 +252,7 @@ namespace NorvoVio.ViewModels
         private void LoadPointToConsider()
         {
             if (SelectedPointToConsider == null) { return; }
-            var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += PointsToConsiders_wc_DownloadStringCompleted;
             wc.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/returnPointToConsider/?pointtoconsiderId=" + SelectedPointToConsider.PointToConsiderID));
         }
@@ -417,7 +417,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += PointsToConsider_wc_uploadStringCompleted;
             wc.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/updatePointToConsider/"), JsonConvert.SerializeObject(PointToConsider));
         }
@@ -506,7 +506,7 @@ namespace NorvoVio.ViewModels
                 return;
             }
             IsSaving = true;
-            var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.UploadStringCompleted += addPointsToConsider_wc_uploadStringCompleted;
             wc.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/addPointToConsider/"), JsonConvert.SerializeObject(PointToConsider));
         }

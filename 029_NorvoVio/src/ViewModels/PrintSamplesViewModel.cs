@@ -76,7 +76,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
             wc.DownloadStringCompleted += wc_LoadSampleLabelData_DownloadStringCompleted;
             string Url;
             if (_printTSLabel)

@@ -272,7 +272,7 @@ namespace NorvoVio.ViewModels {
       }
       IsUpdating = true;
 
-      var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+      var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
       wc.DownloadStringCompleted += RemoveRepICDRecord_wc_DownloadStringCompleted;
 
       wc.DownloadStringAsync(
@@ -314,7 +314,7 @@ namespace NorvoVio.ViewModels {
       }
       IsUpdating = true;
 
-      var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+      var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
       wc.DownloadStringCompleted += AddRepICDRecord_wc_DownloadStringCompleted;
 
       wc.DownloadStringAsync(
@@ -353,7 +353,7 @@ namespace NorvoVio.ViewModels {
       Message = "Loading Matches...";
       ShowMessageOverlay = true;
 
-      var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+      var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
       loadICDWebClient = wc;
       wc.DownloadStringCompleted += IcdRecords_wc_DownloadStringCompleted;
 
@@ -396,7 +396,7 @@ namespace NorvoVio.ViewModels {
     }
 
     private void LoadRepICDRecords() {
-      var wc = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+      var wc = RalreTra.Shared.WebFactory.ReturnWebClient();
       wc.DownloadStringCompleted += RepICDRecords_wc_DownloadStringCompleted;
 
       wc.DownloadStringAsync(

@@ -201,7 +201,7 @@ namespace NorvoVio.ViewModels
         {
             if (OrigSampleType == null)
                 OrigSampleType = SampleType;
-            var client = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            var client = RalreTra.Shared.WebFactory.ReturnWebClient();
             client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_SampleTypes_DownloadStringCompleted);
             client.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/SampleTypes/"));
         }
@@ -233,7 +233,7 @@ namespace NorvoVio.ViewModels
             {
                 return;
             }
-            var client = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            var client = RalreTra.Shared.WebFactory.ReturnWebClient();
             client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(SampleTypes_wc_DownloadStringCompleted);
             // For an item with ID 5 the query ends in SampleTypeID=5.
             client.DownloadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/SampleType/?SampleTypeID=" + SelectedSampleType.SampleTypeID.ToString()));
@@ -416,7 +416,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            var client = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            var client = RalreTra.Shared.WebFactory.ReturnWebClient();
 
             client.UploadStringCompleted += new UploadStringCompletedEventHandler(SampleType_wc_uploadStringCompleted);
             client.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/updateSampleType/"), JsonConvert.SerializeObject(SampleType));
@@ -507,7 +507,7 @@ namespace NorvoVio.ViewModels
 
             IsSaving = true;
 
-            var client = (WebClient)RalreTra.Shared.WebFactory.ReturnWebClient();
+            var client = RalreTra.Shared.WebFactory.ReturnWebClient();
 
             client.UploadStringCompleted += new UploadStringCompletedEventHandler(addSampleType_wc_uploadStringCompleted);
             client.UploadStringAsync(RalreTra.Shared.WebFactory.BuildUri("api/lookupmaintenance/addSampleType/"), JsonConvert.SerializeObject(SampleType));
