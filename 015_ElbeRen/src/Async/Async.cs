@@ -168,7 +168,7 @@ namespace ElbeRen.Async
                 StartThread(free, null);
                 return free;
             }
-            object key = mode == ReenteranceMode.Queue ? sharedQueueKey : (object)callback.Method;
+            object key = mode == ReenteranceMode.Queue ? sharedQueueKey : callback.Method;
             lock (queueLock)
             {
                 LinkedList<AsyncRes> list;

@@ -67,7 +67,7 @@ namespace ElbeRen.ColorSpace
         /// </summary>
         public void SetToGamme(double gamma)
         {
-            double alpha = ((double)255)/Math.Pow(255, gamma);
+            double alpha = 255/Math.Pow(255, gamma);
             for (int red = 0; red <= 255; red++)
             {
                 // Computed in the outer loops, so Pow runs once per channel value rather than once

@@ -150,7 +150,7 @@ namespace ElbeRen.Geometry
             for (int z = 0; z < uvPoints.Length; z++)
             {
 
-                System.Drawing.Point P = (System.Drawing.Point)uvPoints[z];
+                System.Drawing.Point P = uvPoints[z];
                 v2D = new Vector2(P);
                 newUVPoints[z] = v2D;
             }

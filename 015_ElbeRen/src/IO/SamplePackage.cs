@@ -264,7 +264,7 @@ namespace ElbeRen.IO
              the value is decreased by 5H to avoid interference with the control characters.
             */
 
-            byte checkSum = (byte)0;
+            byte checkSum = 0;
 
             // Adds bytes 1 to 55, which skips STX and the checksum and CR LF; byte overflow wraps
             // modulo 256.

@@ -76,13 +76,13 @@ namespace ElbeRen.MathsAndStats
             {
                 // Before any sample this path is not taken and the mean of the empty buffer is 0/1
                 // = 0.
-                return (float)(runnningSum) / (float)(numberOfBins);
+                return (float)(runnningSum) / numberOfBins;
             }
             else
             {
                 // Partial fill averages only the samples seen, e.g. samples 2 and 4 with 5 bins
                 // give 6/2 = 3.
-                return (float)(runnningSum) / (float)(currentIndex + 1);
+                return (float)(runnningSum) / (currentIndex + 1);
             }
         }
     }

@@ -105,7 +105,7 @@ namespace ElbeRen.MathsAndStats
             {
                 for (int i = 0; i < runnningSum.Length; i++)
                 {
-                    runningAverage[i] = (float)(runnningSum[i]) / (float)(numberOfBins);
+                    runningAverage[i] = (float)(runnningSum[i]) / numberOfBins;
                 }
                 return runningAverage;
             }
@@ -113,7 +113,7 @@ namespace ElbeRen.MathsAndStats
             {
                 for (int i = 0; i < runnningSum.Length; i++)
                 {
-                    runningAverage[i] = (float)(runnningSum[i]) / (float)(currentIndex + 1);
+                    runningAverage[i] = (float)(runnningSum[i]) / (currentIndex + 1);
                 }
                 return runningAverage;
             }
