@@ -281,7 +281,7 @@ namespace MarkupWindowLibrary
             wc.DownloadStringCompleted -= RejectSingleSample_wc_DownloadStringCompleted;
             if (e.Error == null)
             {
-                var sample = (Sample)JsonConvert.DeserializeObject<Sample>(e.Result);
+                var sample = JsonConvert.DeserializeObject<Sample>(e.Result);
 
                 // A null or error-flagged sample leaves the dialog open with no message.
                 if (sample != null && sample.HasErrors == false)
