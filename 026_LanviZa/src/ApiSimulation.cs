@@ -111,7 +111,7 @@ namespace LanviZa
             OnMeldatroEventHandler(new MeldatroEventArgs(MeldatroConstants.EventTypes.StartedInitialWait) { Message = "Started inital wait of " + Properties.WaitTimeBeforeMeasuremntInitialSec.ToString() + "s" });
             // The wait is converted from seconds to milliseconds. With the default of 480 s this
             // thread blocks for 480000 ms before capture begins.
-            System.Threading.Thread.Sleep((int)(Properties.WaitTimeBeforeMeasuremntInitialSec * 1000));
+            System.Threading.Thread.Sleep(Properties.WaitTimeBeforeMeasuremntInitialSec * 1000);
             OnMeldatroEventHandler(new MeldatroEventArgs(MeldatroConstants.EventTypes.FinishedInitialWait) { Message = "Started inital wait of " + Properties.WaitTimeBeforeMeasuremntInitialSec.ToString() + "s" });
             // image captured
             OnMeldatroEventHandler(new MeldatroEventArgs(MeldatroConstants.EventTypes.DataCapturedStarted) { Message = "well 1." });
@@ -184,7 +184,7 @@ namespace LanviZa
             // waiting
             OnMeldatroEventHandler(new MeldatroEventArgs(MeldatroConstants.EventTypes.StartedAfterMoveWait) { Message = "Started inital wait of " + Properties.WaitTimeBeforeMeasuremntAfterMoveSec.ToString() + "s" });
             // Default after-move wait is 10 s, which is 10000 ms on this thread.
-            System.Threading.Thread.Sleep((int)(Properties.WaitTimeBeforeMeasuremntAfterMoveSec * 1000));
+            System.Threading.Thread.Sleep(Properties.WaitTimeBeforeMeasuremntAfterMoveSec * 1000);
             // The message text here reports the initial-wait value, not the after-move value that
             // was actually slept.
             OnMeldatroEventHandler(new MeldatroEventArgs(MeldatroConstants.EventTypes.FinishedAfterMoveWait) { Message = "Started inital wait of " + Properties.WaitTimeBeforeMeasuremntInitialSec.ToString() + "s" });
@@ -306,7 +306,7 @@ namespace LanviZa
             ElbeRen.MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Note, "Closing ApiSimulation");
             ElbeRen.MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.Note, "*************************************");
             // Close the logfile
-            ((System.Diagnostics.TraceListener)ElbeRen.MessageHandler.Instance).Close();
+            ElbeRen.MessageHandler.Instance.Close();
             // OnMeldatroEventHandler skips the debug log for CloseFinished only, because the log
             // has just been closed.
             OnMeldatroEventHandler(new MeldatroEventArgs(MeldatroConstants.EventTypes.CloseFinished));
