@@ -84,10 +84,10 @@ namespace FecpakG2DataSync.Sync
 
         public PropertyLookup ReturnProperty(int id)
         {
-            var obj = ReturnProperties().Where(v => v.PropertyID == id);
-            if (obj.Any())
+            var matches = ReturnProperties().Where(v => v.PropertyID == id);
+            if (matches.Any())
             {
-                return obj.First();
+                return matches.First();
             }
 
             return null;
@@ -102,10 +102,10 @@ namespace FecpakG2DataSync.Sync
         {
             // Comparing against an int? means a null propertyId matches no property, so null is
             // returned.
-            var obj = ReturnClientProperties(clientId).Where(v => v.PropertyID == propertyId);
-            if (obj.Any())
+            var matches = ReturnClientProperties(clientId).Where(v => v.PropertyID == propertyId);
+            if (matches.Any())
             {
-                return obj.First();
+                return matches.First();
             }
 
             return null;
@@ -191,10 +191,10 @@ namespace FecpakG2DataSync.Sync
 
         public Breed ReturnBreed(int breedId)
         {
-            var obj = ReturnAllBreeds().Where(v => v.Id == breedId);
-            if (obj.Any())
+            var matches = ReturnAllBreeds().Where(v => v.Id == breedId);
+            if (matches.Any())
             {
-                return obj.First();
+                return matches.First();
             }
 
             return null;
@@ -233,10 +233,10 @@ namespace FecpakG2DataSync.Sync
 
         public Gender ReturnGender(int id)
             {
-             var obj = ReturnGenders().Where(v => v.Id == id);
-            if (obj.Any())
+             var matches = ReturnGenders().Where(v => v.Id == id);
+            if (matches.Any())
                 {
-                return obj.First();
+                return matches.First();
                 }
 
             return null;
