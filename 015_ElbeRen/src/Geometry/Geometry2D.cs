@@ -36,15 +36,15 @@ namespace ElbeRen.Geometry
     {
       // This is the plain Euclidean length of p1-p2, not its square, so the signed result below is
       // a true perpendicular distance.
-      var distsqr = Distance((PointF) p1, (PointF) p2);
+      var lineLength = Distance((PointF) p1, (PointF) p2);
       // Coincident endpoints define no line and yield 0 rather than a division by zero.
-      if (distsqr <= 1e-19f)
+      if (lineLength <= 1e-19f)
         return 0.0f;
       // This is the cross product form of the line equation; its sign shows which side of the line
       // p lies on, and it can be negative.
-      var temp = (p1.Y - p2.Y) * p.X + (p2.X - p1.X) * p.Y + (p1.X*p2.Y - p2.X*p1.Y);
-      temp /= distsqr;
-      return temp;
+      var signedDistance = (p1.Y - p2.Y) * p.X + (p2.X - p1.X) * p.Y + (p1.X*p2.Y - p2.X*p1.Y);
+      signedDistance /= lineLength;
+      return signedDistance;
     }
 
     public static RectangleF GetMinSupport(List<Vector2D> vecs)
@@ -85,14 +85,14 @@ namespace ElbeRen.Geometry
       var resultCRectangle = RectangleF.Empty;
       foreach (var poly in polys)
       {
-        var temp = GetMinSupport(poly);
+        var polyBounds = GetMinSupport(poly);
         if (haveRectangle)
         {
-          resultCRectangle = temp;
+          resultCRectangle = polyBounds;
           haveRectangle = false;
         }
         else
-          resultCRectangle = RectangleF.Union(resultCRectangle, temp);
+          resultCRectangle = RectangleF.Union(resultCRectangle, polyBounds);
       }
       return resultCRectangle;
     }
