@@ -595,10 +595,10 @@ public unsafe class FloatImage : IFloatImage
 
         unsafe
         {
-            fixed (float* pSrc = this.imageData, pTmp = output.imageData)
+            fixed (float* pSrc = this.imageData, pDst = output.imageData)
             {
                 var src = pSrc;
-                var tmp = pTmp;
+                var dst = pDst;
 
                 for (int x = 0; x <= startX - 1; x++)
                 {
@@ -610,10 +610,10 @@ public unsafe class FloatImage : IFloatImage
                         var src4 = Coord2Ind(x, y + startY, 0);
 
 
-                        tmp[src1] = src[src2];
-                        tmp[src2] = src[src1];
-                        tmp[src3] = src[src4];
-                        tmp[src4] = src[src3];
+                        dst[src1] = src[src2];
+                        dst[src2] = src[src1];
+                        dst[src3] = src[src4];
+                        dst[src4] = src[src3];
                     }
                 }
             }
