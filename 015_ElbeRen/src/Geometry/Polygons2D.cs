@@ -16,9 +16,9 @@ namespace ElbeRen.Geometry
 		{
 			var result = new List<Polygon2D>(tempPolygons.Count);
 
-			foreach (var temp in tempPolygons)
+			foreach (var polygonPoints in tempPolygons)
 			{
-				result.Add(new Polygon2D(temp));
+				result.Add(new Polygon2D(polygonPoints));
 			}
 
 			polygons = result;
@@ -58,8 +58,8 @@ namespace ElbeRen.Geometry
 		/// </summary>
 		public void ConvertToUnionPolygons()
 		{
-			var temp = ToListOfVectorArrays();
-			var result = Geometry2D.UnionPolygons(temp);
+			var vectorArrays = ToListOfVectorArrays();
+			var result = Geometry2D.UnionPolygons(vectorArrays);
 			polygons = FromListOfVectorArrays(result);
 		}
 
