@@ -111,23 +111,23 @@ namespace ElbeRen.Geometry
       for (var i = 0; i < cntVertex; i++)
       {
         var k = new Vector2D(poly[i].X, poly[i].Y);
-        Vector2D temp1;
-        Vector2D temp2;
+        Vector2D leftEnd;
+        Vector2D rightEnd;
         if (k.X > j.X)
         {
-          temp1 = j;
-          temp2 = k;
+          leftEnd = j;
+          rightEnd = k;
         }
         else
         {
-          temp1 = k;
-          temp2 = j;
+          leftEnd = k;
+          rightEnd = j;
         }
 
         // The half-open span (k.X < p.X) == (p.X <= j.X) counts a vertex shared by two edges only
         // once, and it skips vertical edges, which avoids double crossings.
         if (((k.X < p.X) == (p.X <= j.X))
-           && ((p.Y - temp1.Y) * (temp2.X - temp1.X) < (temp2.Y - temp1.Y) * (p.X - temp1.X)))
+           && ((p.Y - leftEnd.Y) * (rightEnd.X - leftEnd.X) < (rightEnd.Y - leftEnd.Y) * (p.X - leftEnd.X)))
         {
           result = !result;
         }
