@@ -589,8 +589,8 @@ namespace LanviZa.MicroController.Kamahi
                 //color it was in previously.
 
                 // Send command to Set Status Blue, r1 command for true, r0 for false
-                int newYellowStatus = on ? 1 : 0;
-                await this.SendMicroCommand(string.Format("r{0}", newYellowStatus), cancelToken);
+                int newBlueLedStatus = on ? 1 : 0;
+                await this.SendMicroCommand(string.Format("r{0}", newBlueLedStatus), cancelToken);
 
                 await Task.Factory.StartNew(
                     () =>
@@ -640,9 +640,9 @@ namespace LanviZa.MicroController.Kamahi
                 // All other send (red or 2) will leave the indicator in the color it was in previously.
 
                 // Send command to Set Status Green, t1 command for true, t0 for false
-                int newYellowStatus = on ? 1 : 0;
+                int newGreenLedStatus = on ? 1 : 0;
                 // The "t" command uses the same 0/1 argument as "r".
-                await this.SendMicroCommand(string.Format("t{0}", newYellowStatus), cancelToken);
+                await this.SendMicroCommand(string.Format("t{0}", newGreenLedStatus), cancelToken);
 
                 await Task.Factory.StartNew(
                     () =>
