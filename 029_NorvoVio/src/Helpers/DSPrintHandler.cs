@@ -189,13 +189,13 @@ namespace NorvoVio.Helpers
                 g.DrawString(labID, printFont, drawBrush, e.MarginBounds.Left, yLabPos);
                 yLabPos += (int)(labIDMessage.Height * 1.2); // space between lab id and client name
 
-                SizeF animalName = g.MeasureString(lbl.ClientName, printFont);
-                g.DrawString(lbl.ClientName, printFont, drawBrush, (((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((animalName.Width / 2))), yLabPos);
-                yLabPos += (int)(animalName.Height);
+                SizeF ownerName = g.MeasureString(lbl.ClientName, printFont);
+                g.DrawString(lbl.ClientName, printFont, drawBrush, (((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((ownerName.Width / 2))), yLabPos);
+                yLabPos += (int)(ownerName.Height);
 
                 SizeF d1Message1 = g.MeasureString("DS D1", printFont);
-                g.DrawString("DS D1", printFont, drawBrush, (((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((animalName.Width / 2))), yLabPos);
-                yLabPos += (int)(animalName.Height);
+                g.DrawString("DS D1", printFont, drawBrush, (((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((ownerName.Width / 2))), yLabPos);
+                yLabPos += (int)(ownerName.Height);
             }
             else
             {
@@ -218,7 +218,7 @@ namespace NorvoVio.Helpers
                             g.DrawString("U: " + DateTime.Now.ToShortDateString(), printFont, drawBrush, e.MarginBounds.Right - (dayDate.Width), yDateStart);
                             yDateStart += (int)dayDate.Height;
 
-                            SizeF animalName = g.MeasureString(lbl.ClientName, printFont);
+                            SizeF ownerName = g.MeasureString(lbl.ClientName, printFont);
                             g.DrawString(lbl.ClientName, printFont, drawBrush, e.MarginBounds.Left, yDateStart);
                             
                             // "D:" is always today plus 7 days, right-aligned on the client name
@@ -227,28 +227,28 @@ namespace NorvoVio.Helpers
                             g.DrawString("D: " + DateTime.Now.AddDays(7).ToShortDateString(), printFont, drawBrush, e.MarginBounds.Right - (day14Date.Width), yDateStart);
                             // Two items share this row, so the row advances by the taller of the
                             // two.
-                            if ((int)day14Date.Height >= (int)animalName.Height)
+                            if ((int)day14Date.Height >= (int)ownerName.Height)
                             {
                                 yDateStart += (int)(day14Date.Height);
                             }
                             else
                             {
-                                yDateStart += (int)(animalName.Height);
+                                yDateStart += (int)(ownerName.Height);
                             }
                             
-                            SizeF dgName = g.MeasureString(lbl.AnimalName, printFont);
-                            g.DrawString(lbl.AnimalName, printFont, drawBrush, e.MarginBounds.Right - (dgName.Width), yDateStart);
+                            SizeF animalName = g.MeasureString(lbl.AnimalName, printFont);
+                            g.DrawString(lbl.AnimalName, printFont, drawBrush, e.MarginBounds.Right - (animalName.Width), yDateStart);
 
                             SizeF csSizeF = g.MeasureString("DS D1", printFont);
                             g.DrawString("DS D1", printFont, drawBrush, e.MarginBounds.Left, yDateStart);
 
-                            if ((int)csSizeF.Height >= (int)dgName.Height)
+                            if ((int)csSizeF.Height >= (int)animalName.Height)
                             {
                                 yDateStart += (int)(csSizeF.Height);
                             }
                             else
                             {
-                                yDateStart += (int)(dgName.Height);
+                                yDateStart += (int)(animalName.Height);
                             }
 
 
@@ -267,22 +267,22 @@ namespace NorvoVio.Helpers
                             g.DrawString("U: " + DateTime.Now.ToShortDateString(), printFont, drawBrush, e.MarginBounds.Right - (dayDate.Width), yDateStart);
                             yDateStart += (int)dayDate.Height;
 
-                            SizeF animalName = g.MeasureString(lbl.ClientName, printFont);
+                            SizeF ownerName = g.MeasureString(lbl.ClientName, printFont);
                             g.DrawString(lbl.ClientName, printFont, drawBrush, e.MarginBounds.Left, yDateStart);
 
                             SizeF day14Date = g.MeasureString("D: " + DateTime.Now.AddDays(7).ToShortDateString(), printFont);
                             g.DrawString("D: " + DateTime.Now.AddDays(7).ToShortDateString(), printFont, drawBrush, e.MarginBounds.Right - (day14Date.Width), yDateStart);
-                            if ((int)day14Date.Height >= (int)animalName.Height)
+                            if ((int)day14Date.Height >= (int)ownerName.Height)
                             {
                                 yDateStart += (int)(day14Date.Height);
                             }
                             else
                             {
-                                yDateStart += (int)(animalName.Height);
+                                yDateStart += (int)(ownerName.Height);
                             }
 
-                            SizeF dgName = g.MeasureString(lbl.AnimalName, printFont);
-                            g.DrawString(lbl.AnimalName, printFont, drawBrush, e.MarginBounds.Right - (dgName.Width), yDateStart);
+                            SizeF animalName = g.MeasureString(lbl.AnimalName, printFont);
+                            g.DrawString(lbl.AnimalName, printFont, drawBrush, e.MarginBounds.Right - (animalName.Width), yDateStart);
 
                             SizeF csSizeF = g.MeasureString("DS D1", printFont);
                             g.DrawString("DS D1", printFont, drawBrush, e.MarginBounds.Left, yDateStart);
@@ -290,13 +290,13 @@ namespace NorvoVio.Helpers
                             // Only half the row height is added here. The group name therefore
                             // sits higher than on the four normal copies, and the "FEC" line
                             // follows below it.
-                            if ((int)csSizeF.Height >= (int)dgName.Height)
+                            if ((int)csSizeF.Height >= (int)animalName.Height)
                             {
                                 yDateStart += (int)(csSizeF.Height / 2);
                             }
                             else
                             {
-                                yDateStart += (int)(dgName.Height / 2);
+                                yDateStart += (int)(animalName.Height / 2);
                             }
 
                             SizeF dgNameEnlarged = g.MeasureString(lbl.DrenchGroupName, enlargedFont);
@@ -325,8 +325,8 @@ namespace NorvoVio.Helpers
                         SizeF dgNameEnlarged = g.MeasureString(lbl.DrenchGroupName, enlargedFont);
                         g.DrawString(lbl.DrenchGroupName, enlargedFont, drawBrush, ((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((dgNameEnlarged.Width / 2)), yDateStart + 10);
                         yDateStart += (int)(dgNameEnlarged.Height);
-                        SizeF dgName = g.MeasureString(lbl.AnimalName, printFont);
-                        g.DrawString(lbl.AnimalName, enlargedFont, drawBrush, ((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((dgName.Width / 2)), yDateStart + 10);
+                        SizeF animalName = g.MeasureString(lbl.AnimalName, printFont);
+                        g.DrawString(lbl.AnimalName, enlargedFont, drawBrush, ((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((animalName.Width / 2)), yDateStart + 10);
                     }
                 }
                 else //day 10-14 label for dg or lc
@@ -339,18 +339,18 @@ namespace NorvoVio.Helpers
                         g.DrawString("U: " + DateTime.Now.ToShortDateString(), printFont, drawBrush, e.MarginBounds.Right - (dayDate.Width), yDateStart);
                         yDateStart += (int)dayDate.Height;
 
-                        SizeF animalName = g.MeasureString(lbl.ClientName, printFont);
+                        SizeF ownerName = g.MeasureString(lbl.ClientName, printFont);
                         g.DrawString(lbl.ClientName, printFont, drawBrush, e.MarginBounds.Left, yDateStart);
                         SizeF day14Date = g.MeasureString("D: " + DateTime.Now.AddDays(7).ToShortDateString(), printFont);
                         g.DrawString("D: " + DateTime.Now.AddDays(7).ToShortDateString(), printFont, drawBrush, e.MarginBounds.Right - (day14Date.Width), yDateStart);
                         // The row advances by the taller of the client name and the "D:" date.
-                        if ((int)day14Date.Height >= (int)animalName.Height)
+                        if ((int)day14Date.Height >= (int)ownerName.Height)
                         {
                             yDateStart += (int)(day14Date.Height);
                         }
                         else
                         {
-                            yDateStart += (int)(animalName.Height);
+                            yDateStart += (int)(ownerName.Height);
                         }
 
                         SizeF lcDate = g.MeasureString("LC", printFont);
@@ -389,8 +389,8 @@ namespace NorvoVio.Helpers
                         SizeF dgNameEnlarged = g.MeasureString(lbl.DrenchGroupName, enlargedFont);
                         g.DrawString(lbl.DrenchGroupName, enlargedFont, drawBrush, ((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((dgNameEnlarged.Width / 2)), yDateStart + 10);
                         yDateStart += (int)(dgNameEnlarged.Height);
-                        SizeF dgName = g.MeasureString(lbl.AnimalName, printFont);
-                        g.DrawString(lbl.AnimalName, enlargedFont, drawBrush, ((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((dgName.Width / 2)), yDateStart + 10);
+                        SizeF animalName = g.MeasureString(lbl.AnimalName, printFont);
+                        g.DrawString(lbl.AnimalName, enlargedFont, drawBrush, ((e.MarginBounds.Left + e.MarginBounds.Right) / 2) - ((animalName.Width / 2)), yDateStart + 10);
                     }
                 }
             }
