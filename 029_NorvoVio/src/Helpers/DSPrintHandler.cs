@@ -353,21 +353,21 @@ namespace NorvoVio.Helpers
                             yDateStart += (int)(ownerName.Height);
                         }
 
-                        SizeF lcDate = g.MeasureString("LC", printFont);
-                        g.DrawString("LC", enlargedFont, drawBrush, e.MarginBounds.Right - lcDate.Width, yDateStart);
+                        SizeF lcLabel = g.MeasureString("LC", printFont);
+                        g.DrawString("LC", enlargedFont, drawBrush, e.MarginBounds.Right - lcLabel.Width, yDateStart);
 
-                        SizeF dsDate = g.MeasureString("DS D10/14", printFont);
+                        SizeF dayLabel = g.MeasureString("DS D10/14", printFont);
                         g.DrawString("DS D10/14", printFont, drawBrush, e.MarginBounds.Left, yDateStart);
 
                         // The row advances by the taller of "DS D10/14" and "LC", both as measured
                         // in the small font.
-                        if ((int)dsDate.Height >= (int)lcDate.Height)
+                        if ((int)dayLabel.Height >= (int)lcLabel.Height)
                         {
-                            yDateStart += (int)(dsDate.Height);
+                            yDateStart += (int)(dayLabel.Height);
                         }
                         else
                         {
-                            yDateStart += (int)(lcDate.Height);
+                            yDateStart += (int)(lcLabel.Height);
                         }
 
                         SizeF dgNameEnlarged = g.MeasureString(lbl.DrenchGroupName, enlargedFont);
