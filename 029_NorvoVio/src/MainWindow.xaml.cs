@@ -71,12 +71,12 @@ namespace NorvoVio
 			WebFactory.Logout();
 			// The factory builds a fresh MainWindow after the next login, because this instance is
 			// closed below and cannot be shown again.
-			var loginwindoe = new LoginWindow(true,
+			var loginWindow = new LoginWindow(true,
 			  () =>
 			  {
 				  return new MainWindow();
 			  }, false);
-			loginwindoe.Show();
+			loginWindow.Show();
 			Close();
 		}
 
