@@ -48,11 +48,11 @@ namespace NorvoVio.Helpers
             loadingGrid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
 
             // The percentage text overlays the progress bar in row 0 of the loading panel.
-            Grid temp = new Grid();
-            temp.SetValue(Grid.RowProperty, 0);
-            temp.Children.Add(progress);
-            temp.Children.Add(progressText);
-            loadingGrid.Children.Add(temp);
+            Grid progressGrid = new Grid();
+            progressGrid.SetValue(Grid.RowProperty, 0);
+            progressGrid.Children.Add(progress);
+            progressGrid.Children.Add(progressText);
+            loadingGrid.Children.Add(progressGrid);
 
             statusText = new TextBlock();
             statusText.FontSize = 15;
@@ -61,12 +61,12 @@ namespace NorvoVio.Helpers
             statusText.SetValue(Grid.RowProperty, 1);
             loadingGrid.Children.Add(statusText);
 
-            TextBlock tempText = new TextBlock();
-            tempText.FontSize = 20;
-            tempText.Text = "Loading Image";
-            tempText.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            tempText.SetValue(Grid.RowProperty, 2);
-            loadingGrid.Children.Add(tempText);
+            TextBlock loadingText = new TextBlock();
+            loadingText.FontSize = 20;
+            loadingText.Text = "Loading Image";
+            loadingText.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
+            loadingText.SetValue(Grid.RowProperty, 2);
+            loadingGrid.Children.Add(loadingText);
 
             this.Children.Add(loadingGrid);
             // Added after the loading panel in the same cell, so the image draws on top of it.
@@ -74,8 +74,8 @@ namespace NorvoVio.Helpers
 
             loadingGrid.VerticalAlignment = System.Windows.VerticalAlignment.Top;
             loadingGrid.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-            temp.Height = 20;
-            temp.Width = 300;
+            progressGrid.Height = 20;
+            progressGrid.Width = 300;
             progress.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
             progress.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
         }
