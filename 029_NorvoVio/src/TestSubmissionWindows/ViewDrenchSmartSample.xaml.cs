@@ -23,28 +23,28 @@ namespace NorvoVio.TestSubmissionWindows
 
             this.labId = labId;
 
-            Loaded += ViewDrenchSampleWindow_Loaded;
+            Loaded += ViewDrenchSmartSampleWindow_Loaded;
 
-            Closed += ViewDrenchSampleWindow_Closed;
+            Closed += ViewDrenchSmartSampleWindow_Closed;
 
-            Closing += ViewDrenchSampleWindow_Closing;
+            Closing += ViewDrenchSmartSampleWindow_Closing;
         }
 
         /// <summary>
         /// Commits the focused field on Closing, before Closed disposes the view model.
         /// </summary>
-        private void ViewDrenchSampleWindow_Closing(object sender, CancelEventArgs e)
+        private void ViewDrenchSmartSampleWindow_Closing(object sender, CancelEventArgs e)
         {
             ChangeTrackingHelper.CommitFocusedField(this);
         }
 
-        private void ViewDrenchSampleWindow_Closed(object sender, EventArgs e)
+        private void ViewDrenchSmartSampleWindow_Closed(object sender, EventArgs e)
         {
-            Loaded -= ViewDrenchSampleWindow_Loaded;
+            Loaded -= ViewDrenchSmartSampleWindow_Loaded;
 
-            Closed -= ViewDrenchSampleWindow_Closed;
+            Closed -= ViewDrenchSmartSampleWindow_Closed;
 
-            Closing -= ViewDrenchSampleWindow_Closing;
+            Closing -= ViewDrenchSmartSampleWindow_Closing;
 
             if (vm != null)
             {
@@ -60,7 +60,7 @@ namespace NorvoVio.TestSubmissionWindows
             }
         }
 
-        private void ViewDrenchSampleWindow_Loaded(object sender, RoutedEventArgs e)
+        private void ViewDrenchSmartSampleWindow_Loaded(object sender, RoutedEventArgs e)
         {
             vm = new ViewDrenchSmartSamplesViewModel(labId);
 
