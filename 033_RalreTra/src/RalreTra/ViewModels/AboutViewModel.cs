@@ -70,8 +70,8 @@ namespace RalreTra.ViewModels
 		private void ContactUsCommandExecute()
 		{
             // true opens the contact form on the staff endpoint.
-            var me = new ContactUsWindow(true);
-			me.ShowDialog();
+            var contactUsWindow = new ContactUsWindow(true);
+			contactUsWindow.ShowDialog();
 		}
 
 		// CloseCommand Section

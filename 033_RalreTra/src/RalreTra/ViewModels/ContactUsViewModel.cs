@@ -118,13 +118,13 @@ namespace RalreTra.ViewModels
 			{
 				// The service echoes the model back with its validation state; it replaces
 				// ContactUs so field errors show in the form.
-				var me = JsonConvert.DeserializeObject<MessageModel<ContactUsModel>>(e.Result);
-				ContactUs = me.Data;
+				var reply = JsonConvert.DeserializeObject<MessageModel<ContactUsModel>>(e.Result);
+				ContactUs = reply.Data;
 				// Errors keep the window open with the service message; only a clean result closes
 				// it.
 				if (((BaseValidate)ContactUs).HasErrors)
 				{
-					MessageBox.Show(me.Message.Message);
+					MessageBox.Show(reply.Message.Message);
 				}
 				else
 				{
