@@ -20,7 +20,7 @@ namespace RalreTra.AttachedProperties
 
         public static object GetSelectedItem(DependencyObject obj)
         {
-            return (object)obj.GetValue(SelectedItemProperty);
+            return obj.GetValue(SelectedItemProperty);
         }
 
         public static void SetSelectedItem(DependencyObject obj, object value)
