@@ -18,7 +18,7 @@ namespace NorvoVio.Reports {
     /// Created by Microsoft Open XML SDK Productivity Tool v2.5.21530.0704. Copy and paste the following code into your project to begin using the code you generated from the tool.<br />
     /// Learn more about Open XML SDK here: <a rel="nofollow" target="_blank" href="http://msdn.microsoft.com/en-us/library/office/cc861607.aspx">Open XML SDK Developer Center on MSDN</a>.
     /// </summary>
-    internal partial class ServiceTypeInvoiceTemplate2 {
+    internal partial class ServiceTypeInvoiceTemplate {
         
         // Generates content of themePart1.
         /// <summary>
