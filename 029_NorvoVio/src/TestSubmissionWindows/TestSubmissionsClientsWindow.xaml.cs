@@ -47,8 +47,8 @@ namespace NorvoVio.TestSubmissionWindows
         /// </summary>
         private void vm_TestSubmissionSelected(object sender, NorvoVio.Helpers.TestSubmissionSelectedEventArgs e)
         {
-            var etw = new EditTestWindow(e.LabID);
-            etw.ShowDialog();
+            var editTestWindow = new EditTestWindow(e.LabID);
+            editTestWindow.ShowDialog();
         }
     }
 }
