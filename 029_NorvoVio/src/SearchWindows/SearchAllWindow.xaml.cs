@@ -74,11 +74,11 @@ namespace NorvoVio.SearchWindows
             // raised by the TabControl itself are handled.
             if (e.Source is TabControl && SearchFilterTabs.SelectedItem as TabItem != null)
             {
-                TabItem SelectedItem = (TabItem)SearchFilterTabs.SelectedItem;
+                TabItem selectedTab = (TabItem)SearchFilterTabs.SelectedItem;
                 // A tab with no Name leaves SelectedTabName unchanged.
-                if (!string.IsNullOrWhiteSpace(SelectedItem.Name))
+                if (!string.IsNullOrWhiteSpace(selectedTab.Name))
                 {
-                    vm.SelectedTabName = SelectedItem.Name;
+                    vm.SelectedTabName = selectedTab.Name;
                 }
             }
         }
