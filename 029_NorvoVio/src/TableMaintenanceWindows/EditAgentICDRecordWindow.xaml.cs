@@ -6,7 +6,7 @@ using NorvoVio.ViewModels;
 namespace NorvoVio.TableMaintenanceWindows
 {
     /// <summary>
-    /// Interaction logic for EditAgentICDRecordsWindow.xaml
+    /// Interaction logic for EditAgentICDRecordWindow.xaml
     /// </summary>
     public partial class EditAgentICDRecordWindow : RalreTra.Controls.CysavelWindow
     {
