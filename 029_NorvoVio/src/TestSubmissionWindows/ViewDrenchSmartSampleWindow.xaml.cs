@@ -7,7 +7,7 @@ using NorvoVio.ViewModels;
 namespace NorvoVio.TestSubmissionWindows
 {
     /// <summary>
-    /// Interaction logic for ViewDrenchSmartSample.xaml
+    /// Interaction logic for ViewDrenchSmartSampleWindow.xaml
     /// </summary>
     public partial class ViewDrenchSmartSampleWindow
     {
