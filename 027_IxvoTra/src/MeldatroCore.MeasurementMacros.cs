@@ -43,7 +43,7 @@ namespace IxvoTra
         {
             // SkipExisting stops a second measurement from starting while one is already queued or
             // running. Task.Result below reports when that happens.
-            var task = ElbeRen.Async.Async.Do((ElbeRen.Async.Dlg)(() =>
+            var task = ElbeRen.Async.Async.Do(() =>
            {
                IxvoTra.Camera.MicroscopeImage.TakeMeasurementTime = DateTime.Now;
                OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.StartedMacroCommandTakeMeasurement) { Properties = this.Properties });
@@ -154,7 +154,7 @@ namespace IxvoTra
                MacroCommandCameraStopStreaming();
                executingApiCommand = false;
                OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandTakeMeasurement) { Properties = this.Properties });
-           }), ElbeRen.Async.ReenteranceMode.SkipExisting);
+           }, ElbeRen.Async.ReenteranceMode.SkipExisting);
             // If the call was skipped because a measurement was still active, that running
             // measurement is cancelled rather than waited on.
             if (task != null && task.Result == ElbeRen.Async.AsyncAction.SkippingExistingAsync)
@@ -167,7 +167,7 @@ namespace IxvoTra
 
         private void MacroCommandTakeMeasurementHardwareV2Async()
         {
-            var task = ElbeRen.Async.Async.Do((ElbeRen.Async.Dlg)(() =>
+            var task = ElbeRen.Async.Async.Do(() =>
             {
                 IxvoTra.Camera.MicroscopeImage.TakeMeasurementTime = DateTime.Now;
                 OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.StartedMacroCommandTakeMeasurement) { Properties = this.Properties });
@@ -225,10 +225,10 @@ namespace IxvoTra
                 if (!blackOutFound)
                 {
                     OnMeldatroEventHandler(new LanviZa.MeldatroEventArgs(LanviZa.MeldatroConstants.EventTypes.CassetteNotDetected));
-                    ElbeRen.Async.Async.Do((ElbeRen.Async.Dlg)(() =>
+                    ElbeRen.Async.Async.Do(() =>
                     {
                         MacroCommandAbort();
-                    }));
+                    });
                     MacroCommandWait(1000);
                 }
                 if (abortMacroCommand)
@@ -351,7 +351,7 @@ namespace IxvoTra
                 MacroCommandCameraStopStreaming();
                 executingApiCommand = false;
                 OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandTakeMeasurement) { Properties = this.Properties });
-            }), ElbeRen.Async.ReenteranceMode.SkipExisting);
+            }, ElbeRen.Async.ReenteranceMode.SkipExisting);
             if (task != null && task.Result == ElbeRen.Async.AsyncAction.SkippingExistingAsync)
             {
                 ElbeRen.MessageHandler.Instance.RaiseMessage(ElbeRen.MessageHandler.MessageEventTypes.Error, "MacroCommandTakeMeasurementHardwareV2Async() still active");
@@ -459,7 +459,7 @@ namespace IxvoTra
         public void MacroCommandWell1ShakeV3Async(double movementmm, int numShakes, double captureIntervalMinute, int captureCount, bool capture, bool fixedPosition, int position, bool captureWell2,
             bool cassetteAlreadyInserted)
         {
-            var task = ElbeRen.Async.Async.Do((ElbeRen.Async.Dlg)(() =>
+            var task = ElbeRen.Async.Async.Do(() =>
            {
                // At 209.79 steps per micrometre, the 6 unit offset used below works out to 1258
                // steps after truncation.
@@ -594,7 +594,7 @@ namespace IxvoTra
                busyWithMainTask = false;
                executingApiCommand = false;
                OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandTakeMeasurement) { Properties = this.Properties });
-           }), ElbeRen.Async.ReenteranceMode.SkipExisting);
+           }, ElbeRen.Async.ReenteranceMode.SkipExisting);
         }
 
         private void CaptureImagesAtInterval(TimeSpan interval, int captureCount)
@@ -650,7 +650,7 @@ namespace IxvoTra
 
         private void MacroCommandGrabImagesAtTimesV3Async(TimeSpan interval, int accumulationCaptureCount, int reaccumulationCaptureCount)
         {
-            var task = ElbeRen.Async.Async.Do((ElbeRen.Async.Dlg)(() =>
+            var task = ElbeRen.Async.Async.Do(() =>
             {
                 double stepsPerMicroMetreFor3531twoPointFivemmStroke = 209.79000000000002;
                 IxvoTra.Camera.MicroscopeImage.TakeMeasurementTime = DateTime.Now;
@@ -725,7 +725,7 @@ namespace IxvoTra
                 MacroCommandCameraStopStreaming();
                 executingApiCommand = false;
                 OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandTakeMeasurement) { Properties = this.Properties });
-            }), ElbeRen.Async.ReenteranceMode.SkipExisting);
+            }, ElbeRen.Async.ReenteranceMode.SkipExisting);
         }
 
         private void MacroCommandTakeMeasurementHardwareV3Async(bool loop = false)
@@ -733,7 +733,7 @@ namespace IxvoTra
             // byPassed stays true unless the task body actually starts. This lets the caller
             // detect a task that was queued but never ran.
             bool byPassed = true;
-            var task = ElbeRen.Async.Async.Do((ElbeRen.Async.Dlg)(() =>
+            var task = ElbeRen.Async.Async.Do(() =>
             {
                 double stepsPerMicroMetreFor3531twoPointFivemmStroke = 209.79000000000002;
                 byPassed = false;
@@ -827,7 +827,7 @@ namespace IxvoTra
 
                 executingApiCommand = false;
                 OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandTakeMeasurement) { Properties = this.Properties });
-            }), ElbeRen.Async.ReenteranceMode.SkipExisting);
+            }, ElbeRen.Async.ReenteranceMode.SkipExisting);
             //ensure add of v3 task to task que is completed before returning..
             Thread.Sleep(100);
             // The caller blocks until the task has either started or completed, so that byPassed
