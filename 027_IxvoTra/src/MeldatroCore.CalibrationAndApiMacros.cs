@@ -214,7 +214,7 @@ namespace IxvoTra
 
             // 487.805 is the steps-per-mm factor used only for the log line. Example: 100 steps /
             // 487.805 is about 0.205 mm per image.
-            double stepDistanceMM = ((double)aDeltaSearchSteps) / CameraDrive.CameraStepsPerMmFactor;
+            double stepDistanceMM = aDeltaSearchSteps / CameraDrive.CameraStepsPerMmFactor;
 
             // This figure is only logged. The loop actually ends either after SearchCount images
             // or at the first nextPos beyond endPos.

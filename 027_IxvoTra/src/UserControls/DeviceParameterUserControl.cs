@@ -68,8 +68,8 @@ namespace IxvoTra.UserControls
             if (aDeviceParameter.IsNumericParameter)
             {
                 imbadaSliderValue.RegisterParameterChangedCallback(null);
-                imbadaSliderValue.MinValue = (double)aDeviceParameter.Min;
-                imbadaSliderValue.MaxValue = (double)aDeviceParameter.Max;
+                imbadaSliderValue.MinValue = aDeviceParameter.Min;
+                imbadaSliderValue.MaxValue = aDeviceParameter.Max;
                 // Values are handled as whole numbers. ValueInt is shown and sent back, so
                 // fractional steps are not used.
                 imbadaSliderValue.StepSize = 1;
