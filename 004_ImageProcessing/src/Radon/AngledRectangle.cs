@@ -357,8 +357,8 @@ namespace ImageProcessing.Radon
             // The result is a percentage of the geometric area. Because pixels are counted as
             // points, it can go slightly above 100. A zero area gives Infinity, or NaN when c is
             // 0.
-            double res2 = (c / area) * 100;
-            return res2;
+            double overlapPercentage = (c / area) * 100;
+            return overlapPercentage;
         }
 
 
