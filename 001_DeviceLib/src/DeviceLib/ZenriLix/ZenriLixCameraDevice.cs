@@ -704,46 +704,46 @@ namespace DeviceLib.ZenriLix
         private void buildParameterList()
         {
             System.Threading.Thread.Sleep(100);
-            DeviceParameter p1 = new DeviceParameter(CANNON_ZOOM);
-            p1.IsNumericParameter = true;
-            p1.Manual = true;
-            p1.Auto = false;
+            DeviceParameter zoomPar = new DeviceParameter(CANNON_ZOOM);
+            zoomPar.IsNumericParameter = true;
+            zoomPar.Manual = true;
+            zoomPar.Auto = false;
             // Zoom takes its minimum, maximum, default and current value from a range descriptor.
             // The other parameters use enumerated lists.
-            GetSettingRangeUInt16(prptpDevicePropCode.prPTP_DEV_PROP_ZOOM_POS, p1);
-            p1.ValueInt = GetCurrentZoomPosition();
-            addParameter(p1);
+            GetSettingRangeUInt16(prptpDevicePropCode.prPTP_DEV_PROP_ZOOM_POS, zoomPar);
+            zoomPar.ValueInt = GetCurrentZoomPosition();
+            addParameter(zoomPar);
 
-            DeviceParameter p2 = new DeviceParameter(CANNON_SHOOTING_MODE);
-            p2.IsNumericParameter = false;
-            p2.Manual = true;
-            p2.ValueString=GetCurrentShootingMode();
-            p2.ValueNameList = GetSettingModesByte(prptpDevicePropCode.prPTP_DEV_PROP_EXPOSURE_MODE, prCameraPropShootingModes.prCAMERA_SHOOTING_MODES);
+            DeviceParameter shootingModePar = new DeviceParameter(CANNON_SHOOTING_MODE);
+            shootingModePar.IsNumericParameter = false;
+            shootingModePar.Manual = true;
+            shootingModePar.ValueString=GetCurrentShootingMode();
+            shootingModePar.ValueNameList = GetSettingModesByte(prptpDevicePropCode.prPTP_DEV_PROP_EXPOSURE_MODE, prCameraPropShootingModes.prCAMERA_SHOOTING_MODES);
             // A parameter counts as having an automatic setting only when its list includes the
             // name "auto"; a list that could not be read counts as none.
-            if (p2.ValueNameList != null && p2.ValueNameList.Contains("auto"))
-            { p2.Auto = true; }
+            if (shootingModePar.ValueNameList != null && shootingModePar.ValueNameList.Contains("auto"))
+            { shootingModePar.Auto = true; }
             else
-            { p2.Auto = false; }
-            addParameter(p2);
+            { shootingModePar.Auto = false; }
+            addParameter(shootingModePar);
 
-            DeviceParameter p3 = new DeviceParameter(CANNON_IMAGE_SIZE);
-            p3.IsNumericParameter = false;
-            p3.Manual = true;
-            p3.ValueString = GetCurrentImageSize();
-            p3.ValueNameList = GetSettingModesByte(prptpDevicePropCode.prPTP_DEV_PROP_IMAGE_SIZE, prCameraPropImageSize.prCAMERA_IMAGE_SIZE);
-            if (p3.ValueNameList != null && p3.ValueNameList.Contains("auto"))
-            { p3.Auto = true; }
+            DeviceParameter imageSizePar = new DeviceParameter(CANNON_IMAGE_SIZE);
+            imageSizePar.IsNumericParameter = false;
+            imageSizePar.Manual = true;
+            imageSizePar.ValueString = GetCurrentImageSize();
+            imageSizePar.ValueNameList = GetSettingModesByte(prptpDevicePropCode.prPTP_DEV_PROP_IMAGE_SIZE, prCameraPropImageSize.prCAMERA_IMAGE_SIZE);
+            if (imageSizePar.ValueNameList != null && imageSizePar.ValueNameList.Contains("auto"))
+            { imageSizePar.Auto = true; }
             else
-            { p3.Auto = false; }
-            addParameter(p3);
+            { imageSizePar.Auto = false; }
+            addParameter(imageSizePar);
 
             // Manual mode is chosen so that shutter time and aperture can be set freely. If "M" is
             // not offered, the camera keeps its current mode.
-            if (p2.ValueNameList != null && p2.ValueNameList.Contains("M"))
+            if (shootingModePar.ValueNameList != null && shootingModePar.ValueNameList.Contains("M"))
             {
-                p2.ValueString = "M";
-                setShootingMode(p2);
+                shootingModePar.ValueString = "M";
+                setShootingMode(shootingModePar);
             }
 
 
@@ -769,27 +769,27 @@ namespace DeviceLib.ZenriLix
             { apertureValuePar.Auto = false; }
             addParameter(apertureValuePar);
 
-            DeviceParameter p4 = new DeviceParameter(CANNON_WHITE_BALANCE);
-            p4.IsNumericParameter = false;
-            p4.Manual = true;
-            p4.ValueString = GetCurrentWB();
-            p4.ValueNameList = GetSettingModesByte(prptpDevicePropCode.prPTP_DEV_PROP_WB_SETTING, prCameraPropWhiteBalance.prCAMERA_WB);
-            if (p4.ValueNameList != null && p4.ValueNameList.Contains("auto"))
-            { p4.Auto = true; }
+            DeviceParameter whiteBalancePar = new DeviceParameter(CANNON_WHITE_BALANCE);
+            whiteBalancePar.IsNumericParameter = false;
+            whiteBalancePar.Manual = true;
+            whiteBalancePar.ValueString = GetCurrentWB();
+            whiteBalancePar.ValueNameList = GetSettingModesByte(prptpDevicePropCode.prPTP_DEV_PROP_WB_SETTING, prCameraPropWhiteBalance.prCAMERA_WB);
+            if (whiteBalancePar.ValueNameList != null && whiteBalancePar.ValueNameList.Contains("auto"))
+            { whiteBalancePar.Auto = true; }
             else
-            { p4.Auto = false; }
-            addParameter(p4);
+            { whiteBalancePar.Auto = false; }
+            addParameter(whiteBalancePar);
 
-            DeviceParameter p5 = new DeviceParameter(CANNON_ISO);
-            p5.IsNumericParameter = false;
-            p5.Manual = true;
-            p5.ValueString = GetCurrentISO();
-            p5.ValueNameList = GetSettingModesUInt16(prptpDevicePropCode.prPTP_DEV_PROP_ISO, prCameraPropISOSpeed.prCAMERA_ISO_SPEED);
-            if (p5.ValueNameList != null && p5.ValueNameList.Contains("auto"))
-            { p5.Auto = true; }
+            DeviceParameter isoPar = new DeviceParameter(CANNON_ISO);
+            isoPar.IsNumericParameter = false;
+            isoPar.Manual = true;
+            isoPar.ValueString = GetCurrentISO();
+            isoPar.ValueNameList = GetSettingModesUInt16(prptpDevicePropCode.prPTP_DEV_PROP_ISO, prCameraPropISOSpeed.prCAMERA_ISO_SPEED);
+            if (isoPar.ValueNameList != null && isoPar.ValueNameList.Contains("auto"))
+            { isoPar.Auto = true; }
             else
-            { p5.Auto = false; }
-            addParameter(p5);
+            { isoPar.Auto = false; }
+            addParameter(isoPar);
         
         }
 
