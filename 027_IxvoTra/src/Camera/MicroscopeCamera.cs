@@ -361,9 +361,9 @@ namespace IxvoTra.Camera
                 DeviceParameter setDevicePar = new DeviceParameter(tempPar);
                 setDevicePar.StatusAutoManual = avalue;
                 SetDeviceParameter(setDevicePar);
-                DeviceParameter tempPar2 = GetDeviceParameter(devicePropertyName);
+                DeviceParameter readBackPar = GetDeviceParameter(devicePropertyName);
                 MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MessageData,
-                                                     "Done " + devicePropertyName + " value: " + tempPar2);
+                                                     "Done " + devicePropertyName + " value: " + readBackPar);
             }
         }
 
@@ -668,7 +668,7 @@ namespace IxvoTra.Camera
         /// only if they aren't already. The state is read first so an unchanged setting is only
         /// logged.
         /// </summary>
-        private void ConnectUeyeCameraDevice(string tempName)
+        private void ConnectUeyeCameraDevice(string aDeviceName)
         {
             IdleState cpuIdleState;
             Configuration.CPUIdleState.GetDisableOnOpen(out cpuIdleState);
@@ -686,15 +686,15 @@ namespace IxvoTra.Camera
                                                      "CPU Idle states for AC & DC already disabled");
             }
 
-            theCameraController.ConnectDevice(tempName);
-            cameraDevice = theCameraController.getDevice(tempName);
+            theCameraController.ConnectDevice(aDeviceName);
+            cameraDevice = theCameraController.getDevice(aDeviceName);
             // This cast runs before the null check. If getDevice returns a non-uEye device, it
             // throws an InvalidCastException, which CommandConnectCamera catches.
             cameraDeviceUEye = (UEyeCameraDevice) cameraDevice;
 
             if (cameraDevice != null)
             {
-                cameraDeviceName = tempName;
+                cameraDeviceName = aDeviceName;
 
                 cameraDevice.CameraEvent -= cameraDevice_CameraEvent;
                 cameraDevice.CameraEvent += cameraDevice_CameraEvent;
@@ -702,14 +702,14 @@ namespace IxvoTra.Camera
                 foundCamera = true;
 
                 MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MessageData,
-                                                     "Connecting camera: " + tempName);
-                DeviceParameter tempPar = CommandGetDeviceParameter(DevicePropertyExposure);
-                if (tempPar != null)
+                                                     "Connecting camera: " + aDeviceName);
+                DeviceParameter exposurePar = CommandGetDeviceParameter(DevicePropertyExposure);
+                if (exposurePar != null)
                 {
-                    tempPar.StatusAutoManual = false;
-                    tempPar.ValueInt = tempPar.Min;
-                    CommandSetDeviceParameter(tempPar);
-                    tempPar = CommandGetDeviceParameter(DevicePropertyExposure);
+                    exposurePar.StatusAutoManual = false;
+                    exposurePar.ValueInt = exposurePar.Min;
+                    CommandSetDeviceParameter(exposurePar);
+                    exposurePar = CommandGetDeviceParameter(DevicePropertyExposure);
                 }
                 else
                 {
@@ -738,7 +738,7 @@ namespace IxvoTra.Camera
                                                      "Camera settings: " + Environment.NewLine +
                                                      cameraDeviceUEye.Cam.CameraSettingsToString());
 
-                theCameraController.GrabImage(tempName);
+                theCameraController.GrabImage(aDeviceName);
             }
 
         }
@@ -749,7 +749,7 @@ namespace IxvoTra.Camera
         /// the body always runs exactly once. The CameraCouldNotConnectAtCorrectResolution branch
         /// is never reached as written.
         /// </summary>
-        private void ConnectDxCameraDevice(string tempName, int aMediaTypeIndex)
+        private void ConnectDxCameraDevice(string aDeviceName, int aMediaTypeIndex)
         {
             bool cameraConnected = false;
             int nrOfTries = 0;
@@ -760,10 +760,10 @@ namespace IxvoTra.Camera
             {
                 nrOfTries++;
                 Thread.Sleep(100);
-                theCameraController.ConnectDirectXDevice(tempName, aMediaTypeIndex);
-                cameraDevice = theCameraController.getDevice(tempName);
+                theCameraController.ConnectDirectXDevice(aDeviceName, aMediaTypeIndex);
+                cameraDevice = theCameraController.getDevice(aDeviceName);
                 cameraDeviceDx = (DirectShowCameraDevice) cameraDevice;
-                cameraDeviceName = tempName;
+                cameraDeviceName = aDeviceName;
 
                 // Unsubscribing before subscribing means a reconnect does not attach the log
                 // handler twice to the same device instance.
@@ -797,18 +797,18 @@ namespace IxvoTra.Camera
                         MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MessageData,
                                                              "Disconnecting camera to connect at correct resolution");
                         Thread.Sleep(100);
-                        theCameraController.StopStreaming(tempName);
+                        theCameraController.StopStreaming(aDeviceName);
                         Thread.Sleep(100);
-                        theCameraController.DisconnectDevice(tempName);
+                        theCameraController.DisconnectDevice(aDeviceName);
                         Thread.Sleep(100);
                         theCameraController.CleanUpDevices();
                         Thread.Sleep(100);
                         MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MessageData,
                                                              "Reconnecting camera to connect at correct resolution");
-                        theCameraController.ConnectDirectXDevice(tempName, mediaToBeUsed);
-                        cameraDevice = theCameraController.getDevice(tempName);
+                        theCameraController.ConnectDirectXDevice(aDeviceName, mediaToBeUsed);
+                        cameraDevice = theCameraController.getDevice(aDeviceName);
                         cameraDeviceDx = (DirectShowCameraDevice) cameraDevice;
-                        cameraDeviceName = tempName;
+                        cameraDeviceName = aDeviceName;
 
                         cameraDevice.CameraEvent -= cameraDevice_CameraEvent;
                         cameraDevice.CameraEvent += cameraDevice_CameraEvent;
@@ -833,18 +833,18 @@ namespace IxvoTra.Camera
             foundCamera = true;
 
             MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.MessageData,
-                                                 "Connecting camera: " + tempName + " [" + cameraDeviceDx.MediaTypeString + "]: " + aCameraImageType);
+                                                 "Connecting camera: " + aDeviceName + " [" + cameraDeviceDx.MediaTypeString + "]: " + aCameraImageType);
 
             // Exposure starts in manual mode at its minimum value. Because
             // CommandGetDeviceParameter returns null until cameraReady is true, this step is
             // skipped on a first connect and only the warning is logged.
-            DeviceParameter tempPar = CommandGetDeviceParameter(DevicePropertyExposure);
-            if (tempPar != null)
+            DeviceParameter exposurePar = CommandGetDeviceParameter(DevicePropertyExposure);
+            if (exposurePar != null)
             {
-                tempPar.StatusAutoManual = false;
-                tempPar.ValueInt = tempPar.Min;
-                CommandSetDeviceParameter(tempPar);
-                tempPar = CommandGetDeviceParameter(DevicePropertyExposure);
+                exposurePar.StatusAutoManual = false;
+                exposurePar.ValueInt = exposurePar.Min;
+                CommandSetDeviceParameter(exposurePar);
+                exposurePar = CommandGetDeviceParameter(DevicePropertyExposure);
             }
             else
             {
@@ -852,7 +852,7 @@ namespace IxvoTra.Camera
                                                      "Cannot get Exposure parameter from camera.");
             }
 
-            theCameraController.GrabImage(tempName);
+            theCameraController.GrabImage(aDeviceName);
         }
 
 
