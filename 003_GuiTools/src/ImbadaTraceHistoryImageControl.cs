@@ -40,19 +40,19 @@ namespace GuiTools
 
         public void AddTrace(List<byte> fullTrace)
         {
-            int tempTraceLength = fullTrace.Count;
+            int newTraceLength = fullTrace.Count;
 
             // The first trace sizes the image; before that there is nothing to write into.
             if (theImage == null)
             {
-                this.ResetImage(tempTraceLength);
+                this.ResetImage(newTraceLength);
             }
 
             // A trace of a different length cannot fit the current row width, so the history is
             // discarded and a new image of that width is created.
-            if (tempTraceLength != traceLength)
+            if (newTraceLength != traceLength)
             {
-                this.ResetImage(tempTraceLength);
+                this.ResetImage(newTraceLength);
             }
 
             currentTraceIndex++;
@@ -73,16 +73,16 @@ namespace GuiTools
 
         public void AddTrace(ushort[] fullTrace, int scaleMin, int scaleMax)
         {
-            int tempTraceLength = fullTrace.Length;
+            int newTraceLength = fullTrace.Length;
 
             if (theImage == null)
             {
-                this.ResetImage(tempTraceLength);
+                this.ResetImage(newTraceLength);
             }
 
-            if (tempTraceLength != traceLength)
+            if (newTraceLength != traceLength)
             {
-                this.ResetImage(tempTraceLength);
+                this.ResetImage(newTraceLength);
             }
 
             currentTraceIndex++;
@@ -102,16 +102,16 @@ namespace GuiTools
 
         public void AddTrace(ushort[] fullTrace)
         {
-            int tempTraceLength = fullTrace.Length;
+            int newTraceLength = fullTrace.Length;
 
             if (theImage == null)
             {
-                this.ResetImage(tempTraceLength);
+                this.ResetImage(newTraceLength);
             }
 
-            if (tempTraceLength != traceLength)
+            if (newTraceLength != traceLength)
             {
-                this.ResetImage(tempTraceLength);
+                this.ResetImage(newTraceLength);
             }
 
             currentTraceIndex++;
@@ -128,16 +128,16 @@ namespace GuiTools
 
         public void AddTrace(float[] fullTrace)
         {
-            int tempTraceLength = fullTrace.Length;
+            int newTraceLength = fullTrace.Length;
 
             if (theImage == null)
             {
-                this.ResetImage(tempTraceLength);
+                this.ResetImage(newTraceLength);
             }
 
-            if (tempTraceLength != traceLength)
+            if (newTraceLength != traceLength)
             {
-                this.ResetImage(tempTraceLength);
+                this.ResetImage(newTraceLength);
             }
 
             currentTraceIndex++;
@@ -166,9 +166,9 @@ namespace GuiTools
         }
 
 
-        private void ResetImage(int tempTraceLength)
+        private void ResetImage(int newTraceLength)
         {
-            traceLength = tempTraceLength;
+            traceLength = newTraceLength;
             // Rows come from numberOfTraces and width from traceLength, for example 500 traces of
             // 1024 samples give a 500-row image 1024 pixels wide.
             theImage = ImageProcessing.ImageHelper.CreateGrayscaleImage(numberOfTraces, traceLength);
