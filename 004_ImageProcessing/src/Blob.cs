@@ -329,10 +329,10 @@ namespace ImageProcessing
 			Vector2D C = new Vector2D(maxX, maxY);
 			Vector2D D = new Vector2D(minX, maxY);
 			
-			Vector2D[] pts = new Vector2D[] {A, B, C, D};
+			Vector2D[] rotatedCorners = new Vector2D[] {A, B, C, D};
 			// Maps the four corners of the axis-aligned box back into image coordinates, in the
 			// order upper-left, upper-right, lower-right, lower-left.
-			Vector2D[] pts2 = T.InverseTransformation(pts);
+			Vector2D[] imageCorners = T.InverseTransformation(rotatedCorners);
 			
 			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxAngle, anAngle);
 			// Width and height are taken in the rotated frame. A rotation preserves lengths, so
@@ -340,17 +340,17 @@ namespace ImageProcessing
 			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxWidth, Math.Abs(A.X-B.X));
 			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxHeight, Math.Abs(A.Y-D.Y));
 			
-			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxUpperLeftX, pts2[0].X);
-			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxUpperLeftY, pts2[0].Y);
+			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxUpperLeftX, imageCorners[0].X);
+			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxUpperLeftY, imageCorners[0].Y);
 			
-			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxUpperRightX, pts2[1].X);
-			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxUpperRightY, pts2[1].Y);
+			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxUpperRightX, imageCorners[1].X);
+			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxUpperRightY, imageCorners[1].Y);
 			
-			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxLowerRightX, pts2[2].X);
-			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxLowerRightY, pts2[2].Y);
+			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxLowerRightX, imageCorners[2].X);
+			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxLowerRightY, imageCorners[2].Y);
 			
-			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxLowerLeftX, pts2[3].X);
-			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxLowerLeftY, pts2[3].Y);
+			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxLowerLeftX, imageCorners[3].X);
+			aBlob.SetBlobProperty(BlobProperties.AngleBoundBoxLowerLeftY, imageCorners[3].Y);
 		}
 		
 		public static unsafe Blob GetMask(Vector2D[] poly)
