@@ -1017,15 +1017,15 @@ namespace CannonDeviceLib
                 {
                     if (cdRelCamSetting.SettingID == dataType)
                     {
-                        UInt32 tempISOtype = 2;
-                        s = cdAPI.CDGetRelCamSettingData(m_hSource, dataType, ref tempISOtype, ref isoSpeedBuffer);
+                        UInt32 isoBufferSize = 2;
+                        s = cdAPI.CDGetRelCamSettingData(m_hSource, dataType, ref isoBufferSize, ref isoSpeedBuffer);
                         if (s != cdError.CD_OK)
                         {
                             failed = true;
                             break;
                         }
 
-                        if ((s = cdAPI.CDEnumRelCamSettingDataReset(m_hSource, dataType, ref hDataType, ref tempISOtype)) != cdError.CD_OK)
+                        if ((s = cdAPI.CDEnumRelCamSettingDataReset(m_hSource, dataType, ref hDataType, ref isoBufferSize)) != cdError.CD_OK)
                         {
                             failed = true;
                             break;
@@ -1033,9 +1033,9 @@ namespace CannonDeviceLib
 
                         // Values are listed only when the data size is 2 bytes. Any other size
                         // gives an empty list, which still counts as success.
-                        if (tempISOtype == 2)
+                        if (isoBufferSize == 2)
                         {
-                            while ((s = cdAPI.CDEnumRelCamSettingDataNext(hDataType, tempISOtype, ref isoSpeedValue)) == cdError.CD_OK)
+                            while ((s = cdAPI.CDEnumRelCamSettingDataNext(hDataType, isoBufferSize, ref isoSpeedValue)) == cdError.CD_OK)
                             {
                                 String isoDescription;
                                 if (cdISOSpeeds.cdISOSpeedNames.Contains(isoSpeedValue))
@@ -1102,8 +1102,8 @@ namespace CannonDeviceLib
 
         private void SetISOSpeed()
         {
-            UInt32 tempISOtype = 2;
-            uint s = cdAPI.CDSetRelCamSettingData(m_hSource, cdConstants.cdREL_CAM_SETTING_ISOSPEED, tempISOtype, ref m_ISOSpeed);
+            UInt32 isoBufferSize = 2;
+            uint s = cdAPI.CDSetRelCamSettingData(m_hSource, cdConstants.cdREL_CAM_SETTING_ISOSPEED, isoBufferSize, ref m_ISOSpeed);
             if (s != cdError.CD_OK)
             {
                 MessageHandler.Instance.RaiseMessage(MessageHandler.MessageEventTypes.ERROR,
@@ -1115,12 +1115,12 @@ namespace CannonDeviceLib
 
         public String GetISOCurrentSpeed()
         {
-            UInt32 tempISOtype = 2;
+            UInt32 isoBufferSize = 2;
             ushort curISOspeed = 0;
             // "(Error)" is returned both when the read fails and when the code has no known name.
             String speedAsString = "(Error)";
 
-            uint s = cdAPI.CDGetRelCamSettingData(m_hSource, cdConstants.cdREL_CAM_SETTING_ISOSPEED, ref tempISOtype, ref curISOspeed);
+            uint s = cdAPI.CDGetRelCamSettingData(m_hSource, cdConstants.cdREL_CAM_SETTING_ISOSPEED, ref isoBufferSize, ref curISOspeed);
             if (s == cdError.CD_OK)
             {
                 if (cdISOSpeeds.cdISOSpeedNames.Contains(curISOspeed))
