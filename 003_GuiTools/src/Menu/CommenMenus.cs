@@ -383,19 +383,19 @@ namespace GuiTools.Menu
             {
                 // Works on a clone so that resizing to the image's pixel size and rescaling for
                 // the capture never change the visible control.
-                ImbadaImageControl dummy = norrotraControl.Clone();
-                if(dummy.Image!=null)
+                ImbadaImageControl controlClone = norrotraControl.Clone();
+                if(controlClone.Image!=null)
                 {
                     // Sizing the clone to the image's pixel size makes the screenshot 1:1 with the
                     // image. For example, a 4000x3000 image gives a 4000x3000 PNG, whatever the
                     // window size.
-                    dummy.Size = dummy.Image.Size;
+                    controlClone.Size = controlClone.Image.Size;
                 }
-                dummy.UpdateScale();
-                dummy.Visible = true;
+                controlClone.UpdateScale();
+                controlClone.Visible = true;
                 // The clone has to be visible and shown before ControlToImage can render it.
-                dummy.Show();
-                using (Bitmap screenShot = dummy.ControlToImage())
+                controlClone.Show();
+                using (Bitmap screenShot = controlClone.ControlToImage())
                 {
                     SaveFileDialog odg = new SaveFileDialog();
                     odg.FileName = "*.png";
@@ -411,7 +411,7 @@ namespace GuiTools.Menu
                     // harmless.
                     screenShot.Dispose();
                 }
-                dummy.Dispose();
+                controlClone.Dispose();
             }
             else
             {
