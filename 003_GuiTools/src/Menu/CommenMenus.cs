@@ -342,12 +342,12 @@ namespace GuiTools.Menu
             IImageOwner owner = getImageOwner(sender);
             Bitmap image = owner.Image;
             if (image == null) return;
-            SaveFileDialog odg = new SaveFileDialog();
+            SaveFileDialog saveDialog = new SaveFileDialog();
 
-            odg.FileName = "*.jpg";
-            if (odg.ShowDialog() == DialogResult.OK)
+            saveDialog.FileName = "*.jpg";
+            if (saveDialog.ShowDialog() == DialogResult.OK)
             {
-                string fileName = odg.FileName;
+                string fileName = saveDialog.FileName;
                 if (fileName != "")
                 {
                     image.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -397,11 +397,11 @@ namespace GuiTools.Menu
                 controlClone.Show();
                 using (Bitmap screenShot = controlClone.ControlToImage())
                 {
-                    SaveFileDialog odg = new SaveFileDialog();
-                    odg.FileName = "*.png";
-                    if (odg.ShowDialog() == DialogResult.OK)
+                    SaveFileDialog saveDialog = new SaveFileDialog();
+                    saveDialog.FileName = "*.png";
+                    if (saveDialog.ShowDialog() == DialogResult.OK)
                     {
-                        string fileName = odg.FileName;
+                        string fileName = saveDialog.FileName;
                         if (fileName != "")
                         {
                             screenShot.Save(fileName, System.Drawing.Imaging.ImageFormat.Png);
@@ -419,11 +419,11 @@ namespace GuiTools.Menu
                 // captures itself at its current size.
                 using (Bitmap screenShot = image.ControlToImage())
                 {
-                    SaveFileDialog odg = new SaveFileDialog();
-                    odg.FileName = "*.png";
-                    if (odg.ShowDialog() == DialogResult.OK)
+                    SaveFileDialog saveDialog = new SaveFileDialog();
+                    saveDialog.FileName = "*.png";
+                    if (saveDialog.ShowDialog() == DialogResult.OK)
                     {
-                        string fileName = odg.FileName;
+                        string fileName = saveDialog.FileName;
                         if (fileName != "")
                         {
                             screenShot.Save(fileName, System.Drawing.Imaging.ImageFormat.Png);
