@@ -51,17 +51,17 @@ namespace ImageProcessing.Displacement
             PointF[,] fp = new PointF[Width, Height];
             Point[,] pt = new Point[Width, Height];
             {
-                PointF temp;
+                PointF sourcePoint;
                 for (int x = 0; x < Width; x++)
                 {
                     for (int y = 0; y < Height; y++)
                     {
-                        temp = theProjectiveModel.inversTransform(new PointF(x, y));
+                        sourcePoint = theProjectiveModel.inversTransform(new PointF(x, y));
 
-                        if (liesInImage(temp))
+                        if (liesInImage(sourcePoint))
                         {
-                            fp[x, y] = temp;
-                            pt[x, y] = new Point((int)(temp.X), (int)(temp.Y));
+                            fp[x, y] = sourcePoint;
+                            pt[x, y] = new Point((int)(sourcePoint.X), (int)(sourcePoint.Y));
                         }
                         else
                         {
@@ -89,7 +89,7 @@ namespace ImageProcessing.Displacement
         /// </summary>
         private unsafe Bitmap ProjectiveFast(Bitmap b, bool bSmoothing)
         {
-            PointF temp;
+            PointF sourcePoint;
             if (bSmoothing)
             {
                 fpX = new double[destWidth * destHeight];
@@ -102,11 +102,11 @@ namespace ImageProcessing.Displacement
                         {
                             for (int x = 0; x < destWidth; x++)
                             {
-                                temp = theProjectiveModel.inversTransform(new PointF(x, y));
-                                if (liesInImage(temp))
+                                sourcePoint = theProjectiveModel.inversTransform(new PointF(x, y));
+                                if (liesInImage(sourcePoint))
                                 {
-                                    *pInBufX = temp.X;
-                                    *pInBufY = temp.Y;
+                                    *pInBufX = sourcePoint.X;
+                                    *pInBufY = sourcePoint.Y;
                                 }
                                 else
                                 {
@@ -135,11 +135,11 @@ namespace ImageProcessing.Displacement
                     {
                         for (int x = 0; x < destWidth; x++)
                         {
-                            temp = theProjectiveModel.inversTransform(new PointF(x, y));
-                            if (liesInImage(temp))
+                            sourcePoint = theProjectiveModel.inversTransform(new PointF(x, y));
+                            if (liesInImage(sourcePoint))
                             {
-                                *pInBufX = (int)(temp.X);
-                                *pInBufY = (int)(temp.Y);
+                                *pInBufX = (int)(sourcePoint.X);
+                                *pInBufY = (int)(sourcePoint.Y);
                             }
                             else
                             {
