@@ -159,11 +159,11 @@ namespace CannonDeviceLib
         [DllImport(CDSDK_DLL, CallingConvention = CallingConvention.StdCall, EntryPoint = "CDEnumVolumeRelease")]
         public static extern cdULong CDEnumVolumeRelease([In] cdULong hEnum);
         /// <summary>
-        /// The name is marshalled as a managed string passed by reference, so its native buffer
-        /// layout is left to the default string marshalling.
+        /// The SDK fills a char buffer of cdMAX_VOL (64) bytes, so the caller passes a StringBuilder
+        /// of that capacity.
         /// </summary>
-        [DllImport(CDSDK_DLL, CallingConvention = CallingConvention.StdCall, EntryPoint = "CDGetVolumeName")]
-        public static extern cdULong CDGetVolumeName([In] cdULong hVolume, [In, Out] ref string pVolName);
+        [DllImport(CDSDK_DLL, CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, EntryPoint = "CDGetVolumeName")]
+        public static extern cdULong CDGetVolumeName([In] cdULong hVolume, [Out] System.Text.StringBuilder pVolName);
         /// <summary>
         /// Fills the volume info struct by reference; its layout in cdType must match the native
         /// struct.
