@@ -47,10 +47,11 @@ namespace DeviceLib.ZenriLix
         public const string CANNON_ZOOM = "Zoom";
 
         /// <summary>
-        /// Set by the event callback when a full-view release event arrives. GrabImage then passes
-        /// it to PR_RC_GetReleasedData, so it always names the most recently released image.
+        /// Set by the event callback, on the SDK's thread, when a full-view release event arrives.
+        /// GrabImage clears it before each release and waits for it before passing it to
+        /// PR_RC_GetReleasedData, so it names the image just released.
         /// </summary>
-        uint g_ObjectHandle;
+        volatile uint g_ObjectHandle;
 
 
         /// <summary>
@@ -92,6 +93,7 @@ namespace DeviceLib.ZenriLix
         /// </summary>
         public override void GrabImage()
         {
+            g_ObjectHandle = 0;
             err = PSRecAPI.PR_RC_Release(camHandle);
             if (err != (uint)prError.prERR_NONE)
             {
@@ -99,8 +101,13 @@ namespace DeviceLib.ZenriLix
             }
 
             
-            // g_ObjectHandle comes from the release event, so that event must arrive before this
-            // call. Otherwise the previous shot's handle, or 0, is requested.
+            // g_ObjectHandle comes from the release event, so it is waited for (up to 60 s, twice
+            // the longest 30'' exposure) before this call; if it never comes, 0 is requested and
+            // the SDK's error is reported.
+            for (int i = 0; i < 600 && err == (uint)prError.prERR_NONE && g_ObjectHandle == 0; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
             err = PSRecAPI.PR_RC_GetReleasedData(camHandle, g_ObjectHandle, prptpEventCode.prPTP_FULL_VIEW_RELEASED, 500000, 0, dataCallbackFunction);
             if (err != (uint)prError.prERR_NONE)
             {
