@@ -177,12 +177,11 @@ namespace FireWireDeviceLib
         #endregion
         #region image data extraction
         /// <summary>
-        /// An array of unknown length cannot be marshalled as a return value, so this signature
-        /// cannot yield pixel data.
+        /// Returns the native library's own pointer to the raw image data. Its length is not known
+        /// here, so the caller copies it out with Marshal.Copy and the length of the current mode.
         /// </summary>
         [DllImport(FW_DLL, EntryPoint = "w_get_m_pData")]
-        [return: MarshalAs(UnmanagedType.LPArray)]
-        public static extern byte[] w_get_m_pData();
+        public static extern IntPtr w_get_m_pData();
         /// <summary>
         /// The caller allocates the buffer; it must hold width*height*3 bytes for the current mode.
         /// </summary>

@@ -266,7 +266,7 @@ namespace FireWireDeviceLib
                 Console.Write("w_CaptureImage() ");
             }else{
 
-                // The returned array is discarded, so the Image holds only the name and no pixel
+                // The returned pointer is discarded, so the Image holds only the name and no pixel
                 // data.
                 FireWireAPI.w_get_m_pData();
                
