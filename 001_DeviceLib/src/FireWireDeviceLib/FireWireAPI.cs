@@ -139,11 +139,11 @@ namespace FireWireDeviceLib
         #region Vendor and Model names
 
         /// <summary>
-        /// Marshalled as an ANSI string; the runtime frees the returned pointer with CoTaskMemFree.
+        /// Returns the library's own ANSI name buffer; the caller reads it with
+        /// Marshal.PtrToStringAnsi and does not free it.
         /// </summary>
         [DllImport(FW_DLL, EntryPoint = "w_GetModelName")]
-        [return: MarshalAs(UnmanagedType.LPStr)]
-        public static extern string w_GetModelName();
+        public static extern IntPtr w_GetModelName();
  
         /// <summary>
         /// Returns a raw native pointer, so callers need unsafe code and must know who owns the

@@ -37,7 +37,7 @@ namespace FireWireDeviceLib
                         break;
                     // Initialization is needed to read the model name; its return code is ignored.
                     FireWireAPI.w_InitCamera();
-                    temp = new FireWireCameraDevice(FireWireAPI.w_GetModelName());
+                    temp = new FireWireCameraDevice(System.Runtime.InteropServices.Marshal.PtrToStringAnsi(FireWireAPI.w_GetModelName()));
                     temp.CameraNummer = i;
                     temp.DeviceManagerName = managerName;
                     cameraList.Add(temp);
