@@ -192,9 +192,12 @@ namespace GuiTools
 		
 		internal void ShowSourceMouseLocationInControls(Object sender, IPixel aPixel)
 		{
-			// The sender must be a registered view's image control, or the lookup returns null.
-			// The pointer is mapped like the middle-click centre so all views mark the same point.
+			// A sender whose view was removed or cleared stays subscribed and is ignored. The pointer
+			// is mapped like the middle-click centre so all views mark the same point.
 			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl((ImbadaImageControl)sender);
+			if (anImbadaParallelImageControl == null) {
+				return;
+			}
 			Vector2D transformedCenter;
 			if (anImbadaParallelImageControl.TheTransform2D == null) {
 				transformedCenter = (Vector2D)aPixel.Location;

@@ -190,6 +190,22 @@ namespace Enterprise.Tests.Part003
         }
 
         [Fact]
+        public void RemovedParallelViewLetsLaterMouseLocationCallbacksRun()
+        {
+            var source = new ImbadaImageControl { Image = TestImage(80, 60) };
+            using (var panes = new ImbadaParallelImagesControl())
+            {
+                panes.AddImbadaParallelImageControl(source);
+                panes.RemoveImbadaParallelImageControl(source);
+                bool called = false;
+                source.AddMouseLocationCallBack((s, p) => called = true);
+                typeof(Control).GetMethod("OnMouseMove", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(source, new object[] { new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0) });
+                Assert.True(called);
+            }
+        }
+
+        [Fact]
         public void MultiImageAlignTakesTwoImagesAndMovesTheActiveOne()
         {
             string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part003_" + Guid.NewGuid().ToString("N"));
