@@ -560,13 +560,14 @@ namespace GuiTools
             // A computed centre of exactly (0,0) is treated as no move and skipped.
             if (!newLocation.IsEmpty)
             {
+                // The pane-coordinate centre is mapped to shared coordinates, like a middle click,
+                // so each sibling applies its own inverse transform.
+                Vector2D newLocationTransformed = (TheTransform2D == null) ? (Vector2D)newLocation : TheTransform2D.ForwardTransformation((Vector2D)newLocation);
                 foreach (
                     NorrotraParallelImageControl imageControl in
                         theParentControl.TheImbadaParallelImageControls)
                 {
-                    // The same pane-coordinate centre is sent to every sibling without
-                    // transformation, so panes with differing transforms can drift apart.
-                    imageControl.SetNewCenterPosition((Vector2D)newLocation);
+                    imageControl.SetNewCenterPointMousePos(newLocationTransformed);
                 }
             }          
         }

@@ -206,6 +206,27 @@ namespace Enterprise.Tests.Part003
         }
 
         [Fact]
+        public void ArrowKeyCentresPanesWithDifferingTransformsOnTheSamePoint()
+        {
+            using (var panes = new ImbadaParallelImagesControl())
+            {
+                panes.AddImbadaParallelImageControl(new ImbadaImageControl { Image = TestImage(1000, 1000) });
+                panes.AddImbadaParallelImageControl(new ImbadaImageControl { Image = TestImage(1000, 1000) });
+                NorrotraParallelImageControl first = panes.TheImbadaParallelImageControls[0];
+                NorrotraParallelImageControl second = panes.TheImbadaParallelImageControls[1];
+                // The second pane's point (x, y) is the shared point (x - 50, y - 20).
+                second.TheTransform2D = new ElbeRen.Geometry.AffineTransform2D(1, 0, 0, 1, -50, -20);
+
+                typeof(Control).GetMethod("OnPreviewKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(first.TheNorrotraImageControl, new object[] { new PreviewKeyDownEventArgs(Keys.Right) });
+
+                Point firstLocation = first.TheNorrotraImageControl.Location;
+                Point secondLocation = second.TheNorrotraImageControl.Location;
+                Assert.Equal(new Point(firstLocation.X - 50, firstLocation.Y - 20), secondLocation);
+            }
+        }
+
+        [Fact]
         public void MultiImageAlignTakesTwoImagesAndMovesTheActiveOne()
         {
             string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part003_" + Guid.NewGuid().ToString("N"));
