@@ -227,6 +227,24 @@ namespace Enterprise.Tests.Part003
         }
 
         [Fact]
+        public void MenuShowPutsItsItemsOnScreen()
+        {
+            var menu = new NorrotraMenu();
+            var item = new ToolStripMenuItem("Item");
+            menu.Add(item);
+            menu.show();
+            try
+            {
+                Assert.True(item.Owner.Visible);
+                Assert.NotNull(item.Owner.TopLevelControl);
+            }
+            finally
+            {
+                item.Owner.Dispose();
+            }
+        }
+
+        [Fact]
         public void MultiImageAlignTakesTwoImagesAndMovesTheActiveOne()
         {
             string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part003_" + Guid.NewGuid().ToString("N"));

@@ -48,7 +48,11 @@ namespace GuiTools.Menu
 
         public void show()
         {
-            getMenuStrip().Show();
+            // A menu strip shows only inside a form, so without one the items open as a drop-down
+            // at the cursor.
+            ContextMenuStrip contextMenuStrip = new ContextMenuStrip();
+            contextMenuStrip.Items.AddRange(menuItemList.ToArray());
+            contextMenuStrip.Show(Cursor.Position);
         }
     }
 }
