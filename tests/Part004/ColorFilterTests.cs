@@ -71,6 +71,19 @@ namespace Enterprise.Tests.Part004
         }
 
         [Fact]
+        public void Convert32bppTo8bGivesTheGrayLevelOfEachColour()
+        {
+            Bitmap colour = new Bitmap(8, 4, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            for (int y = 0; y < 4; y++)
+                for (int x = 0; x < 8; x++)
+                    colour.SetPixel(x, y, x < 4 ? Color.FromArgb(255, 0, 0) : Color.FromArgb(0, 0, 255));
+            Bitmap gray = BitmapConverter.Convert32bppTo8b(colour);
+            Assert.Equal(System.Drawing.Imaging.PixelFormat.Format8bppIndexed, gray.PixelFormat);
+            Assert.Equal(76, TestImages.Get(gray, 1, 1));
+            Assert.Equal(28, TestImages.Get(gray, 6, 1));
+        }
+
+        [Fact]
         public void GammaFilterWithItsDefaultGammaKeepsTheLevels()
         {
             Bitmap gray = TestImages.Rgb(4, 4, (x, y) => Color.FromArgb(128, 128, 128));

@@ -36,22 +36,14 @@ namespace ImageProcessing.ColorFilter
 		}
 
 		/// <summary>
-		/// Converts 32bpp image to 8bpp indexed grayscale image (using palettes)
+		/// Converts 32bpp image to 8bpp indexed grayscale image (through 24bpp RGB, as
+		/// ImageHelper.ConvertTo8bppIndexed; an 8bpp image is copied as it is)
 		/// </summary>
 		/// <param name="oldbmp">source image</param>
 		/// <returns></returns>
 		public static Bitmap Convert32bppTo8b( Bitmap oldbmp )
 		{
-			// Saving as GIF yields an 8bpp indexed image. The grayscale palette then maps each
-			// index to a gray level by position, not by the color it held.
-			MemoryStream stream = new MemoryStream();
-			{
-				oldbmp.Save( stream, ImageFormat.Gif );
-				stream.Position = 0;
-				Bitmap bmp = (Bitmap) Bitmap.FromStream( stream );
-				ImageHelper.SetGrayscalePalette( bmp );
-				return bmp;
-			}
+			return ImageHelper.ConvertTo8bppIndexed( oldbmp );
 		}
 
 		/// <summary>
