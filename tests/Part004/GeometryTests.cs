@@ -69,6 +69,21 @@ namespace Enterprise.Tests.Part004
         }
 
         [Fact]
+        public void ProjectiveCorrectionLeavesPixelsOutsideTheSourceBlack()
+        {
+            // The 40x40 image fills the top-left 20x20 of a 30x30 field; the rest maps outside it.
+            CoordinateTransformation transform = new CoordinateTransformation();
+            transform.controlPointsToTransformation(
+                new[] { new Point(0, 0), new Point(40, 0), new Point(40, 40), new Point(0, 40) },
+                new[] { new PointF(0, 0), new PointF(20, 0), new PointF(20, 20), new PointF(0, 20) });
+            Bitmap source = TestImages.Rgb(40, 40, (x, y) => Color.White);
+            Bitmap field = new ProjectiveDistortionFilter { TheProjectiveModel = transform, DestWidth = 30, DestHeight = 30 }.Apply(source);
+            Assert.Equal(255, TestImages.GetRgb(field, 10, 10).R);
+            Assert.Equal(0, TestImages.GetRgb(field, 25, 25).R);
+            Assert.Equal(0, TestImages.GetRgb(field, 25, 5).R);
+        }
+
+        [Fact]
         public void PointPatternMatchingFindsRotationAndShift()
         {
             Random random = new Random(7);

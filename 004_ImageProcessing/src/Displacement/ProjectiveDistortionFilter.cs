@@ -65,12 +65,11 @@ namespace ImageProcessing.Displacement
                         }
                         else
                         {
-                            // Points outside the source are sent to (0,0). The liesInImage bounds
-                            // exclude 0, so (0,0) is never treated as a valid hit. Those
-                            // destination pixels stay black in the Fast filters, which check
-                            // sourceImageWidth and sourceImageHeight.
-                            fp[x, y] = new PointF(0, 0);
-                            pt[x, y] = new Point(0, 0);
+                            // Points outside the source are sent to (-1,-1), which the offset
+                            // filters' bounds tests reject, so those destination pixels are not
+                            // read from the source.
+                            fp[x, y] = new PointF(-1, -1);
+                            pt[x, y] = new Point(-1, -1);
                         }
                     }
                 }
@@ -110,8 +109,8 @@ namespace ImageProcessing.Displacement
                                 }
                                 else
                                 {
-                                    *pInBufX = 0;
-                                    *pInBufY = 0;
+                                    *pInBufX = -1;
+                                    *pInBufY = -1;
                                 }
                                 pInBufX++;
                                 pInBufY++;
@@ -143,8 +142,8 @@ namespace ImageProcessing.Displacement
                             }
                             else
                             {
-                                *pInBufX = 0;
-                                *pInBufY = 0;
+                                *pInBufX = -1;
+                                *pInBufY = -1;
                             }
                             pInBufX++;
                             pInBufY++;
