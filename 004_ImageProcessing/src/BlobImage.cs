@@ -319,6 +319,10 @@ namespace ImageProcessing
 			}
 		}
 
+		/// <summary>
+		/// Sets the holes of each blob in its mask and in blobsImage. PixelCount keeps the count
+		/// found before filling.
+		/// </summary>
 		public void FillAllBlobs()
 		{
 			foreach ( Blob aBlob in blobs )
@@ -327,17 +331,62 @@ namespace ImageProcessing
 				ImageProcessing.Logical.Invert inverter = new ImageProcessing.Logical.Invert();
 				Bitmap negativeMask = inverter.Apply( blobMask );
 				BlobImage blobNegMaskStat = new BlobImage( negativeMask, blobMask );
-				if ( blobNegMaskStat.blobs.Count > 1 )
+				if ( blobNegMaskStat.blobs.Count > 0 )
 				{
 					List<Blob> removeBlobs = new List<Blob>();
-					for ( int i = 1; i < blobNegMaskStat.blobs.Count; i++ )
+					for ( int i = 0; i < blobNegMaskStat.blobs.Count; i++ )
 					{
 						Blob maskAddedPart = blobNegMaskStat.blobs[i];
-						removeBlobs.Add( maskAddedPart );
+						// A hole reaches no edge of the blob's box; the parts of the negative
+						// that do lie outside the blob.
+						Rectangle box = maskAddedPart.BoundingBox;
+						if ( box.Left > 0 && box.Top > 0 && box.Right < blobMask.Width && box.Bottom < blobMask.Height )
+							removeBlobs.Add( maskAddedPart );
 					}
 					blobNegMaskStat.RemoveBlobs( removeBlobs );
+					foreach ( Blob hole in removeBlobs )
+					{
+						FillBlob( blobMask, hole, Point.Empty );
+						FillBlob( blobsImage, hole, aBlob.BoundingBox.Location );
+					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// RemoveBlob's counterpart: sets to 255 the pixels of anImage under aBlob's mask, with
+		/// aBlob's bounding box moved by offset.
+		/// </summary>
+		private static unsafe void FillBlob( Bitmap anImage, Blob aBlob, Point offset )
+		{
+			int blobWidth = aBlob.BoundingBox.Width;
+			int blobHeight = aBlob.BoundingBox.Height;
+
+			int blobTopLeftX = aBlob.BoundingBox.Location.X + offset.X;
+			int blobTopLeftY = aBlob.BoundingBox.Location.Y + offset.Y;
+
+			BitmapData data = anImage.LockBits(
+				new Rectangle( 0, 0, anImage.Width, anImage.Height ),
+				ImageLockMode.ReadWrite, PixelFormat.Format8bppIndexed );
+
+			BitmapData blobMaskData = aBlob.BlobMask.LockBits(
+				new Rectangle( 0, 0, blobWidth, blobHeight ),
+				ImageLockMode.ReadOnly, PixelFormat.Format8bppIndexed );
+
+			byte* pixels = (byte*) data.Scan0.ToPointer();
+			byte* blobMaskPixels = (byte*) blobMaskData.Scan0.ToPointer();
+			for ( int y = 0; y < blobHeight; y++ )
+			{
+				for ( int x = 0; x < blobWidth; x++ )
+				{
+					if ( blobMaskPixels[y * blobMaskData.Stride + x] > 0 )
+						pixels[(blobTopLeftY + y) * data.Stride + blobTopLeftX + x] = 255;
+				}
+			}
+
+			aBlob.BlobMask.UnlockBits( blobMaskData );
+
+			anImage.UnlockBits( data );
 		}
 	}
 }

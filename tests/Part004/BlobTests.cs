@@ -58,6 +58,23 @@ namespace Enterprise.Tests.Part004
         }
 
         [Fact]
+        public void FillAllBlobsFillsHolesButNotTheCornersOfTheBox()
+        {
+            // A hollow 10x10 square at (2, 2) and a ring of radius 3 to 6 around (25, 15).
+            BlobImage blobImage = new BlobImage(TestImages.Gray(40, 30, (x, y) =>
+                (x >= 2 && x < 12 && y >= 2 && y < 12 && (x == 2 || x == 11 || y == 2 || y == 11))
+                || ((x - 25) * (x - 25) + (y - 15) * (y - 15) >= 9 && (x - 25) * (x - 25) + (y - 15) * (y - 15) <= 36)
+                    ? (byte)255 : (byte)0));
+            blobImage.FillAllBlobs();
+            Blob square = blobImage.Blobs.Find(b => b.BoundingBox.X == 2);
+            Assert.Equal(100, TestImages.CountSet(square.BlobMask));
+            Assert.Equal(255, TestImages.Get(blobImage.BlobsImage, 6, 6));
+            Assert.Equal(255, TestImages.Get(blobImage.BlobsImage, 25, 15));
+            Assert.Equal(0, TestImages.Get(blobImage.BlobsImage, 19, 9));
+            Assert.Equal(0, TestImages.Get(blobImage.Blobs.Find(b => b.BoundingBox.X == 19).BlobMask, 0, 0));
+        }
+
+        [Fact]
         public void EllipseOfAnElongatedBlobIsLongAndHorizontal()
         {
             BlobImage blobImage = new BlobImage(TestImages.Square(40, 20, new Rectangle(5, 8, 20, 3)));
