@@ -80,6 +80,25 @@ namespace Enterprise.Tests.Part004
         }
 
         [Fact]
+        public void MaxOfAGraySourceAndAColourImageIsInColour()
+        {
+            Bitmap max = new Max(TestImages.Rgb(10, 6, (x, y) => Color.FromArgb(100, 150, 30))).Apply(A());
+            Assert.Equal(Color.FromArgb(200, 200, 200), TestImages.GetRgb(max, 1, 1));
+            Assert.Equal(Color.FromArgb(100, 150, 50), TestImages.GetRgb(max, 8, 1));
+
+            // Masked, with a wider other image: only (1, 3) is written, from the other's (1, 3).
+            Bitmap mask = TestImages.Square(10, 6, new Rectangle(1, 3, 1, 1));
+            Bitmap wide = TestImages.Rgb(20, 6, (x, y) => Color.FromArgb(y == 3 ? 250 : 0, x * 10, 10));
+            Bitmap masked = new Max(wide)
+            {
+                MaskIndexRGB = ImageProcessing.MaskHelper.GetMaskIndex(mask, System.Drawing.Imaging.PixelFormat.Format24bppRgb),
+                MaskIndex = ImageProcessing.MaskHelper.GetMaskIndex(mask, System.Drawing.Imaging.PixelFormat.Format8bppIndexed),
+            }.Apply(A());
+            Assert.Equal(Color.FromArgb(250, 200, 200), TestImages.GetRgb(masked, 1, 3));
+            Assert.Equal(Color.FromArgb(0, 0, 0), TestImages.GetRgb(masked, 1, 2));
+        }
+
+        [Fact]
         public void MaskTakesAColourMask()
         {
             Bitmap mask = TestImages.Rgb(10, 6, (x, y) => y < 3 ? Color.White : Color.Black);

@@ -7,8 +7,8 @@ namespace ImageProcessing.Mathematical
 {
     /// <summary>
     /// Filter that writes, per pixel and channel, the larger of the source value and either
-    /// OtherImage or CompareValue. Output keeps the source's 8-bit indexed format; any other source
-    /// format is processed as 24-bit RGB.
+    /// OtherImage or CompareValue. Output keeps the source's 8-bit indexed format unless OtherImage
+    /// is in colour; any other source format is processed as 24-bit RGB.
     /// </summary>
     public class Max : IFilter
     {
@@ -23,7 +23,7 @@ namespace ImageProcessing.Mathematical
 
         /// <summary>
         /// Byte offsets into the locked 8-bit data, one per listed pixel, built as y * stride + x.
-        /// In the colour-source, grayscale-other case this array runs in step with MaskIndexRGB and
+        /// In the mixed colour and grayscale cases this array runs in step with MaskIndexRGB and
         /// must have at least as many entries.
         /// </summary>
         private int[] maskIndex;
@@ -94,7 +94,7 @@ namespace ImageProcessing.Mathematical
             // Anything not 8-bit indexed is read as 24-bit RGB, so 32-bit input loses its alpha
             // here.
             PixelFormat srcPixelFormat = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
-            PixelFormat dstPixelFormat = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
+            PixelFormat dstPixelFormat = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed && (otherImage == null || otherImage.PixelFormat == PixelFormat.Format8bppIndexed)) ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
 
             BitmapData srcData = srcImg.LockBits(
                 new Rectangle(0, 0, width, height), 
@@ -213,8 +213,7 @@ namespace ImageProcessing.Mathematical
                 byte* dst = (byte*)dstData.Scan0.ToPointer();
                 byte* otherSrc = (byte*)otherSrcData.Scan0.ToPointer();
 
-                // Only three format pairs are handled. A grayscale source with a colour other
-                // image matches none, and the destination is left as allocated.
+                // A grayscale source with a colour other image gives a colour destination.
                 if (srcPixelFormat == PixelFormat.Format8bppIndexed && otherSrcPixelFormat == PixelFormat.Format8bppIndexed)
                 {
                     if (maskIndex != null)
@@ -320,6 +319,46 @@ namespace ImageProcessing.Mathematical
                             }
                             src += dstStride;
                             dst += dstStride;
+                            otherSrc += otherDstStride;
+                        }
+                    }
+                }
+                else if (srcPixelFormat == PixelFormat.Format8bppIndexed && otherSrcPixelFormat == PixelFormat.Format24bppRgb)
+                {
+                    if (maskIndexRGB != null)
+                    {
+                        fixed (int* pointerRGBRead = maskIndexRGB, pointerRead = maskIndex)
+                        {
+                            // The colour offset addresses the destination and, moved to its own
+                            // stride, the other image; the grayscale offset addresses the source.
+                            int* indexesRGB = pointerRGBRead, indexes = pointerRead;
+
+                            for (int j = 0; j < maskIndexRGB.Length; j++)
+                            {
+                                int o = (*indexesRGB / dstData.Stride) * otherSrcStride + *indexesRGB % dstData.Stride;
+                                dst[*indexesRGB + 2] = (src[*indexes] > otherSrc[o + 2]) ? src[*indexes] : otherSrc[o + 2];
+                                dst[*indexesRGB + 1] = (src[*indexes] > otherSrc[o + 1]) ? src[*indexes] : otherSrc[o + 1];
+                                dst[*indexesRGB] = (src[*indexes] > otherSrc[o]) ? src[*indexes] : otherSrc[o];
+
+                                indexesRGB += 4 / 4;
+                                indexes += 4 / 4;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        for (int y = 0; y < height; y++)
+                        {
+                            // The source moves one byte per pixel while the other image and the
+                            // destination move three.
+                            for (int x = 0; x < width; x++, src += 1, dst += 3, otherSrc += 3)
+                            {
+                                *(dst + 2) = (*src > *(otherSrc + 2)) ? *src : *(otherSrc + 2);
+                                *(dst + 1) = (*src > *(otherSrc + 1)) ? *src : *(otherSrc + 1);
+                                *dst = (*src > *otherSrc) ? *src : *otherSrc;
+                            }
+                            src += dstStride;
+                            dst += dstData.Stride - width * 3;
                             otherSrc += otherDstStride;
                         }
                     }
