@@ -80,6 +80,14 @@ namespace Enterprise.Tests.Part004
         }
 
         [Fact]
+        public void AndOfAGraySourceAndAColourOverlayIsInColour()
+        {
+            Bitmap and = new FastAnd(TestImages.Rgb(10, 6, (x, y) => Color.FromArgb(100, 150, 30))).Apply(A());
+            Assert.Equal(Color.FromArgb(100, 150, 30), TestImages.GetRgb(and, 1, 1));
+            Assert.Equal(Color.FromArgb(50, 50, 30), TestImages.GetRgb(and, 8, 1));
+        }
+
+        [Fact]
         public void MaxOfAGraySourceAndAColourImageIsInColour()
         {
             Bitmap max = new Max(TestImages.Rgb(10, 6, (x, y) => Color.FromArgb(100, 150, 30))).Apply(A());

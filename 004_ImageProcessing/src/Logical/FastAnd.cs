@@ -19,7 +19,7 @@ namespace ImageProcessing.Logical
     /// <summary>
     /// Writes the per-byte minimum of a source image and OverlayImage into a new bitmap. Only
     /// 8bppIndexed and 24bppRgb are handled; any other source or overlay format is locked as
-    /// 24bppRgb.
+    /// 24bppRgb. The result is 8bppIndexed only when both are.
     /// </summary>
     public class FastAnd
     {
@@ -73,7 +73,7 @@ namespace ImageProcessing.Logical
             int height = srcImg.Height;
 
             PixelFormat pixfmtSrc = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : System.Drawing.Imaging.PixelFormat.Format24bppRgb;
-            PixelFormat pixfmtOut = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : System.Drawing.Imaging.PixelFormat.Format24bppRgb;
+            PixelFormat pixfmtOut = (srcImg.PixelFormat == PixelFormat.Format8bppIndexed && overlayImage.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : System.Drawing.Imaging.PixelFormat.Format24bppRgb;
             PixelFormat pixfmtOverlay = (overlayImage.PixelFormat == PixelFormat.Format8bppIndexed) ? PixelFormat.Format8bppIndexed : System.Drawing.Imaging.PixelFormat.Format24bppRgb;
 
 
@@ -253,6 +253,61 @@ namespace ImageProcessing.Logical
                         }
                         src += srcOffset;
                         dst += srcOffset;
+                        overlay += maskOverlayOffset;
+                    }
+                }
+            }
+            else if (pixfmtSrc == PixelFormat.Format8bppIndexed && pixfmtOverlay == PixelFormat.Format24bppRgb)
+            {
+                if (maskIndexRGB != null)
+                {
+                    fixed (int* p = maskIndexRGB, k1 = maskIndex)
+                    {
+                        int* pointer = p;
+                        int* mask = k1;
+                        for (int i = 0; i < maskIndexRGB.Length; i++)
+                        {
+                            // Here the destination offset comes from MaskIndexRGB, moved to the
+                            // overlay's stride for the overlay, and the source offset from
+                            // MaskIndex, taken pairwise at the same position.
+                            int o = (*pointer / dstData.Stride) * maskOverlayStride + *pointer % dstData.Stride;
+                            dst[*pointer + 2] = (src[*mask] < (overlay[o + 2])) ?
+                                src[*mask] : (overlay[o + 2]);
+                            dst[*pointer + 1] = (src[*mask] < (overlay[o + 1])) ?
+                                src[*mask] : (overlay[o + 1]);
+                            dst[*pointer] = (src[*mask] < (overlay[o])) ?
+                                src[*mask] : (overlay[o]);
+                            pointer += 1;
+                            mask += 1;
+                        }
+                    }
+                }
+                else
+                {
+                    // for each line
+                    for (int y = 0; y < height; y++)
+                    {
+                        // for each pixel
+                        for (int x = 0; x < width; x++)
+                        {
+                            // A single 8bpp source byte caps all three colour bytes of the overlay
+                            // pixel.
+                            dst[2] = (src[0] < (overlay[2])) ?
+                                src[0] : (overlay[2]);
+
+                            dst[1] = (src[0] < (overlay[1])) ?
+                                src[0] : (overlay[1]);
+
+                            dst[0] = (src[0] < (overlay[0])) ?
+                                src[0] : (overlay[0]);
+
+                            src += 1;
+                            dst += 3;
+                            overlay += 3;
+
+                        }
+                        src += srcOffset;
+                        dst += dstData.Stride - width * 3;
                         overlay += maskOverlayOffset;
                     }
                 }
