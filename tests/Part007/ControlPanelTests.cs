@@ -148,6 +148,28 @@ namespace Enterprise.Tests.Part007
             Assert.Equal(7, vm.SelectedItem.Data.ClientId);
         }
 
+        [Fact]
+        public void The_contact_selection_window_keeps_the_contacts_its_caller_hands_it()
+        {
+            api.On("api/PropertyContactService/ReturnPropertyContacts/", "[{\"Id\":1,\"PropertyId\":1,\"ContactId\":5}]");
+            api.On("api/ContactService/ReturnContacts", "[{\"Id\":5,\"FirstName\":\"Ann\"}]");
+            api.On("api/ContactService/ReturnPagedContacts/", "{\"Results\":[{\"Id\":5,\"FirstName\":\"Ann\"},{\"Id\":12,\"FirstName\":\"Bob\"}],\"MoreResults\":false}");
+
+            // As the window does: its DataContext from the locator, then the caller's selection
+            // (here the links of the property being edited).
+            var vm = locator.ContactSelectionViewModel;
+            vm.SelectContacts(() => Task.FromResult<IEnumerable<Contact>>(new[] { new Contact { Id = 12, FirstName = "Bob" } }), id => Task.FromResult(0), id => Task.FromResult(0));
+            WaitFor(() => vm.Contacts != null && vm.SelectedContacts != null, "the contact page");
+
+            var until = DateTime.Now.AddSeconds(2);
+            while (DateTime.Now < until && vm.SelectedContacts.Select(c => c.Data.Id).SequenceEqual(new[] { 12 }))
+            {
+                Thread.Sleep(20);
+            }
+            Assert.Equal(new[] { 12 }, vm.SelectedContacts.Select(c => c.Data.Id));
+            Assert.DoesNotContain(api.Lines, l => l.Contains("ReturnPropertyContacts"));
+        }
+
         /// <summary>
         /// The edit window's view model over the lab web API services, as the locator builds it, with
         /// the contact selection window stood in for by picking contacts (and no WPF binding lock).

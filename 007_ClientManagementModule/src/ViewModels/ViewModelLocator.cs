@@ -199,14 +199,14 @@ namespace ClientManagementModule.ViewModels
                 if (ObvoTia.Helpers.DesignMode.InDesignMode)
                 {
                     result = new ContactSelectionViewModel(new ClientManagementModule.MockClientService.Contacts.ContactService());
+                    // Only the designer gets the sample contact delegates; at run time the window's
+                    // caller attaches its own through SelectContacts.
+                    SetupContactSelectionViewModel(result);
                 }
                 else
                 {
                     result = new ContactSelectionViewModel(new ClientManagementModule.ClientService.Contacts.ContactService());
                 }
-                // Runs for both design and run-time instances, so the contact delegates are always
-                // attached.
-                SetupContactSelectionViewModel(result);
                 return result;
 
             }
@@ -238,7 +238,8 @@ namespace ClientManagementModule.ViewModels
         }
 
         /// <summary>
-        /// Unlike ContactSelectionViewModel, no contact delegates are attached to this instance.
+        /// Unlike ContactSelectionViewModel in the designer, no contact delegates are attached to this
+        /// instance.
         /// </summary>
         public ContactSelectionViewModel RepresentitivesSelectionViewModel
         {
