@@ -212,7 +212,8 @@ namespace ClientManagementModule.ViewModels
             }
         }
         /// <summary>
-        /// The client is loaded only in design mode, but the sample tree is added in both modes.
+        /// The client and the sample tree are loaded only in design mode; at run time the window
+        /// loads its client.
         /// </summary>
         public ClientViewModel ClientViewModel
         {
@@ -222,8 +223,8 @@ namespace ClientManagementModule.ViewModels
                 if (ObvoTia.Helpers.DesignMode.InDesignMode)
                 {
                     result.LoadClient(ClientId);
+                    InitTestingDetail(result);
                 }
-                InitTestingDetail(result);
                 return result;
 
             }
