@@ -54,5 +54,26 @@ namespace Enterprise.Tests.Part011
                 Assert.NotEqual(checksumBefore, sync.GenerateChecksum());
             }
         }
+
+        [Fact]
+        public void CaptureLogUpload_KeepsALogTheServerRefused_UntilALaterSyncSendsIt()
+        {
+            using (var env = new Part011Env())
+            {
+                var refuse = true;
+                env.Api.On("POST /api/ICD/LogICDCaptureLog", r => new LabApiStandIn.Answer { Status = refuse && r.Query("sampleId") == "41" ? 500 : 200 });
+                ClientSyncData.Instance.AddCaptureLog(new MeldatroLog { SampleId = 41, LogData = new byte[] { 1, 2 } });
+                ClientSyncData.Instance.AddCaptureLog(new MeldatroLog { SampleId = 42, LogData = new byte[] { 3 } });
+                var sync = new SyncMeldatroLog();
+
+                sync.UploadData();
+                Assert.Equal(new[] { 41 }, sync.ReturnData().Select(l => l.SampleId).ToArray());
+
+                refuse = false;
+                sync.UploadData();
+                Assert.Empty(sync.ReturnData());
+                Assert.Equal(2, env.Api.RequestsTo("/api/ICD/LogICDCaptureLog").Count(r => r.Query("sampleId") == "41"));
+            }
+        }
     }
 }

@@ -45,14 +45,15 @@ namespace FecpakG2DataSync.Sync.SyncClasses
                     {
                         bytes = log.LogData;
                     }
-                    // Upload errors are ignored and the log is still deleted, so a failed upload
-                    // is never retried.
+                    // A failed upload skips to the next log and keeps this one, so it is retried
+                    // at the next sync.
                     try
                     {
                         client.UploadData(WebFactory.BuildUri("api/ICD/LogICDCaptureLog/?sampleId=" + log.SampleId.ToString() + "&aborted=" + log.Aborted.ToString()), "POST", bytes);
                     }
                     catch (Exception)
                     {
+                        continue;
                     }
                     RemoveRecord(log, context);
                     context.SaveChanges();
