@@ -6,7 +6,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DalbeNia.Web.Models;
+using FecpakG2DataSync.Entities;
 using FecpakG2DataSync.Helpers;
+using FecpakG2DataSync.Sync;
 using ImageCaptureModule.CaptureManagers;
 using ImageCaptureModule.ViewModels;
 using ImageCaptureModule.ViewModels.DeviceSetup;
@@ -155,6 +157,42 @@ namespace Enterprise.Tests.Part013
             }
             finally
             {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact(Timeout = 300000)]
+        public async Task A_capture_kept_in_the_local_store_keeps_the_image_of_each_well()
+        {
+            WebFactory.Client = new ClientAuth { ClientID = 12 };
+            string folder = Path.Combine(Path.GetTempPath(), "Part013-" + Guid.NewGuid().ToString("N"));
+            string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            // The local store (application data folder) is empty for this test.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(folder, "cfg"));
+            CaptureManager.Instance.UseLocalStore = true;
+            try
+            {
+                foreach (string well in new[] { "1", "2" })
+                {
+                    Directory.CreateDirectory(Path.Combine(folder, well));
+                    using (var stack = new Bitmap(16, 16))
+                    {
+                        stack.Save(Path.Combine(folder, well, "images FocusStacked.jpg"), ImageFormat.Jpeg);
+                    }
+                }
+                var status = new LanviZaStatus(new MicroControllerStatus("S!MU1A70R", 1850, 25, "2.1", true, false, false, false, false, false, false, 100),
+                    new CameraStatus("4102", "UI-3280CP", "1", new DateTime(2026, 1, 5), "IDS", 1));
+
+                Assert.True(await CaptureManager.Instance.StoreImages(42, new DateTime(2026, 3, 4, 15, 30, 0), status,
+                    new[] { new ImagePathEventArgs(Path.Combine(folder, "1"), 1, 1), new ImagePathEventArgs(Path.Combine(folder, "2"), 1, 2) }, null));
+                Assert.Equal(2, ClientSyncData.Instance.ReturnCapturedData().Count);
+                Assert.Empty(api.Lines);
+            }
+            finally
+            {
+                CaptureManager.Instance.UseLocalStore = false;
+                WebFactory.Client = null;
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
                 Directory.Delete(folder, true);
             }
         }

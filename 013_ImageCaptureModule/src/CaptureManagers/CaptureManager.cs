@@ -365,9 +365,7 @@ namespace ImageCaptureModule.CaptureManagers
                             SharedSyncData.Instance.AddCapturedData(data);
                     });
 
-                    // This return happens inside the loop, so in local mode control leaves after
-                    // the first image has been handled.
-                    return true;
+                    continue;
                 }
 
                 //use the web server
@@ -442,6 +440,9 @@ namespace ImageCaptureModule.CaptureManagers
                     return false;
                 }
             }
+
+            if (UseLocalStore)
+                return true;
 
             //update sample test is completed first so that the cloud database can initialize
             //run notification process, movement of data to cloud and calculation of HIV RNA results
