@@ -178,6 +178,20 @@ namespace Enterprise.Tests.Part015
             Assert.True(package.BadCheckSum);
         }
 
+        [Fact]
+        public void SamplePackageWithoutAFeedTypeIsWrittenAndReadBack()
+        {
+            // As the write test builds it: every field but the feed type.
+            ArrayList data = new SamplePackage { BailNumber = 12, Bail = 24, FeedBail = 99, CowID = "1234", CowTag = "23456" }.Packet2Data();
+
+            Assert.Equal(59, data.Count);
+            SamplePackage package = new SamplePackage();
+            Assert.True(package.FullPackageReceived(data));
+            Assert.False(package.BadCheckSum);
+            Assert.Equal("  1234", package.CowID);
+            Assert.Equal(24, package.Bail);
+        }
+
         public class Camera
         {
             public string Name { get; set; }

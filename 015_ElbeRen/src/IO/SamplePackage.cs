@@ -308,7 +308,7 @@ namespace ElbeRen.IO
         }
 
         private static byte[] String2byteArray(string asciiString) {
-            return (ascii.GetBytes(asciiString));
+            return (ascii.GetBytes(asciiString ?? ""));
         }
 
         static public bool equalInfo(SamplePackage packA, SamplePackage packB) {
