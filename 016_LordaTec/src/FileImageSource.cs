@@ -269,10 +269,10 @@ namespace LordaTec
                     newImage.FileName = fileName;
                     newImage.FullPath = aFileName;
                     newImage.TimeMilli = dateStringToMilliseconds(fileNameNoExt.Substring(cameraString.Length), dateTimeFormat);
-                    // Keys are milliseconds since midnight; two files with the same time cause
-                    // SortedList.Add to throw, and files from different days are ordered by time
-                    // of day only.
-                    resultSortedList.Add(newImage.TimeMilli, newImage);
+                    // Keyed by the stamp text, whose zero-padded fields run from the largest unit
+                    // down so it sorts by date and time, then by the file name, so that two files
+                    // with the same time each keep their own key.
+                    resultSortedList.Add(fileNameNoExt.Substring(fileNameNoExt.Length - dateTimeFormat.Length) + fileName, newImage);
                 }
             }
 

@@ -58,6 +58,26 @@ namespace Enterprise.Tests.Part016
         }
 
         [Fact]
+        public void CameraStampedJpgsFromSeveralDaysAreHandedOutInDateOrder()
+        {
+            Write("192.168.1.222_2026_03_05_12_00_00_000.jpg", 30, ImageFormat.Jpeg);
+            Write("192.168.1.222_2026_03_04_12_00_00_000.jpg", 10, ImageFormat.Jpeg);
+            Write("192.168.1.222_2026_03_05_08_00_00_000.jpg", 20, ImageFormat.Jpeg);
+
+            FileImageSource source = new FileImageSource();
+            source.SetSourcePath(Path.Combine(folder, "x.jpg"));
+            Assert.Equal(3, source.TotalFrameCount);
+
+            int[] widths = new int[3];
+            for (int i = 0; i < 3; i++)
+            {
+                source.setIndex(i);
+                widths[i] = source.getImage().Width;
+            }
+            Assert.Equal(new[] { 10, 20, 30 }, widths);
+        }
+
+        [Fact]
         public void PngFolderWithoutStampsIsListedAndPadded()
         {
             Write("b.png", 11, ImageFormat.Png);
