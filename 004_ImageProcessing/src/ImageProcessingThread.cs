@@ -73,7 +73,7 @@ namespace ImageProcessing
         private int pauseCount = 10;
         private int counter;
         /// <summary>
-        /// Keyed by time of day in milliseconds. Replaced from a FileImageSource when the thread
+        /// Keyed by the time stamp in the file name. Replaced from a FileImageSource when the thread
         /// starts.
         /// </summary>
         private SortedList imageFileList;
@@ -480,7 +480,8 @@ namespace ImageProcessing
                     anImage.FileName = filename;
                     anImage.FullPath = filepathname;
                     anImage.TimeMilli = DateStringToMilliseconds(fileNameWithoutExtension.Substring(cameraString.Length), dateFormat);
-                    fileNameList.Add(anImage.TimeMilli, anImage);
+                    // Keyed by the stamp text, which sorts by date and time, then by the file name.
+                    fileNameList.Add(fileNameWithoutExtension.Substring(fileNameWithoutExtension.Length - dateFormat.Length) + filename, anImage);
                 }
             }
             return fileNameList;
@@ -570,7 +571,8 @@ namespace ImageProcessing
                     anImage.FileName = filename;
                     anImage.FullPath = filepathname;
                     anImage.TimeMilli = DateStringToMilliseconds(fileNameWithoutExtension.Substring(cameraString.Length), dateFormat);
-                    fileNameList.Add(anImage.TimeMilli, anImage);
+                    // Keyed by the stamp text, which sorts by date and time, then by the file name.
+                    fileNameList.Add(fileNameWithoutExtension.Substring(fileNameWithoutExtension.Length - dateFormat.Length) + filename, anImage);
                 }
             }
             return fileNameList;

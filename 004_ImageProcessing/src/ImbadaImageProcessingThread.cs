@@ -396,11 +396,10 @@ namespace ImageProcessing
      currentImage = new jpgImage();
      currentImage.FileName = fileName;
      currentImage.FullPath = image;
-     // Only the time of day is kept, so frames from different days with the same time collide, and
-     // SortedList.Add throws on a duplicate key.
      currentImage.TimeMilli = dateStringToMilliseconds(fileNameWithoutExtension.Substring(camString.Length), dateTimeFormat);
 
-     imageBuffer.Add(currentImage.TimeMilli, currentImage);
+     // Keyed by the stamp text, which sorts by date and time, then by the file name.
+     imageBuffer.Add(fileNameWithoutExtension.Substring(fileNameWithoutExtension.Length - dateTimeFormat.Length) + fileName, currentImage);
     }
    }
 

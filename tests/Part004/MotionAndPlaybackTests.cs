@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ImageProcessing;
 using ImageProcessing.ColorFilter;
@@ -111,6 +113,27 @@ namespace Enterprise.Tests.Part004
                         Thread.Sleep(500);
                     }
                 }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void AnalyseDirectoryListsCameraImagesFromSeveralDaysInDateOrder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ipt_" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                // Noon on two days, and the morning between them.
+                foreach (string stamp in new[] { "2026_03_05_12_00_00_000", "2026_03_04_12_00_00_000", "2026_03_05_08_00_00_000" })
+                    File.WriteAllBytes(Path.Combine(folder, "192.168.1.222_" + stamp + ".jpg"), new byte[0]);
+                string[] inDateOrder = { "192.168.1.222_2026_03_04_12_00_00_000.jpg", "192.168.1.222_2026_03_05_08_00_00_000.jpg", "192.168.1.222_2026_03_05_12_00_00_000.jpg" };
+
+                foreach (SortedList list in new[] { ImageProcessingThread.AnalyseDirectory(folder), ImageProcessingThread.AnalyseDirectory(folder, "192.168.1.222"), ImbadaImageProcessingThread.analyseDirectory(folder, "192.168.1.222") })
+                    Assert.Equal(inDateOrder, list.GetValueList().Cast<IjpgImage>().Select(i => i.FileName));
             }
             finally
             {
