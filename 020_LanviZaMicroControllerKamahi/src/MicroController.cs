@@ -69,8 +69,7 @@ namespace LanviZa.MicroController.Kamahi
         private bool cameraSleepAccuatorComplete;
 
         /// <summary>
-        /// Starts at construction time, so waits begin counting from then until the first line
-        /// arrives.
+        /// Starts at construction time and is refreshed by each command sent and each line received.
         /// </summary>
         private DateTime LastComMessageTime = DateTime.Now;
 
@@ -1124,11 +1123,9 @@ namespace LanviZa.MicroController.Kamahi
             {
                 if (!string.IsNullOrWhiteSpace(data))
                 {
-                    // Only non-blank lines refresh this time. ComMessageTimeout measures from
-                    // here, so every wait loop is limited by time since the last line received,
-                    // not by time since its command was sent. For example, if the last line
-                    // arrived 9 s ago, a new wait gives up after about 1 s unless the device
-                    // answers.
+                    // Non-blank lines refresh this time, as does SendMicroCommand. ComMessageTimeout
+                    // measures from here, so every wait loop gives up after 10 s with no line since
+                    // its command was sent or since the last line received.
                     this.LastComMessageTime = DateTime.Now;
 
                     string incomingLine = null;
@@ -1267,7 +1264,7 @@ namespace LanviZa.MicroController.Kamahi
 
         private bool ComMessageTimeout()
         {
-            // More than 10 s since the last non-blank line counts as a timeout.
+            // More than 10 s since the last command sent or non-blank line counts as a timeout.
             return this.SecondsSinceLastComMessage() > this.secondsToWaitForComMessage;
         }
 
@@ -1305,8 +1302,9 @@ namespace LanviZa.MicroController.Kamahi
             }
 
             // The response buffer is reset before writing, so replies are collected only from this
-            // command onward.
+            // command onward, and the wait for them is timed from this send.
             this.sbResponse = null;
+            this.LastComMessageTime = DateTime.Now;
 
             await Task.Factory.StartNew(
                 () =>

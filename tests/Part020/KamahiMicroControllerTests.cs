@@ -73,5 +73,37 @@ namespace Enterprise.Tests.Part020
             // Disconnecting turns the lights off.
             Assert.Equal(0, firmware.illLedValue);
         }
+
+        [Fact(Timeout = 300000)]
+        public async Task GetStatus_AfterTenSecondsOfSilence_WaitsForTheReply()
+        {
+            MessageLog.Instance.StartLog(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "kamahi-" + System.Guid.NewGuid().ToString("N")), "kamahi");
+            SerialPortWrapper.Instance.Simulate = true;
+            var firmware = MicroControllerSimulator.Instance;
+            firmware.ConnectPower();
+            var micro = MicroController.Instance;
+            try
+            {
+                Assert.True(await micro.Connect());
+
+                // The line stays silent past the 10 s limit, and the firmware answers the status
+                // request half a second after it was sent.
+                firmware.DisconnectPower();
+                await Task.Delay(11000);
+                var request = micro.GetStatus(null);
+                await Task.Delay(500);
+                firmware.ConnectPower();
+
+                var status = await request;
+                Assert.NotNull(status);
+                Assert.Equal("2.1", status.PcbVersion);
+            }
+            finally
+            {
+                await micro.Disconnect();
+                firmware.DisconnectPower();
+                MessageLog.Instance.CloseLog();
+            }
+        }
     }
 }
