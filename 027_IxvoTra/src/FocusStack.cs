@@ -308,10 +308,11 @@ namespace IxvoTra
             bool useCropRect = true;
 
             var cropRect = Rectangle.Empty;
-            if (useCropRect)
+            if (useCropRect && SubsampleFactor > 1)
             {
                 // Crops to the area covered by all images, with a 10-pixel margin, clipped to the
-                // image bounds. This keeps the FFT work small.
+                // image bounds. This keeps the FFT work small. The images are cropped only when
+                // they are subsampled, so otherwise the rectangle stays empty and moves nothing.
                 cropRect = fImages.GetMinSupportAll();
                 cropRect.Inflate(10, 10);
                 cropRect.Intersect(new Rectangle(new Point(0,0),sz));

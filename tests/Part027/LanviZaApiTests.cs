@@ -145,6 +145,32 @@ namespace Enterprise.Tests.Part027
         }
 
         [Fact]
+        public void FocusStackWithoutSubsamplingMeasuresTheRingsAroundTheCentre()
+        {
+            // A fine checker disc of radius 40 on plain grey at (300, 300): all its detail lies in
+            // ring 0 of rings 50 pixels wide.
+            var bitmap = new System.Drawing.Bitmap(400, 400, PixelFormat.Format24bppRgb);
+            for (int y = 0; y < bitmap.Height; y++)
+            {
+                for (int x = 0; x < bitmap.Width; x++)
+                {
+                    bool inDisc = (x - 300) * (x - 300) + (y - 300) * (y - 300) < 40 * 40;
+                    int value = !inDisc ? 175 : ((x / 2) + (y / 2)) % 2 == 0 ? 110 : 240;
+                    bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(value, value, value));
+                }
+            }
+            var list = new FocusImageList { MaxBinIndex = 5 };
+            list.AddFocusImage(bitmap);
+            var stack = new FocusStack(false) { SubsampleFactor = 1, Images = list };
+
+            stack.Doit(new System.Drawing.Size(100, 100), true, FocusStack.CenterSearchTypes.BlackRing, new ElbeRen.Geometry.Vector2D(300, 300), 5, 50,
+                new System.Drawing.Rectangle(200, 200, 200, 200), true, false);
+
+            float[] bins = list.Images[0].FocusMaxBins;
+            Assert.True(bins[0] > 100 * bins.Skip(2).Max(), "ring maxima: " + string.Join(", ", bins));
+        }
+
+        [Fact]
         public void HotPixelImageIsCapturedSavedAndLoaded()
         {
             File.Delete("hotPixelImage.png");
