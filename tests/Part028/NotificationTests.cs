@@ -212,6 +212,18 @@ namespace Enterprise.Tests.Part028
 		}
 
 		[Fact]
+		public void A_recipient_made_a_client_tells_its_view_the_address_is_gone()
+		{
+			var recipient = new NotificationMessageRecipientItemViewModel(new NotificationMessageRecipient { Email = "a@mail.example" });
+			var changed = new List<string>();
+			recipient.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+			recipient.ClientId = 12;
+
+			Assert.Equal(new[] { "ClientId", "Email" }, changed);
+		}
+
+		[Fact]
 		public void Recipients_found_by_the_programs_client_and_staff_searches_are_saved_and_listed_once()
 		{
 			// The lab's records behind a recipient's row: client 12 and staff member 5.

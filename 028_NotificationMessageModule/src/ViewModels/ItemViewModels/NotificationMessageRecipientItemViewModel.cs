@@ -28,6 +28,7 @@ namespace NotificationMessageModule.ViewModels.ItemViewModels
                 if (!object.Equals(value, ClientId))
                 {
                     Data.ClientId = value;
+                    RaisePropertyChanged(() => this.ClientId);
 
                     // This reads the value just stored, so the clearing setters below see the new
                     // ClientId. Their own null values never clear anything in turn.
@@ -52,6 +53,7 @@ namespace NotificationMessageModule.ViewModels.ItemViewModels
                 if (!object.Equals(value, StaffId))
                 {
                     Data.StaffId = value;
+                    RaisePropertyChanged(() => this.StaffId);
 
                     if (StaffId.HasValue)
                     {
@@ -74,6 +76,7 @@ namespace NotificationMessageModule.ViewModels.ItemViewModels
                 if (!object.Equals(value, RepId))
                 {
                     Data.RepId = value;
+                    RaisePropertyChanged(() => this.RepId);
 
                     if (RepId.HasValue)
                     {
@@ -96,6 +99,7 @@ namespace NotificationMessageModule.ViewModels.ItemViewModels
                 if (!object.Equals(value, Email))
                 {
                     Data.Email = value;
+                    RaisePropertyChanged(() => this.Email);
 
                     // An empty string is not null, so it still clears the id fields; only null
                     // leaves them as they are.
