@@ -187,7 +187,9 @@ namespace Enterprise.Tests.Part029
             Assert.True((bool)call("HasChanges", null));
 
             ((RalreTra.ViewModels.RelayCommand)get("SaveCommand")).Execute();
-            UiThread.PumpUntil(() => closed == 1, "the results window was not closed after the save");
+            UiThread.PumpUntil(() => shown.Count == 1, "the results were not saved");
+            // Save, unlike Close answered Yes, leaves the results window open.
+            Assert.Equal(0, closed);
             var save = api.Requests.First(r => r.PathAndQuery.Contains("UpdateSampleParticleTypeCounts"));
             Assert.EndsWith("sampleid=77&isCompleted=True", save.PathAndQuery);
             Assert.Equal(new[] { 3.0, 7.0 }, JArray.Parse(save.Body).Select(c => (double)c["ParticleCount"]));

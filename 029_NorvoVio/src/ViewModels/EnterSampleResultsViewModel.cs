@@ -155,12 +155,11 @@ namespace NorvoVio.ViewModels
         /// <summary>
         /// Returns true when the caller may close at once. Returns false when the view must stay
         /// open: the prompt was cancelled, errors remain, or an upload was started, whose
-        /// completion handler closes the view itself.
+        /// completion handler closes the view itself once the save succeeds.
         /// </summary>
         public bool CloseSave()
         {
            
-            _closeSave = true;
             // Nothing to save and nothing invalid, so closing needs no prompt.
             if (!HasChanges() && !HasError())
             { 
@@ -178,10 +177,12 @@ namespace NorvoVio.ViewModels
                     ShowMessage("Please correct the errors");
                     return false;
                 }
+                // Set only for this save, so the upload completion knows it came from closing.
+                _closeSave = true;
                 SaveSampleResults();
             }
             // After a save starts this still returns false. The view closes from
-            // SaveSampleResults_wc_UploadStringCompleted once the upload finishes.
+            // SaveSampleResults_wc_UploadStringCompleted once the upload succeeds.
             return false;
         }
 
@@ -233,11 +234,14 @@ namespace NorvoVio.ViewModels
 
             wc.Dispose();
 
-            // The view is closed after every completed upload, whether it succeeded or failed.
-            if (CloseView != null)
+            // The view is closed only when the save asked for on closing succeeded; a plain save
+            // or a failed one keeps it open with the edits.
+            if (_closeSave && e.Error == null && CloseView != null)
             {
                 CloseView(this, EventArgs.Empty);
             }
+            // Cleared on every path so a later ordinary save never closes the view.
+            _closeSave = false;
         }
 
         private void LoadParticleTypeMultipliersForSample()
