@@ -117,7 +117,7 @@ namespace NorvoVio.ViewModels
                 if (SelectedClientCopyToEmail != null && this.HasChanges == true)
                 {
                     // Yes saves and closes from the save callback. No discards the edits and
-                    // closes. Cancel keeps the window open.
+                    // closes. Cancel, or Yes on a duplicate address, keeps the window open.
                     MessageBoxResult result = RalreTra.Controls.SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
 
                     if (result == MessageBoxResult.No)
@@ -161,8 +161,8 @@ namespace NorvoVio.ViewModels
                         if (validationFailed == false)
                         {
                             SaveClientCopyToEmail(DoClose);
-                            return;
                         }
+                        return;
                     }
                     else
                     if (result == MessageBoxResult.Cancel)
@@ -235,12 +235,12 @@ namespace NorvoVio.ViewModels
         }
 
         // Kept apart so an entry is added (e.g. under test) where the prompt window cannot be
-        // loaded. False when the add is left to the save callback or cancelled.
+        // loaded. False when the add is left to the save callback, refused or cancelled.
         private bool PromptSaveBeforeAdd()
         {
             {
                 // Yes saves and adds the new entry from the save callback. No discards the edits
-                // first. Cancel adds nothing.
+                // first. Cancel, or Yes on a duplicate address, adds nothing.
                 MessageBoxResult result = RalreTra.Controls.SavePromptWindow.Show("Save Changes?", "Yes", "No", "Do you wish to save changes?", true, true);
 
                 if (result == MessageBoxResult.No)
@@ -284,8 +284,8 @@ namespace NorvoVio.ViewModels
                     if (validationFailed == false)
                     {
                         SaveClientCopyToEmail(AddNewItem);
-                        return false;
                     }
+                    return false;
                 }
                 else if (result == MessageBoxResult.Cancel)
                 {
