@@ -15,6 +15,7 @@ using ImageCaptureModule.ViewModels.DeviceSetup;
 using LanviZa.Resources.Events;
 using LanviZa.Resources.Parameters;
 using LanviZa.Resources.Status;
+using LanviZa.Simulate;
 using RalreTra.MessageBoxControl.ViewModels;
 using Xunit;
 
@@ -40,15 +41,18 @@ namespace Enterprise.Tests.Part013
             WebFactory.Staff = null;
             ImageCaptureViewModel.Simulate = false;
             WebFactory.SimulateICD = false;
+            // A test that failed part way leaves the simulated MICRO-I running; it is stopped here
+            // so that the next test starts it afresh.
+            Assert.True(LanviZaSimulate.Instance.Shutdown().Wait(TimeSpan.FromSeconds(60)), "the simulated MICRO-I did not shut down");
             api.Dispose();
         }
 
-        private static void WaitFor(Func<bool> condition, int seconds, string what)
+        private static void WaitFor(Func<bool> condition, int seconds, string what, Func<string> shown = null)
         {
             var until = DateTime.Now.AddSeconds(seconds);
             while (!condition())
             {
-                Assert.True(DateTime.Now < until, "timed out waiting for " + what);
+                Assert.True(DateTime.Now < until, "timed out waiting for " + what + (shown == null ? "" : "; the window shows: " + shown()));
                 Thread.Sleep(50);
             }
         }
@@ -71,9 +75,9 @@ namespace Enterprise.Tests.Part013
             capture.StartCaptureCommand.Execute();
 
             // The simulated device asks for a cassette; the user answers OK.
-            WaitFor(() => capture.MessageBoxViewModel.IsOpen, 60, "the insert-cassette prompt");
+            WaitFor(() => capture.MessageBoxViewModel.IsOpen, 60, "the insert-cassette prompt", () => capture.Message);
             capture.MessageBoxViewModel.Answer(MessageResult.Ok);
-            WaitFor(() => capture.Message == "Capture Completed", 180, "the capture to be stored");
+            WaitFor(() => capture.Message == "Capture Completed", 180, "the capture to be stored", () => capture.Message);
 
             var lines = api.Lines;
             Assert.StartsWith("GET api/ICD/MicroICameraParametersUsingSampleID/?sampleid=42&isUEyeCam=True&serialNumber=S!MU1A70R", lines[0]);
