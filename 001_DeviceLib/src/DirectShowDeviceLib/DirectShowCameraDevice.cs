@@ -759,9 +759,9 @@ namespace DirectShowDeviceLib
 				{
 					m_VidControl = capFilter as IAMVideoControl;
 
-					pCapture = DsFindPin.ByCategory(capFilter, PinCategory.Capture, mediaTypeNumber);
+					pCapture = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);
 
-					media = this.GetMediaType(m_pinStill, 0);
+					media = this.GetMediaType(m_pinStill, mediaTypeNumber);
 					ConfigPin(m_pinStill, media);
 				}
 
