@@ -202,6 +202,11 @@ namespace GuiTools
             }
         }
 
+        public void RemoveMouseLocationCallBack(MouseLocationCallback aMouseLocationCallback)
+        {
+            mouseLocationCallbackList.Remove(aMouseLocationCallback);
+        }
+
         /// <summary>
         /// Duplicate delegates are ignored here as well.
         /// </summary>

@@ -22,6 +22,10 @@ namespace GuiTools
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing) {
+				// Outside image controls outlive this control, so they must stop calling it.
+				foreach (NorrotraParallelImageControl anImbadaParallelImageControl in theImbadaParallelImageControls) {
+					anImbadaParallelImageControl.theParentNorrotraImageControl.RemoveMouseLocationCallBack(ShowSourceMouseLocationInControls);
+				}
 				if (components != null) {
 					components.Dispose();
 				}

@@ -78,6 +78,7 @@ namespace GuiTools
 		{
 			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl(toBeRemovedImageControl);
 			if (anImbadaParallelImageControl != null) {
+				anImbadaParallelImageControl.theParentNorrotraImageControl.RemoveMouseLocationCallBack(ShowSourceMouseLocationInControls);
 				if (theImbadaParallelImageControls.Contains(anImbadaParallelImageControl)) {
 					theImbadaParallelImageControls.Remove(anImbadaParallelImageControl);
 				}
@@ -93,6 +94,7 @@ namespace GuiTools
 		public void ClearALlImbadaParallelImageControl()
 		{
 			foreach (NorrotraParallelImageControl anImbadaParallelImageControl in theImbadaParallelImageControls) {
+				anImbadaParallelImageControl.theParentNorrotraImageControl.RemoveMouseLocationCallBack(ShowSourceMouseLocationInControls);
 				if (flowLayoutPanel.Controls.Contains(anImbadaParallelImageControl)) {
 					this.SuspendLayout();
 					flowLayoutPanel.Controls.Remove(anImbadaParallelImageControl);
@@ -192,8 +194,9 @@ namespace GuiTools
 		
 		internal void ShowSourceMouseLocationInControls(Object sender, IPixel aPixel)
 		{
-			// A sender whose view was removed or cleared stays subscribed and is ignored. The pointer
-			// is mapped like the middle-click centre so all views mark the same point.
+			// A sender whose view was removed or cleared is unsubscribed, and its own zoomed image
+			// control, still subscribed, is ignored. The pointer is mapped like the middle-click
+			// centre so all views mark the same point.
 			NorrotraParallelImageControl anImbadaParallelImageControl = GetCorrespondingParallelImageControl((ImbadaImageControl)sender);
 			if (anImbadaParallelImageControl == null) {
 				return;

@@ -603,6 +603,12 @@ namespace GuiTools
             {
                 components.Dispose();
             }
+            // The parent image control outlives this pane, so its handlers are taken off again.
+            if (disposing && theParentNorrotraImageControl != null)
+            {
+                theParentNorrotraImageControl.PreviewKeyDown -= ParallelImageControlPreviewKeyDown;
+                theParentNorrotraImageControl.MouseClick -= ParentNorrotraImageControlMouseClick;
+            }
             base.Dispose(disposing);
         }
 

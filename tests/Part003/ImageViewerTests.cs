@@ -206,6 +206,21 @@ namespace Enterprise.Tests.Part003
         }
 
         [Fact]
+        public void ClosedZoomFormLetsLaterMouseLocationCallbacksRun()
+        {
+            var source = new ImbadaImageControl { Image = TestImage(80, 60) };
+            var zoomForm = new ImbadaImageZoomForm();
+            zoomForm.AddImageControlToParallelControl(source);
+            zoomForm.Show();
+            zoomForm.Close();
+            bool called = false;
+            source.AddMouseLocationCallBack((s, p) => called = true);
+            typeof(Control).GetMethod("OnMouseMove", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(source, new object[] { new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0) });
+            Assert.True(called);
+        }
+
+        [Fact]
         public void ArrowKeyCentresPanesWithDifferingTransformsOnTheSamePoint()
         {
             using (var panes = new ImbadaParallelImagesControl())
