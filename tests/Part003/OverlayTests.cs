@@ -152,6 +152,26 @@ namespace Enterprise.Tests.Part003
             Assert.False(circle.IsOnOverlayObject(new PointF(54, 50), zoom));
         }
 
+        [Fact]
+        public void CentredUnscaledImageIsResizedFromItsDrawnCorner()
+        {
+            // A 40x20 image centred on (50,50) and drawn unscaled at zoom 2 covers the image
+            // points (40,45) to (60,55).
+            var image = new OverlayObjImage { TheBitmap = new Bitmap(40, 20), Alignment = OverlayObjImage.Alignments.centred,
+                IsScaled = false, Location = new PointF(50, 50), IsEditing = true };
+            var zoom = new OverlayObjTransform { Scale = 2 };
+            using (var screen = new Bitmap(200, 200))
+            using (Graphics g = Graphics.FromImage(screen))
+            {
+                image.DrawObject(g, zoom);
+                Assert.True(image.IsOnOverlayObject(new PointF(60, 55), zoom));
+                // Dragging the lower-right corner to (70,60) keeps the upper-left one at (40,45).
+                image.InteractiveEditing(g, Point.Round(zoom.scalePointF(new PointF(70, 60))), zoom);
+            }
+            Assert.Equal(new SizeF(60, 30), image.DestinationSize);
+            Assert.Equal(new PointF(55, 52.5f), image.Location);
+        }
+
         private static double Distance(PointF a, PointF b)
         {
             return Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));

@@ -213,13 +213,12 @@ namespace GuiTools.OverlayObjects
                 {
                     EditingMarkers = new List<OverlayObj>();
 
-                    OverlayObj newMarker = OverlayObj.GetEditingMark(location, aScaleTrans);
+                    // The markers sit on the drawn corners, taken back into image coordinates.
+                    OverlayObj newMarker = OverlayObj.GetEditingMark(aScaleTrans.invScalePointF(destinationRect.Location), aScaleTrans);
                     newMarker.Name = UPPER_LEFT;
                     EditingMarkers.Add(newMarker);
 
-                    // The lower-right marker is placed at the location plus the unscaled
-                    // destination size, in image coordinates.
-                    newMarker = OverlayObj.GetEditingMark(PointF.Add(location, destinationSize), aScaleTrans);
+                    newMarker = OverlayObj.GetEditingMark(aScaleTrans.invScalePointF(new PointF(destinationRect.Right, destinationRect.Bottom)), aScaleTrans);
                     newMarker.Name = LOWER_RIGHT;
                     EditingMarkers.Add(newMarker);
                 }
@@ -242,26 +241,33 @@ namespace GuiTools.OverlayObjects
                 //Get base transformed point
                 PointF baseTransformedPoint = aScaleTrans.invScalePointF(point);
                 EditingMarkers[EditedMarkIndex].Location = baseTransformedPoint;
+                // The corners are worked in image coordinates, where an unscaled image covers its
+                // size divided by the scale and a centred one starts half that size before the
+                // location.
+                SizeF imageSize = isScaled ? destinationSize : aScaleTrans.invScaleSizeF(destinationSize);
+                PointF upperLeft = (alignment == Alignments.centred) ? PointF.Subtract(location, new SizeF(imageSize.Width / 2, imageSize.Height / 2)) : location;
                 // Markers are told apart by the Name given to them when they were created.
                 switch (EditingMarkers[EditedMarkIndex].Name)
                 {
                     // Dragging the top-left corner keeps the bottom-right edge fixed. Size shrinks
-                    // by the distance moved: with location (10,10), size 100x50 and a drag to
-                    // (20,15), the new size is 90x45. Location is updated after the size because
-                    // the size uses the old location.
+                    // by the distance moved: with the corner at (10,10), size 100x50 and a drag to
+                    // (20,15), the new size is 90x45. The corner is updated after the size because
+                    // the size uses the old corner.
                     case UPPER_LEFT:
                         //resize Destination
-                        destinationSize = new SizeF(destinationSize.Width - (baseTransformedPoint.X - location.X),
-                            destinationSize.Height - (baseTransformedPoint.Y - location.Y));
-                        Location = baseTransformedPoint;
+                        imageSize = new SizeF(imageSize.Width - (baseTransformedPoint.X - upperLeft.X),
+                            imageSize.Height - (baseTransformedPoint.Y - upperLeft.Y));
+                        upperLeft = baseTransformedPoint;
                         break;
                     case LOWER_RIGHT:
                         //resize Destination
-                        destinationSize = new SizeF(baseTransformedPoint.X - location.X, baseTransformedPoint.Y - location.Y);
+                        imageSize = new SizeF(baseTransformedPoint.X - upperLeft.X, baseTransformedPoint.Y - upperLeft.Y);
                         break;
                     default:
                         break;
                 }
+                destinationSize = isScaled ? imageSize : aScaleTrans.scaleSizeF(imageSize);
+                Location = (alignment == Alignments.centred) ? PointF.Add(upperLeft, new SizeF(imageSize.Width / 2, imageSize.Height / 2)) : upperLeft;
 
 
             }
