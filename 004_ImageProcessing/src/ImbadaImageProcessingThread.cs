@@ -480,6 +480,7 @@ namespace ImageProcessing
     {
       // set the current image index
       ((FileImageSource)this.imageSource).setIndex(currentFrameIndex);
+      currentJpgImage = ((FileImageSource)this.imageSource).CurrentJpgImage;
     }
 
     if (this.waitForTrigger)

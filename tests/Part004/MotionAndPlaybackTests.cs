@@ -121,6 +121,37 @@ namespace Enterprise.Tests.Part004
         }
 
         [Fact]
+        public void ImbadaPlayerHandsOnAndReportsTheFrameItIsOn()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ipt_" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                foreach (string stamp in new[] { "10_00_00_500", "10_00_01_000" })
+                    using (Bitmap frame = TestImages.Rgb(16, 16, (x, y) => Color.Gray))
+                        frame.Save(Path.Combine(folder, "cam_" + stamp + ".jpg"), ImageFormat.Jpeg);
+                LordaTec.FileImageSource source = new LordaTec.FileImageSource();
+                source.SetSourcePath(Path.Combine(folder, "any.jpg"));
+
+                ImbadaImageProcessingThread imbada = new ImbadaImageProcessingThread { ImageSource = source };
+                List<string> names = new List<string>();
+                ManualResetEvent finished = new ManualResetEvent(false);
+                imbada.setProcessFrameDelegate((image, info) => names.Add(info == null ? null : info.FileName));
+                imbada.setAllProcessingFinished((image, info) => finished.Set());
+                imbada.play();
+                imbada.startLoadingAndProcessing();
+
+                Assert.True(finished.WaitOne(20000), "playback did not finish");
+                Assert.Equal(new[] { "cam_10_00_00_500.jpg", "cam_10_00_01_000.jpg" }, names.ToArray());
+                Assert.Equal(36001000, imbada.getCurrentTimeNumber());
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void AnalyseDirectoryListsCameraImagesFromSeveralDaysInDateOrder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "ipt_" + Guid.NewGuid());
