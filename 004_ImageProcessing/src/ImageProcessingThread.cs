@@ -45,9 +45,9 @@ namespace ImageProcessing
         private EventWaitHandle captureTriggerWait; //used when wantin to capture an image from hardware triggering.
         private bool videoRealTime = false;
         /// <summary>
-        /// Starts true, so videoSlowWait below is created signalled.
+        /// Starts false, so videoSlowWait below is created signalled.
         /// </summary>
-        private bool videoSlow = true;
+        private bool videoSlow = false;
         /// <summary>
         /// Longest time videoSlowWait.WaitOne blocks on each frame, and only while that event is
         /// reset.
@@ -176,14 +176,14 @@ namespace ImageProcessing
         }
 
         /// <summary>
-        /// Resetting videoSlowWait makes the loop block the full videoSlowDownMills on each frame.
+        /// A signalled videoSlowWait returns at once, so the per-frame delay is skipped.
         /// </summary>
         public void fast()
         {
             if (videoSlow)
             {
                 videoSlow = false;
-                videoSlowWait.Reset();
+                videoSlowWait.Set();
             }
         }
 
@@ -300,14 +300,14 @@ namespace ImageProcessing
         }
 
         /// <summary>
-        /// A signalled videoSlowWait returns at once, so the per-frame delay is skipped.
+        /// Resetting videoSlowWait makes the loop block the full videoSlowDownMills on each frame.
         /// </summary>
         public void slow()
         {
             if (!videoSlow)
             {
                 videoSlow = true;
-                videoSlowWait.Set();
+                videoSlowWait.Reset();
             }
         }
 
@@ -317,7 +317,7 @@ namespace ImageProcessing
         public void slowFast()
         {
             videoSlow = !videoSlow;
-            if (videoSlow)
+            if (!videoSlow)
             {
                 videoSlowWait.Set();
             }
@@ -430,7 +430,7 @@ namespace ImageProcessing
             imageLoadingAndProcessingThread.IsBackground = true;
             // event handle is set when play button is pressed in GUI
             videoPauseWait = new EventWaitHandle(videoPlay, EventResetMode.ManualReset);
-            videoSlowWait = new EventWaitHandle(videoSlow, EventResetMode.ManualReset);
+            videoSlowWait = new EventWaitHandle(!videoSlow, EventResetMode.ManualReset);
             videoRealTimeWait = new AutoResetEvent(false);
             captureTriggerWait = new EventWaitHandle(waitForCaptureTrigger, EventResetMode.ManualReset);
             previousJpgImage = null;

@@ -36,11 +36,10 @@ namespace ImageProcessing
   private AutoResetEvent waitForTriggerEvent;
 
   /// <summary>
-  /// While videoSlow is true, videoSlowWait is set, so the 500 ms wait returns at once and play is
-  /// fast. While it is false, the handle is reset and each frame waits the full 500 ms. The names
-  /// are the reverse of the effect.
+  /// While videoSlow is false, videoSlowWait is set, so the 500 ms wait returns at once and play is
+  /// fast. While it is true, the handle is reset and each frame waits the full 500 ms.
   /// </summary>
-  private bool videoSlow = true;		// the slow of the video
+  private bool videoSlow = false;		// the slow of the video
   private bool waitForTrigger = false;
   private int videoSlowDownMills = 500; // the slow of the video value in milliseconds
   private int frameStep = 1;			// the step of the frames during video play
@@ -111,8 +110,8 @@ namespace ImageProcessing
    if (videoSlow)
    {
     videoSlow = false;
-    // Resetting the slow handle makes the loop's timed wait run out its full delay.
-    this.videoSlowWait.Reset();
+    // Setting the slow handle makes the loop's timed wait return at once.
+    this.videoSlowWait.Set();
    }
   }
 
@@ -238,7 +237,7 @@ namespace ImageProcessing
    if (!videoSlow)
    {
     videoSlow = true;
-    this.videoSlowWait.Set();
+    this.videoSlowWait.Reset();
    }
   }
 
@@ -246,7 +245,7 @@ namespace ImageProcessing
   {
    videoSlow = !videoSlow;
 
-   if (videoSlow)
+   if (!videoSlow)
    {
     this.videoSlowWait.Set();
    }
@@ -347,7 +346,7 @@ namespace ImageProcessing
    this.videoPauseWait = new EventWaitHandle(videoPlay, EventResetMode.ManualReset);
 
    // create an event object to run/pause the thread
-   this.videoSlowWait = new EventWaitHandle(videoSlow, EventResetMode.ManualReset);
+   this.videoSlowWait = new EventWaitHandle(!videoSlow, EventResetMode.ManualReset);
 
    // create an event object to wait for trigger
    this.waitForTriggerEvent = new AutoResetEvent(waitForTrigger);

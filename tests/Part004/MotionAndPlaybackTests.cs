@@ -121,6 +121,39 @@ namespace Enterprise.Tests.Part004
         }
 
         [Fact]
+        public void SlowPlaybackWaitsOnEachFrameAndFastDoesNot()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ipt_" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                foreach (string stamp in new[] { "10_00_00_500", "10_00_01_000", "10_00_01_500" })
+                    using (Bitmap frame = TestImages.Rgb(16, 16, (x, y) => Color.Gray))
+                        frame.Save(Path.Combine(folder, "cam_" + stamp + ".jpg"), ImageFormat.Jpeg);
+                LordaTec.FileImageSource source = new LordaTec.FileImageSource();
+                source.SetSourcePath(Path.Combine(folder, "any.jpg"));
+
+                foreach (bool slow in new[] { true, false })
+                    foreach (IImageProcessingThread p in new IImageProcessingThread[] { new ImageProcessingThread { ImageSource = source }, new ImbadaImageProcessingThread { ImageSource = source } })
+                    {
+                        ManualResetEvent finished = new ManualResetEvent(false);
+                        p.setAllProcessingFinished((image, info) => finished.Set());
+                        if (slow) p.slow(); else p.fast();
+                        System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+                        p.play();
+                        p.startLoadingAndProcessing();
+                        Assert.True(finished.WaitOne(20000), "playback did not finish");
+                        // Slow waits 500 ms after each of the three frames.
+                        Assert.True(slow == watch.ElapsedMilliseconds >= 1000, p.GetType().Name + (slow ? " slow" : " fast") + " took " + watch.ElapsedMilliseconds + " ms");
+                    }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void ImbadaPlayerHandsOnAndReportsTheFrameItIsOn()
         {
             string folder = Path.Combine(Path.GetTempPath(), "ipt_" + Guid.NewGuid());
