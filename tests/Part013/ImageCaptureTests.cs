@@ -137,6 +137,23 @@ namespace Enterprise.Tests.Part013
         }
 
         [Fact(Timeout = 300000)]
+        public async Task A_capture_whose_settings_request_fails_stops_and_says_so()
+        {
+            var capture = new ImageCaptureViewModel("45", s => Task.FromException<CaptureParameters>(new InvalidOperationException("The settings service is down")), () => Task.CompletedTask);
+            capture.StartCaptureCommand.Execute();
+
+            WaitFor(() => capture.Message != null && capture.Message.StartsWith("Capture could not be started"), 60, "the failed start-up", () => capture.Message);
+            Assert.Contains("The settings service is down", capture.Message);
+            Assert.False(capture.TriggeringCapture);
+            Assert.False(capture.IsCapturing);
+
+            var closed = new ManualResetEventSlim();
+            capture.ReadyToClose += (s, e) => closed.Set();
+            await capture.Shutdown();
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(30)));
+        }
+
+        [Fact(Timeout = 300000)]
         public async Task An_afternoon_capture_is_uploaded_with_its_afternoon_capture_time()
         {
             WebFactory.Staff = new StaffInformation { StaffId = 5 };

@@ -307,36 +307,47 @@ namespace ImageCaptureModule.ViewModels
                 api.CaptureComplete += Api_CaptureCompleteAsync;
 
                 // Startup API
-                if (await api.Startup(null, SampleId))
+                try
                 {
-                    Message = string.Format("Loading MICRO-I Status");
-                    LanviZaStatus status = await api.LoadStatus();
-
-                    Message = string.Format("Loading settings for MICRO-I");
-                    DeviceStatus = status;
-                    // The host returns null when no settings are found. That ends this attempt and
-                    // clears both busy flags.
-                    CaptureParameters parameters = requestSettingsAction != null ? await requestSettingsAction(status) : null;
-
-                    if (parameters == null)
+                    if (await api.Startup(null, SampleId))
                     {
-                        // No settings found
-                        Message = string.Format("Settings could not be loaded{0}Please try again", Environment.NewLine);
-                        IsCapturing = false;
-                        TriggeringCapture = false;
+                        Message = string.Format("Loading MICRO-I Status");
+                        LanviZaStatus status = await api.LoadStatus();
+
+                        Message = string.Format("Loading settings for MICRO-I");
+                        DeviceStatus = status;
+                        // The host returns null when no settings are found. That ends this attempt and
+                        // clears both busy flags.
+                        CaptureParameters parameters = requestSettingsAction != null ? await requestSettingsAction(status) : null;
+
+                        if (parameters == null)
+                        {
+                            // No settings found
+                            Message = string.Format("Settings could not be loaded{0}Please try again", Environment.NewLine);
+                            IsCapturing = false;
+                            TriggeringCapture = false;
+                        }
+                        else
+                        {
+                            Message = string.Format("Settings Loaded Starting Capture");
+                            await api.StartCapture(parameters);
+                        }
                     }
                     else
                     {
-                        Message = string.Format("Settings Loaded Starting Capture");
-                        await api.StartCapture(parameters);
+                        // Names whichever part did not report as connected. With both missing this
+                        // reads "MICRO-I Camera & Device was not found."; with only the camera
+                        // missing, "MICRO-I Camera was not found."
+                        Message = string.Format("MICRO-I {0}{1}{2} was not found.{3}Please ensure the MICRO-I is connected, powered on & the drivers are installed.", !CameraConnected ? "Camera" : "", !CameraConnected && !MicroConnected ? " & " : "", !MicroConnected ? "Device" : "", Environment.NewLine);
+                        IsCapturing = false;
+                        TriggeringCapture = false;
                     }
                 }
-                else
+                catch (Exception e)
                 {
-                    // Names whichever part did not report as connected. With both missing this
-                    // reads "MICRO-I Camera & Device was not found."; with only the camera
-                    // missing, "MICRO-I Camera was not found."
-                    Message = string.Format("MICRO-I {0}{1}{2} was not found.{3}Please ensure the MICRO-I is connected, powered on & the drivers are installed.", !CameraConnected ? "Camera" : "", !CameraConnected && !MicroConnected ? " & " : "", !MicroConnected ? "Device" : "", Environment.NewLine);
+                    // A failed start-up, status read or settings request ends this attempt like
+                    // the failures above, so Start Capture can be pressed again.
+                    Message = string.Format("Capture could not be started{0}{1}", Environment.NewLine, e.Message);
                     IsCapturing = false;
                     TriggeringCapture = false;
                 }
