@@ -84,18 +84,19 @@ namespace ClientManagementModule.ViewModels
         {
             RepresentitiveItemViewModel r = item as RepresentitiveItemViewModel;
 
-            if (r == null)
+            // A representative whose contact is still loading is kept in the list.
+            if (r == null || r.Contact == null)
             {
                 return true;
             }
 
-            // Matching ignores case by upper-casing both sides; a null SearchString or a null
-            // contact field throws here.
+            // Matching ignores case by upper-casing both sides; a null SearchString throws here,
+            // and a contact field that is not set never matches.
             string q = SearchString.ToUpper();
 
-            return (r.Contact.FirstName.ToUpper().Contains(q) || r.Contact.LastName.ToUpper().Contains(q))
-                    || (r.Contact.Email.ToUpper().Contains(q)) || (r.Contact.PhoneMobile.ToUpper().Contains(q))
-                    || (r.Contact.PhoneLandLine.ToUpper().Contains(q));
+            return ((r.Contact.FirstName != null && r.Contact.FirstName.ToUpper().Contains(q)) || (r.Contact.LastName != null && r.Contact.LastName.ToUpper().Contains(q)))
+                    || (r.Contact.Email != null && r.Contact.Email.ToUpper().Contains(q)) || (r.Contact.PhoneMobile != null && r.Contact.PhoneMobile.ToUpper().Contains(q))
+                    || (r.Contact.PhoneLandLine != null && r.Contact.PhoneLandLine.ToUpper().Contains(q));
         }
 
         private void StartSearchWait()
