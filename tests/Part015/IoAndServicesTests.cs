@@ -192,6 +192,14 @@ namespace Enterprise.Tests.Part015
             Assert.Equal(24, package.Bail);
         }
 
+        [Fact]
+        public void SamplePackageReadsBackTheStallNumberItWrites()
+        {
+            SamplePackage package = new SamplePackage();
+            Assert.True(package.FullPackageReceived(Package(1, "1001").Packet2Data()));
+            Assert.Equal(12, package.BailNumber);
+        }
+
         public class Camera
         {
             public string Name { get; set; }

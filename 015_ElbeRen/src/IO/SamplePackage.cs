@@ -198,9 +198,9 @@ namespace ElbeRen.IO
             if (data.Count==bigPackageLength) {
                 // Two ASCII digits to a number: "3","2" becomes (51-48)*10 + (50-48) = 32.
                 dataLength = (((byte)data[4]) - 48) * 10 + (byte)data[5] - 48;
-                // Reads bytes 6-7 as base-16 digits, while Packet2Data writes the stall number at
-                // bytes 7-8 behind a fixed '1'.
-                bailNumber = ((byte)data[6] - 48) * 16 + (byte)data[7] - 48;
+                // Reads bytes 7-8 as base-16 digits, where Packet2Data writes the stall number
+                // behind a fixed '1'.
+                bailNumber = ((byte)data[7] - 48) * 16 + (byte)data[8] - 48;
                 cowTag = byteArray2String( (byte[])data.GetRange(9,cowTagLength).ToArray(typeof(byte)));
                 cowID = byteArray2String((byte[])data.GetRange(24,cowIDLength).ToArray(typeof(byte)));
                 feedType = byteArray2String((byte[])data.GetRange(30,feedTypeLength).ToArray(typeof(byte)));
