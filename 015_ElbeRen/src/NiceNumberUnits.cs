@@ -141,6 +141,11 @@ namespace ElbeRen
         {
             int numberLength = num.ToString().Length;
 
+            if (num < 0)
+            {
+                return "Minus " + ConvertNumberToText(checked(-num)).Trim();
+            }
+
             if (num >= 1000000000)
             {
                 return ConvertNumberToText(num / 10000000) + " Crore" + (num % 10000000 == 0 ? "" : " " + ConvertNumberToText(num % 10000000).Trim());

@@ -104,6 +104,13 @@ namespace Enterprise.Tests.Part015
         }
 
         [Fact]
+        public void NiceNumberUnitsNamesANegativeNumber()
+        {
+            Assert.Equal("Minus Five", NiceNumberUnits.ConvertNumberToText(-5));
+            Assert.Equal("Minus One Thousand Two Hundred Thirty Four", NiceNumberUnits.ConvertNumberToText(-1234));
+        }
+
+        [Fact]
         public void Conv2ComputesTheCentredConvolution()
         {
             const int aWidth = 5, aHeight = 4, bWidth = 3, bHeight = 3;
