@@ -256,5 +256,19 @@ namespace Enterprise.Tests.Part029
             Assert.True(vm.IsIndividual);
             Assert.Equal(new[] { "SamplesReadOnly", "IsIndividual", "ShowIndividual" }, changed);
         }
+
+        [Fact]
+        public void Results_saved_before_their_counts_arrive_send_nothing_and_close_without_a_prompt()
+        {
+            var type = typeof(SampleViewModel).Assembly.GetType("NorvoVio.ViewModels.EnterSampleResultsViewModel");
+            var vm = Activator.CreateInstance(type);
+            GC.SuppressFinalize(vm);
+
+            ((RalreTra.ViewModels.RelayCommand)type.GetProperty("SaveCommand").GetValue(vm, null)).Execute();
+            Assert.Empty(api.Requests);
+            // What Close checks before it would ask to save (the prompt is a WPF window).
+            Assert.False((bool)type.GetMethod("HasChanges").Invoke(vm, null));
+            Assert.False((bool)type.GetMethod("HasError").Invoke(vm, null));
+        }
     }
 }

@@ -95,16 +95,16 @@ namespace NorvoVio.ViewModels
 
         public bool HasError()
         {
-            // Any count item with a non-empty Error blocks saving.
-            return SampleParticleTypeCounts.Where(particleCount => !string.IsNullOrEmpty(particleCount.Error)).Any();
+            // Any count item with a non-empty Error blocks saving. Before the counts have loaded
+            // there is none.
+            return SampleParticleTypeCounts != null && SampleParticleTypeCounts.Where(particleCount => !string.IsNullOrEmpty(particleCount.Error)).Any();
         }
 
         public bool HasChanges()
         {
             // True when any count item reports its own changes or the PG multiplier differs from
-            // the copy taken at load or last save. This and HasError need SampleParticleTypeCounts
-            // to have loaded.
-            return SampleParticleTypeCounts.Where(particleCount => particleCount.HasChanges).Any() || ChangeTrackingHelper.HasChanges(OrigPGMultiplier, PGMultiplier);
+            // the copy taken at load or last save. Counts that have not loaded hold no changes.
+            return (SampleParticleTypeCounts != null && SampleParticleTypeCounts.Where(particleCount => particleCount.HasChanges).Any()) || ChangeTrackingHelper.HasChanges(OrigPGMultiplier, PGMultiplier);
         }
 
         private void CloseCommandExecute()
@@ -136,7 +136,8 @@ namespace NorvoVio.ViewModels
 
         private bool SaveCommandCanExecute()
         {
-            return true;
+            // Nothing is saved until the counts and the PG multiplier have loaded.
+            return SampleParticleTypeCounts != null && PGMultiplier != null;
         }
 
         private void SaveCommandExecute()
