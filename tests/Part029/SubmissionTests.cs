@@ -270,5 +270,32 @@ namespace Enterprise.Tests.Part029
             Assert.False((bool)type.GetMethod("HasChanges").Invoke(vm, null));
             Assert.False((bool)type.GetMethod("HasError").Invoke(vm, null));
         }
+
+        private class DrenchSmartSamplesModel : AddDrenchSmartSamplesViewModel
+        {
+            public readonly List<string> Shown = new List<string>();
+            public DrenchSmartSamplesModel(int labId) : base(labId) { }
+            protected override void ShowMessage(string message) { Shown.Add(message); }
+        }
+
+        [Fact]
+        public void DrenchSmart_samples_are_not_added_with_a_collection_date_in_the_future()
+        {
+            api.On("api/sample/DrenchSmartDrenchesByLabId", "[]");
+            api.On("api/sample/IsProductDSDayOne", "true");
+            api.On("api/sample/AnimalTypeSampleCount", "10");
+            var vm = new DrenchSmartSamplesModel(12);
+            ClientTests.WaitFor(() => vm.DrenchSmartDrenches != null && vm.ProductIsDSDayOne && vm.AnimalTypeSampleCount == 10);
+            vm.DrenchCheckCommand.Execute(new DrenchSmartDrench { DrenchSmartDrenchID = 3, DrenchName = "Ivomec" });
+            vm.Selections[0].SampleCount = 10;
+            // What the Add button checks first; the button's own message names WPF's MessageBox.
+            Func<bool> canAdd = () => (bool)typeof(AddDrenchSmartSamplesViewModel).GetMethod("AddCommandCanExecute", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, null);
+
+            vm.CollectionDate = DateTime.Today;
+            Assert.True(canAdd());
+            vm.CollectionDate = DateTime.Today.AddDays(2);
+            Assert.False(canAdd());
+            Assert.Equal(new[] { "Collection date cannot be in the future" }, vm.Shown);
+        }
     }
 }

@@ -136,11 +136,19 @@ namespace NorvoVio.ViewModels
         }
 
         /// <summary>
-        /// Requires at least one group and a positive count in every group. For example, counts 5
-        /// and 0 fail, and 5 and 3 pass.
+        /// Requires a collection date that is not in the future, at least one group and a positive
+        /// count in every group. For example, counts 5 and 0 fail, and 5 and 3 pass.
         /// </summary>
         private Boolean AddCommandCanExecute()
         {
+            // A date picked in the calendar is local time and the default one UTC, so both are
+            // compared in UTC.
+            if(CollectionDate.ToUniversalTime().CompareTo(DateTime.UtcNow)>0)
+            {
+                ShowMessage("Collection date cannot be in the future");
+                return false;
+            }
+
             //All Selected drench groups must have a sample count
             if (Selections != null)
             {
@@ -151,12 +159,6 @@ namespace NorvoVio.ViewModels
                         return !Selections.Any(v => v.SampleCount <= 0);
                     }
                 }
-                return false;
-            }
-            
-            if(CollectionDate.CompareTo(DateTime.UtcNow)>0)
-            {
-                MessageBox.Show("Collection date cannot be in the future");
                 return false;
             }
             return true;
@@ -224,6 +226,11 @@ namespace NorvoVio.ViewModels
         }
 
         public event EventHandler SamplesAdded;
+
+        /// <summary>
+        /// The WPF call of this screen's messages, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
 
         private void LoadDrenchSmartDrenches()
         {
