@@ -424,5 +424,30 @@ namespace Enterprise.Tests.Part029
             vm.ServiceType.ServiceName = "Crutching";
             Assert.True(vm.HasChanges());
         }
+
+        private class ProductScreen : ProductViewModel
+        {
+            protected override void ShowMessage(string text) { }
+        }
+
+        [Fact]
+        public void A_product_added_by_name_is_a_new_product_of_that_name()
+        {
+            api.On("api/lookupmaintenance/Products", "[{\"ProductID\":1,\"ProductName\":\"FECPAK\",\"SortOrder\":1}]");
+            api.On("api/lookupmaintenance/addProduct", r => r.Body.Replace("\"ProductID\":0", "\"ProductID\":2"));
+
+            var vm = new ProductScreen();
+            WaitFor(() => vm.Products != null);
+            // The product open in the editor, then the name typed in the add box.
+            vm.Product = vm.Products[0];
+            vm.ProductName = "DrenchSmart";
+            vm.AddCommand.Execute();
+            WaitFor(() => api.RequestsTo("api/lookupmaintenance/addProduct").Any());
+
+            var sent = Sent(api, "addProduct").Body;
+            Assert.Contains("\"ProductID\":0", sent);
+            Assert.Contains("\"ProductName\":\"DrenchSmart\"", sent);
+            WaitFor(() => vm.Product.ProductID == 2);
+        }
     }
 }

@@ -268,11 +268,13 @@ namespace NorvoVio.ViewModels
         {
             if (this.AddCommandCanExecute())
             {
+                // The add sends a new product of the name entered.
+                Product = new Product { ProductName = ProductName };
                 AddProduct();
             }
             else
             {
-                MessageBox.Show("Please enter a product name");
+                ShowMessage("Please enter a product name");
             }
         }
 
@@ -713,7 +715,7 @@ namespace NorvoVio.ViewModels
         {
             if (this.IsSaving)
             {
-                MessageBox.Show("Save is progress. " + Environment.NewLine + "Please wait.");
+                ShowMessage("Save is progress. " + Environment.NewLine + "Please wait.");
                 return;
             }
 
@@ -745,6 +747,11 @@ namespace NorvoVio.ViewModels
 
             wc.Dispose();
         }
+
+        /// <summary>
+        /// The WPF call of this screen's messages, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
 
         #endregion
 
