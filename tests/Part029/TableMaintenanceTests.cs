@@ -430,6 +430,11 @@ namespace Enterprise.Tests.Part029
             protected override void ShowMessage(string text) { }
         }
 
+        private class ChemicalScreen : ChemicalViewModel
+        {
+            protected override void ShowMessage(string text) { }
+        }
+
         [Fact]
         public void A_product_added_by_name_is_a_new_product_of_that_name()
         {
@@ -448,6 +453,27 @@ namespace Enterprise.Tests.Part029
             Assert.Contains("\"ProductID\":0", sent);
             Assert.Contains("\"ProductName\":\"DrenchSmart\"", sent);
             WaitFor(() => vm.Product.ProductID == 2);
+        }
+
+        [Fact]
+        public void A_chemical_save_the_server_rejects_keeps_the_edit_and_its_errors()
+        {
+            Part017.UiThread.Start();
+            api.On("api/lookupmaintenance/AllChemicals", "[{\"ChemicalID\":4,\"ChemicalName\":\"Abamectin\"}]");
+            api.On("api/lookupmaintenance/updateChemical", "{\"ChemicalID\":4,\"ChemicalName\":\"\",\"ValidationErrors\":{\"chemicalname\":\"Required\"}}");
+
+            var vm = new ChemicalScreen();
+            Part017.UiThread.PumpUntil(() => vm.Chemicals != null, "the chemicals did not load");
+            // The picked chemical as loaded, and the user's edit of it.
+            vm.OrigChemical = new NorvoVio.Models.Chemical { ChemicalID = 4, ChemicalName = "Abamectin" };
+            vm.Chemical = new NorvoVio.Models.Chemical { ChemicalID = 4, ChemicalName = "" };
+            // What Save runs once a change is seen; its "no change" message names WPF's MessageBox.
+            typeof(ChemicalViewModel).GetMethod("UpdateChemical", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(vm, null);
+            Part017.UiThread.PumpUntil(() => !vm.IsSaving, "the save was not answered");
+
+            Assert.True(vm.Chemical.HasErrors);
+            Assert.True(vm.HasChanges());
+            Assert.Single(api.RequestsTo("api/lookupmaintenance/AllChemicals"));
         }
     }
 }

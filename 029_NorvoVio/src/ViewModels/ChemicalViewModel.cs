@@ -440,7 +440,7 @@ namespace NorvoVio.ViewModels
                         // A fresh deserialize gives an independent original equal to the saved
                         // record, so HasChanges is false after a good save.
                         OrigChemical = JsonConvert.DeserializeObject<Chemical>(e.Result);
-                        MessageBox.Show("Chemical Updated");
+                        ShowMessage("Chemical Updated");
                         if (this.newChemicalselection != null)
                         {
                             _selectedChemical = this.newChemicalselection;
@@ -469,12 +469,18 @@ namespace NorvoVio.ViewModels
             this._closeSave = false;
             this.newChemicalselection = null;
             wc.Dispose();
-            // The list reloads after every upload, successful or not, which clears Chemical and
-            // OrigChemical again.
-            LoadChemicals();
+            // The list reloads after a successful upload, which clears Chemical and OrigChemical
+            // again; a failed one keeps the edits and the errors on screen.
+            if (e.Error == null && Chemical != null && !Chemical.HasErrors)
+                LoadChemicals();
         }
 
         public event EventHandler CloseView;
+
+        /// <summary>
+        /// The WPF call of this screen's messages, kept apart so that its logic runs without WPF.
+        /// </summary>
+        protected virtual void ShowMessage(string text) { MessageBox.Show(text); }
 
         #endregion
 
