@@ -636,16 +636,17 @@ namespace NorvoVio.ViewModels
 
                         // The list entry, found by ID, is replaced at the same index with its own
                         // freshly deserialized copy; an individual added here is not in the list
-                        // yet, so its copy goes at the end. The list, Individual and
-                        // OrigIndividual therefore never share an instance.
-                        int index = Individuals.IndexOf(Individuals.FirstOrDefault(i => i.IndividualID == ind.IndividualID));
+                        // yet, so its copy goes at the end, and with no list loaded (a view
+                        // model built for a mob) there is none to change. The list, Individual
+                        // and OrigIndividual therefore never share an instance.
+                        int index = Individuals == null ? -1 : Individuals.IndexOf(Individuals.FirstOrDefault(i => i.IndividualID == ind.IndividualID));
                         Individual tmp = JsonConvert.DeserializeObject<Individual>(e.Result);
                         if (index >= 0)
                         {
                             Individuals.RemoveAt(index);
                             Individuals.Insert(index, tmp);
                         }
-                        else
+                        else if (Individuals != null)
                         {
                             Individuals.Add(tmp);
                         }
