@@ -98,9 +98,11 @@ namespace NorvoVio.ViewModels
 
         void AddCommandExecute()
         {
-            // A null or empty DrenchName shows a prompt instead of posting.
+            // A null or empty DrenchName shows a prompt instead of posting. Otherwise the entered
+            // name becomes a new drench for this agent, which AddDrench posts.
             if (AddCommandCanExecute())
             {
+                Drench = new Drench { DrenchName = DrenchName, AgentID = AgentID };
                 AddDrench();
             }
             else
