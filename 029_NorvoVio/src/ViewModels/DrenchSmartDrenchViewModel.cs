@@ -92,9 +92,11 @@ namespace NorvoVio.ViewModels
         private void AddCommandExecute()
         {
             // The name is checked when the command runs. A blank or missing name shows a message
-            // instead of sending a request.
+            // instead of sending a request; an entered one becomes a new drench for this agent,
+            // which AddDrenchSmartDrench posts.
             if (AddCommandCanExecute())
             {
+                DrenchSmartDrench = new DrenchSmartDrench { DrenchName = DrenchName, AgentID = AgentID };
                 AddDrenchSmartDrench();
             }
             else
