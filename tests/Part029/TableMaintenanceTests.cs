@@ -475,5 +475,29 @@ namespace Enterprise.Tests.Part029
             Assert.True(vm.HasChanges());
             Assert.Single(api.RequestsTo("api/lookupmaintenance/AllChemicals"));
         }
+
+        [Fact]
+        public void A_country_added_on_closing_is_listed_and_selected_and_the_view_then_closes()
+        {
+            api.On("api/lookupmaintenance/Countries", r => "[{\"CountryID\":1,\"EnglishShortName\":\"New Zealand\"},{\"CountryID\":2,\"EnglishShortName\":\"Australia\"}]");
+            api.On("api/lookupmaintenance/Country", r => "{\"CountryID\":3,\"EnglishShortName\":\"Fiji\"}");
+            api.On("api/lookupmaintenance/addCountry", r => r.Body.Replace("\"CountryID\":0", "\"CountryID\":3"));
+
+            var vm = new CountryScreen();
+            WaitFor(() => vm.Countries != null);
+            bool closed = false;
+            vm.CloseView += (s, e) => closed = true;
+            vm.Country = new NorvoVio.Models.Country { EnglishShortName = "Fiji" };
+            // What Yes on closing runs for a country not stored yet; CloseSave's prompt is WPF's.
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(CountryViewModel).GetField("_closeSave", flags).SetValue(vm, true);
+            typeof(CountryViewModel).GetMethod("AddCountry", flags).Invoke(vm, null);
+            WaitFor(() => closed || (vm.SelectedCountry != null && vm.SelectedCountry.CountryID != 3));
+
+            Assert.Equal(3, vm.SelectedCountry.CountryID);
+            Assert.Contains(vm.SelectedCountry, vm.Countries);
+            Assert.True(closed);
+            Assert.False(vm.AskedToSave);
+        }
     }
 }

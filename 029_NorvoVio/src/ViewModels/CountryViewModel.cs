@@ -53,8 +53,8 @@ namespace NorvoVio.ViewModels
         }
 
         /// <summary>
-        /// Set by CloseSave so a successful update raises CloseView. Every update completion clears
-        /// it.
+        /// Set by CloseSave so a successful update or add raises CloseView. Every update or add
+        /// completion clears it.
         /// </summary>
         private bool _closeSave = false;
 
@@ -480,17 +480,27 @@ namespace NorvoVio.ViewModels
             {
                 var ret = JsonConvert.DeserializeObject<Country>(e.Result);
                 Country = ret;
-                // Selects the final entry of the current list. Guarded for a list that is missing
-                // or empty.
-                if (Countries != null && Countries.Any())
+                // As after an update, the snapshot is refreshed first and a fresh copy of the
+                // added country joins the list and is selected, so no prompt appears; a close
+                // asked for by CloseSave then goes ahead. Guarded for a list that is missing.
+                if (ret != null && !ret.HasErrors)
                 {
-                    this.SelectedCountry = this.Countries.Last();
+                    OrigCountry = JsonConvert.DeserializeObject<Country>(e.Result);
+                    var newCountry = JsonConvert.DeserializeObject<Country>(e.Result);
+                    if (Countries != null)
+                    {
+                        Countries.Add(newCountry);
+                        this.SelectedCountry = newCountry;
+                    }
+                    if (_closeSave)
+                        CloseView(this, EventArgs.Empty);
                 }
             }
             else
             {
                 WebErrorHelper.ProcessWebError(e.Error);
             }
+            _closeSave = false;
             wc.Dispose();
             // Runs after both the success and the error branch; the event only for a success.
             if (e.Error == null && Country != null && !Country.HasErrors)
