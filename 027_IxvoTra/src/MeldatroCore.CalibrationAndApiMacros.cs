@@ -795,7 +795,7 @@ namespace IxvoTra
 
 
             CalibrateNewCameraExposure();
-            if (abortMacroCommand) return;
+            if (abortMacroCommand) { EndCaptureHotPixelImageEarly(); return; }
 
             // Exposure is set to -1 after auto-calibration. Its effect is left to the camera
             // layer.
@@ -812,7 +812,7 @@ namespace IxvoTra
 
             MacroCommandCameraHome();
 
-            if (abortMacroCommand) return;
+            if (abortMacroCommand) { EndCaptureHotPixelImageEarly(); return; }
 
             this.TheCassette.State = MeldatroConstants.CassetteStates.NotInsertedSearching;
 
@@ -825,12 +825,12 @@ namespace IxvoTra
 
             this.MacroCommandStatusLedGreen(false);
             
-            // Failing to detect the cassette aborts the capture. The return below then leaves
-            // Calibrating set and the LED state as it was.
+            // Failing to detect the cassette aborts the capture, which then ends early like an
+            // abort.
             if (hittaBlackOut == false) abortMacroCommand = true;
             
 
-            if (abortMacroCommand) return;
+            if (abortMacroCommand) { EndCaptureHotPixelImageEarly(); return; }
 
             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.CassetteDetected));
 
@@ -845,7 +845,7 @@ namespace IxvoTra
             MacroCommandIlluminationLed(0);
             MacroCommandWait(2000);
 
-            if (abortMacroCommand) return;
+            if (abortMacroCommand) { EndCaptureHotPixelImageEarly(); return; }
 
             MacroCommandGrabImage();
 
@@ -877,6 +877,14 @@ namespace IxvoTra
 
             OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandCaptureHotPixelImage) { Properties = this.Properties });
         }       
+        private void EndCaptureHotPixelImageEarly()
+        {
+            // Stopped directly: with abortMacroCommand set the stop-streaming macro is skipped.
+            CameraStopContinousCapture();
+            this.Calibrating = false;
+            this.executingApiCommand = false;
+            OnMeldatroCoreEventHandler(new MeldatroCoreEventArgs(MeldatroCoreEventArgs.EventTypes.FinishedMacroCommandCaptureHotPixelImage) { Properties = this.Properties });
+        }
 
     }
 }

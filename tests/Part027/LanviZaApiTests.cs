@@ -191,6 +191,24 @@ namespace Enterprise.Tests.Part027
         }
 
         [Fact]
+        public void AbortedHotPixelCaptureFinishesAndFreesTheApi()
+        {
+            // Aborted in a pause of the exposure calibration, with the camera streaming.
+            rig.Api.CaptureHotPixelImage();
+            for (int i = 0; i < 600 && !rig.Api.TheMeldatroCore.CameraContinousCapture; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.True(rig.RunAndWaitForCore(() => { }, CoreEvent.StartedSleepMs, 60000));
+            Assert.True(rig.RunAndWaitForCore(() => rig.Api.AbortTakeMeasurement(), CoreEvent.FinishedMacroCommandCaptureHotPixelImage, 60000));
+            Assert.False(rig.Api.TheMeldatroCore.Calibrating);
+            Assert.False(rig.Api.TheMeldatroCore.CameraContinousCapture);
+            int from = rig.Count;
+            rig.Api.EjectCassette();
+            Assert.True(rig.WaitFor(EventTypes.EjectCassetteCommandDone, 30000, from) >= 0);
+        }
+
+        [Fact]
         public void GrabImagesAtTimesCapturesAtTheIntervalAndEjects()
         {
             int from = rig.Count;
