@@ -209,6 +209,18 @@ namespace Enterprise.Tests.Part027
         }
 
         [Fact]
+        public void RangeSliderForMasterGainLeavesTheExposure()
+        {
+            var camera = (DeviceLib.uEye.UEyeCameraDevice)rig.Api.TheMeldatroCore.TheMicroscopeCamera.CameraDevice;
+            double exposure = camera.GetExposureParameter().Value;
+            using (var control = new RangeDoubleUserControl(camera.GetMasterGainParameter(), rig.Api.TheMeldatroCore))
+            {
+                control.Controls.Find("Value", true)[0].Controls.OfType<TrackBar>().Single().Value = 37;
+                Assert.Equal(exposure, camera.GetExposureParameter().Value);
+            }
+        }
+
+        [Fact]
         public void GrabImagesAtTimesCapturesAtTheIntervalAndEjects()
         {
             int from = rig.Count;

@@ -105,11 +105,14 @@ namespace IxvoTra.UserControls
         private void SetValueParameter(double aValue)
         {
             // Only this camera type acts on the value; for any other type the slider change is
-            // dropped.
+            // dropped. Exposure is set in ms directly; any other parameter by its name.
             if (theMeldatroCore.TheMicroscopeCamera.CameraType == MicroscopeCamera.CameraTypes.UEyeUi149xLeC)
             {
-                ((DeviceLib.uEye.UEyeCameraDevice) theMeldatroCore.TheMicroscopeCamera.CameraDevice)
-                    .SetExposureParameter(aValue);
+                if (devicePropertyName == DeviceLib.uEye.UEyeCameraDevice.UEYE_PAR_EXPOSURE)
+                    ((DeviceLib.uEye.UEyeCameraDevice) theMeldatroCore.TheMicroscopeCamera.CameraDevice)
+                        .SetExposureParameter(aValue);
+                else
+                    theMeldatroCore.TheMicroscopeCamera.SetValueParameter((int) aValue, devicePropertyName);
             }
         }
     }
