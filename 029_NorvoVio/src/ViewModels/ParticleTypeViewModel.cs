@@ -75,6 +75,8 @@ namespace NorvoVio.ViewModels
         {
             if (AddCommandCanExecute())
             {
+                // The add sends a new particle type of the name entered.
+                ParticleType = new ParticleType { FullName = FullName };
                 AddParticleType();
             }
             else

@@ -57,6 +57,8 @@ namespace NorvoVio.ViewModels
         }
         private void AddCommandExecute()
         {
+            // The add sends a new sample type of the name entered.
+            SampleType = new SampleType { SampleTypeName = SampleTypeName };
             AddSampleType();
         }
 
