@@ -113,6 +113,21 @@ namespace Enterprise.Tests.Part029
         }
 
         [Fact]
+        public void General_client_report_counts_each_product_under_its_own_total()
+        {
+            var vm = new GeneralClientReportViewModel();
+            GC.SuppressFinalize(vm);
+            var samples = new IndividualClientReportViewCollection();
+            foreach (var product in new[] { "TPS", "DrenchSmart", "DrenchSmart", "BSR", "BSR", "BSR" })
+            {
+                samples.Add(new IndividualClientReportView { ProductName = product });
+            }
+            SetField(vm, "_samples", samples);
+
+            Assert.Equal(new[] { 6, 1, 2, 3 }, new[] { vm.SearchSamplesCompleted, vm.TPSSearchSamplesCompleted, vm.DSSearchSamplesCompleted, vm.BSRSearchSamplesCompleted });
+        }
+
+        [Fact]
         public void Staff_report_workbook_leaves_missing_names_and_comments_empty()
         {
             // The individual staff report's export names a WPF converter, which Mono refuses.

@@ -666,7 +666,7 @@ namespace NorvoVio.ViewModels
             {
                 if (Samples != null)
                 {
-                    return Samples.Where(v => v.ProductName == "DrenchSmart").ToList().Count;
+                    return Samples.Where(v => v.ProductName == "BSR").ToList().Count;
                 }
                 return 0;
             }
