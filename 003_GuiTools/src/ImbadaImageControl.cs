@@ -223,6 +223,7 @@ namespace GuiTools
             get { return image; }
             set
             {
+                Bitmap previousImage = image;
                 if (value == null)
                 {
                     image = null;
@@ -236,6 +237,11 @@ namespace GuiTools
                         // that locks the same bitmap object.
                         image = ImageHelper.Clone(value, true);
                     }
+                }
+                // The copy of the image before is the control's own, so it is released here.
+                if (previousImage != null)
+                {
+                    previousImage.Dispose();
                 }
 
                 if (image != null)
@@ -1605,6 +1611,10 @@ namespace GuiTools
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing && image != null)
+            {
+                image.Dispose();
             }
             base.Dispose(disposing);
         }

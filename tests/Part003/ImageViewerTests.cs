@@ -190,6 +190,20 @@ namespace Enterprise.Tests.Part003
         }
 
         [Fact]
+        public void EachNewFrameReleasesTheCopyOfTheOneBeforeAndDisposeTheLast()
+        {
+            var control = new ImbadaImageControl { Image = TestImage(80, 60) };
+            Bitmap firstCopy = control.Image;
+            control.Image = TestImage(40, 30);
+            Bitmap secondCopy = control.Image;
+            Assert.Throws<ArgumentException>(() => firstCopy.Width);
+            Assert.Equal(40, secondCopy.Width);
+
+            control.Dispose();
+            Assert.Throws<ArgumentException>(() => secondCopy.Width);
+        }
+
+        [Fact]
         public void RemovedParallelViewLetsLaterMouseLocationCallbacksRun()
         {
             var source = new ImbadaImageControl { Image = TestImage(80, 60) };
