@@ -82,6 +82,17 @@ namespace Enterprise.Tests.Part004
             }
         }
 
+        // A file source on a folder of grey frames named with the given camera time stamps.
+        private static LordaTec.FileImageSource GreyFrameSource(string folder, params string[] stamps)
+        {
+            foreach (string stamp in stamps)
+                using (Bitmap frame = TestImages.Rgb(16, 16, (x, y) => Color.Gray))
+                    frame.Save(Path.Combine(folder, "cam_" + stamp + ".jpg"), ImageFormat.Jpeg);
+            LordaTec.FileImageSource source = new LordaTec.FileImageSource();
+            source.SetSourcePath(Path.Combine(folder, "any.jpg"));
+            return source;
+        }
+
         [Fact]
         public void PlayersPlayAgainAfterAFinishedRun()
         {
@@ -89,11 +100,7 @@ namespace Enterprise.Tests.Part004
             Directory.CreateDirectory(folder);
             try
             {
-                foreach (string stamp in new[] { "10_00_00_500", "10_00_01_000" })
-                    using (Bitmap frame = TestImages.Rgb(16, 16, (x, y) => Color.Gray))
-                        frame.Save(Path.Combine(folder, "cam_" + stamp + ".jpg"), ImageFormat.Jpeg);
-                LordaTec.FileImageSource source = new LordaTec.FileImageSource();
-                source.SetSourcePath(Path.Combine(folder, "any.jpg"));
+                LordaTec.FileImageSource source = GreyFrameSource(folder, "10_00_00_500", "10_00_01_000");
 
                 ImageProcessingThread player = new ImageProcessingThread { ImageSource = source };
                 ImbadaImageProcessingThread imbada = new ImbadaImageProcessingThread { ImageSource = source };
@@ -127,11 +134,7 @@ namespace Enterprise.Tests.Part004
             Directory.CreateDirectory(folder);
             try
             {
-                foreach (string stamp in new[] { "10_00_00_500", "10_00_01_000", "10_00_01_500" })
-                    using (Bitmap frame = TestImages.Rgb(16, 16, (x, y) => Color.Gray))
-                        frame.Save(Path.Combine(folder, "cam_" + stamp + ".jpg"), ImageFormat.Jpeg);
-                LordaTec.FileImageSource source = new LordaTec.FileImageSource();
-                source.SetSourcePath(Path.Combine(folder, "any.jpg"));
+                LordaTec.FileImageSource source = GreyFrameSource(folder, "10_00_00_500", "10_00_01_000", "10_00_01_500");
 
                 foreach (bool slow in new[] { true, false })
                     foreach (IImageProcessingThread p in new IImageProcessingThread[] { new ImageProcessingThread { ImageSource = source }, new ImbadaImageProcessingThread { ImageSource = source } })
@@ -160,11 +163,7 @@ namespace Enterprise.Tests.Part004
             Directory.CreateDirectory(folder);
             try
             {
-                foreach (string stamp in new[] { "10_00_00_500", "10_00_01_000" })
-                    using (Bitmap frame = TestImages.Rgb(16, 16, (x, y) => Color.Gray))
-                        frame.Save(Path.Combine(folder, "cam_" + stamp + ".jpg"), ImageFormat.Jpeg);
-                LordaTec.FileImageSource source = new LordaTec.FileImageSource();
-                source.SetSourcePath(Path.Combine(folder, "any.jpg"));
+                LordaTec.FileImageSource source = GreyFrameSource(folder, "10_00_00_500", "10_00_01_000");
 
                 ImbadaImageProcessingThread imbada = new ImbadaImageProcessingThread { ImageSource = source };
                 List<string> names = new List<string>();
